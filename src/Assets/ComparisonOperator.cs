@@ -1,0 +1,8 @@
+public enum EComparisonOperator
+{
+    Equal,
+    Greater,
+    Less,
+    GreaterOrEqual,
+    LessOrEqual
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class FreeCoinsRewardScalling
+{
+    public int PioneerLevel;
+    public int CoinsAmount;
+}

@@ -1,0 +1,5 @@
+public enum ActivationMode
+{
+    Multiple,
+    Single
+}

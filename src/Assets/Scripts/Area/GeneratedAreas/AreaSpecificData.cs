@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct AreaSpecificData
+{
+    public float AreaRadius;
+    [Tooltip("Determines whether circle should deactivate when player leaves it")]
+    public ActivationMode ActivationMode;
+}

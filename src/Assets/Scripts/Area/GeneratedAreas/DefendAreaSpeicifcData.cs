@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct DefendAreaSpeicifcData
+{
+    public float DefendTime;
+}

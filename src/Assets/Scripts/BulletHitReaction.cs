@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class BulletHitReaction : MonoBehaviour {
+	
+	public abstract void react(GameObject target);
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum DailyRewardState
+{
+    TO_COLLECT,
+    ACTIVE,
+    COLLECTED,
+    MISSED
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum AudioPlayOnMode
+{
+    ALL_OBJECTS,
+    NON_ALIVE,
+    PLAYER,
+    NPC,
+    ALL_CHARACTERS
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/*
+ * Callback delegate for reactions to be called when object was attacked
+ */
+public delegate void AttackedCallback(GameObject attacker);

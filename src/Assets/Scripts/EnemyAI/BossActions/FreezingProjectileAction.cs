@@ -1,0 +1,50 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "NewBossAction", menuName = "Config/BossActions/FreezingProjectileAction")]
+public class FreezingProjectileAction : BossAction {
+	
+	public PoolIds ProjectileId = PoolIds.POOLED_FREEZING_BULLET;
+	[Tooltip("Freeze effect prefab")]
+	public GameObject FreezeEffect;
+    [Header("Projectile settings")]
+	[Tooltip("Speed of a projectile")]
+	public float ProjectileSpeed = 6.0f;
+	[Tooltip("Damage of a projectile")]
+	public float ProjectileDamage = 6.0f;
+	[Tooltip("This means how far from pivot point of parent this projectile should spawn")]
+	public float ProjectileSpawnDistance = 2.0f;
+	[Tooltip("How long pioneer should be frozen")]
+	public float FreezeDuration = 2.0f;
+
+	public override void Initialize() {
+		createPool(ProjectileId);
+	}
+
+	public override void StartAction(GameObject parent, GameObject target = null) {
+		target = target == null ? parent : target;
+		GameObject freezingProjectile = ListConfig<PoolSpecs, PoolIds>.getFromPool(ProjectileId);
+		FreezingBulletHandler ph = freezingProjectile.GetComponent<FreezingBulletHandler>();
+		float scaledDamage = ProjectileDamage * GameData.Instance.getDamageDifficultyMultiplier();
+		ph.init(ProjectileSpeed, 0f, scaledDamage, DamageType.TYPE_DEFAULT, parent.gameObject, 0, WeaponIds.NOT_SET, false);
+		ph.SetFreezeDuration(FreezeDuration);
+
+		var fireDirection = (target.transform.position - parent.transform.position).normalized;
+		fireDirection.y = 0.5f;
+		var spawnPosition = parent.transform.position + fireDirection * ProjectileSpawnDistance;
+		freezingProjectile.transform.position = spawnPosition;
+		MovementHandler mh = freezingProjectile.GetComponent<MovementHandler>();
+		if (mh) {
+			fireDirection.y = 0;
+			mh.setTarget(spawnPosition+fireDirection);
+		}
+
+		callActionEnded();
+	}
+	
+	public override void AnimationEvent(string param) {
+	}
+
+	public override void StopAction(){
+	}
+	
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum EnemyMode
+{
+    Normal,
+    Elite,
+    Chase
+}

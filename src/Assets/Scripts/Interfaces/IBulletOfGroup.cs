@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IBulletOfGroup {
+
+    void SetNumber(int number);
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IGame {
+
+    void pauseGame();
+    void resumeGame();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CameraSettings : MonoBehaviour {
+
+    private void Awake()
+    {
+        QualityManager.CalculateQualitySettings();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LiveEventsAllBackgroundsHandler : MonoBehaviour
+{
+    public LiveEventsBackgroundHandler[] Backgrounds;
+}

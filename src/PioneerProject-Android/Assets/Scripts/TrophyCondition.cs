@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class TrophyCondition 
+{
+    public string ConditionName;
+    public string ConditionValue;
+}

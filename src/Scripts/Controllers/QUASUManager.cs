@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class QUASUManager : MonoBehaviour {
+    void Awake() {
+        Destroy(this.gameObject);
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class LiveEventHordeEnvironmentPrefabConfig
+{
+  public PlanetIds PlanetId;
+  public string EnvironmentPrefabPath;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class LiveEventTopPlayerObject : MonoBehaviour
+{
+    public Text Name;
+    public Text Points;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum ExampleIds
+{
+    ID_NONE = 0,
+    ID_FIRST = 1,
+    ID_SECOND = 2
+}

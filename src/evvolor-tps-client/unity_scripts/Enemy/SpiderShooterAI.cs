@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(ShootingHandler))]
+public class SpiderShooterAI : SpiderAI {
+	
+}

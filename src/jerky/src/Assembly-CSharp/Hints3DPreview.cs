@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class Hints3DPreview : MonoBehaviour
+{
+	public Transform ObjectsParent;
+
+	public void SetMission(BossFightConfig bossFightConfig, string hintId)
+	{
+		if (bossFightConfig != null)
+		{
+			hintId = bossFightConfig.EnemyType.ToString();
+		}
+		for (int i = 0; i < ObjectsParent.childCount; i++)
+		{
+			Transform child = ObjectsParent.GetChild(i);
+			child.gameObject.SetActive(child.name.Equals(hintId));
+		}
+	}
+}
