@@ -185,7 +185,7 @@ public class TapToMove : MovementHandler
                             if (_attackHandler)
                             {
                                 _attackHandler.setTarget(hit.collider.gameObject);
-                                if (!_attackHandler.isInAttackRange() && GameData.Instance.getControlsType() != ControlType.AUTO_AIM)
+                                if (!_attackHandler.isInAttackRange() && GameData.Instance.getControlsType() != ControlsType.CONTROLS_TAP)
                                 {
                                     _attackHandler.setTarget(null);
                                 }
@@ -209,7 +209,7 @@ public class TapToMove : MovementHandler
                     }
 
                     // if we're using it, check drag start
-                    if (GameData.Instance.getControlsType() == ControlType.AUTO_AIM)
+                    if (GameData.Instance.getControlsType() == ControlsType.CONTROLS_TAP)
                     {
                         if (triggerExit)
                         {
@@ -233,7 +233,7 @@ public class TapToMove : MovementHandler
                     _draggingTime += Time.deltaTime;
                 }
 
-                if (GameData.Instance.getControlsType() == ControlType.AUTO_AIM)
+                if (GameData.Instance.getControlsType() == ControlsType.CONTROLS_TAP)
                 {
                     RaycastHit terrainHit = new RaycastHit();
                     if (_touches[i].id == _dragFingerId)
@@ -308,7 +308,7 @@ public class TapToMove : MovementHandler
 
     protected virtual void moveTowardsTarget()
     {
-        if (GameData.Instance.getControlsType() == ControlType.AUTO_AIM && movementVector.HasValue)
+        if (GameData.Instance.getControlsType() == ControlsType.CONTROLS_TAP && movementVector.HasValue)
         {
             Vector3 direction = new Vector3();
             direction.x = movementVector.Value.x - _controller.gameObject.transform.position.x;
@@ -353,7 +353,7 @@ public class TapToMove : MovementHandler
     protected void lookAtTheNearestTarget()
     {
         _shouldLookAtTarget = false;
-        if (GameData.Instance.getControlsType() != ControlType.AUTO_AIM && _attackHandler.isTargetingAllowed() &&
+        if (GameData.Instance.getControlsType() != ControlsType.CONTROLS_TAP && _attackHandler.isTargetingAllowed() &&
             _attackHandler.getTarget() == null && !_attackHandler.isFiring())
         {
             GameObject target = _attackHandler.getTarget();

@@ -1,0 +1,7 @@
+[System.Serializable]
+public class Wave
+{
+    public EnemyType[] EnemyTypes;
+    public int MobsToSpawn;
+    public float SpawnDistanceFromPlayer;
+}

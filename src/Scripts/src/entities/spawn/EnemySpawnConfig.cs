@@ -1,0 +1,6 @@
+[System.Serializable]
+public class EnemySpawnConfig
+{
+    public EnemyIds enemyId;
+    public float weight;
+}

@@ -1,0 +1,5 @@
+[System.Serializable]
+public struct SurviveGivenTimeSpecificData
+{
+    public float SurviveTime;
+}

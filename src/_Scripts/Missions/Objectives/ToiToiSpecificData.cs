@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct ToiToiSpecificData
+{
+    public GameObject ToiToi;
+    public int BandagesToPick;
+    public GameObject BandagePrefab;
+    public Transform SpawnTransform;
+}
