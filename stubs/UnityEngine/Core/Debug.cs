@@ -1,0 +1,26 @@
+// Stand-in for Unity's Debug: logs to the console; drawing is a no-op.
+using System;
+
+namespace UnityEngine
+{
+	public static partial class Debug
+	{
+		public static bool isDebugBuild { get; set; } = true;
+		public static void Log(object message) { Console.WriteLine(message); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
+		public static void LogError(object message, Object context) { LogError(message); }
+		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+		public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
+		public static void LogException(Exception exception, Object context) { LogException(exception); }
+		public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
+		public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
+		public static void Break() { }
+	}
+}

@@ -1,0 +1,96 @@
+// Stand-in for Unity's player loop: the host steps frames of a fixed 1/60 s (deterministic; tests step it).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public static partial class FrameLoop
+	{
+		public const float FrameTime = 1f / 60f;
+		internal enum Phase { Fixed, Update, EndOfFrame }
+		internal class Invocation { public MonoBehaviour owner; public string method; public float due, repeat; }
+
+		internal static int depth;
+		internal static readonly List<MonoBehaviour> pendingAwake = new List<MonoBehaviour>();
+		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		internal static readonly List<Invocation> invocations = new List<Invocation>();
+		internal static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+		internal static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
+		static float fixedAccumulator;
+
+		/// <summary>Engine parts that are not MonoBehaviours (navigation, animation...) hook their per-frame work here.</summary>
+		internal static event Action Updated;
+		/// <summary>Engine parts with static state clear it here on Reset.</summary>
+		internal static event Action Resetting;
+
+		static bool Runs(MonoBehaviour mb) { return !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
+
+		static void Send(string message, bool startedOnly = true)
+		{
+			foreach (MonoBehaviour mb in behaviours.ToArray())
+				if (Runs(mb) && (mb.started || !startedOnly)) Messages.Send(mb, message);
+		}
+
+		static void RunCoroutines(Phase phase) { foreach (Coroutine c in coroutines.ToArray()) c.Resume(phase); }
+
+		public static void Run(int frames) { for (int i = 0; i < frames; i++) Step(); }
+
+		public static void Step()
+		{
+			depth++;
+			try
+			{
+				Time.Advance(FrameTime);
+				foreach (MonoBehaviour mb in pendingAwake.ToArray())
+				{
+					pendingAwake.Remove(mb);
+					if (!mb.destroyed && mb.gameObject.activeInHierarchy) mb.Awaken();
+				}
+				foreach (AsyncOperation op in operations.ToArray())
+					if (op.allowSceneActivation) { operations.Remove(op); op.onDone?.Invoke(); op.Complete(); }
+				fixedAccumulator += Time.deltaTime;
+				while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
+				{
+					fixedAccumulator -= Time.fixedDeltaTime;
+					Time.inFixedStep = true;
+					Time.fixedTime += Time.fixedDeltaTime;
+					Send("FixedUpdate");
+					RunCoroutines(Phase.Fixed);
+					Time.inFixedStep = false;
+				}
+				foreach (MonoBehaviour mb in behaviours.ToArray())
+					if (Runs(mb) && !mb.started) { mb.started = true; Messages.Send(mb, "Start"); }
+				Send("Update");
+				Updated?.Invoke();
+				foreach (Invocation i in invocations.ToArray())
+				{
+					if (i.due > Time.time || !invocations.Contains(i)) continue;
+					if (i.repeat > 0f) i.due += i.repeat; else invocations.Remove(i);
+					if (!i.owner.destroyed) Messages.Invoke(i.owner, i.method, null, false);
+				}
+				RunCoroutines(Phase.Update);
+				Send("LateUpdate");
+				RunCoroutines(Phase.EndOfFrame);
+				foreach (var d in destroyQueue.ToArray())
+					if (d.Value <= Time.time) { destroyQueue.Remove(d); d.Key.DestroyNow(); }
+			}
+			finally { depth--; }
+		}
+
+		public static void Reset()
+		{
+			foreach (GameObject go in GameObject.all.ToArray()) if (go.transform.parent == null) go.DestroyNow();
+			GameObject.all.Clear();
+			pendingAwake.Clear(); behaviours.Clear(); coroutines.Clear(); invocations.Clear(); destroyQueue.Clear(); operations.Clear();
+			fixedAccumulator = 0f;
+			depth = 0;
+			Time.ResetClock();
+			Random.InitState(0);
+			PlayerPrefs.Reload();
+			SceneManagement.SceneManager.ResetScenes();
+			Resetting?.Invoke();
+		}
+	}
+}

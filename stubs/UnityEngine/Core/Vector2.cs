@@ -1,0 +1,71 @@
+// Stand-in for Unity's Vector2 with Unity's formulas.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public partial struct Vector2 : IEquatable<Vector2>
+	{
+		public float x, y;
+		public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+		public float this[int i]
+		{
+			get { return i == 0 ? x : i == 1 ? y : throw new IndexOutOfRangeException(); }
+			set { if (i == 0) x = value; else if (i == 1) y = value; else throw new IndexOutOfRangeException(); }
+		}
+		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
+		public static Vector2 one { get { return new Vector2(1f, 1f); } }
+		public static Vector2 up { get { return new Vector2(0f, 1f); } }
+		public static Vector2 down { get { return new Vector2(0f, -1f); } }
+		public static Vector2 left { get { return new Vector2(-1f, 0f); } }
+		public static Vector2 right { get { return new Vector2(1f, 0f); } }
+
+		public float sqrMagnitude { get { return x * x + y * y; } }
+		public float magnitude { get { return Mathf.Sqrt(sqrMagnitude); } }
+		public Vector2 normalized { get { float m = magnitude; return m > 1e-05f ? this / m : zero; } }
+		public void Normalize() { this = normalized; }
+		public void Set(float newX, float newY) { x = newX; y = newY; }
+
+		public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
+		public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
+		public static float SqrMagnitude(Vector2 v) { return v.sqrMagnitude; }
+		public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
+		public static Vector2 Min(Vector2 a, Vector2 b) { return new Vector2(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y)); }
+		public static Vector2 Max(Vector2 a, Vector2 b) { return new Vector2(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y)); }
+		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
+		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) { return a + (b - a) * t; }
+		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
+		{
+			Vector2 d = target - current;
+			float m = d.magnitude;
+			return m <= maxDistanceDelta || m == 0f ? target : current + d / m * maxDistanceDelta;
+		}
+		public static float Angle(Vector2 from, Vector2 to)
+		{
+			float d = Mathf.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+			return d < 1e-15f ? 0f : Mathf.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
+		}
+		public static float SignedAngle(Vector2 from, Vector2 to) { return Angle(from, to) * Mathf.Sign(from.x * to.y - from.y * to.x); }
+		public static Vector2 ClampMagnitude(Vector2 v, float maxLength) { return v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v; }
+		public static Vector2 Perpendicular(Vector2 d) { return new Vector2(-d.y, d.x); }
+		public static Vector2 Reflect(Vector2 d, Vector2 n) { return -2f * Dot(n, d) * n + d; }
+
+		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
+		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
+		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
+		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
+		public static Vector2 operator *(float d, Vector2 a) { return a * d; }
+		public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
+		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
+		public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.x / b.x, a.y / b.y); }
+		public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
+		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
+		public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
+		public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
+		public bool Equals(Vector2 o) { return x == o.x && y == o.y; }
+		public override bool Equals(object o) { return o is Vector2 v && Equals(v); }
+		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
+		public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y); }
+	}
+}

@@ -1,0 +1,123 @@
+// Stand-in for Unity's SceneManager: scenes by name or index; the host creates a scene's objects on sceneLoaded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single, Additive }
+
+	public partial struct Scene
+	{
+		internal int handle;
+		public string name { get { return handle > 0 ? SceneManager.names[handle - 1] : null; } }
+		public int buildIndex { get { return handle > 0 ? Array.IndexOf(SceneManager.buildScenes, name) : -1; } }
+		public string path { get { return handle > 0 ? "Assets/Scenes/" + name + ".unity" : null; } }
+		public bool isLoaded { get { return SceneManager.loaded.Contains(handle); } }
+		public bool IsValid() { return handle > 0; }
+		public int rootCount { get { return GetRootGameObjects().Length; } }
+		public GameObject[] GetRootGameObjects()
+		{
+			int h = handle;
+			return GameObject.all.Where(g => !g.destroyed && g.transform.parent == null && SceneManager.SceneOf(g).handle == h).ToArray();
+		}
+		public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
+		public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
+		public override bool Equals(object o) { return o is Scene s && s.handle == handle; }
+		public override int GetHashCode() { return handle; }
+	}
+
+	public static partial class SceneManager
+	{
+		/// <summary>The scenes in build order (the host may set them); a scene index names one of these.</summary>
+		public static string[] buildScenes = { "Loading", "MainMenu", "Game", "EmptyTransitionScene" };
+		internal static readonly List<string> names = new List<string>();
+		internal static readonly List<int> loaded = new List<int>();
+		static Scene active;
+		const int DontDestroyHandle = -2;
+
+		public static event Action<Scene, LoadSceneMode> sceneLoaded;
+		public static event Action<Scene> sceneUnloaded;
+		public static event Action<Scene, Scene> activeSceneChanged;
+
+		internal static Scene SceneOf(GameObject go)
+		{
+			return go.transform.root.gameObject.dontDestroyOnLoad ? new Scene { handle = DontDestroyHandle } : active;
+		}
+		static Scene Named(string name)
+		{
+			int i = names.IndexOf(name);
+			if (i < 0) { names.Add(name); i = names.Count - 1; }
+			return new Scene { handle = i + 1 };
+		}
+
+		public static int sceneCount { get { return loaded.Count; } }
+		public static int sceneCountInBuildSettings { get { return buildScenes.Length; } }
+		public static Scene GetActiveScene() { return active; }
+		public static bool SetActiveScene(Scene scene)
+		{
+			if (!scene.isLoaded) return false;
+			Scene old = active;
+			active = scene;
+			if (old != scene) activeSceneChanged?.Invoke(old, scene);
+			return true;
+		}
+		public static Scene GetSceneAt(int index) { return new Scene { handle = loaded[index] }; }
+		public static Scene GetSceneByName(string name) { int i = names.IndexOf(name); return i >= 0 && loaded.Contains(i + 1) ? new Scene { handle = i + 1 } : new Scene(); }
+		public static Scene GetSceneByBuildIndex(int index) { return GetSceneByName(buildScenes[index]); }
+
+		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(buildScenes[sceneBuildIndex], mode); }
+		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+		{
+			var op = new AsyncOperation();
+			op.onDone = () => Load(sceneName, mode);
+			FrameLoop.operations.Add(op);
+		}
+		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return LoadSceneAsync(buildScenes[sceneBuildIndex], mode); }
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+		{
+			var op = new AsyncOperation();
+			op.onDone = () => Load(sceneName, mode);
+			FrameLoop.operations.Add(op);
+			return op;
+		}
+		public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
+		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
+		public static AsyncOperation UnloadSceneAsync(Scene scene)
+		{
+			var op = new AsyncOperation();
+			op.onDone = () => Unload(scene);
+			FrameLoop.operations.Add(op);
+			return op;
+		}
+
+		static void Unload(Scene scene)
+		{
+			if (!loaded.Remove(scene.handle)) return;
+			foreach (GameObject go in scene.GetRootGameObjects()) go.DestroyNow();
+			sceneUnloaded?.Invoke(scene);
+		}
+
+		/// <summary>Loads the scene now: single mode destroys every object not kept by DontDestroyOnLoad.</summary>
+		static void Load(string sceneName, LoadSceneMode mode)
+		{
+			Scene scene = Named(sceneName);
+			if (mode == LoadSceneMode.Single)
+			{
+				foreach (GameObject go in GameObject.all.ToArray())
+					if (!go.destroyed && go.transform.parent == null && !go.dontDestroyOnLoad) go.DestroyNow();
+				foreach (int h in loaded.ToArray()) if (h != scene.handle) { loaded.Remove(h); sceneUnloaded?.Invoke(new Scene { handle = h }); }
+			}
+			if (!loaded.Contains(scene.handle)) loaded.Add(scene.handle);
+			Time.levelLoadTime = Time.time;
+			if (mode == LoadSceneMode.Single || !active.IsValid()) SetActiveScene(scene);
+			sceneLoaded?.Invoke(scene, mode);
+		}
+
+		internal static void ResetScenes()
+		{
+			loaded.Clear();
+			active = new Scene();
+		}
+	}
+}
