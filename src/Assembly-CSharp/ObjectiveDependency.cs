@@ -1,0 +1,6 @@
+[System.Serializable]
+public class ObjectiveDependency
+{
+    public int ParentIndex;
+    public int ChildIndex;
+}

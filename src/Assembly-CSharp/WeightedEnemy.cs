@@ -1,0 +1,6 @@
+[System.Serializable]
+public class WeightedEnemy
+{
+    public EnemyIds EnemyId;
+    public float Weight;
+}

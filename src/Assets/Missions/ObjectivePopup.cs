@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ObjectivePopup : MonoBehaviour
+{
+	public Text objectiveName;
+}

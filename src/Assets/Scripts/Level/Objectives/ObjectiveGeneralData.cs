@@ -1,0 +1,6 @@
+[System.Serializable]
+public class ObjectiveGeneralData
+{
+	public string ObjectiveName;
+	public int BaseObjectiveExp;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface ISnapParent
+{
+    RectTransform GetSnapParent();
+}

@@ -1,0 +1,7 @@
+[System.Serializable]
+public class Shop3DOfferElement
+{
+    public string Name;
+    public string PrefabPath;
+    public float Scale = 1.0f;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "BossFightsGenerator", menuName = "Config/Galaxy/BossFightsGenerator")]
+public class BossFightsGenerator : ScriptableObject
+{
+}
