@@ -89,6 +89,7 @@ namespace UnityEngine
 			Time.ResetClock();
 			Random.InitState(0);
 			PlayerPrefs.Reload();
+			Resources.loaded.Clear();
 			SceneManagement.SceneManager.ResetScenes();
 			Resetting?.Invoke();
 		}

@@ -24,6 +24,9 @@ namespace UnityEngine
 			foreach (Type t in components) AddComponent(t);
 		}
 
+		/// <summary>A GameObject that is an asset (a prefab), outside every scene.</summary>
+		internal static GameObject Asset(string name) { var go = new GameObject(name); all.Remove(go); return go; }
+
 		public Transform transform { get { return transformValue; } }
 		public GameObject gameObject { get { return this; } }
 		public string tag { get; set; } = "Untagged";

@@ -1,0 +1,70 @@
+// Stand-in for Unity's JsonUtility, on Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, no dictionaries.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+	public static partial class JsonUtility
+	{
+		class UnityRules : DefaultContractResolver
+		{
+			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+			{
+				var members = new List<MemberInfo>();
+				for (Type t = objectType; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(MonoBehaviour); t = t.BaseType)
+					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType))
+							members.Add(f);
+				return members;
+			}
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+			{
+				JsonProperty p = base.CreateProperty(member, memberSerialization);
+				p.Readable = p.Writable = true;
+				return p;
+			}
+			protected override JsonObjectContract CreateObjectContract(Type objectType)
+			{
+				JsonObjectContract c = base.CreateObjectContract(objectType);
+				if (c.DefaultCreator == null && !objectType.IsAbstract) c.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+				return c;
+			}
+			static bool Serializable(Type t)
+			{
+				if (t.IsArray) return Serializable(t.GetElementType());
+				if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
+				if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+				if (typeof(Object).IsAssignableFrom(t) || typeof(IDictionary).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
+				return t.IsDefined(typeof(SerializableAttribute), false);
+			}
+		}
+
+		static readonly JsonSerializerSettings settings = new JsonSerializerSettings
+		{
+			ContractResolver = new UnityRules(),
+			ObjectCreationHandling = ObjectCreationHandling.Replace,
+			ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+		};
+
+		public static string ToJson(object obj) { return ToJson(obj, false); }
+		public static string ToJson(object obj, bool prettyPrint)
+		{
+			return obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
+		}
+		public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
+		public static object FromJson(string json, Type type)
+		{
+			if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
+			return JsonConvert.DeserializeObject(json, type, settings);
+		}
+		public static void FromJsonOverwrite(string json, object objectToOverwrite)
+		{
+			if (!string.IsNullOrEmpty(json)) JsonConvert.PopulateObject(json, objectToOverwrite, settings);
+		}
+	}
+}

@@ -1,0 +1,97 @@
+// Stand-in for Unity's Resources: reads src/Resources as copied to the output; missing art is a blank placeholder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+	public static partial class Resources
+	{
+		internal static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+		static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
+
+		/// <summary>The Resources folder next to the running program (the game's build copies src/Resources there).</summary>
+		public static string folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+		public static Object Load(string path) { return Load(path, typeof(Object)); }
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			string key = path + "|" + systemTypeInstance.FullName;
+			if (loaded.TryGetValue(key, out Object cached) && cached != null) return cached;
+			Object asset = Read(path, systemTypeInstance);
+			if (asset != null) { asset.name = Path.GetFileName(path); loaded[key] = asset; }
+			return asset;
+		}
+
+		static Object Read(string path, Type type)
+		{
+			string dir = Path.Combine(folder, Path.GetDirectoryName(path) ?? "");
+			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault(f => textExtensions.Contains(Path.GetExtension(f).ToLowerInvariant())) : null;
+			if (file != null)
+			{
+				if (type.IsAssignableFrom(typeof(TextAsset)) && (type != typeof(Object) || !file.EndsWith(".json")))
+					return new TextAsset(File.ReadAllBytes(file));
+				string json = File.ReadAllText(file);
+				Type made = type;
+				if (!typeof(ScriptableObject).IsAssignableFrom(type) && json.TrimStart().StartsWith("{"))
+					made = ScriptType(JObject.Parse(json)["m_Script"]?.ToString()) ?? typeof(TextAsset);
+				if (made == typeof(TextAsset)) return type.IsAssignableFrom(made) ? new TextAsset(json) : null;
+				if (!typeof(ScriptableObject).IsAssignableFrom(made) || made.IsAbstract) return null;
+				var so = (ScriptableObject)Activator.CreateInstance(made, true);
+				JsonUtility.FromJsonOverwrite(json, so);
+				so.Call("Awake");
+				so.Call("OnEnable");
+				return so;
+			}
+			if (type == typeof(Object) || type == typeof(GameObject)) return GameObject.Asset(Path.GetFileName(path));
+			if (type.Assembly == typeof(Object).Assembly && !typeof(Component).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(TextAsset) && !type.IsAbstract)
+				return (Object)Activator.CreateInstance(type, true);
+			return null;
+		}
+
+		/// <summary>The ScriptableObject class that a JSON asset names in "m_Script", when it is loaded without a type.</summary>
+		static Type ScriptType(string name)
+		{
+			if (string.IsNullOrEmpty(name)) return null;
+			return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+		}
+
+		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
+		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
+		public static Object[] LoadAll(string path, Type type)
+		{
+			string dir = Path.Combine(folder, path);
+			if (!Directory.Exists(dir)) return new Object[0];
+			return Directory.GetFiles(dir).Select(f => Path.Combine(path, Path.GetFileNameWithoutExtension(f)).Replace('\\', '/')).Distinct()
+				.Select(p => Load(p, type)).Where(o => o != null).ToArray();
+		}
+
+		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
+		public static ResourceRequest LoadAsync(string path, Type type)
+		{
+			var request = new ResourceRequest();
+			request.onDone = () => request.asset = Load(path, type);
+			FrameLoop.operations.Add(request);
+			return request;
+		}
+
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray(); }
+		public static Object[] FindObjectsOfTypeAll(Type type)
+		{
+			IEnumerable<Object> all = GameObject.all.Cast<Object>().Concat(GameObject.all.SelectMany(g => g.components)).Concat(loaded.Values);
+			return all.Where(o => o != null && type.IsInstanceOfType(o)).Distinct().ToArray();
+		}
+
+		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
+		public static void UnloadAsset(Object assetToUnload) { }
+	}
+
+	public partial class ResourceRequest : AsyncOperation
+	{
+		public Object asset { get; internal set; }
+	}
+}
