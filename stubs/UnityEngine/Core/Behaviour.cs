@@ -31,7 +31,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true).ToArray())
 			{
 				if (mb.destroyed) continue;
-				if (!active) { if (!mb.gameObject.activeSelf) continue; mb.CallDisable(); mb.StopAllCoroutines(); }
+				if (!active) { mb.CallDisable(); mb.StopAllCoroutines(); }
 				else if (!mb.gameObject.activeInHierarchy) continue;
 				else if (!mb.awoken) { if (FrameLoop.depth > 0) mb.Awaken(); else FrameLoop.pendingAwake.Add(mb); }
 				else if (mb.enabled) mb.CallEnable();

@@ -60,6 +60,26 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>Unity's serialization defaults for a new script object: serialized arrays and lists empty, strings "", serializable classes made.</summary>
+		internal static void InitSerialized(object obj, int depth = 0)
+		{
+			for (Type t = obj.GetType(); !Stops(t) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(Fields))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField), true) || f.GetValue(obj) != null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(obj, "");
+					else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(obj, Activator.CreateInstance(ft));
+					else if (depth < 7 && ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object made = Activator.CreateInstance(ft);
+						InitSerialized(made, depth + 1);
+						f.SetValue(obj, made);
+					}
+				}
+		}
+
 		static bool Stops(Type t)
 		{
 			return t == null || t == typeof(MonoBehaviour) || t == typeof(Behaviour) || t == typeof(Component) || t == typeof(Transform)

@@ -72,6 +72,7 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
 			if (c is Transform t) ReplaceTransform(t); else Attach(c);
+			Cloner.InitSerialized(c);
 			return c;
 		}
 		public Component AddComponent(Type type)

@@ -41,6 +41,7 @@ namespace UnityEngine
 				if (made == typeof(TextAsset)) return type.IsAssignableFrom(made) ? new TextAsset(json) : null;
 				if (!typeof(ScriptableObject).IsAssignableFrom(made) || made.IsAbstract) return null;
 				var so = (ScriptableObject)Activator.CreateInstance(made, true);
+				Cloner.InitSerialized(so);
 				JsonUtility.FromJsonOverwrite(json, so);
 				so.Call("Awake");
 				so.Call("OnEnable");

@@ -10,6 +10,7 @@ namespace UnityEngine
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
 			so.name = "";
+			Cloner.InitSerialized(so);
 			so.Call("Awake");
 			so.Call("OnEnable");
 			return so;
