@@ -43,11 +43,7 @@ namespace UnityEngine
 			try
 			{
 				Time.Advance(FrameTime);
-				foreach (MonoBehaviour mb in pendingAwake.ToArray())
-				{
-					pendingAwake.Remove(mb);
-					if (!mb.destroyed && mb.gameObject.activeInHierarchy) mb.Awaken();
-				}
+				AwakePending();
 				foreach (AsyncOperation op in operations.ToArray())
 					if (op.allowSceneActivation) { operations.Remove(op); op.onDone?.Invoke(); op.Complete(); }
 				fixedAccumulator += Time.deltaTime;
@@ -75,6 +71,21 @@ namespace UnityEngine
 				RunCoroutines(Phase.EndOfFrame);
 				foreach (var d in destroyQueue.ToArray())
 					if (d.Value <= Time.time) { destroyQueue.Remove(d); d.Key.DestroyNow(); }
+			}
+			finally { depth--; }
+		}
+
+		/// <summary>Wakes the components that the host added outside a frame (Awake, OnEnable), once their inspector values are set.</summary>
+		internal static void AwakePending()
+		{
+			depth++;
+			try
+			{
+				foreach (MonoBehaviour mb in pendingAwake.ToArray())
+				{
+					pendingAwake.Remove(mb);
+					if (!mb.destroyed && mb.gameObject.activeInHierarchy) mb.Awaken();
+				}
 			}
 			finally { depth--; }
 		}

@@ -10,6 +10,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> all = new List<GameObject>();
 		internal readonly List<Component> components = new List<Component>();
 		internal bool dontDestroyOnLoad;
+		internal int sceneHandle = SceneManagement.SceneManager.NewObjectScene;
 		internal bool activeSelfValue = true;
 		Transform transformValue;
 

@@ -33,16 +33,21 @@ namespace UnityEngine.SceneManagement
 		public static string[] buildScenes = { "Loading", "MainMenu", "Game", "EmptyTransitionScene" };
 		internal static readonly List<string> names = new List<string>();
 		internal static readonly List<int> loaded = new List<int>();
-		static Scene active;
+		static Scene active = Named(buildScenes[0]);
+		static int creating;
 		const int DontDestroyHandle = -2;
+		static SceneManager() { loaded.Add(active.handle); }
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		public static event Action<Scene> sceneUnloaded;
 		public static event Action<Scene, Scene> activeSceneChanged;
 
+		/// <summary>The scene that a new GameObject goes into: the one being loaded while its sceneLoaded handlers run, else the active one.</summary>
+		internal static int NewObjectScene { get { return creating != 0 ? creating : active.handle; } }
 		internal static Scene SceneOf(GameObject go)
 		{
-			return go.transform.root.gameObject.dontDestroyOnLoad ? new Scene { handle = DontDestroyHandle } : active;
+			GameObject root = go.transform.root.gameObject;
+			return new Scene { handle = root.dontDestroyOnLoad ? DontDestroyHandle : root.sceneHandle };
 		}
 		static Scene Named(string name)
 		{
@@ -95,6 +100,7 @@ namespace UnityEngine.SceneManagement
 		{
 			if (!loaded.Remove(scene.handle)) return;
 			foreach (GameObject go in scene.GetRootGameObjects()) go.DestroyNow();
+			if (active == scene && loaded.Count > 0) SetActiveScene(new Scene { handle = loaded[0] });
 			sceneUnloaded?.Invoke(scene);
 		}
 
@@ -110,14 +116,25 @@ namespace UnityEngine.SceneManagement
 			}
 			if (!loaded.Contains(scene.handle)) loaded.Add(scene.handle);
 			Time.levelLoadTime = Time.time;
-			if (mode == LoadSceneMode.Single || !active.IsValid()) SetActiveScene(scene);
-			sceneLoaded?.Invoke(scene, mode);
+			if (mode == LoadSceneMode.Single) SetActiveScene(scene);
+			// The host builds the scene's objects in its handler: they wake once it has set their inspector values.
+			foreach (Action<Scene, LoadSceneMode> handler in sceneLoaded?.GetInvocationList() ?? new Delegate[0])
+			{
+				int depth = FrameLoop.depth;
+				FrameLoop.depth = 0;
+				creating = scene.handle;
+				try { handler(scene, mode); }
+				catch (Exception e) { Debug.LogException(e); }
+				finally { FrameLoop.depth = depth; creating = 0; }
+				FrameLoop.AwakePending();
+			}
 		}
 
 		internal static void ResetScenes()
 		{
 			loaded.Clear();
-			active = new Scene();
+			active = Named(buildScenes[0]);
+			loaded.Add(active.handle);
 		}
 	}
 }
