@@ -1,0 +1,19 @@
+// Stand-in for Unity's Canvas and CanvasGroup: they keep their settings (nothing is drawn).
+namespace UnityEngine
+{
+	public class Canvas : Behaviour
+	{
+		public float scaleFactor { get; set; } = 1f;
+		public bool overrideSorting { get; set; }
+		public int sortingLayerID { get; set; }
+		public int sortingOrder { get; set; }
+		public static void ForceUpdateCanvases() { }
+	}
+
+	public class CanvasGroup : Behaviour
+	{
+		public float alpha { get; set; } = 1f;
+		public bool interactable { get; set; } = true;
+		public bool blocksRaycasts { get; set; } = true;
+	}
+}
