@@ -24,6 +24,9 @@ namespace UnityEngine
 			foreach (Type t in components) AddComponent(t);
 		}
 
+		/// <summary>A GameObject that is an asset (a prefab), outside every scene.</summary>
+		internal static GameObject Asset(string name) { var go = new GameObject(name); all.Remove(go); return go; }
+
 		public Transform transform { get { return transformValue; } }
 		public GameObject gameObject { get { return this; } }
 		public string tag { get; set; } = "Untagged";
@@ -69,6 +72,7 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
 			if (c is Transform t) ReplaceTransform(t); else Attach(c);
+			Cloner.InitSerialized(c);
 			return c;
 		}
 		public Component AddComponent(Type type)
