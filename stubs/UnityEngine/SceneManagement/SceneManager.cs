@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -38,9 +39,9 @@ namespace UnityEngine.SceneManagement
 		const int DontDestroyHandle = -2;
 		static SceneManager() { loaded.Add(active.handle); }
 
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
+		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+		public static event UnityAction<Scene> sceneUnloaded;
+		public static event UnityAction<Scene, Scene> activeSceneChanged;
 
 		/// <summary>The scene that a new GameObject goes into: the one being loaded while its sceneLoaded handlers run, else the active one.</summary>
 		internal static int NewObjectScene { get { return creating != 0 ? creating : active.handle; } }
@@ -118,7 +119,7 @@ namespace UnityEngine.SceneManagement
 			Time.levelLoadTime = Time.time;
 			if (mode == LoadSceneMode.Single) SetActiveScene(scene);
 			// The host builds the scene's objects in its handler: they wake once it has set their inspector values.
-			foreach (Action<Scene, LoadSceneMode> handler in sceneLoaded?.GetInvocationList() ?? new Delegate[0])
+			foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded?.GetInvocationList() ?? new Delegate[0])
 			{
 				int depth = FrameLoop.depth;
 				FrameLoop.depth = 0;
