@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Inspector;
 
@@ -93,6 +94,66 @@ namespace Game.Tests
 			Assert.True(destroyed.gameObject == null);
 			Assert.True(hidden != null);
 			Assert.False(hidden.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void ScreenFadesDarkenAndClearInRealTime()
+		{
+			var fadeInOut = Add<FadeInOut>("fade");
+			var image = fadeInOut.gameObject.AddComponent<Image>();
+			var panel = new GameObject("panel");
+			panel.SetActive(false);
+			var group = panel.AddComponent<CanvasGroup>();
+			group.alpha = 0f;
+			Set(panel.AddComponent<FadeOnEnable>(), "FadeTime", 0.5f, "DisableAfter", 1f);
+			Time.timeScale = 0f;
+			FrameLoop.Run(30);
+			Assert.Equal(0f, image.color.a);
+			int mid = 0, end = 0;
+			fadeInOut.Fade(0.25f, () => mid++, () => end++);
+			FrameLoop.Run(10);
+			Assert.True(image.color.a > 0.5f && mid == 0);
+			FrameLoop.Run(30);
+			Assert.Equal(new[] { 1, 1 }, new[] { mid, end });
+			Assert.Equal(0f, image.color.a);
+			panel.SetActive(true);
+			FrameLoop.Run(31);
+			Assert.Equal(1f, group.alpha);
+			FrameLoop.Run(70);
+			Assert.False(panel.activeSelf);
+			Assert.Equal(0f, group.alpha);
+		}
+
+		[Fact]
+		public void PulsesFollowTheClock()
+		{
+			var pulse = Add<ScalePulse>("pulse", "amount", 1f, "alpha", 0.5f, "alphaSpeed", 2f);
+			var image = pulse.gameObject.AddComponent<Image>();
+			var laser = Add<LaserPulsation>("laser", "Speed", 10f, "Size", 0.3f);
+			var line = laser.gameObject.AddComponent<LineRenderer>();
+			line.widthMultiplier = 2f;
+			FrameLoop.Run(20);
+			float t = Time.time;
+			Assert.Equal(1f + Mathf.Sin(t * 5f) / (2f * Mathf.PI), pulse.transform.localScale.x, 4);
+			Assert.Equal(1f - Mathf.Abs(Mathf.Sin(t * 2f) * 0.5f), image.color.a, 4);
+			Assert.Equal(2f * (1f + Mathf.Sin((t + Mathf.Cos(t)) * 10f) * 0.3f), line.widthMultiplier, 4);
+		}
+
+		[Fact]
+		public void BillboardTurnsToTheCameraAndIdleAnimationChangesByChance()
+		{
+			var camera = new GameObject("camera").AddComponent<Camera>();
+			camera.transform.rotation = Quaternion.Euler(30f, 45f, 0f);
+			var billboard = Add<Billboarder>("billboard", "CameraToUse", camera);
+			var always = Add<RandomIdleAnimation>("always", "changePercent", 1f);
+			var never = Add<RandomIdleAnimation>("never", "changePercent", 0f);
+			Animator alwaysAnimator = always.gameObject.AddComponent<Animator>(), neverAnimator = never.gameObject.AddComponent<Animator>();
+			FrameLoop.Step();
+			Assert.Equal(camera.transform.rotation, billboard.transform.rotation);
+			always.ChangeIdleAnimation();
+			never.ChangeIdleAnimation();
+			Assert.True(alwaysAnimator.GetBool("ChangeAnimation"));
+			Assert.False(neverAnimator.GetBool("ChangeAnimation"));
 		}
 	}
 }
