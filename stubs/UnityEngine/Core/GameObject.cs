@@ -10,6 +10,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> all = new List<GameObject>();
 		internal readonly List<Component> components = new List<Component>();
 		internal bool dontDestroyOnLoad;
+		internal int sceneHandle = SceneManagement.SceneManager.NewObjectScene;
 		internal bool activeSelfValue = true;
 		Transform transformValue;
 
@@ -72,6 +73,7 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
 			if (c is Transform t) ReplaceTransform(t); else Attach(c);
+			Cloner.InitSerialized(c);
 			return c;
 		}
 		public Component AddComponent(Type type)
