@@ -70,7 +70,6 @@ public class iTween : MonoBehaviour
 		var args = new Hashtable();
 		foreach (DictionaryEntry e in callerArgs)
 			args[((string)e.Key).ToLowerInvariant()] = e.Value is int || e.Value is double ? Convert.ToSingle(e.Value) : e.Value;
-		if (type != "value") Kill(target, t => t.type == type && t.method == method);
 		var tween = target.AddComponent<iTween>();
 		tween.args = args;
 		tween.type = type;
@@ -100,6 +99,8 @@ public class iTween : MonoBehaviour
 	void Begin()
 	{
 		started = true;
+		// A tween that starts takes over from a running one of the same kind on the object.
+		if (type != "value") Kill(gameObject, t => t != this && t.started && t.type == type && t.method == method);
 		Transform t = transform;
 		bool local = Flag("islocal") || (method != "to" && !Equals(args["space"], Space.World));
 		switch (type)
@@ -151,7 +152,7 @@ public class iTween : MonoBehaviour
 		float p = time <= 0f ? 1f : Mathf.Clamp01(elapsed / time);
 		float e = Ease(args["easetype"] ?? EaseType.easeOutExpo, p);
 		Apply(p, e);
-		if (args["onupdate"] is string onUpdate) Target("onupdatetarget").SendMessage(onUpdate, type == "value" ? Value(e) : null);
+		if (args["onupdate"] is string onUpdate) Target("onupdatetarget").SendMessage(onUpdate, type == "value" ? Value(e) : null, SendMessageOptions.DontRequireReceiver);
 		if (p < 1f) return;
 		var loop = args["looptype"] is LoopType l ? l : LoopType.none;
 		if (loop == LoopType.none) Dispose();
@@ -164,7 +165,7 @@ public class iTween : MonoBehaviour
 				(to, from, colorTo, colorFrom, valueTo, valueFrom) = state;
 			}
 		}
-		if (args["oncomplete"] is string onComplete) Target("oncompletetarget").SendMessage(onComplete, args["oncompleteparams"]);
+		if (args["oncomplete"] is string onComplete) Target("oncompletetarget").SendMessage(onComplete, args["oncompleteparams"], SendMessageOptions.DontRequireReceiver);
 	}
 
 	GameObject Target(string key) { return args[key] as GameObject ?? gameObject; }
@@ -211,6 +212,8 @@ public class iTween : MonoBehaviour
 		foreach (var graphic in Graphics()) graphic.color = color;
 		foreach (var renderer in Renderers()) renderer.material.color = color;
 	}
+
+	void OnDestroy() { tweens.Remove(args); }
 
 	void Dispose()
 	{
