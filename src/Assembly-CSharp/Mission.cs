@@ -5,6 +5,7 @@ using UnityEngine;
 [CreateAssetMenu(fileName ="NewMission", menuName ="Config/Mission")]
 public class Mission : ScriptableObject
 {
+    public const int STAR_CONDITIONS_COUNT = 3;
     public string HintId;
     public bool IsMultiplayerMission;
     public List<ObjectiveData> ObjectivesData;

@@ -220,12 +220,12 @@ public class MissionController : MonoBehaviour
 
 			if (spawnCoins)
 			{
-				MissionController.spawnCoins(objective.gameObject, isOptional ? CoinsSources.OptionalObjective : CoinsSources.MandatoryObjective);
+				MissionController.spawnCoins(objective.gameObject, isOptional ? CoinsSources.SOURCE_BONUS_OBJECTIVE : CoinsSources.SOURCE_MANDATORY_OBJECTIVE);
 			}
 		}
 		else if(spawnCoins)
 		{
-			  MissionController.giveCoins(objective.gameObject, isOptional ? CoinsSources.OptionalObjective : CoinsSources.MandatoryObjective);
+			  MissionController.giveCoins(objective.gameObject, isOptional ? CoinsSources.SOURCE_BONUS_OBJECTIVE : CoinsSources.SOURCE_MANDATORY_OBJECTIVE);
 		}
 
 		var enemySpawner = LevelController.Instance.player.GetComponent<EnemySpawner>();

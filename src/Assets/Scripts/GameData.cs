@@ -2851,7 +2851,7 @@ public class GameData : MonoBehaviour
     {
         if (currency == GameCurrency.COINS)
         {
-            if (coinSource == CoinsSources.SOURCE_NONE)
+            if (coinSource == CoinsSources.SOURCE_MANDATORY_OBJECTIVE)
             {
                 _sessionData.mandatoryObjectivesCoinsAmount += amount;
             }

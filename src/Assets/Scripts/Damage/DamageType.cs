@@ -5,6 +5,7 @@ using UnityEngine;
  */
 public enum DamageType
 {
+    TYPE_NONE = -1,
     TYPE_DEFAULT,
     TYPE_CRITICAL,
     TYPE_FIRE,

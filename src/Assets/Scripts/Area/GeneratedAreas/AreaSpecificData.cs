@@ -5,5 +5,7 @@ public struct AreaSpecificData
 {
     public float AreaRadius;
     [Tooltip("Determines whether circle should deactivate when player leaves it")]
-    public ActivationMode ActivationMode;
+    public AreaActivationMode ActivationMode;
+
+    public enum AreaActivationMode { Multiple, Single, Circle_Stay }
 }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Profiling;
+using static CoroutineUtils;
 
 public class MemoryChecker : MonoBehaviour
 {

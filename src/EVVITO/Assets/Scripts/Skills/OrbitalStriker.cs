@@ -150,7 +150,7 @@ public class OrbitalStriker : MonoBehaviour, IResetable
                 {
                     if (temp[i].healthHandler)
                     {
-                        if (Utils.isInArray(temp[i].healthHandler.type, damagesTypes))
+                        if (Utils.isHealthTypeInArray(temp[i].healthHandler.type, damagesTypes))
                         {
                             Vector3 dir = (temp[i].obj.transform.position - pos).normalized;
                             temp[i].healthHandler.getHit(dir * 2000f, getExplosionDamage(), DamageType.TYPE_CRITICAL, null, true, string.Empty, WeaponIds.NOT_SET);

@@ -9,4 +9,5 @@ public static class GPGSIds
     public const string achievement_champion = "ACHIEVEMENT_CHAMPION_ID";
     public const string achievement_rookie = "ACHIEVEMENT_ROOKIE_ID";
 	public const string leaderboard_player_level = "LEADERBOARD_PLAYER_LEVEL_ID";
+	public const string leaderboard_score = "LEADERBOARD_SCORE_ID";
 }

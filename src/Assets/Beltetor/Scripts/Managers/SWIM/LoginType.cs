@@ -1,0 +1,5 @@
+public enum LoginType
+{
+    Initial,
+    ContinueWithRemoteProfile
+}

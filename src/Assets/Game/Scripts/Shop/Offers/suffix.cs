@@ -1,0 +1,4 @@
+public enum suffix
+{
+    welcome_offer
+}

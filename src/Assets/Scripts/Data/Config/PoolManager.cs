@@ -1,0 +1,3 @@
+public class PoolManager : ListConfig<PoolSpecs, PoolIds>
+{
+}

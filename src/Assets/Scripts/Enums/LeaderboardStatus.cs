@@ -1,0 +1,6 @@
+public enum LeaderboardStatus
+{
+    None,
+    Increase,
+    Decrease
+}

@@ -1,0 +1,6 @@
+public enum LevelEndState
+{
+    STATE_SUCCESS,
+    STATE_FAILED,
+    STATE_CANCELLED
+}

@@ -1,0 +1,8 @@
+public enum RarityIds
+{
+    COMMON,
+    RARE,
+    EPIC,
+    GALACTIC,
+    TIER_1
+}

@@ -1,0 +1,9 @@
+public enum RewardType
+{
+    REWARD_NONE,
+    REWARD_COINS,
+    REWARD_GEMS,
+    REWARD_CHEST,
+    REWARD_SKILL,
+    REWARD_RANKPOINTS
+}

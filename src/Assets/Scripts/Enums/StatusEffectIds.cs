@@ -1,0 +1,6 @@
+public enum StatusEffectIds
+{
+    STATUS_FROZEN,
+    STATUS_STAGGERED,
+    STATUS_STUNNED
+}

@@ -1,0 +1,6 @@
+public enum TileRule
+{
+    Any,
+    Match,
+    DontMatch
+}
