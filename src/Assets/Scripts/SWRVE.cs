@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using UnityEngine;
 
 // The game's wrapper over the Swrve SDK: analytics events, user attributes and the remote configuration (resources).
 public class SWRVE : SWRVEForms
@@ -46,6 +45,9 @@ public class SWRVE : SWRVEForms
             return changed;
         }
     }
+
+    // The game is built for Android: its platform specific attributes end with "Android" ("CurrentGameVersionAndroid").
+    private const string Platform = "Android";
 
     public static readonly UserPropertiesBuilder userPropertiesBuilder = new UserPropertiesBuilder();
 
@@ -124,8 +126,7 @@ public class SWRVE : SWRVEForms
 
     public static T GetPlatformSpecificResourceAttribute<T>(string resourceId, string attributeName, T defaultValue)
     {
-        string platform = Application.platform == RuntimePlatform.IPhonePlayer ? "iOS" : "Android";
-        return GetResourceAttribute(resourceId, attributeName + platform, GetResourceAttribute(resourceId, attributeName, defaultValue));
+        return GetResourceAttribute(resourceId, attributeName + Platform, GetResourceAttribute(resourceId, attributeName, defaultValue));
     }
 
     public static T GetTierAndPlatformSpecificResourceAttribute<T>(string resourceId, string attributeName, T defaultValue)

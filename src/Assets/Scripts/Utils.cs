@@ -174,8 +174,6 @@ public static class Utils
         source.outputAudioMixerGroup = group;
         source.clip = clip;
         source.loop = loop;
-        source.playOnAwake = false;
-        source.spatialBlend = 0f;
         return source;
     }
 

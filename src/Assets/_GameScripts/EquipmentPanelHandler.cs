@@ -1,7 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using SWRVE;
+using static SWRVE;
 
 /// <summary>
 /// Panel with the list of items and equipment slots.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Text;
-using SWRVE;
+using static SWRVE;
 using UnityEngine;
 using UnityEngine.UI;
 
