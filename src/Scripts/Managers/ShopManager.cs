@@ -57,7 +57,7 @@ public class ShopManager : MonoBehaviour, IStoreListener
   private bool showNativePopup;
   private HashSet<ProductDefinition> listOfProductsToRefreshe = new HashSet<ProductDefinition>();
   private static bool saveDataToProfile;
-  protected ShopVerificationOnSWIM VerificationOnSWIM;
+  protected ShopVerificationOnSWIM VerificationOnSWIM = new ShopVerificationOnSWIM();
   #endregion
   #region Private Members
   private ProductCatalog catalog;
@@ -799,7 +799,7 @@ public class ShopManager : MonoBehaviour, IStoreListener
     potentialPurchaseOffer = potencialPurchaseOffer;
   }
 
-  protected void ProcessPurchaseInternal(PurchaseEventArgs args, bool isRestored)
+  public void ProcessPurchaseInternal(PurchaseEventArgs args, bool isRestored)
   {
     SetPurchaseArgs(args);
 
