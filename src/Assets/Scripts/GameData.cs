@@ -6,8 +6,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
-using SWIM;
-using TournamentMessage = SWIM.SWIMManager.TournamentEndMessage;
+using TournamentMessage = SWIMManager.TournamentEndMessage;
 using UnityEngine.SceneManagement;
 using UnityEngine.Audio;
 using System.Runtime.Serialization;
@@ -4257,7 +4256,7 @@ public class GameData : MonoBehaviour
         }
     }
 
-    public int GetDailyRewardChestCount(bool isCalendar)
+    public int GetDailyRewardChestCount(bool isCalendar = false)
     {
         if (isCalendar)
         {
@@ -4415,7 +4414,7 @@ public class GameData : MonoBehaviour
         return false;
     }
 
-    public string GetDailyTaskID(int inSlot, bool isCalendar)
+    public string GetDailyTaskID(int inSlot, bool isCalendar = false)
     {
         if (isCalendar)
         {
@@ -4454,7 +4453,7 @@ public class GameData : MonoBehaviour
         return dailyTasksDatabase.GetDailyTaskDict()[playerData.id];
     }
 
-    public void SetDailyTask(int inSlot, string id, bool isCalendar)
+    public void SetDailyTask(int inSlot, string id, bool isCalendar = false)
     {
         DateTime dt = Utils.getDateTimeFromTimestamp(Utils.getPlayerTimestamp());
         dt = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, 0, DateTimeKind.Utc);
@@ -4538,7 +4537,7 @@ public class GameData : MonoBehaviour
         return _playerData.dailyTaskChestCollectedTimes;
     }
 
-    public int GetDailyTaskChestCount(bool isCalendar)
+    public int GetDailyTaskChestCount(bool isCalendar = false)
     {
         if (isCalendar)
         {

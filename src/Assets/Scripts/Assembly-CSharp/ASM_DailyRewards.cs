@@ -9,7 +9,7 @@ using UnityEngine;
 public class DailyRewards:ScriptableObject
 {
     // Token: 0x0600019D RID: 413
-    public static string GetCalendarDate(long inStartTime, int InDay)
+    public static string GetCalendarDate(long inStartTime, int InDay = 0)
     {
         DateTime dateTimeFromTimestamp = Utils.getDateTimeFromTimestamp(inStartTime + InDay * 86400);
         return dateTimeFromTimestamp.Day + "." + dateTimeFromTimestamp.Month;

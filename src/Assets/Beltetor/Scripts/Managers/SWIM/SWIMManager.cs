@@ -1,5 +1,6 @@
 using Facebook.Unity;
 using Swim.Social;
+using Swim.Logging;
 using System;
 using System.Collections;
 using System.Collections.Generic;
