@@ -2850,7 +2850,7 @@ public class GameData : MonoBehaviour
     {
         if (currency == GameCurrency.COINS)
         {
-            if (coinSource == CoinsSources.SOURCE_NONE)
+            if (coinSource == CoinsSources.SOURCE_MANDATORY_OBJECTIVE)
             {
                 _sessionData.mandatoryObjectivesCoinsAmount += amount;
             }
