@@ -10,6 +10,8 @@ public class LeaderboardController : MonoBehaviour
 
     private ILeaderboardData Data { get; set; }
 
+    public List<Tournament> currentTournaments { get; private set; }
+
     public static bool UseFakeData
     {
         get { return useFakeData;}
@@ -144,7 +146,11 @@ public class LeaderboardController : MonoBehaviour
     public void GetTournaments(System.Action<bool, List<TournamentData>> response)
     {
         CrashlyticsHelper.Log("LeaderboardController::GetTournaments()");
-        Data.GetTournaments(response);
+        Data.GetTournaments((success, td) =>
+        {
+            currentTournaments = success ? Tournament.FromTournamentData(td) : currentTournaments;
+            response.Invoke(success, td);
+        });
     }
     
     public void GetLeaderboardId(int tournamentId, System.Action<bool,int> response)
