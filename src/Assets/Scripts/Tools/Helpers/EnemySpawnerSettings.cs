@@ -1,7 +1,0 @@
-[System.Serializable]
-public class EnemySpawnerSettings
-{
-	public int MaxEnemiesCount;
-	public int EnemiesPerWaveCount;
-	public float WaveInterval;
-}
