@@ -422,7 +422,7 @@ public class DailyLoginNotifications : MonoBehaviour
 		}
 		
 		GameData.Instance.SetDailyTask(slot, idString, false);
-		GameData.Instance.dailyTasksDatabase.SetTrophyData(idString);
+		GameData.Instance.dailyTasksDatabase.SetTrophyData(idString, false);
 		GameData.Instance.ResetTrophyProgress(GameData.Instance.dailyTasksDatabase.GetDailyTaskDict()[idString].trophyID);
 	}
 
@@ -457,7 +457,7 @@ public class DailyLoginNotifications : MonoBehaviour
 		if(count < 0)
 			return;
 
-		GameData.Instance.SetDebugTaskChest(count);
+		GameData.Instance.SetDebugTaskChest(count, false);
 	}
 
 	private void DebugSetTaskChestCollected(string countString)

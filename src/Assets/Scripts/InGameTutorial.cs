@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using SafeAreaHelper;
-using BitCode;
 using UnityEngine.UI;
 using System.Collections.Generic;
 

@@ -77,7 +77,7 @@ public class InstantHitHandler : MovementHandler{
                     var healthHandler = hit.transform.gameObject.GetComponent<HealthHandler>();
                     if (healthHandler != null && healthHandler.type == HealthType.TYPE_HOSTILE)
                     {
-                        healthHandler.getHit(transform.forward * 1000f, _damage, DamageType.TYPE_CRITICAL);
+                        healthHandler.getHit(transform.forward * 1000f, _damage, DamageType.TYPE_CRITICAL, GetComponent<BulletHandler>().getOwner());
                     }
                     
                     targetPosition = hit.transform.position;

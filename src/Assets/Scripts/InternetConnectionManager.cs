@@ -126,7 +126,7 @@ public class InternetConnectionManager : MonoBehaviour
             yield return null;
         }
 
-        _isConnected = SocialSDK.Instance == null || (_internetReachability && SocialSDK.Instance.ConnectionState >= SocialSDK.ConnectionEnum.Offline);
+        _isConnected = SocialSDK.Instance == null || (_internetReachability && SocialSDK.Instance.ConnectionState >= EConnectionState.Connected);
 
         if (_isConnected && isOnlineAction != null)
         {

@@ -1,5 +1,3 @@
-using Data.Movement;
-using PathFinding;
 using UnityEngine;
 
 public class ConstantYMovementHandler : LinearMovementHandler

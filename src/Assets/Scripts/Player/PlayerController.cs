@@ -12,7 +12,7 @@ public class PlayerController : MonoBehaviour
     private bool _showingEndResults;
 
     // Stops the player's movement and attacks; stopAnimation also halts the character at once.
-    public void disablePlayer(bool stopAnimation)
+    public void disablePlayer(bool stopAnimation = true)
     {
         TapToMove movement = GetComponent<TapToMove>();
         if (movement)

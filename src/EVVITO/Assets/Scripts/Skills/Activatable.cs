@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 public abstract class Activatable : MonoBehaviour
 {
@@ -6,6 +7,11 @@ public abstract class Activatable : MonoBehaviour
     public bool resetOnDropComplete;
     public SoundIds activatedSound = SoundIds.SOUND_NONE;
 
+    // the bar that shows the time left (set by HealthBarAssigner)
+    [HideInInspector] public GameObject durationFillBase;
+    [HideInInspector] public Image durationFill;
+
+    private float _startTime;
     private float _endTime = -1;
 
     public abstract Vector3[] getSpawnPosition();
@@ -15,7 +21,12 @@ public abstract class Activatable : MonoBehaviour
     // end: the time at which the item deactivates itself, -1 to stay active
     public virtual void activate(float end)
     {
+        _startTime = Time.time;
         _endTime = end;
+        if (durationFillBase)
+        {
+            durationFillBase.SetActive(end >= 0);
+        }
         if (activatedSound != SoundIds.SOUND_NONE)
         {
             AudioManager.Instance.playSound(activatedSound);
@@ -33,9 +44,23 @@ public abstract class Activatable : MonoBehaviour
 
     protected virtual void Update()
     {
-        if (_endTime >= 0 && Time.time >= _endTime)
+        if (_endTime < 0)
+        {
+            return;
+        }
+
+        if (durationFill)
+        {
+            durationFill.fillAmount = Mathf.Clamp01((_endTime - Time.time) / (_endTime - _startTime));
+        }
+
+        if (Time.time >= _endTime)
         {
             _endTime = -1;
+            if (durationFillBase)
+            {
+                durationFillBase.SetActive(false);
+            }
             deactivate();
         }
     }

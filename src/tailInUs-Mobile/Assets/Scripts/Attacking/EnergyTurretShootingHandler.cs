@@ -1,5 +1,4 @@
 using UnityEngine;
-using design;
 
 
 public class EnergyTurretShootingHandler : ShootingHandler

@@ -91,7 +91,7 @@ public class LaserShotAction : BossAction
     target.y = 0.5f;
 
     GameObject shottedBullet = ListConfig<PoolSpecs, PoolIds>.getFromPool(ProjectileId);
-    shottedBullet.GetComponent<BulletHandler>().init(BulletsSpeed, 0f, scaledBulletDamage, DamageType.TYPE_DEFAULT);
+    shottedBullet.GetComponent<BulletHandler>().init(BulletsSpeed, 0f, scaledBulletDamage, DamageType.TYPE_DEFAULT, null);
     shottedBullet.transform.position = spawnPos;
     shottedBullet.GetComponent<MovementHandler>().setTarget(target);
   }
