@@ -18,6 +18,7 @@ namespace Swim.Social.Internal
         public delegate void ErrorPlayerBanned(string ReasonName, string ReasonText, string ReasonOther, int AccountId);
 
         private const float ReconnectDelay = 5f;
+        private const int Reconnects = 3;
         private static readonly Dictionary<string, IntPtr> strings = new Dictionary<string, IntPtr>();
         private static ConnectionStateChangedDelegate onState;
         private static SocialEventDelegate onEvent;
@@ -31,7 +32,7 @@ namespace Swim.Social.Internal
         private static byte checkInType;
         private static string checkInId, checkInName, udid;
         private static float reconnectIn, connectingTime;
-        private static int deviceId;
+        private static int deviceId, reconnectsLeft;
         internal static bool TimeActual;
         internal static SwimServer.Account Account;
         internal static byte AutoCheckInType;
@@ -76,6 +77,7 @@ namespace Swim.Social.Internal
             started = true;
             checkInAfterConnection = CheckInAfterConnection;
             connectingTime = 0;
+            reconnectsLeft = Reconnects;
             SetState(EConnectionState.Connecting);
         }
 
@@ -167,6 +169,7 @@ namespace Swim.Social.Internal
                 return;
             }
             TimeActual = true;
+            reconnectsLeft = Reconnects;
             if (checkInAfterConnection) RequestCheckIn(AutoCheckInType, AutoCheckInId, string.Empty);
             SetState(EConnectionState.Connected);
         }
@@ -195,11 +198,12 @@ namespace Swim.Social.Internal
             if (error == EErrorType.PlayerBanned && onBanned != null) onBanned(banned.Ban[0], banned.Ban[1], banned.Ban[2], banned.Id);
         }
 
+        // A few tries on their own, then the player has to ask for the next one.
         private static void LoseConnection()
         {
             Account = null;
             reconnectIn = ReconnectDelay;
-            SetState(EConnectionState.WaitingForReconnect);
+            SetState(reconnectsLeft-- > 0 ? EConnectionState.WaitingForReconnect : EConnectionState.WaitingForManualReconnect);
         }
 
         private static void SetState(EConnectionState newState)
@@ -243,7 +247,7 @@ namespace Swim.Social.Internal
         public static float GetTimeToNextReconnect() { return state == EConnectionState.WaitingForReconnect ? reconnectIn : 0f; }
         public static float GetCurrentConnectingTime() { return connectingTime; }
         public static float GetGlobalTimeLockLeft() { return 0f; }
-        public static int GetQuickReconnectionsLeft() { return 0; }
+        public static int GetQuickReconnectionsLeft() { return Math.Max(reconnectsLeft, 0); }
         public static bool GetHasCriticalError() { return criticalError != EErrorType.None; }
         public static int GetCurrentCriticalError() { return (int)criticalError; }
         public static IntPtr GetSDKVersion() { return Str("SWIM SDK stand-in"); }
