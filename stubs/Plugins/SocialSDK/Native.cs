@@ -101,6 +101,7 @@ namespace Swim.Social.Internal
             if (started && state != EConnectionState.WaitingForManualReconnect) LoseConnection();
         }
 
+        // The server runs in process and there is no Java activity: nothing to hand over or pause.
         public static void OnApplicationWillEnterBackground() { }
 
         public static void OnApplicationResume() { }
