@@ -36,7 +36,7 @@ namespace UnityEngine
 			if (wait is WaitForEndOfFrame) ready = phase == FrameLoop.Phase.EndOfFrame;
 			else if (wait is WaitForFixedUpdate) ready = phase == FrameLoop.Phase.Fixed;
 			else if (phase != FrameLoop.Phase.Update) ready = false;
-			else if (wait is WaitForSeconds) ready = Time.time >= resumeTime;
+			else if (wait is WaitForSeconds) ready = Time.time >= resumeTime && Time.frameCount >= resumeFrame;
 			else if (wait is Coroutine c) ready = c.done;
 			else if (wait is AsyncOperation op) ready = op.isDone;
 			else ready = Time.frameCount >= resumeFrame;

@@ -46,6 +46,8 @@ namespace UnityEngine
 				AwakePending();
 				foreach (AsyncOperation op in operations.ToArray())
 					if (op.allowSceneActivation) { operations.Remove(op); op.onDone?.Invoke(); op.Complete(); }
+				foreach (MonoBehaviour mb in behaviours.ToArray())
+					if (Runs(mb) && !mb.started) { mb.started = true; Messages.Send(mb, "Start"); }
 				fixedAccumulator += Time.deltaTime;
 				while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
 				{
@@ -56,8 +58,6 @@ namespace UnityEngine
 					RunCoroutines(Phase.Fixed);
 					Time.inFixedStep = false;
 				}
-				foreach (MonoBehaviour mb in behaviours.ToArray())
-					if (Runs(mb) && !mb.started) { mb.started = true; Messages.Send(mb, "Start"); }
 				Send("Update");
 				Updated?.Invoke();
 				foreach (Invocation i in invocations.ToArray())
