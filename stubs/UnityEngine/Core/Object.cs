@@ -37,11 +37,17 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t)
 		{
-			if (IsNull(obj)) return;
+			if (IsNull(obj) || NotDestroyable(obj)) return;
 			FrameLoop.destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
 		}
 		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (!IsNull(obj)) obj.DestroyNow(); }
+		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (!IsNull(obj) && !NotDestroyable(obj)) obj.DestroyNow(); }
+		static bool NotDestroyable(Object obj)
+		{
+			if (!(obj is Transform)) return false;
+			Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+			return true;
+		}
 		internal virtual void DestroyNow() { destroyed = true; }
 
 		public static void DontDestroyOnLoad(Object target)

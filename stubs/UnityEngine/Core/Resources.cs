@@ -49,7 +49,10 @@ namespace UnityEngine
 			}
 			if (type == typeof(Object) || type == typeof(GameObject)) return GameObject.Asset(Path.GetFileName(path));
 			if (type.Assembly == typeof(Object).Assembly && !typeof(Component).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(TextAsset) && !type.IsAbstract)
-				return (Object)Activator.CreateInstance(type, true);
+			{
+				try { return (Object)Activator.CreateInstance(type, true); }
+				catch (MissingMethodException) { return (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
+			}
 			return null;
 		}
 
