@@ -5,14 +5,19 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		Material[] mats;
+		Material[] shared, own;
 		public bool enabled { get; set; } = true;
 		public Bounds bounds { get; set; }
 		// Missing art: a blank material stands in for the renderer's own.
-		public Material[] sharedMaterials { get { return mats ?? (mats = new[] { new Material((Shader)null) }); } set { mats = value; } }
-		public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
+		public Material[] sharedMaterials { get { return shared ?? (shared = new[] { new Material((Shader)null) }); } set { shared = value; own = null; } }
 		public Material sharedMaterial { get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; } set { sharedMaterials = new[] { value }; } }
-		public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
+		// As in Unity, reading materials gives this renderer its own copies of the shared ones.
+		public Material[] materials
+		{
+			get { return own ?? (own = shared = System.Array.ConvertAll(sharedMaterials, m => m == null ? null : new Material(m) { name = m.name + " (Instance)" })); }
+			set { shared = own = value; }
+		}
+		public Material material { get { return materials.Length > 0 ? materials[0] : null; } set { materials = new[] { value }; } }
 	}
 
 	public class MeshRenderer : Renderer { }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.ScrollRect: keeps its scroll positions and raises onValueChanged when they change.
+// Stand-in for Unity's UnityEngine.UI.ScrollRect: keeps its scroll positions (a list starts at its top), raises onValueChanged, and a drag moves its content.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -10,7 +10,7 @@ namespace UnityEngine.UI
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 		public RectTransform content;
-		Vector2 position;
+		Vector2 position = new Vector2(0f, 1f);
 
 		public float horizontalNormalizedPosition { get { return position.x; } set { Scroll(new Vector2(value, position.y)); } }
 		public float verticalNormalizedPosition { get { return position.y; } set { Scroll(new Vector2(position.x, value)); } }
@@ -23,7 +23,7 @@ namespace UnityEngine.UI
 		}
 
 		public virtual void OnBeginDrag(PointerEventData eventData) { }
-		public virtual void OnDrag(PointerEventData eventData) { }
+		public virtual void OnDrag(PointerEventData eventData) { if (content != null) content.anchoredPosition += eventData.delta; }
 		public virtual void OnEndDrag(PointerEventData eventData) { }
 	}
 }
