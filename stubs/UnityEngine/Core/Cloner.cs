@@ -89,6 +89,7 @@ namespace UnityEngine
 		/// <summary>Copies the fields Unity serializes (all fields of the engine's own components); object references inside the copy are remapped.</summary>
 		static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
 		{
+			(src as ISerializationCallbackReceiver)?.OnBeforeSerialize();
 			for (Type t = src.GetType(); !Stops(t); t = t.BaseType)
 			{
 				bool engine = t.Assembly == typeof(Object).Assembly && src is Object;
@@ -100,6 +101,7 @@ namespace UnityEngine
 					if (v != Skip) f.SetValue(dst, v);
 				}
 			}
+			(dst as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 		}
 
 		static object Copy(object v, Dictionary<Object, Object> map, int depth)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's JsonUtility, on Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, no dictionaries.
+// Stand-in for Unity's JsonUtility, on Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, no dictionaries, no generic types but List<T>.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +32,11 @@ namespace UnityEngine
 			{
 				JsonObjectContract c = base.CreateObjectContract(objectType);
 				if (c.DefaultCreator == null && !objectType.IsAbstract) c.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+				if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
+				{
+					c.OnSerializingCallbacks.Add((o, context) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
+					c.OnDeserializedCallbacks.Add((o, context) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
+				}
 				return c;
 			}
 			static bool Serializable(Type t)
@@ -39,6 +44,7 @@ namespace UnityEngine
 				if (t.IsArray) return Serializable(t.GetElementType());
 				if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
 				if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+				if (t.IsGenericType) return false; // Unity's serialiser of this game's time takes no generic field types but List<T>
 				if (typeof(Object).IsAssignableFrom(t) || typeof(IDictionary).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
 				return t.IsDefined(typeof(SerializableAttribute), false);
 			}
