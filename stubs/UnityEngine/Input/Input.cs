@@ -8,6 +8,7 @@ namespace UnityEngine
 		public static int touchCount { get { return touches.Length; } }
 		public static bool touchSupported { get; set; }
 		public static bool multiTouchEnabled { get; set; }
+		static readonly bool resets = HostState.OnReset(() => { mousePosition = Vector3.zero; touches = new Touch[0]; touchSupported = false; });
 		public static Touch GetTouch(int index) { return touches[index]; }
 		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetMouseButton(int button) { return false; }

@@ -18,6 +18,14 @@ namespace UnityEngine
 		public static bool genuine { get { return true; } }
 		public static string lastOpenedURL { get; private set; }
 		public static bool isQuitting { get; private set; }
+		// What the host or a test set goes back to the defaults on FrameLoop.Reset.
+		static readonly bool resets = HostState.OnReset(() =>
+		{
+			internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			systemLanguage = SystemLanguage.English;
+			lastOpenedURL = null;
+			isQuitting = false;
+		});
 
 		public static void OpenURL(string url) { lastOpenedURL = url; }
 		public static void Quit() { isQuitting = true; }
@@ -45,7 +53,14 @@ namespace UnityEngine
 		public static int processorCount { get { return Environment.ProcessorCount; } }
 		public static int processorFrequency { get { return 0; } }
 		// Megabytes of memory; the host may set it to run the low-memory paths.
-		public static int systemMemorySize { get; set; } = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+		static readonly int memory = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+		public static int systemMemorySize { get; set; } = memory;
+		static readonly bool resets = HostState.OnReset(() => systemMemorySize = memory);
+	}
+
+	internal static class HostState
+	{
+		internal static bool OnReset(Action reset) { FrameLoop.Resetting += reset; return true; }
 	}
 
 	public static class StackTraceUtility
