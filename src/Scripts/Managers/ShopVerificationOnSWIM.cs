@@ -15,10 +15,7 @@ public class ShopVerificationOnSWIM
     if(SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn)
     {
       IAPVerificationAsk ask = SocialSDK.Instance.IAPVerification(args, args.purchasedProduct.transactionID);
-      while(!ask.IsFinished)
-      {
-        yield return null;
-      }
+      yield return ask;
       verified = ask.Result_Succeded;
     }
 

@@ -18,8 +18,8 @@ public class TournamentData
         public TournamentData(SCTournamentData scTournamentData)
         {
             id = scTournamentData.Id;
-            startDate = (long)scTournamentData.StartTime;
-            endDate = (long)scTournamentData.EndTime;
+            startDate = scTournamentData.StartTime;
+            endDate = scTournamentData.EndTime;
             leaderboardId = scTournamentData.BoardId;
             for (int i = 0; i < scTournamentData.LeaguesCount; i++)
             {
