@@ -4577,7 +4577,7 @@ public class GameData : MonoBehaviour
         savePlayerData();
     }
 
-    public void SetDebugTaskChest(int count, bool isCalendar)
+    public void SetDebugTaskChest(int count, bool isCalendar = false)
     {
         if (isCalendar)
         {

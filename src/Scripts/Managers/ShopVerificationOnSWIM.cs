@@ -26,7 +26,7 @@ public class ShopVerificationOnSWIM
     }
     else
     {
-      ShopManager.Instance.OnPurchaseFailed(args.purchasedProduct, PurchaseFailureReason.SignatureInvalid);
+      ShopManager.Instance.OnPurchaseFailed(args.purchasedProduct, PurchaseFailureReason.Unknown);
     }
   }
 }

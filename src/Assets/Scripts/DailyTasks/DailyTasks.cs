@@ -220,7 +220,7 @@ public class DailyTasks : ScriptableObject
         GameData.Instance.CheckCalendarDailyTasks(); // play filer logic right after reading swerve
     }
 
-    public void SetTrophyData(string taskID, bool isCalendar)
+    public void SetTrophyData(string taskID, bool isCalendar = false)
     {
         GetDailyTaskDict();
 
