@@ -34,13 +34,22 @@ namespace Swim.Social
             pendingLoginType = loginType;
             pendingFacebookId = facebookId;
             accountIdBeforeLogin = SDKInstance.AccountID;
+            SDKInstance.CheckOut();
             SDKInstance.CheckInWithNetwork((byte)ENetworkType.Facebook, facebookId, GameData.Instance.getPlayerName());
         }
 
         public void Restart(Action afterRestart)
         {
             this.afterRestart = afterRestart;
-            SWIMManager.Instance.StartReconnect();
+            if (SDKInstance.ConnectionState == EConnectionState.Connected)
+            {
+                // checked out (by a check-in from another device): check in again
+                SDKInstance.CheckIn(GameData.Instance.getPlayerName());
+            }
+            else
+            {
+                SWIMManager.Instance.StartReconnect();
+            }
         }
 
         private void SDK_OnSocialEvent(ESocialEvent socialEvent)
