@@ -6,8 +6,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
-using SWIM;
-using TournamentMessage = SWIM.SWIMManager.TournamentEndMessage;
+using TournamentMessage = SWIMManager.TournamentEndMessage;
 using UnityEngine.SceneManagement;
 using UnityEngine.Audio;
 using System.Runtime.Serialization;
@@ -2851,7 +2850,7 @@ public class GameData : MonoBehaviour
     {
         if (currency == GameCurrency.COINS)
         {
-            if (coinSource == CoinsSources.SOURCE_NONE)
+            if (coinSource == CoinsSources.SOURCE_MANDATORY_OBJECTIVE)
             {
                 _sessionData.mandatoryObjectivesCoinsAmount += amount;
             }
@@ -4257,7 +4256,7 @@ public class GameData : MonoBehaviour
         }
     }
 
-    public int GetDailyRewardChestCount(bool isCalendar)
+    public int GetDailyRewardChestCount(bool isCalendar = false)
     {
         if (isCalendar)
         {
@@ -4415,7 +4414,7 @@ public class GameData : MonoBehaviour
         return false;
     }
 
-    public string GetDailyTaskID(int inSlot, bool isCalendar)
+    public string GetDailyTaskID(int inSlot, bool isCalendar = false)
     {
         if (isCalendar)
         {
@@ -4454,7 +4453,7 @@ public class GameData : MonoBehaviour
         return dailyTasksDatabase.GetDailyTaskDict()[playerData.id];
     }
 
-    public void SetDailyTask(int inSlot, string id, bool isCalendar)
+    public void SetDailyTask(int inSlot, string id, bool isCalendar = false)
     {
         DateTime dt = Utils.getDateTimeFromTimestamp(Utils.getPlayerTimestamp());
         dt = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, 0, DateTimeKind.Utc);
@@ -4538,7 +4537,7 @@ public class GameData : MonoBehaviour
         return _playerData.dailyTaskChestCollectedTimes;
     }
 
-    public int GetDailyTaskChestCount(bool isCalendar)
+    public int GetDailyTaskChestCount(bool isCalendar = false)
     {
         if (isCalendar)
         {
@@ -4578,7 +4577,7 @@ public class GameData : MonoBehaviour
         savePlayerData();
     }
 
-    public void SetDebugTaskChest(int count, bool isCalendar)
+    public void SetDebugTaskChest(int count, bool isCalendar = false)
     {
         if (isCalendar)
         {
