@@ -23,7 +23,7 @@ namespace UnityEngine
 		internal static void Added(Component c)
 		{
 			if (!(c is MonoBehaviour mb) || !c.gameObject.activeInHierarchy) return;
-			if (FrameLoop.depth > 0) mb.Awaken(); else FrameLoop.pendingAwake.Add(mb);
+			if (FrameLoop.WakeNow()) mb.Awaken(); else FrameLoop.pendingAwake.Add(mb);
 		}
 
 		internal static void ActiveChanged(GameObject go, bool active)
@@ -33,7 +33,7 @@ namespace UnityEngine
 				if (mb.destroyed) continue;
 				if (!active) { mb.CallDisable(); mb.StopAllCoroutines(); }
 				else if (!mb.gameObject.activeInHierarchy) continue;
-				else if (!mb.awoken) { if (FrameLoop.depth > 0) mb.Awaken(); else FrameLoop.pendingAwake.Add(mb); }
+				else if (!mb.awoken) { if (FrameLoop.WakeNow()) mb.Awaken(); else FrameLoop.pendingAwake.Add(mb); }
 				else if (mb.enabled) mb.CallEnable();
 			}
 		}

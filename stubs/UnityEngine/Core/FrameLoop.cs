@@ -25,6 +25,21 @@ namespace UnityEngine
 		/// <summary>Engine parts with static state clear it here on Reset.</summary>
 		internal static event Action Resetting;
 
+		/// <summary>Whether a component added or activated now wakes at once, as in Unity: inside a frame, or when the game's own code
+		/// (or a plugin's) asks. The host's code outside a frame (a test, the start) sets inspector values first: those wake on the next Step.</summary>
+		internal static bool WakeNow()
+		{
+			if (depth > 0) return true;
+			foreach (System.Diagnostics.StackFrame frame in new System.Diagnostics.StackTrace(1, false).GetFrames())
+			{
+				System.Reflection.Assembly assembly = frame.GetMethod()?.DeclaringType?.Assembly;
+				if (assembly == null || assembly == typeof(FrameLoop).Assembly) continue;
+				string name = assembly.GetName().Name;
+				return name == "Game" || name == "Plugins";
+			}
+			return false;
+		}
+
 		static bool Runs(MonoBehaviour mb) { return !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
 
 		static void Send(string message, bool startedOnly = true)
@@ -89,6 +104,22 @@ namespace UnityEngine
 			}
 			finally { depth--; }
 		}
+
+		/// <summary>The player leaves the app or comes back (the device's home button): OnApplicationPause and OnApplicationFocus.</summary>
+		public static void Pause(bool paused)
+		{
+			foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "OnApplicationFocus", !paused);
+			foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "OnApplicationPause", paused);
+		}
+
+		/// <summary>The app quits: OnApplicationQuit, then PlayerPrefs are written, as Unity does.</summary>
+		public static void Quit()
+		{
+			foreach (MonoBehaviour mb in Live()) Messages.Send(mb, "OnApplicationQuit");
+			PlayerPrefs.Save();
+		}
+
+		static MonoBehaviour[] Live() { return behaviours.Where(mb => !mb.destroyed && mb.gameObject.activeInHierarchy).ToArray(); }
 
 		public static void Reset()
 		{
