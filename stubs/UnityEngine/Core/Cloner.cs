@@ -97,33 +97,42 @@ namespace UnityEngine
 				{
 					if (f.IsInitOnly || f.IsNotSerialized) continue;
 					if (!engine && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-					object v = Copy(f.GetValue(src), map, depth);
+					object v = Copy(f.GetValue(src), map, depth, engine);
 					if (v != Skip) f.SetValue(dst, v);
 				}
 			}
 			(dst as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 		}
 
-		static object Copy(object v, Dictionary<Object, Object> map, int depth)
+		/// <summary>The copy of a field's value: Unity's serialised kinds are copied deep; other values of the engine's own fields are kept
+		/// (dictionaries copied); other values of a script's fields are not serialised (Skip: the copy keeps its own).</summary>
+		static object Copy(object v, Dictionary<Object, Object> map, int depth, bool engine = false)
 		{
 			if (v == null) return null;
 			if (v is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
 			Type type = v.GetType();
 			if (type.IsValueType || v is string) return v;
-			if (v is Delegate || depth > 10) return Skip;
+			if (v is Delegate || depth > 10) return engine ? v : Skip;
 			if (v is Array a)
 			{
 				Array copy = Array.CreateInstance(type.GetElementType(), a.Length);
-				for (int i = 0; i < a.Length; i++) { object e = Copy(a.GetValue(i), map, depth + 1); if (e == Skip) return Skip; copy.SetValue(e, i); }
+				for (int i = 0; i < a.Length; i++) { object e = Copy(a.GetValue(i), map, depth + 1, engine); if (e == Skip) return Skip; copy.SetValue(e, i); }
 				return copy;
 			}
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				var copy = (IList)Activator.CreateInstance(type);
-				foreach (object item in (IList)v) { object e = Copy(item, map, depth + 1); if (e == Skip) return Skip; copy.Add(e); }
+				foreach (object item in (IList)v) { object e = Copy(item, map, depth + 1, engine); if (e == Skip) return Skip; copy.Add(e); }
 				return copy;
 			}
-			if (!type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(Object).Assembly) return Skip;
+			bool system = (type.Namespace ?? "").StartsWith("System");
+			if (v is IDictionary d && engine && system)
+			{
+				var copy = (IDictionary)Activator.CreateInstance(type);
+				foreach (DictionaryEntry e in d) copy[Copy(e.Key, map, depth + 1, true)] = Copy(e.Value, map, depth + 1, true);
+				return copy;
+			}
+			if (system || !type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(Object).Assembly) return engine ? v : Skip;
 			object fresh;
 			try { fresh = Activator.CreateInstance(type, true); }
 			catch (MissingMethodException) { fresh = RuntimeHelpers.GetUninitializedObject(type); }
