@@ -31,6 +31,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TutorialEndButtonEndsTheStepOnce()
+		{
+			var button = new GameObject("end").AddComponent<Button>();
+			int ended = 0;
+			new TutorialStep().SetEndButton(button, () => ended++);
+			FrameLoop.Step();
+			button.OnPointerClick(Drag(0, 0));
+			button.OnPointerClick(Drag(0, 0));
+			Assert.Equal(1, ended);
+		}
+
+		[Fact]
 		public void DisplayHandlersShowTheirValues()
 		{
 			Sprite hc = new Sprite(), sc = new Sprite();

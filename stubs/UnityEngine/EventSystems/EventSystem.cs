@@ -4,6 +4,7 @@ namespace UnityEngine.EventSystems
 	public class EventSystem : UIBehaviour
 	{
 		public static EventSystem current { get; set; }
+		public int pixelDragThreshold { get; set; } = 10;
 
 		protected override void OnEnable() { current = this; }
 		// No UI raycasting here: the pointer is never over a UI object.

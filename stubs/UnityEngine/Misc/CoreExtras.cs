@@ -9,6 +9,23 @@ namespace UnityEngine
 		public static void DestroyObject(Object obj) { Destroy(obj); }
 	}
 
+	public partial class ScriptableObject
+	{
+		// By class name, as Unity does: the ScriptableObject type of that name in the loaded assemblies.
+		public static ScriptableObject CreateInstance(string className)
+		{
+			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type[] types;
+				try { types = a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
+				foreach (Type t in types)
+					if (t != null && t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
+			}
+			Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
+			return null;
+		}
+	}
+
 	public sealed partial class GameObject
 	{
 		public bool active { get { return activeSelf; } set { SetActive(value); } }

@@ -71,7 +71,7 @@ namespace UnityEngine
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public void MovePosition(Vector3 position) { transform.position = position; }
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { if (mode == ForceMode.Impulse || mode == ForceMode.VelocityChange) velocity += force; }
-		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) { }
+		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { }
 	}
 
 	[System.Flags]

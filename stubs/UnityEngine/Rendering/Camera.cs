@@ -30,6 +30,8 @@ namespace UnityEngine
 			return transform.TransformPoint(new Vector3((position.x - 0.5f) * 2 * h * aspect, (position.y - 0.5f) * 2 * h, position.z));
 		}
 
+		public Vector3 ViewportToScreenPoint(Vector3 position) { return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z); }
+
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
 			Vector3 v = WorldToViewportPoint(position);
