@@ -1,7 +1,6 @@
 public enum SoundIds
 {
-    SOUND_NONE = -1,
-
+    SOUND_NONE,
     SOUND_BUTTONS,
     SOUND_COLLECT_COIN,
     SOUND_EXPLOSION,
