@@ -15,10 +15,7 @@ public class ShopVerificationOnSWIM
     if(SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn)
     {
       IAPVerificationAsk ask = SocialSDK.Instance.IAPVerification(args, args.purchasedProduct.transactionID);
-      while(!ask.IsFinished)
-      {
-        yield return null;
-      }
+      yield return ask;
       verified = ask.Result_Succeded;
     }
 
@@ -29,7 +26,7 @@ public class ShopVerificationOnSWIM
     }
     else
     {
-      ShopManager.Instance.OnPurchaseFailed(args.purchasedProduct, PurchaseFailureReason.SignatureInvalid);
+      ShopManager.Instance.OnPurchaseFailed(args.purchasedProduct, PurchaseFailureReason.Unknown);
     }
   }
 }
