@@ -82,7 +82,7 @@ public class StatusEffectHandler : MonoBehaviour, IResetable
 		return null;
 	}
 
-	public void applyStatusEffect(StatusEffectIds id, float duration, float dps, GameObject attacker = null)
+	public void applyStatusEffect(StatusEffectIds id, float duration, float dps = 0f, GameObject attacker = null)
 	{
 		_attacker = attacker;
 

@@ -7,6 +7,7 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public int[] triangles { get; set; } = new int[0];
+		public Bounds bounds { get; set; }
 		public Mesh() { name = ""; }
 		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
 		public void RecalculateNormals() { }

@@ -315,10 +315,10 @@ public class TournamentResultTileHandler : MonoBehaviour {
 
 		switch (_playerReward.reward.rewardType) {
 			case RewardType.REWARD_GEMS:
-				GameData.Instance.addGems((long)_playerReward.reward.amount, analyticsMethodName, sessionSpecific: true);
+				GameData.Instance.addGems(_playerReward.reward.amount, analyticsMethodName);
 				break;
 			case RewardType.REWARD_COINS:
-				GameData.Instance.addCoins((long)_playerReward.reward.amount, analyticsMethodName, sessionSpecific: true);
+				GameData.Instance.addCoins(_playerReward.reward.amount, analyticsMethodName);
 				break;
 		}
 

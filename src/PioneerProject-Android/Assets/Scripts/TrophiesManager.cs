@@ -21,7 +21,7 @@ public static class TrophiesManager
             SetTrophyProgress(trophies[i], progress, conditions);
     }
 
-    public static void AddListTrophyProgress(List<Trophy> trophies, int progress,
+    public static void AddListTrophyProgress(List<Trophy> trophies, int progress = 1,
                                              Dictionary<string, string> conditions = null,
                                              bool conditionsMandatory = false)
     {

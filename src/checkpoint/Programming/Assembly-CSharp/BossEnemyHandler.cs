@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using AssemblyCSharp;
 using UnityEngine;
 using System.Linq;
 using System.Reflection;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using MELBERIX.Defrost.UnityConsole;
 
 [Serializable]
 public class RaritySpecs : IListItem<RarityIds>

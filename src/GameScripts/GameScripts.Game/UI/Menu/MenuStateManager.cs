@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Swim.Social;
-using Stores;
 
 //Manages the different states of the main view of the game. Initializes and controls interactions between the different systems.
 public class MenuStateManager : MonoBehaviour

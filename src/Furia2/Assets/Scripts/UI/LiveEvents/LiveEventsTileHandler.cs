@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Msg;
 using UnityEngine;
 using UnityEngine.UI;
 
