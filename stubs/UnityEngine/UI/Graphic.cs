@@ -1,8 +1,9 @@
-// Stand-in for Unity's UnityEngine.UI graphics: Graphic, MaskableGraphic, Text, Image, RawImage, VertexHelper.
+// Stand-in for Unity's UnityEngine.UI graphics: Graphic (on a RectTransform), MaskableGraphic, Text, Image, RawImage, VertexHelper.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour
 	{
 		public virtual Color color { get; set; } = Color.white;

@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		public RectOffset padding { get; set; } = new RectOffset();
@@ -22,7 +23,9 @@ namespace UnityEngine.UI
 		public int constraintCount { get; set; } = 2;
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ContentSizeFitter : UIBehaviour { }
+	[RequireComponent(typeof(RectTransform))]
 	public class RectMask2D : UIBehaviour { }
 	public class GraphicRaycaster : UIBehaviour { }
 

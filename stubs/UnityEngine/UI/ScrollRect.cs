@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }

@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public class Selectable : UIBehaviour
 	{
 		public bool interactable { get; set; } = true;
