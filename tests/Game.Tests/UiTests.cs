@@ -136,5 +136,72 @@ namespace Game.Tests
 			inner.OnDrag(Drag(2, 20));
 			Assert.Equal(new Vector2(2, 20), inner.content.anchoredPosition);
 		}
+
+		[Fact]
+		public void NotificationBadgesCountTheActiveNotifications()
+		{
+			NotificationHandler first = Add<NotificationHandler>("free coins", "NotificationImage", new GameObject("coin badge"));
+			NotificationHandler second = Add<NotificationHandler>("free gems", "NotificationImage", new GameObject("gem badge"));
+			var shop = Add<ShopNotificationHandler>("shop", "NotificationsAmountText", new GameObject("count").AddComponent<Text>(), "NotificationObject", new GameObject("badge"),
+				"NotificationHandlers", new System.Collections.Generic.List<NotificationHandler> { first, second });
+			var hint = Add<FreeChestHintHandler>("hint", "FreeChestHandler1", first, "FreeChestHandler2", second, "NotificationHint", new GameObject("hint badge"));
+			hint.NotificationHint.SetActive(false);
+			shop.NotificationObject.SetActive(false);
+			FrameLoop.Step();
+			Assert.Equal("2", shop.NotificationsAmountText.text);
+			Assert.True(shop.NotificationObject.activeSelf && hint.NotificationHint.activeSelf);
+		}
+
+		[Fact]
+		public void FloatingTextRisesFadesAndHides()
+		{
+			var label = Add<TextFloatFade>("+50", "text", new GameObject("t").AddComponent<Text>());
+			FrameLoop.Step();
+			label.Animate();
+			FrameLoop.Run(60);
+			Assert.InRange(label.transform.localPosition.y, 2f, 3f);
+			Assert.Equal(1f, label.text.color.a);
+			FrameLoop.Run(70);
+			Assert.False(label.gameObject.activeSelf);
+			Assert.InRange(label.text.color.a, 0f, 0.05f);
+		}
+
+		[Fact]
+		public void TutorialHandPointsAtTheUiItem()
+		{
+			Camera ui = new GameObject("ui camera").AddComponent<Camera>(), hand = new GameObject("hand camera").AddComponent<Camera>();
+			hand.transform.position = new Vector3(100, 0, 0);
+			var handRoot = new GameObject("hand", typeof(Animator));
+			var handler = Add<TutorialHandHandler>("tutorial", "uiCamera", ui, "handCam", hand, "handRoot", handRoot, "handModel", new GameObject("model"), "handOffset", Vector3.up);
+			RectTransform button = Rect("button");
+			button.position = new Vector3(1, 2, 10);
+			handler.setUIPosition(button.gameObject, false);
+			Assert.True(handRoot.activeSelf);
+			Vector3 p = handRoot.transform.position;
+			Assert.Equal(new Vector3(101, 3, 10), new Vector3(Mathf.Round(p.x * 1000) / 1000, Mathf.Round(p.y * 1000) / 1000, Mathf.Round(p.z * 1000) / 1000));
+			handler.playDoubleTap();
+			Assert.True(handRoot.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("IDLE_DOUBLE_TAP"));
+			handler.setUIPosition(button.gameObject, true);
+			Assert.False(handRoot.activeSelf);
+		}
+
+		[Fact]
+		public void ChargeArrowsLineUpAndHide()
+		{
+			var arrows = new ChargeIndicatorArrow[4];
+			for (int i = 0; i < arrows.Length; i++)
+			{
+				var image = new GameObject("arrow image").AddComponent<Image>();
+				arrows[i] = Add<ChargeIndicatorArrow>("arrow", "Arrow", image.rectTransform);
+				arrows[i].gameObject.SetActive(false);
+			}
+			var indicator = Add<ChargeIndicatorArrows>("charge", "Arrows", arrows);
+			FrameLoop.Step();
+			indicator.Show(new GameObject("target"));
+			Assert.All(arrows, a => Assert.True(a.gameObject.activeSelf));
+			Assert.Equal(new[] { 0.85f, 2.125f, 2.55f, 3.4f }, System.Array.ConvertAll(arrows, a => Mathf.Round(a.Arrow.localPosition.y * 1000) / 1000));
+			indicator.Hide();
+			Assert.All(arrows, a => Assert.False(a.gameObject.activeSelf));
+		}
 	}
 }
