@@ -692,6 +692,7 @@ public class SWIMManager : MonoBehaviour
             return;
 
         SWIMLogger.Log(message);
+        tempLog.Add(message);
 
         UpdateDebugInfo();
     }
