@@ -97,6 +97,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PlacementEffectsScatterWithinTheirRanges()
+		{
+			var container = new GameObject("collectibles").transform;
+			var coin = Add<CollectibleSpawn>("coin", "minSpawnCount", 3, "maxSpawnCount", 5, "minDistance", 2f, "maxDistance", 4f);
+			var offset = Add<RandomPositionRotationOffset>("rock", "PositionMaxOffset", new Vector3(1f, 0f, 1f), "ScaleMaxOffset", new Vector3(0.5f, 0.5f, 0.5f));
+			FrameLoop.Step();
+			coin.spawnCollectibles(container, new Vector3(10f, 0f, 0f));
+			Assert.InRange(container.childCount, 3, 5);
+			foreach (Transform spawned in container)
+				Assert.InRange(Vector3.Distance(spawned.position, new Vector3(10f, 0f, 0f)), 2f, 4f);
+			Vector3 p = offset.transform.localPosition, scale = offset.transform.localScale;
+			Assert.True(Mathf.Abs(p.x) <= 1f && p.y == 0f && Mathf.Abs(p.z) <= 1f && p != Vector3.zero);
+			Assert.InRange(scale.x, 0.5f, 1.5f);
+		}
+
+		[Fact]
 		public void ScreenFadesDarkenAndClearInRealTime()
 		{
 			var fadeInOut = Add<FadeInOut>("fade");

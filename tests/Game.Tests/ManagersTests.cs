@@ -49,5 +49,15 @@ namespace Game.Tests
 			FrameLoop.Step();
 			Assert.Equal(1, ran);
 		}
+
+		[Fact]
+		public void ReleaseBuildDropsTheDebugConsole()
+		{
+			var console = new GameObject("LunarConsole");
+			Debug.isDebugBuild = false;
+			Add<LunarConsoleInit>("consoleInit", "lunarConsole", console);
+			FrameLoop.Step();
+			Assert.True(console == null);
+		}
 	}
 }

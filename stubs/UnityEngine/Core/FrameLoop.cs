@@ -130,6 +130,7 @@ namespace UnityEngine
 			depth = 0;
 			Time.ResetClock();
 			Random.InitState(0);
+			Debug.isDebugBuild = true;
 			PlayerPrefs.Reload();
 			Resources.loaded.Clear();
 			SceneManagement.SceneManager.ResetScenes();
