@@ -296,9 +296,10 @@ public static class Utils
     }
 
     // Asks the store again for the purchases the player owns (after a profile reset or a profile download).
+    // Only Apple's store restores on request; Google Play hands the owned purchases over by itself when the shop starts.
     public static void repeatAutoRestore()
     {
-        if (ShopManager.Instance == null || !ShopManager.Instance.IsInitialized())
+        if (ShopManager.Instance == null || !ShopManager.Instance.IsInitialized() || GetCurrentAppStore() != AppStore.AppleAppStore)
             return;
         ShopManager.Instance.IsRestore = true;
         ShopManager.Instance.GetAppleExtension().RestoreTransactions(result => ShopManager.Instance.IsRestore = false);
