@@ -1,3 +1,4 @@
+using Swim.Social;
 using UnityEngine;
 
 // The SWIM debug panel (console command): the connection's state and the last SWIM log lines.
@@ -21,6 +22,14 @@ public class SWIMDebugOnGUI : MonoBehaviour
         if (SWIMManager.Instance != null)
         {
             SWIMManager.Instance.UnregisterDebugInfo();
+        }
+    }
+
+    void Update()
+    {
+        if (SWIMManager.Instance != null && SocialSDK.Instance != null)
+        {
+            SWIMManager.Instance.UpdateDebugInfo();
         }
     }
 
