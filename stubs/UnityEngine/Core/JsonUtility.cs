@@ -31,7 +31,7 @@ namespace UnityEngine
 			protected override JsonObjectContract CreateObjectContract(Type objectType)
 			{
 				JsonObjectContract c = base.CreateObjectContract(objectType);
-				if (c.DefaultCreator == null && !objectType.IsAbstract) c.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+				if (c.DefaultCreator == null && !objectType.IsAbstract) c.DefaultCreator = () => objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(objectType, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType); // as Unity, a class with no parameterless constructor is made without one
 				if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
 				{
 					c.OnSerializingCallbacks.Add((o, context) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());

@@ -7,11 +7,6 @@ public class DailyRewardChest
     public string rewardID;
     public int collectTimes;
 
-    // for loading the configuration
-    private DailyRewardChest()
-    {
-    }
-
     public DailyRewardChest(string rewardID, int collectTimes)
     {
         this.rewardID = rewardID;

@@ -7,11 +7,6 @@ public class FreeChestData
 	public long openTimestamp;
 	public bool isOpened;
 
-	// for loading the profile
-	private FreeChestData()
-	{
-	}
-
 	public FreeChestData(long openTimestamp)
 	{
 		this.openTimestamp = openTimestamp;
