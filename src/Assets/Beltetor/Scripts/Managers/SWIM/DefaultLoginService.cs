@@ -74,9 +74,12 @@ namespace Swim.Social
             }
             loginPending = false;
 
-            // the Facebook login belongs to another account than the one the player plays with: the player chooses
+            // the Facebook login belongs to another account than the one the player plays with: back to the player's
+            // own account until the player chooses to continue with the other one
             if (pendingLoginType == LoginType.Initial && accountIdBeforeLogin > 0 && SDKInstance.AccountID != accountIdBeforeLogin)
             {
+                SDKInstance.CheckOut();
+                SDKInstance.CheckIn(GameData.Instance.getPlayerName());
                 ConflictOccured();
                 return;
             }
