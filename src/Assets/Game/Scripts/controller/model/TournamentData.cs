@@ -23,7 +23,7 @@ public class TournamentData
             leaderboardId = scTournamentData.BoardId;
             for (int i = 0; i < scTournamentData.LeaguesCount; i++)
             {
-                data.Add(new TournamentLeague(scTournamentData.GetLeagueAtIndex(i).Id, i == 0 ? leaderboardId : -1));
+                data.Add(new TournamentLeague(scTournamentData.GetLeagueAtIndex(i).Id, -1));
             }
             leagueId = data.Count > 0 ? data[0].id : -1;
         }
