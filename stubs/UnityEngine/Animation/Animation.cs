@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public class Animation : Behaviour, IEnumerable
 	{
-		readonly List<AnimationState> states = new List<AnimationState>();
+		List<AnimationState> states = new List<AnimationState>();
 		AnimationState playing;
 		public AnimationClip clip { get; set; }
 

@@ -11,7 +11,8 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		readonly List<KeyValuePair<Object, string>> persistent = new List<KeyValuePair<Object, string>>();
+		// Persistent listeners are serialized (Instantiate copies them); runtime ones are not.
+		List<KeyValuePair<Object, string>> persistent = new List<KeyValuePair<Object, string>>();
 		protected readonly List<Delegate> listeners = new List<Delegate>();
 
 		// The host's part of the inspector: wires a persistent listener (a method called by name on target).

@@ -4,10 +4,10 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		bool playing;
-		public MainModule main { get; } = new MainModule();
-		public EmissionModule emission { get; } = new EmissionModule();
-		public ShapeModule shape { get; } = new ShapeModule();
-		public ColorOverLifetimeModule colorOverLifetime { get; } = new ColorOverLifetimeModule();
+		public MainModule main { get; private set; } = new MainModule();
+		public EmissionModule emission { get; private set; } = new EmissionModule();
+		public ShapeModule shape { get; private set; } = new ShapeModule();
+		public ColorOverLifetimeModule colorOverLifetime { get; private set; } = new ColorOverLifetimeModule();
 		public float time { get; set; }
 		public uint randomSeed { get; set; }
 		public bool useAutoRandomSeed { get; set; } = true;

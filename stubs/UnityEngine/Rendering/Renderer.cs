@@ -1,11 +1,13 @@
 // Stand-in for Unity's renderers: they keep their materials, colours and line points (nothing is drawn).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		Material[] shared, own;
+		Material[] shared;
+		[NonSerialized] Material[] own;
 		public bool enabled { get; set; } = true;
 		public Bounds bounds { get; set; }
 		// Missing art: a blank material stands in for the renderer's own.
@@ -31,7 +33,7 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		readonly List<Vector3> points = new List<Vector3>();
+		List<Vector3> points = new List<Vector3>();
 		public Color startColor { get; set; } = Color.white;
 		public Color endColor { get; set; } = Color.white;
 		public float startWidth { get; set; } = 1f;
