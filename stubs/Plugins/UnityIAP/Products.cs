@@ -65,7 +65,7 @@ namespace UnityEngine.Purchasing
 	}
 
 	public interface IStoreExtension { }
-	public interface IAppleExtensions : IStoreExtension { }
+	public interface IAppleExtensions : IStoreExtension { void RestoreTransactions(System.Action<bool> callback); }
 
 	public interface IExtensionProvider
 	{

@@ -16,7 +16,8 @@ public class iTween : MonoBehaviour
 
 	Hashtable args;
 	string type, method;
-	float delay, time, elapsed;
+	float delay, elapsed;
+	public float time;
 	bool started, stopped;
 	Func<Vector3> get;
 	Action<Vector3> set;
