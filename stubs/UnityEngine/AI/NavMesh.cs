@@ -37,9 +37,10 @@ namespace UnityEngine.AI
 		public float stoppingDistance { get; set; }
 		public bool isStopped { get; set; }
 		public Vector3 velocity { get; set; }
-		public Vector3 destination { get; set; }
+		Vector3 target;
+		public Vector3 destination { get { return target; } set { SetDestination(value); } }
 
-		public bool SetDestination(Vector3 target) { destination = target; hasDestination = true; return true; }
+		public bool SetDestination(Vector3 target) { this.target = target; hasDestination = true; return true; }
 		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) { return NavMesh.CalculatePath(transform.position, targetPosition, NavMesh.AllAreas, path); }
 		public bool Warp(Vector3 newPosition) { transform.position = newPosition; hasDestination = false; velocity = Vector3.zero; return true; }
 

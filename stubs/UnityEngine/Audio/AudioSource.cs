@@ -3,9 +3,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	// Sound plays in real time: a clip lasts its length whatever the time scale.
 	public class AudioSource : Behaviour
 	{
-		float started;
+		float started, oneShotEnd;
 		bool playing;
 		public AudioClip clip { get; set; }
 		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
@@ -15,11 +16,16 @@ namespace UnityEngine
 		public float pitch { get; set; } = 1f;
 		public AudioClip lastOneShot { get; private set; }
 
-		public void Play() { playing = clip != null; started = Time.time; }
-		public void Stop() { playing = false; }
-		public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; }
-		public bool isPlaying { get { return playing && clip != null && (loop || Time.time - started < clip.length); } }
+		public void Play() { playing = clip != null; started = Time.unscaledTime; }
+		public void Stop() { playing = false; oneShotEnd = 0f; }
+		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+		public void PlayOneShot(AudioClip clip, float volumeScale)
+		{
+			if (clip == null) return;
+			lastOneShot = clip;
+			oneShotEnd = Mathf.Max(oneShotEnd, Time.unscaledTime + clip.length);
+		}
+		public bool isPlaying { get { return playing && clip != null && (loop || Time.unscaledTime - started < clip.length) || Time.unscaledTime < oneShotEnd; } }
 	}
 
 	public class AudioClip : Object
