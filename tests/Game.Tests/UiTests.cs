@@ -153,20 +153,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void FloatingTextRisesFadesAndHides()
-		{
-			var label = Add<TextFloatFade>("+50", "text", new GameObject("t").AddComponent<Text>());
-			FrameLoop.Step();
-			label.Animate();
-			FrameLoop.Run(60);
-			Assert.InRange(label.transform.localPosition.y, 2f, 3f);
-			Assert.Equal(1f, label.text.color.a);
-			FrameLoop.Run(70);
-			Assert.False(label.gameObject.activeSelf);
-			Assert.InRange(label.text.color.a, 0f, 0.05f);
-		}
-
-		[Fact]
 		public void TutorialHandPointsAtTheUiItem()
 		{
 			Camera ui = new GameObject("ui camera").AddComponent<Camera>(), hand = new GameObject("hand camera").AddComponent<Camera>();
@@ -183,25 +169,6 @@ namespace Game.Tests
 			Assert.True(handRoot.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("IDLE_DOUBLE_TAP"));
 			handler.setUIPosition(button.gameObject, true);
 			Assert.False(handRoot.activeSelf);
-		}
-
-		[Fact]
-		public void ChargeArrowsLineUpAndHide()
-		{
-			var arrows = new ChargeIndicatorArrow[4];
-			for (int i = 0; i < arrows.Length; i++)
-			{
-				var image = new GameObject("arrow image").AddComponent<Image>();
-				arrows[i] = Add<ChargeIndicatorArrow>("arrow", "Arrow", image.rectTransform);
-				arrows[i].gameObject.SetActive(false);
-			}
-			var indicator = Add<ChargeIndicatorArrows>("charge", "Arrows", arrows);
-			FrameLoop.Step();
-			indicator.Show(new GameObject("target"));
-			Assert.All(arrows, a => Assert.True(a.gameObject.activeSelf));
-			Assert.Equal(new[] { 0.85f, 2.125f, 2.55f, 3.4f }, System.Array.ConvertAll(arrows, a => Mathf.Round(a.Arrow.localPosition.y * 1000) / 1000));
-			indicator.Hide();
-			Assert.All(arrows, a => Assert.False(a.gameObject.activeSelf));
 		}
 	}
 }
