@@ -5,7 +5,7 @@ using static Game.Tests.Inspector;
 
 namespace Game.Tests
 {
-	// Small in-level and menu widgets: version label, hint previews, resettable effects.
+	// Small in-level and menu widgets: version label, floating texts, hint previews, charge arrows, resettable effects.
 	public class InGameWidgetsTests
 	{
 		public InGameWidgetsTests() { FrameLoop.Reset(); }
@@ -20,6 +20,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void FloatingTextRisesFadesAndHides()
+		{
+			var fade = Add<TextFloatFade>("Damage");
+			fade.text = fade.gameObject.AddComponent<Text>();
+			fade.Animate();
+			FrameLoop.Run(60);
+			Assert.True(fade.transform.localPosition.y > 2f);
+			Assert.True(fade.gameObject.activeSelf);
+			FrameLoop.Run(70);
+			Assert.False(fade.gameObject.activeSelf);
+			Assert.True(fade.text.color.a < 0.1f);
+		}
+
+		[Fact]
 		public void HintPreviewShowsOnlyTheChildNamedAfterTheHint()
 		{
 			var parent = new GameObject("Hints").transform;
@@ -30,6 +44,29 @@ namespace Game.Tests
 			preview.SetMission(null, "HINT_B");
 			Assert.False(parent.GetChild(0).gameObject.activeSelf);
 			Assert.True(parent.GetChild(1).gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void ChargeArrowsShowInARowTowardTheTargetAndHide()
+		{
+			var arrows = new ChargeIndicatorArrow[3];
+			for (int i = 0; i < arrows.Length; i++)
+			{
+				var go = new GameObject("Arrow" + i);
+				go.SetActive(false);
+				arrows[i] = go.AddComponent<ChargeIndicatorArrow>();
+				var image = new GameObject("Image").AddComponent<Image>();
+				arrows[i].Arrow = image.gameObject.AddComponent<RectTransform>();
+			}
+			var indicator = Add<ChargeIndicatorArrows>("Charge", "Arrows", arrows);
+
+			indicator.Show(new GameObject("Player"));
+			Assert.All(arrows, a => Assert.True(a.gameObject.activeSelf));
+			Assert.Equal(0.85f, arrows[0].Arrow.localPosition.y, 3);
+			Assert.Equal(2 * 0.85f + 0.425f, arrows[1].Arrow.localPosition.y, 3);
+
+			indicator.Hide();
+			Assert.All(arrows, a => Assert.False(a.gameObject.activeSelf));
 		}
 
 		[Fact]
