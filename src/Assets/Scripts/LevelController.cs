@@ -54,10 +54,6 @@ public class LevelController : MonoBehaviour
         GameData.Instance.sessionStarted();
         populatePlayerSkills();
         gameRunning = true;
-
-        var swrveEvent = new SWRVE.EventBuilder();
-        swrveEvent.AddParam("missionId", GameData.Instance.getTotalMissionNo());
-        SWRVE.SendEvent("mission.start", swrveEvent);
     }
 
     void Update()

@@ -3,31 +3,20 @@ using UnityEngine;
 
 public class EnemyConfig : ListConfig<EnemySpecs, EnemyIds>
 {
-    [System.Serializable]
-    public class PlanetEnemies
+    // An enemy from its pool; the pool is made the first time the level asks for that enemy.
+    public static new GameObject getFromPool(EnemyIds id)
     {
-        public PlanetIds planet;
-        public int fromLevel;
-        public EnemyIds[] enemies;
+        EnemySpecs specs = getSpecs(id);
+        if (!PoolExists(specs))
+        {
+            AddNewElementsToPool(specs);
+        }
+        return ListConfig<EnemySpecs, EnemyIds>.getFromPool(id);
     }
 
-    // Which enemies appear on each planet type, from which level on.
-    public PlanetEnemies[] planetEnemies;
-
+    // The enemies of the planet's type (every level of a planet type has the same kinds of enemies).
     public static List<EnemySpecs> getEnemiesOnPlanet(PlanetIds planet, int level)
     {
-        var result = new List<EnemySpecs>();
-        EnemyConfig config = FindObjectOfType<EnemyConfig>();
-        foreach (PlanetEnemies entry in config.planetEnemies)
-        {
-            if (entry.planet == planet && level >= entry.fromLevel)
-            {
-                foreach (EnemyIds id in entry.enemies)
-                {
-                    result.Add(getSpecs(id));
-                }
-            }
-        }
-        return result;
+        return new List<EnemySpecs>(instance.specs).FindAll(spec => spec.planet == planet);
     }
 }
