@@ -91,9 +91,9 @@ public class PlayerController : MonoBehaviour
     void Update()
     {
         AttackHandler attackHandler = GetComponent<AttackHandler>();
-        if (_autoTargeting && !_showingEndResults && attackHandler && !attackHandler.preventAttacks && LevelInfo.Instance)
+        if (_autoTargeting && !_showingEndResults && attackHandler && !attackHandler.preventAttacks && attackHandler.getTarget() == null)
         {
-            attackHandler.setTarget(LevelInfo.Instance.findClosestPriorityAdjusted(transform.position, HealthType.TYPE_HOSTILE));
+            attackHandler.setClosestTarget();
         }
     }
 }
