@@ -9,7 +9,13 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 		Material() : this((Shader)null) { }
 		public Material(Shader shader) { this.shader = shader; name = ""; }
-		public Material(Material source) : this(source.shader) { name = source.name; foreach (var p in source.properties) properties[p.Key] = p.Value; }
+		// A copy of source; missing art (no source) gives a blank material.
+		public Material(Material source) : this(source?.shader)
+		{
+			if (source == null) return;
+			name = source.name;
+			foreach (var p in source.properties) properties[p.Key] = p.Value;
+		}
 
 		T Get<T>(string name) { return properties.TryGetValue(name, out object v) && v is T t ? t : default(T); }
 		public bool HasProperty(string name) { return properties.ContainsKey(name); }
