@@ -42,6 +42,7 @@ public static class FBManager
 	private static void SetInit()
 	{
 		FB.ActivateApp();
+		CheckAutoLogin();
 	}
 
 	private static void OnHideHG(bool isGameShow)

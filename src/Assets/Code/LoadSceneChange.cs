@@ -31,6 +31,7 @@ public class LoadSceneChange : MonoBehaviour {
 	protected virtual void Start ()
 	{
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
+		FBManager.InitFaceBookManager();
 
 		StartCoroutine(connectionCheckDelay());
 

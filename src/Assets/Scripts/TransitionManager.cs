@@ -86,8 +86,11 @@ public class TransitionManager : MonoBehaviour
 		GC.Collect();
 		Resources.UnloadUnusedAssets();
 
-		AndroidJavaClass systemClass = new AndroidJavaClass("java.lang.System");
-		systemClass.CallStatic("gc");
+		if (Application.platform == RuntimePlatform.Android)
+		{
+			AndroidJavaClass systemClass = new AndroidJavaClass("java.lang.System");
+			systemClass.CallStatic("gc");
+		}
 		yield return null;
 
 		AsyncOperation loadOp = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(nextScene, UnityEngine.SceneManagement.LoadSceneMode.Additive);

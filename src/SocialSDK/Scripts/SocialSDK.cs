@@ -124,9 +124,12 @@ namespace Swim.Social
 
             NativeMessageFunctions.RegisterGetMessagesListener("unused", Callback_OnReceivedMessage);
 
-            AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
-            NativeCoreFunctions.SetJavaActivity(currentActivity.GetRawObject());
+            if (Application.platform == RuntimePlatform.Android)
+            {
+                AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
+                NativeCoreFunctions.SetJavaActivity(currentActivity.GetRawObject());
+            }
 
             IsInitialized = true;
         }

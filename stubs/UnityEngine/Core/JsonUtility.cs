@@ -1,4 +1,4 @@
-// Stand-in for Unity's JsonUtility, on Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, no dictionaries, no generic types but List<T>.
+// Stand-in for Unity's JsonUtility, on Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, no dictionaries, no generic types but List<T>; object references by Resources path.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,7 +18,7 @@ namespace UnityEngine
 				var members = new List<MemberInfo>();
 				for (Type t = objectType; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(MonoBehaviour); t = t.BaseType)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Serializable(f.FieldType))
+						if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && (Serializable(f.FieldType) || Reference(f.FieldType)))
 							members.Add(f);
 				return members;
 			}
@@ -26,6 +26,12 @@ namespace UnityEngine
 			{
 				JsonProperty p = base.CreateProperty(member, memberSerialization);
 				p.Readable = p.Writable = true;
+				Type type = ((FieldInfo)member).FieldType;
+				if (Reference(type))
+				{
+					p.ShouldSerialize = o => false;
+					if (typeof(Object).IsAssignableFrom(type)) p.Converter = AssetPath.Instance; else p.ItemConverter = AssetPath.Instance;
+				}
 				return p;
 			}
 			protected override JsonObjectContract CreateObjectContract(Type objectType)
@@ -39,6 +45,12 @@ namespace UnityEngine
 				}
 				return c;
 			}
+			static bool Reference(Type t)
+			{
+				if (t.IsArray) t = t.GetElementType();
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+				return typeof(Object).IsAssignableFrom(t);
+			}
 			static bool Serializable(Type t)
 			{
 				if (t.IsArray) return Serializable(t.GetElementType());
@@ -47,6 +59,23 @@ namespace UnityEngine
 				if (t.IsGenericType) return false; // Unity's serialiser of this game's time takes no generic field types but List<T>
 				if (typeof(Object).IsAssignableFrom(t) || typeof(IDictionary).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
 				return t.IsDefined(typeof(SerializableAttribute), false);
+			}
+		}
+
+		/// <summary>An object reference in a JSON asset is the Resources path of what it names (Unity's asset files name it by GUID); a component is the one on the prefab at that path. ToJson leaves references out.</summary>
+		class AssetPath : JsonConverter
+		{
+			public static readonly AssetPath Instance = new AssetPath();
+			public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
+			public override bool CanWrite { get { return false; } }
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+			{
+				if (reader.TokenType != JsonToken.String) { reader.Skip(); return existingValue; }
+				string path = (string)reader.Value;
+				if (!typeof(Component).IsAssignableFrom(objectType)) return Resources.Load(path, objectType);
+				GameObject prefab = Resources.Load<GameObject>(path);
+				return prefab != null ? prefab.GetComponent(objectType) : null;
 			}
 		}
 

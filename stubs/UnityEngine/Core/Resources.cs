@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Loader;
 using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
@@ -37,7 +38,11 @@ namespace UnityEngine
 				string json = File.ReadAllText(file);
 				Type made = type;
 				if (!typeof(ScriptableObject).IsAssignableFrom(type) && json.TrimStart().StartsWith("{"))
-					made = ScriptType(JObject.Parse(json)["m_Script"]?.ToString()) ?? typeof(TextAsset);
+				{
+					JObject asset = JObject.Parse(json);
+					if (type.IsAssignableFrom(typeof(GameObject)) && asset["m_Components"] is JArray parts) return Prefab(path, parts);
+					made = ScriptType(asset["m_Script"]?.ToString()) ?? typeof(TextAsset);
+				}
 				if (made == typeof(TextAsset)) return type.IsAssignableFrom(made) ? new TextAsset(json) : null;
 				if (!typeof(ScriptableObject).IsAssignableFrom(made) || made.IsAbstract) return null;
 				var so = (ScriptableObject)Activator.CreateInstance(made, true);
@@ -56,11 +61,19 @@ namespace UnityEngine
 			return null;
 		}
 
-		/// <summary>The ScriptableObject class that a JSON asset names in "m_Script", when it is loaded without a type.</summary>
+		/// <summary>A prefab's stand-in: a .json whose "m_Components" lists its components, each its class ("m_Script") with its inspector values.</summary>
+		static GameObject Prefab(string path, JArray parts)
+		{
+			GameObject prefab = GameObject.Asset(Path.GetFileName(path));
+			foreach (JToken part in parts) JsonUtility.FromJsonOverwrite(part.ToString(), prefab.AddComponentRaw(ScriptType(part["m_Script"]?.ToString())));
+			return prefab;
+		}
+
+		/// <summary>The class that a JSON asset names in "m_Script", among the assemblies loaded beside the engine's.</summary>
 		static Type ScriptType(string name)
 		{
 			if (string.IsNullOrEmpty(name)) return null;
-			return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+			return AssemblyLoadContext.GetLoadContext(typeof(Object).Assembly).Assemblies.Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
 		}
 
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }

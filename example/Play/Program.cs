@@ -1,0 +1,15 @@
+// The start: runs the game from its loading scene for a number of frames (the first argument, 600 by default), then prints the profile.
+using System;
+
+namespace Play
+{
+	static class Program
+	{
+		static void Main(string[] args)
+		{
+			int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
+			var profile = Scenes.Run(frames);
+			Console.WriteLine("Profile: level " + profile.level + ", coins " + profile.coins + ", gems " + profile.gems + ", scene " + profile.scene);
+		}
+	}
+}
