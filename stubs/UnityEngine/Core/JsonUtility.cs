@@ -37,7 +37,10 @@ namespace UnityEngine
 			protected override JsonObjectContract CreateObjectContract(Type objectType)
 			{
 				JsonObjectContract c = base.CreateObjectContract(objectType);
-				if (c.DefaultCreator == null && !objectType.IsAbstract) c.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+				// Unity makes a serialized class without running a constructor when it has no parameterless one.
+				if (c.DefaultCreator == null && !objectType.IsAbstract)
+					c.DefaultCreator = () => objectType.IsValueType || objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+						? Activator.CreateInstance(objectType, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
 				if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
 				{
 					c.OnSerializingCallbacks.Add((o, context) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());

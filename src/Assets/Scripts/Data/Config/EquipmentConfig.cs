@@ -1,0 +1,4 @@
+// The specs of the equipment items (grenade, turret, health pack...) that the game reads through ListConfig<EquipmentSpecs, EquipmentIds>: a scene component as the other configs.
+public class EquipmentConfig : ListConfig<EquipmentSpecs, EquipmentIds>
+{
+}
