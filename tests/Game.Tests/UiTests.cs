@@ -31,6 +31,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TutorialEndButtonEndsTheStepOnce()
+		{
+			var button = new GameObject("end").AddComponent<Button>();
+			int ended = 0;
+			new TutorialStep().SetEndButton(button, () => ended++);
+			FrameLoop.Step();
+			button.OnPointerClick(Drag(0, 0));
+			button.OnPointerClick(Drag(0, 0));
+			Assert.Equal(1, ended);
+		}
+
+		[Fact]
 		public void DisplayHandlersShowTheirValues()
 		{
 			Sprite hc = new Sprite(), sc = new Sprite();
@@ -123,6 +135,40 @@ namespace Game.Tests
 			inner.OnBeginDrag(Drag(2, 20));
 			inner.OnDrag(Drag(2, 20));
 			Assert.Equal(new Vector2(2, 20), inner.content.anchoredPosition);
+		}
+
+		[Fact]
+		public void NotificationBadgesCountTheActiveNotifications()
+		{
+			NotificationHandler first = Add<NotificationHandler>("free coins", "NotificationImage", new GameObject("coin badge"));
+			NotificationHandler second = Add<NotificationHandler>("free gems", "NotificationImage", new GameObject("gem badge"));
+			var shop = Add<ShopNotificationHandler>("shop", "NotificationsAmountText", new GameObject("count").AddComponent<Text>(), "NotificationObject", new GameObject("badge"),
+				"NotificationHandlers", new System.Collections.Generic.List<NotificationHandler> { first, second });
+			var hint = Add<FreeChestHintHandler>("hint", "FreeChestHandler1", first, "FreeChestHandler2", second, "NotificationHint", new GameObject("hint badge"));
+			hint.NotificationHint.SetActive(false);
+			shop.NotificationObject.SetActive(false);
+			FrameLoop.Step();
+			Assert.Equal("2", shop.NotificationsAmountText.text);
+			Assert.True(shop.NotificationObject.activeSelf && hint.NotificationHint.activeSelf);
+		}
+
+		[Fact]
+		public void TutorialHandPointsAtTheUiItem()
+		{
+			Camera ui = new GameObject("ui camera").AddComponent<Camera>(), hand = new GameObject("hand camera").AddComponent<Camera>();
+			hand.transform.position = new Vector3(100, 0, 0);
+			var handRoot = new GameObject("hand", typeof(Animator));
+			var handler = Add<TutorialHandHandler>("tutorial", "uiCamera", ui, "handCam", hand, "handRoot", handRoot, "handModel", new GameObject("model"), "handOffset", Vector3.up);
+			RectTransform button = Rect("button");
+			button.position = new Vector3(1, 2, 10);
+			handler.setUIPosition(button.gameObject, false);
+			Assert.True(handRoot.activeSelf);
+			Vector3 p = handRoot.transform.position;
+			Assert.Equal(new Vector3(101, 3, 10), new Vector3(Mathf.Round(p.x * 1000) / 1000, Mathf.Round(p.y * 1000) / 1000, Mathf.Round(p.z * 1000) / 1000));
+			handler.playDoubleTap();
+			Assert.True(handRoot.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("IDLE_DOUBLE_TAP"));
+			handler.setUIPosition(button.gameObject, true);
+			Assert.False(handRoot.activeSelf);
 		}
 	}
 }

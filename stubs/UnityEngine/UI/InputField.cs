@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.InputField: its text (cut to characterLimit when one is set) and the end-of-edit event.
+// Stand-in for Unity's UnityEngine.UI.InputField: holds its text (cut to the character limit); onEndEdit is raised by the host when editing ends.
 using System;
 using UnityEngine.Events;
 
@@ -9,16 +9,11 @@ namespace UnityEngine.UI
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 		public int characterLimit { get; set; }
-		string current = "";
+		string value = "";
 		public string text
 		{
-			get { return current; }
-			set
-			{
-				current = value ?? "";
-				if (characterLimit > 0 && current.Length > characterLimit)
-					current = current.Substring(0, characterLimit);
-			}
+			get { return value; }
+			set { this.value = value == null ? "" : characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value; }
 		}
 	}
 }
