@@ -4,7 +4,7 @@ using static Game.Tests.Inspector;
 
 namespace Game.Tests
 {
-	// Level helpers that act on the level's player.
+	// Level helpers that act on the level's player: a trigger sign, a follow marker, the seasonal head decoration.
 	public class LevelHelpersTests
 	{
 		public LevelHelpersTests() { FrameLoop.Reset(); }
@@ -43,6 +43,24 @@ namespace Game.Tests
 			player.transform.position = new Vector3(4, 0, -2);
 			FrameLoop.Step();
 			Assert.Equal(new Vector3(4, 3, -2), marker.transform.position);
+		}
+		[Fact]
+		public void DecoConsoleCommandPutsTheSeasonsDecorationOnTheHead()
+		{
+			var head = new GameObject("Head").transform;
+			var hat = new GameObject("SantaHat", typeof(BoxCollider));
+			var deco = new DecoHandler.Decoration { Type = DecoHandler.DecoType.DecoChristmas, HeadDecorationPrefab = hat, HeadPivotOffset = new Vector3(0, 0.5f, 0), HeadScaleMultiplier = 2f };
+			Add<DecoHandler>("Pioneer", "HeadBone", head, "Decorations", new System.Collections.Generic.List<DecoHandler.Decoration> { deco });
+			FrameLoop.Step();
+			Assert.Equal(0, head.childCount);
+
+			ConsoleCommandManager.CallConsoleCommand("deco " + (int)DecoHandler.DecoType.DecoChristmas);
+			Assert.Equal(1, head.childCount);
+			Transform worn = head.GetChild(0);
+			Assert.Equal(new Vector3(0, 0.5f, 0), worn.localPosition);
+			Assert.Equal(Vector3.one * 2f, worn.localScale);
+			FrameLoop.Step();
+			Assert.Null(worn.GetComponent<Collider>());
 		}
 	}
 }

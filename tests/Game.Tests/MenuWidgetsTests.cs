@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -5,7 +6,7 @@ using static Game.Tests.Inspector;
 
 namespace Game.Tests
 {
-	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label.
+	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label, the pulsing glow.
 	public class MenuWidgetsTests
 	{
 		public MenuWidgetsTests() { FrameLoop.Reset(); }
@@ -62,6 +63,21 @@ namespace Game.Tests
 			Set(amount.gameObject.AddComponent<ShopOfferCurrencyAmount>(), "ShopItem", offer);
 			FrameLoop.Step();
 			Assert.Equal("1500", amount.text);
+		}
+
+		[Fact]
+		public void AlphaAnimatorPulsesBetweenItsAlphasAndFadesAway()
+		{
+			var group = new GameObject("Glow").AddComponent<CanvasGroup>();
+			var glow = group.gameObject.AddComponent<AlphaAnimator>();
+			var seen = new System.Collections.Generic.List<float>();
+			for (int i = 0; i < 40; i++) { FrameLoop.Step(); seen.Add(group.alpha); }
+			Assert.InRange(seen.Min(), 0.099f, 0.12f);
+			Assert.InRange(seen.Max(), 0.18f, 0.201f);
+
+			glow.FadeIn(0.5f);
+			FrameLoop.Run(40);
+			Assert.Equal(0f, group.alpha);
 		}
 	}
 }
