@@ -7,7 +7,7 @@ using static Game.Tests.Inspector;
 
 namespace Game.Tests
 {
-	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label, the pulsing glow, the drag relay.
+	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label, the pulsing glow, the drag relay, the daily login ship.
 	public class MenuWidgetsTests
 	{
 		public MenuWidgetsTests() { FrameLoop.Reset(); }
@@ -62,6 +62,33 @@ namespace Game.Tests
 			sender.OnDrag(data);
 			Assert.Equal(2, receiver.drags);
 			Assert.Equal(1, receiver.ends);
+		}
+
+		[Fact]
+		public void DailyLoginShipWarpsInOnceThenOpensTheRewardsPanel()
+		{
+			Transform mesh = new GameObject("Ship").transform, glow = new GameObject("Glow").transform;
+			GameObject text = new GameObject("Text"), notification = new GameObject("Badge"), panel = new GameObject("DailyRewards");
+			panel.SetActive(false);
+			var spinner = new GameObject("Spinner");
+			var button = new GameObject("DailyLogin");
+			button.SetActive(false);
+			var login = Set(button.AddComponent<DailyLoginButton>(), "mesh", mesh, "glow", glow, "textObj", text, "notificationOBJ", notification,
+				"ratatorObject", spinner, "ratator", spinner.AddComponent<CFX2_AutoRotate>(), "dailyRewardPanel", panel);
+
+			button.SetActive(true);
+			FrameLoop.Step();
+			Assert.False(mesh.gameObject.activeSelf);
+			Assert.False(text.activeSelf);
+			FrameLoop.Run(120);
+			Assert.True(mesh.gameObject.activeSelf);
+			Assert.False(glow.gameObject.activeSelf);
+			Assert.True(text.activeSelf);
+			Assert.Equal(Vector3.zero, mesh.localPosition);
+			Assert.Equal(0.6f, mesh.localScale.x, 3);
+
+			login.ButtonPressed();
+			Assert.True(panel.activeSelf);
 		}
 
 		[Fact]
