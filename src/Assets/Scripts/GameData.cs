@@ -684,7 +684,7 @@ public class GameData : MonoBehaviour
 
     public string getPlayerDataAsBase64()
     {
-        savePlayerData();
+        finalSavePlayerData();
         return PlayerPrefs.GetString(profileKey);
     }
 
