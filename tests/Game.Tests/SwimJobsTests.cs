@@ -69,7 +69,7 @@ public class SwimJobsTests
 		Assert.Equal(EConnectionState.FinishedInitialization, SocialSDK.Instance.ConnectionState);
 		Assert.True(swim.IsProfileSyncFeaturesEnabled);
 		Assert.True(SocialSDK.Instance.AccountID > 0);
-		Assert.Equal(SocialSDK.Instance.AccountID, GameData.Instance.GetLastValidSWIMAccountID());
+		Assert.Equal(SocialSDK.Instance.AccountID, swim.GetAccountId());
 		Assert.InRange((swim.GetCurrentServerTime() - DateTime.UtcNow).TotalSeconds, -5, 5);
 		Assert.Equal("Nova", SocialSDK.Instance.UserName);
 	}
