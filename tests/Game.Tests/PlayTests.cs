@@ -45,7 +45,7 @@ namespace Game.Tests
 
 		static string[] Exceptions(string log)
 		{
-			return log.Split('\n').Where(line => line.StartsWith("Exception:")).ToArray();
+			return log.Split(Environment.NewLine).Where(line => line.StartsWith("Exception:")).ToArray();
 		}
 
 		[Fact]
