@@ -142,7 +142,7 @@ public class SwimJobsTests
 	[Fact]
 	public void ServerMessagesGiveCurrenciesShowPopupsKeepTournamentEndsAndAreDeleted()
 	{
-		SWIMManager swim = StartSwim();
+		StartSwim();
 		Inspector.Add<Deeplink>("Deeplink");
 		MenuStateManager menu = Inspector.Add<MenuStateManager>("MenuStateManager", "PopupScreen", Popup("Popup"));
 		menu.enabled = false;
