@@ -18,11 +18,16 @@ public abstract class Activatable : MonoBehaviour
 
     public abstract void deactivate();
 
-    // end: the time at which the item deactivates itself, -1 to stay active
+    // end: the time at which the item deactivates itself, -1 to stay active (an Invoke, so that it comes even while the item is inactive)
     public virtual void activate(float end)
     {
         _startTime = Time.time;
         _endTime = end;
+        CancelInvoke("deactivate");
+        if (end >= 0)
+        {
+            Invoke("deactivate", end - Time.time);
+        }
         if (durationFillBase)
         {
             durationFillBase.SetActive(end >= 0);
@@ -44,24 +49,9 @@ public abstract class Activatable : MonoBehaviour
 
     protected virtual void Update()
     {
-        if (_endTime < 0)
-        {
-            return;
-        }
-
-        if (durationFill)
+        if (durationFill && _endTime >= 0)
         {
             durationFill.fillAmount = Mathf.Clamp01((_endTime - Time.time) / (_endTime - _startTime));
-        }
-
-        if (Time.time >= _endTime)
-        {
-            _endTime = -1;
-            if (durationFillBase)
-            {
-                durationFillBase.SetActive(false);
-            }
-            deactivate();
         }
     }
 }
