@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using VGAppsFlyer;
+using Xunit;
+using static Game.Tests.Inspector;
+
+// Billing through the Unity IAP stand-in, which answers unpaid: the game's purchase and receipt checks stay in force.
+public class ShopTests
+{
+	static PopupHandler PopupPrefab()
+	{
+		var popup = new GameObject("Popup");
+		popup.SetActive(false);
+		Text Child(string name) { var go = new GameObject(name); go.transform.SetParent(popup.transform); return go.AddComponent<Text>(); }
+		var ok = new GameObject("Ok");
+		ok.transform.SetParent(popup.transform);
+		return Set(popup.AddComponent<PopupHandler>(), "PopupText", Child("Text"), "OkButtonText", Child("OkText"),
+			"OkButton", ok.AddComponent<Button>(), "BackButton", ok.GetComponent<Button>(), "BackButtonText", Child("BackText"));
+	}
+
+	[Fact]
+	public void BuyingAPackIsDeclinedAndTheShopSaysThePurchaseFailed()
+	{
+		FrameLoop.Reset();
+		SignInTests.StartGameData().tutorialFirstGameplayCompleted = true;
+		Add<InternetConnectionManager>("InternetConnectionManager");
+		Add<AndroidBackButtonManager>("AndroidBackButtonManager");
+		new GameObject("MainCanvas").AddComponent<Canvas>();
+		var shop = Add<ShopManager>("ShopManager", "sceneAssignedToTheShop", new string[0], "popupHandlerRef", PopupPrefab());
+		FrameLoop.Run(70); // the connection check
+
+		var purchaser = shop.GetComponent<ShopPurchaser>();
+		purchaser.OnPurchaseStarted = new UnityEvent();
+		purchaser.OnPurchaseFailed = new ShopPurchaser.OnPurchaseFailedEvent();
+		var failures = new List<PurchaseFailureReason>();
+		purchaser.OnPurchaseFailed.AddListener((product, reason) => failures.Add(reason));
+		purchaser.ChangeProductID(ShopManager.GetProductIdPrefix() + "medium_hc");
+		int gems = GameData.Instance.getGems();
+
+		purchaser.BuyProduct();
+		FrameLoop.Step();
+
+		Assert.Equal(new List<PurchaseFailureReason> { PurchaseFailureReason.PaymentDeclined }, failures);
+		Assert.Equal(gems, GameData.Instance.getGems());
+		Assert.False(shop.IsPurchase);
+		var shown = Object.FindObjectOfType<PopupHandler>();
+		Assert.True(shown.IsOpened());
+		Assert.Equal(Localizer.text("PURCHASE_FAILED_MESSAGE").ToUpper(), shown.PopupText.text);
+	}
+
+	[Fact]
+	public void LocalVerificationRefusesAReceiptThatNoStoreKeySigned()
+	{
+		FrameLoop.Reset();
+		var product = new Product(new ProductDefinition("com.fennoren.modernpioneer.medium_hc", ProductType.Consumable))
+		{
+			transactionID = "T1",
+			receipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"T1\",\"Payload\":\"{\\\"json\\\":\\\"{\\\\\\\"orderId\\\\\\\":\\\\\\\"T1\\\\\\\"}\\\",\\\"signature\\\":\\\"forged\\\"}\"}"
+		};
+		int tracked = AppsFlyerIntegration.Events.Count;
+
+		bool verified = ShopLocalVerification.VerifyPurchase(new PurchaseEventArgs(product), new List<ShopItem> { ScriptableObject.CreateInstance<ShopItem>() });
+
+		Assert.False(verified);
+		Assert.Equal(tracked, AppsFlyerIntegration.Events.Count);
+	}
+}
