@@ -264,4 +264,25 @@ public class MenuAnimationTests
 		Seconds(0.55f);
 		Assert.Equal(0f, countDown.CanvasGroupForAlphaAndScaleChange.alpha, 3);
 	}
+
+	[Fact]
+	public void CoinCounterCountsDownToWhatIsLeftAfterSpending()
+	{
+		FrameLoop.Reset();
+		GameData gameData = SignInTests.StartGameData();
+		gameData.addCoins(500, "Test");
+		var counter = new GameObject("Coins").AddComponent<CurrencyDisplayHandler>();
+		counter.CurrencyText = new GameObject("Text").AddComponent<Text>();
+		counter.CurrencySpentParticles = new GameObject("Spent").AddComponent<ParticleSystem>();
+		FrameLoop.Step();
+		int before = gameData.getCoins();
+		Assert.Equal(before.ToString(), counter.CurrencyText.text);
+
+		gameData.spendCoins(200);
+		FrameLoop.Run(30);
+		int shown = int.Parse(counter.CurrencyText.text);
+		Assert.InRange(shown, before - 199, before - 1);
+		FrameLoop.Run(35);
+		Assert.Equal((before - 200).ToString(), counter.CurrencyText.text);
+	}
 }

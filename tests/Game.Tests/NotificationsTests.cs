@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Assets.SimpleAndroidNotifications;
 using UnityEngine;
 using Xunit;
@@ -27,5 +28,19 @@ public class NotificationsTests
 
 		notifications.CancelNotification(LocalPushNotificationIds.NOTIFY_CHEST);
 		Assert.Empty(NotificationManager.Scheduled);
+	}
+
+	[Fact]
+	public void OpeningAPushNotificationRunsItsDeeplink()
+	{
+		FrameLoop.Reset();
+		GameData gameData = SignInTests.StartGameData();
+		Add<Deeplink>("Deeplink");
+		FrameLoop.Step();
+		int coins = gameData.getCoins();
+
+		new CustomPushNotificationListener().OnOpenedFromPushNotification(new Dictionary<string, object> { { "_sd", "addcoins 25" } });
+
+		Assert.Equal(coins + 25, gameData.getCoins());
 	}
 }
