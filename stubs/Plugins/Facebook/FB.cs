@@ -7,7 +7,7 @@ namespace Facebook.Unity
 	public delegate void InitDelegate();
 	public delegate void HideUnityDelegate(bool isUnityShown);
 	public delegate void FacebookDelegate<T>(T result) where T : IResult;
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET, POST }
 
 	public interface IResult
 	{

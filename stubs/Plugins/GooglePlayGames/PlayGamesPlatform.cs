@@ -4,7 +4,7 @@ using GooglePlayGames.BasicApi;
 
 namespace GooglePlayGames.BasicApi
 {
-	public enum UIStatus { Valid = 1, InternalError = -2, NotAuthorized = -3 }
+	public enum UIStatus { Valid, NotAuthorized }
 
 	public class PlayGamesClientConfiguration
 	{

@@ -4,12 +4,12 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
+	public enum ProductType { Consumable, NonConsumable }
 	public enum AppStore { NotSpecified, GooglePlay, AppleAppStore }
 	public enum FakeStoreUIMode { Default, StandardUser }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ProductUnavailable, PaymentDeclined, UserCancelled, Unknown }
+	public enum PurchaseFailureReason { ProductUnavailable, PaymentDeclined, Unknown }
 	public enum PurchaseProcessingResult { Complete, Pending }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+	public enum InitializationFailureReason { PurchasingUnavailable }
 
 	public class ProductDefinition
 	{
