@@ -67,4 +67,37 @@ public class ShopTests
 		Assert.False(verified);
 		Assert.Equal(tracked, AppsFlyerIntegration.Events.Count);
 	}
+
+	[Fact]
+	public void PurchaseTheStoreApprovesIsStillRefusedBySwimsVerificationAndGivesNothing()
+	{
+		SwimJobsTests.StartSwim("{ \"SWIM\": { \"ProfileSyncEnabled\": \"true\", \"ServerAddress\": \"localhost\", \"ServerPort\": \"7000\", "
+			+ "\"CallSWIMIAPVerification_ANDROID\": \"true\", \"UseSwimIAPVerificationResults_ANDROID\": \"true\" } }");
+		SwimJobsTests.Until(() => Swim.Social.SocialSDK.Instance != null && Swim.Social.SocialSDK.Instance.IsCheckedIn);
+		GameData.Instance.tutorialFirstGameplayCompleted = true;
+		Add<AndroidBackButtonManager>("AndroidBackButtonManager");
+		new GameObject("MainCanvas").AddComponent<Canvas>();
+		var shop = Add<ShopManager>("ShopManager", "sceneAssignedToTheShop", new[] { Application.loadedLevelName }, "popupHandlerRef", PopupPrefab(),
+			"MediumHCPack", ScriptableObject.CreateInstance<ShopItem>());
+		FrameLoop.Run(70);
+		var purchaser = shop.GetComponent<ShopPurchaser>();
+		purchaser.OnPurchaseStarted = new UnityEvent();
+		purchaser.OnPurchaseFailed = new ShopPurchaser.OnPurchaseFailedEvent();
+		var failures = new List<PurchaseFailureReason>();
+		purchaser.OnPurchaseFailed.AddListener((product, reason) => failures.Add(reason));
+		string id = ShopManager.GetProductIdPrefix() + "welcome_offer";
+		ShopItem gems = ScriptableObject.CreateInstance<ShopItem>();
+		gems.GemsAmount = 100;
+		shop.GeneratePotencialPurchaseOffer("welcome_offer", id, new ShopOffer { Name = "WELCOME_OFFER", TransactionIdSuffix = "welcome_offer", ShopItems = new List<ShopItem> { gems } });
+		purchaser.ChangeProductID(id);
+		int before = GameData.Instance.getGems();
+
+		UnityPurchasing.ApproveNextPurchase();
+		purchaser.BuyProduct();
+		FrameLoop.Run(30);
+
+		Assert.Equal(new List<PurchaseFailureReason> { PurchaseFailureReason.Unknown }, failures);
+		Assert.Equal(before, GameData.Instance.getGems());
+		Assert.Empty(GameData.Instance.GetVerifiedPurchasesIds());
+	}
 }

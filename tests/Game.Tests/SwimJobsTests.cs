@@ -23,14 +23,14 @@ public class SwimJobsTests
 		else type.GetProperty(name, any).SetValue(null, value);
 	}
 
-	static void Until(Func<bool> done, int frames = 600)
+	internal static void Until(Func<bool> done, int frames = 600)
 	{
 		for (int i = 0; i < frames && !done(); i++) FrameLoop.Step();
 		Assert.True(done());
 	}
 
 	// The loading scene's managers; Facebook's SDK reports itself up, and SWIM starts once Swrve's resources came.
-	static SWIMManager StartSwim(string swrveResources = SwimSettings, bool resetServer = true)
+	internal static SWIMManager StartSwim(string swrveResources = SwimSettings, bool resetServer = true)
 	{
 		FrameLoop.Reset();
 		if (resetServer) SwimServer.Reset();
