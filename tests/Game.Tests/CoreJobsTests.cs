@@ -19,23 +19,24 @@ public class CoreJobsTests
 	public void NewProfileIsSavedAtTheEndOfTheFrameAndLoadedBySecondGameData()
 	{
 		FrameLoop.Reset();
+		PlayerPrefs.DeleteAll();
 		GameData first = StartGameData();
+		Assert.NotEqual(string.Empty, PlayerPrefs.GetString("profile", string.Empty));
+
 		first.addCoins(250, "Test");
 		first.addGems(7, "Test");
+		first.addXp(first.getRemainingXpToLevelUp());
 		first.savePlayerData();
 		FrameLoop.Step();
-		Assert.False(string.IsNullOrEmpty(PlayerPrefs.GetString("profile")));
-		int level = first.getPlayerLevel();
 		int coins = first.getCoins();
-
-		Object.Destroy(first.gameObject);
-		FrameLoop.Step();
+		int gems = first.getGems();
+		FrameLoop.Reset();
 		GameData second = StartGameData();
 
-		Assert.NotSame(first, GameData.Instance);
+		Assert.NotSame(first, second);
 		Assert.Equal(coins, second.getCoins());
-		Assert.Equal(first.getGems(), second.getGems());
-		Assert.Equal(level, second.getPlayerLevel());
+		Assert.Equal(gems, second.getGems());
+		Assert.Equal(2, second.getPlayerLevel());
 	}
 
 	[Fact]
