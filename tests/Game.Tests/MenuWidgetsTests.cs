@@ -1,11 +1,13 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Inspector;
 
 namespace Game.Tests
 {
-	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label.
+	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label, the pulsing glow, the drag relay, the daily login ship.
 	public class MenuWidgetsTests
 	{
 		public MenuWidgetsTests() { FrameLoop.Reset(); }
@@ -32,6 +34,61 @@ namespace Game.Tests
 			Assert.True(gameData.executeAndroidBackButtonAction());
 			Assert.False(credits.activeSelf);
 			Assert.False(gameData.executeAndroidBackButtonAction());
+		}
+
+		class DragReceiver : MonoBehaviour
+		{
+			public int drags, ends;
+			void OnDrag(PointerEventData data) { drags++; }
+			void OnEndDrag(PointerEventData data) { ends++; }
+		}
+
+		[Fact]
+		public void DragSenderPassesOneDragPerGestureOnceTheTutorialIsDone()
+		{
+			GameData gameData = StartGameData();
+			var receiver = new GameObject("Browser").AddComponent<DragReceiver>();
+			var sender = Add<DragSender>("Background", "targetGameObject", receiver.gameObject);
+			var data = new PointerEventData(null);
+
+			sender.OnDrag(data);
+			Assert.Equal(0, receiver.drags);
+
+			gameData.tutorialFirstGameplayCompleted = gameData.tutorialSecondGameplayCompleted = gameData.tutorialMedkitGameplayCompleted = true;
+			gameData.tutorialAbilityUpgradeCompleted = gameData.tutorialGearUpgradeCompleted = gameData.tutorialDailyRewardsCompleted = true;
+			sender.OnDrag(data);
+			sender.OnDrag(data);
+			sender.OnEndDrag(data);
+			sender.OnDrag(data);
+			Assert.Equal(2, receiver.drags);
+			Assert.Equal(1, receiver.ends);
+		}
+
+		[Fact]
+		public void DailyLoginShipWarpsInOnceThenOpensTheRewardsPanel()
+		{
+			Transform mesh = new GameObject("Ship").transform, glow = new GameObject("Glow").transform;
+			GameObject text = new GameObject("Text"), notification = new GameObject("Badge"), panel = new GameObject("DailyRewards");
+			panel.SetActive(false);
+			var spinner = new GameObject("Spinner");
+			var button = new GameObject("DailyLogin");
+			button.SetActive(false);
+			var login = Set(button.AddComponent<DailyLoginButton>(), "mesh", mesh, "glow", glow, "textObj", text, "notificationOBJ", notification,
+				"ratatorObject", spinner, "ratator", spinner.AddComponent<CFX2_AutoRotate>(), "dailyRewardPanel", panel);
+
+			button.SetActive(true);
+			FrameLoop.Step();
+			Assert.False(mesh.gameObject.activeSelf);
+			Assert.False(text.activeSelf);
+			FrameLoop.Run(120);
+			Assert.True(mesh.gameObject.activeSelf);
+			Assert.False(glow.gameObject.activeSelf);
+			Assert.True(text.activeSelf);
+			Assert.Equal(Vector3.zero, mesh.localPosition);
+			Assert.Equal(0.6f, mesh.localScale.x, 3);
+
+			login.ButtonPressed();
+			Assert.True(panel.activeSelf);
 		}
 
 		[Fact]
@@ -62,6 +119,21 @@ namespace Game.Tests
 			Set(amount.gameObject.AddComponent<ShopOfferCurrencyAmount>(), "ShopItem", offer);
 			FrameLoop.Step();
 			Assert.Equal("1500", amount.text);
+		}
+
+		[Fact]
+		public void AlphaAnimatorPulsesBetweenItsAlphasAndFadesAway()
+		{
+			var group = new GameObject("Glow").AddComponent<CanvasGroup>();
+			var glow = group.gameObject.AddComponent<AlphaAnimator>();
+			var seen = new System.Collections.Generic.List<float>();
+			for (int i = 0; i < 40; i++) { FrameLoop.Step(); seen.Add(group.alpha); }
+			Assert.InRange(seen.Min(), 0.099f, 0.12f);
+			Assert.InRange(seen.Max(), 0.18f, 0.201f);
+
+			glow.FadeIn(0.5f);
+			FrameLoop.Run(40);
+			Assert.Equal(0f, group.alpha);
 		}
 	}
 }
