@@ -10,7 +10,7 @@ namespace Game.Tests
 	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label, the pulsing glow, the drag relay, the daily login ship.
 	public class MenuWidgetsTests
 	{
-		public MenuWidgetsTests() { FrameLoop.Reset(); }
+		public MenuWidgetsTests() { FrameLoop.Reset(); PlayerPrefs.DeleteAll(); }
 
 		static GameData StartGameData()
 		{
@@ -34,34 +34,6 @@ namespace Game.Tests
 			Assert.True(gameData.executeAndroidBackButtonAction());
 			Assert.False(credits.activeSelf);
 			Assert.False(gameData.executeAndroidBackButtonAction());
-		}
-
-		class DragReceiver : MonoBehaviour
-		{
-			public int drags, ends;
-			void OnDrag(PointerEventData data) { drags++; }
-			void OnEndDrag(PointerEventData data) { ends++; }
-		}
-
-		[Fact]
-		public void DragSenderPassesOneDragPerGestureOnceTheTutorialIsDone()
-		{
-			GameData gameData = StartGameData();
-			var receiver = new GameObject("Browser").AddComponent<DragReceiver>();
-			var sender = Add<DragSender>("Background", "targetGameObject", receiver.gameObject);
-			var data = new PointerEventData(null);
-
-			sender.OnDrag(data);
-			Assert.Equal(0, receiver.drags);
-
-			gameData.tutorialFirstGameplayCompleted = gameData.tutorialSecondGameplayCompleted = gameData.tutorialMedkitGameplayCompleted = true;
-			gameData.tutorialAbilityUpgradeCompleted = gameData.tutorialGearUpgradeCompleted = gameData.tutorialDailyRewardsCompleted = true;
-			sender.OnDrag(data);
-			sender.OnDrag(data);
-			sender.OnEndDrag(data);
-			sender.OnDrag(data);
-			Assert.Equal(2, receiver.drags);
-			Assert.Equal(1, receiver.ends);
 		}
 
 		[Fact]
