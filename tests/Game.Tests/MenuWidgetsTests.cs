@@ -9,7 +9,7 @@ namespace Game.Tests
 	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label, the pulsing glow, the daily login ship.
 	public class MenuWidgetsTests
 	{
-		public MenuWidgetsTests() { FrameLoop.Reset(); }
+		public MenuWidgetsTests() { FrameLoop.Reset(); PlayerPrefs.DeleteAll(); }
 
 		static GameData StartGameData()
 		{
