@@ -54,7 +54,7 @@ public class ShopGemsTileHandler : MonoBehaviour
     {
         displayedOffer = new ShopOffer();
         displayedOffer.Name = ShopItem.Name;
-        displayedOffer.ProductSuffix = (suffix)System.Enum.Parse(typeof(suffix), purchaser.ProductID.ToLower());
+        displayedOffer.ProductSuffix = (suffix)System.Enum.Parse(typeof(suffix), purchaser.ProductID.Substring(purchaser.ProductID.LastIndexOf('.') + 1).ToLower());
         displayedOffer.TransactionIdSuffix = displayedOffer.ProductSuffix.ToString();
         displayedOffer.ShopItems = new System.Collections.Generic.List<ShopItem>() { ShopItem };
 

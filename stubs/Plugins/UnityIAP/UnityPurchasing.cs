@@ -26,9 +26,10 @@ namespace UnityEngine.Purchasing
 	{
 		public string id;
 		public ProductType type;
+		public string price; // the store's price in dollars, shown as the localized price
 	}
 
-	// The products come from Resources/IAPProductCatalog.json ({"products":[{"id":..,"type":0}]}) when present.
+	// The products come from Resources/IAPProductCatalog.json ({"products":[{"id":..,"type":0,"price":"0.99"}]}) when present.
 	[Serializable]
 	public class ProductCatalog
 	{
@@ -51,7 +52,14 @@ namespace UnityEngine.Purchasing
 
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
+			var prices = ProductCatalog.LoadDefaultCatalog().products.Where(p => p.price != null).ToDictionary(p => p.id, p => decimal.Parse(p.price, System.Globalization.CultureInfo.InvariantCulture));
 			var store = new Store(listener, builder.products.Select(d => new Product(d)));
+			foreach (Product p in store.products.all.Where(p => prices.ContainsKey(p.definition.id)))
+			{
+				p.metadata.localizedPrice = prices[p.definition.id];
+				p.metadata.localizedPriceString = "$" + p.metadata.localizedPrice.ToString(System.Globalization.CultureInfo.InvariantCulture);
+				p.metadata.isoCurrencyCode = "USD";
+			}
 			listener.OnInitialized(store, store);
 		}
 

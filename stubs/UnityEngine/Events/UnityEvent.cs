@@ -12,7 +12,7 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		// A persistent call: the method gets the inspector's argument if it has one, else the event's arguments.
+		// A persistent call: the method gets the inspector's argument if it has one, else the event's arguments (none if it takes none).
 		[Serializable]
 		class PersistentCall { public Object target; public string methodName; public object argument; }
 
@@ -37,9 +37,9 @@ namespace UnityEngine.Events
 				if (p.target == null) continue;
 				object[] a = p.argument != null ? new[] { p.argument } : args;
 				foreach (MethodInfo m in p.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-					if (m.Name == p.methodName && m.GetParameters().Length == a.Length)
+					if (m.Name == p.methodName && (m.GetParameters().Length == a.Length || m.GetParameters().Length == 0))
 					{
-						try { m.Invoke(p.target, a); }
+						try { m.Invoke(p.target, m.GetParameters().Length == 0 ? new object[0] : a); }
 						catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
 						break;
 					}
