@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Game.Tests;
 using UnityEngine;
@@ -10,13 +11,13 @@ using static Game.Tests.Inspector;
 // The shop's jobs as the main menu joins them: buying with real money through the store stand-in, offers, cards, free currency, the panel.
 public class ShopJobsTests
 {
-	/// <summary>The component on a new object with its inspector values, and a blank part for each Text, Button or GameObject that it points at.</summary>
+	/// <summary>The component on a new object with its inspector values, and a blank part for each Text, Image, Button or GameObject that it points at.</summary>
 	static T Tile<T>(string name, params object[] fieldValues) where T : Component
 	{
 		T tile = new GameObject(name).AddComponent<T>();
 		for (Type t = typeof(T); t.Assembly != typeof(Component).Assembly; t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(tile) == null && (f.FieldType == typeof(GameObject) || f.FieldType == typeof(Text) || f.FieldType == typeof(Button)))
+				if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(tile) == null && (f.FieldType == typeof(GameObject) || f.FieldType == typeof(Text) || f.FieldType == typeof(Button) || f.FieldType == typeof(Image)))
 				{
 					var part = new GameObject(f.Name);
 					part.transform.SetParent(tile.transform, false);
@@ -26,10 +27,11 @@ public class ShopJobsTests
 		return Set(tile, fieldValues);
 	}
 
-	/// <summary>The loading scene's managers that the shop reaches, and the shop, for a player past the first mission.</summary>
+	/// <summary>The loading scene's managers that the shop reaches, and the shop, for a new player past the first mission.</summary>
 	static GameData StartShop()
 	{
 		FrameLoop.Reset();
+		PlayerPrefs.DeleteAll();
 		Add<SwrveComponent>("Swrve");
 		GameData gameData = Add<GameData>("GameData", "_pioneerTrophies", ScriptableObject.CreateInstance<PioneerTrophies>(), "_pioneerSkills", ScriptableObject.CreateInstance<PioneerSkills>());
 		Add<SWIMManager>("SWIMManager");
@@ -111,5 +113,124 @@ public class ShopJobsTests
 
 		Assert.Equal(before, gameData.getGems());
 		Assert.Equal(verified, gameData.GetVerifiedPurchasesIds().Count);
+	}
+
+	/// <summary>The shop's cards tile offering one bought common card (3 levels: 2 then 4 cards) at 100 coins for 2 cards; a reroll costs 5 gems.</summary>
+	static ShopCardsTileHandler CardsTile(GameData gameData, out Skill card)
+	{
+		Add<RarityConfig>("Rarities", "specs", new[] { new RaritySpecs { id = RarityIds.COMMON, UpgradePrices = new[] { 10, 20 }, CardsRequiredForLevel = new[] { 2, 4 }, XpGainPercentage = new[] { 1, 1 } } });
+		card = ScriptableObject.CreateInstance<Skill>();
+		card.Id = "GRENADE";
+		card.Levels = 3;
+		gameData.getSkills().SkillsDictionary[card.Id] = card;
+		gameData.AddBoughtSkillId(card.Id);
+		var handler = Tile<ShopCardHandler>("Card0", "SkillCardPrefab", Tile<SkillCardHandler>("SkillCardPrefab").gameObject, "CommonCardFrequency", 1f);
+		var tile = Tile<ShopCardsTileHandler>("CardsTile", "ShopCardHandlers", new[] { handler }, "CommonCardCost", 100, "CommonCardAmount", 2, "RerollCost", 5);
+		FrameLoop.Step();
+		return tile;
+	}
+
+	[Fact]
+	public void ASkillCardBoughtForCoinsAddsItsTokens()
+	{
+		GameData gameData = StartShop();
+		Skill card;
+		ShopCardsTileHandler tile = CardsTile(gameData, out card);
+		gameData.addCoins(150, "Test");
+		int coins = gameData.getCoins();
+		Assert.Equal(new[] { "GRENADE" }, gameData.ShopAvailableTokens);
+		Assert.Equal("100", tile.ShopCardHandlers[0].PriceText.text);
+
+		tile.ShopCardHandlers[0].BuyCardClicked();
+		FrameLoop.Step();
+
+		Assert.Equal(coins - 100, gameData.getCoins());
+		Assert.Equal(2, gameData.getTokenCount("GRENADE"));
+	}
+
+	[Fact]
+	public void CardsCostCoinsAndRerollsCostGemsAndTooLittleOfEitherReportsTheLackAndChangesNothing()
+	{
+		GameData gameData = StartShop();
+		Skill card;
+		ShopCardsTileHandler tile = CardsTile(gameData, out card);
+		int lackOfCoins = 0, lackOfGems = 0;
+		gameData.NotEnoughCoins += lack => lackOfCoins = lack;
+		gameData.NotEnoughGems += lack => lackOfGems = lack;
+		gameData.addCoins(30 - gameData.getCoins(), "Test");
+		gameData.addGems(7 - gameData.getGems(), "Test");
+
+		tile.ShopCardHandlers[0].BuyCardClicked();
+		Assert.Equal(70, lackOfCoins);
+		Assert.Equal(30, gameData.getCoins());
+		Assert.Equal(0, gameData.getTokenCount("GRENADE"));
+
+		tile.RerollButtonClicked();
+		FrameLoop.Run(10);
+		Assert.Equal(2, gameData.getGems());
+		Assert.Equal(new[] { "GRENADE" }, gameData.ShopAvailableTokens);
+		tile.RerollButtonClicked();
+		Assert.Equal(3, lackOfGems);
+		Assert.Equal(2, gameData.getGems());
+	}
+
+	static ShopRewardedVideoTileHandler FreeGemsTile(int gems)
+	{
+		ShopItem item = ScriptableObject.CreateInstance<ShopItem>();
+		item.GemsAmount = gems;
+		return Tile<ShopRewardedVideoTileHandler>("FreeGemsTile", "ShopItem", item, "IsFreeGems", true);
+	}
+
+	[Fact]
+	public void FreeCoinsAndGemsAreClaimedOnceADayAndTheClaimIsSaved()
+	{
+		GameData gameData = StartShop();
+		var scaling = new List<FreeCoinsRewardScalling> { new FreeCoinsRewardScalling { PioneerLevel = 0, CoinsAmount = 100 } };
+		var coinsTile = Tile<ShopOfferwallTileHandler>("FreeCoinsTile", "RewardsScalling", scaling);
+		var gemsTile = FreeGemsTile(5);
+		FrameLoop.Step();
+		int coins = gameData.getCoins(), gems = gameData.getGems();
+		Assert.Equal(Localizer.text("SHOP_CLAIM"), gemsTile.WatchAdText.text);
+
+		coinsTile.ClaimButtonClicked();
+		gemsTile.ClaimButtonClicked();
+		FrameLoop.Step();
+
+		Assert.Equal(coins + 100, gameData.getCoins());
+		Assert.Equal(gems + 5, gameData.getGems());
+		Assert.InRange(gameData.ShopFreeCoinsClaimTimestamp, Utils.getSystemTimestamp() - 2, Utils.getSystemTimestamp());
+		Assert.InRange(gameData.ShopFreeGemsClaimTimestamp, Utils.getSystemTimestamp() - 2, Utils.getSystemTimestamp());
+		Assert.False(string.IsNullOrEmpty(PlayerPrefs.GetString("profile")));
+	}
+
+	[Fact]
+	public void WithinADayOnlyARewardedVideoThatTheAdServiceFillsGivesTheFreeGemsAgain()
+	{
+		GameData gameData = StartShop();
+		Add<AdvertisementManager>("AdvertisementManager");
+		var gemsTile = FreeGemsTile(5);
+		gameData.ShopFreeGemsClaimTimestamp = Utils.getSystemTimestamp() - 3600;
+		FrameLoop.Run(40);
+		int gems = gameData.getGems();
+
+		gemsTile.ClaimButtonClicked();
+		FrameLoop.Run(40);
+		Assert.Equal(gems, gameData.getGems());
+		Assert.True(gemsTile.TileFade.activeSelf);
+
+		GoogleMobileAds.Api.MobileAds.Fill = true;
+		try
+		{
+			FrameLoop.Run(150); // the ad service retries its load two seconds after no fill
+			Assert.Equal(Localizer.text("SHOP_WATCH_AD"), gemsTile.WatchAdText.text);
+			gemsTile.ClaimButtonClicked();
+			FrameLoop.Run(40);
+		}
+		finally
+		{
+			GoogleMobileAds.Api.MobileAds.Fill = false;
+		}
+		Assert.Equal(gems + 5, gameData.getGems());
+		Assert.Equal(gameData.ShopFreeGemsClaimTimestamp, gameData.ShopRewardedVideoGemsTimestamp);
 	}
 }
