@@ -233,4 +233,48 @@ public class ShopJobsTests
 		Assert.Equal(gems + 5, gameData.getGems());
 		Assert.Equal(gameData.ShopFreeGemsClaimTimestamp, gameData.ShopRewardedVideoGemsTimestamp);
 	}
+
+	static RectTransform Rect(string name, float x, float width)
+	{
+		var rect = new GameObject(name).AddComponent<RectTransform>();
+		rect.anchoredPosition = new Vector2(x, 0);
+		rect.sizeDelta = new Vector2(width, 100);
+		return rect;
+	}
+
+	[Fact]
+	public void ShopPanelOpensTheChestDetailsScrollsToTheAskedTileAndCountsTheBadges()
+	{
+		GameData gameData = StartShop();
+		TokenCurrencyChest chest = ScriptableObject.CreateInstance<TokenCurrencyChest>();
+		chest.ChestName = "EPIC_CHEST";
+		chest.GemsCost = 90;
+		chest.RewardsScalling = new List<TokenCurrencyChest.RewardScalling> { new TokenCurrencyChest.RewardScalling { TotalTokenAmount = 12 } };
+		var details = Tile<ChestDetailsPanelHandler>("ChestDetails", "ChestImage", new GameObject("ChestImage").AddComponent<RawImage>());
+		details.gameObject.SetActive(false);
+		var chestTile = Tile<ShopSpecialChestTileHandler>("ChestTile", "ChestDetailsPanel", details, "ChestConfig", chest);
+		var scroll = Rect("ShopScroll", 0, 400).gameObject.AddComponent<ScrollToObjectHandler>();
+		scroll.gameObject.AddComponent<ScrollRect>().content = Rect("Content", 0, 2000);
+		var panel = Tile<ShopPanelHandler>("ShopPanel", "scrollHandler", scroll, "coinsTile", Rect("CoinsTile", 200, 300), "hcTile", Rect("GemsTile", 1000, 300), "chestDetailsPanel", details);
+		var badges = Tile<ShopNotificationHandler>("ShopBadge", "NotificationHandlers", new List<NotificationHandler> { Tile<FreeCoinsNotificationHandler>("FreeCoinsBadge"), Tile<FreeGemsNotificationHandler>("FreeGemsBadge") });
+		FrameLoop.Step();
+		Assert.Equal("2", badges.NotificationsAmountText.text);
+
+		chestTile.ShowDetailsButtonClicked();
+		Assert.True(details.gameObject.activeSelf);
+		Assert.Equal("x12", details.CardsAmountText.text);
+		Assert.Equal("90", details.GemCostText.text);
+
+		panel.OpenShop(GameCurrency.GEMS);
+		FrameLoop.Run(40);
+		Assert.False(details.gameObject.activeSelf);
+		Assert.Equal(0.5f, scroll.GetComponent<ScrollRect>().horizontalNormalizedPosition, 3);
+
+		gameData.ShopFreeCoinsClaimTimestamp = Utils.getSystemTimestamp();
+		FrameLoop.Step();
+		Assert.Equal("1", badges.NotificationsAmountText.text);
+		gameData.ShopFreeGemsClaimTimestamp = Utils.getSystemTimestamp();
+		FrameLoop.Step();
+		Assert.False(badges.NotificationObject.activeSelf);
+	}
 }
