@@ -39,6 +39,7 @@ public class ShopJobsTests
 		Add<AndroidBackButtonManager>("AndroidBackButtonManager");
 		Tile<FadeManager>("FadeManager");
 		new GameObject("MainCanvas").AddComponent<Canvas>();
+		Add<RarityConfig>("Rarities", "specs", new[] { new RaritySpecs { id = RarityIds.COMMON, UpgradePrices = new[] { 10, 20 }, CardsRequiredForLevel = new[] { 10, 20 }, XpGainPercentage = new[] { 1, 1 } } });
 		FrameLoop.Run(70); // the connection is checked a second after the start
 		gameData.tutorialFirstGameplayCompleted = true;
 		ShopItem mediumHC = ScriptableObject.CreateInstance<ShopItem>();
@@ -115,15 +116,22 @@ public class ShopJobsTests
 		Assert.Equal(verified, gameData.GetVerifiedPurchasesIds().Count);
 	}
 
-	/// <summary>The shop's cards tile offering one bought common card (3 levels: 2 then 4 cards) at 100 coins for 2 cards; a reroll costs 5 gems.</summary>
-	static ShopCardsTileHandler CardsTile(GameData gameData, out Skill card)
+	/// <summary>A bought common card of three levels (10, then 20 cards to the next level) among the player's skills.</summary>
+	static Skill Card(GameData gameData, string id, SkillCategory category = null)
 	{
-		Add<RarityConfig>("Rarities", "specs", new[] { new RaritySpecs { id = RarityIds.COMMON, UpgradePrices = new[] { 10, 20 }, CardsRequiredForLevel = new[] { 2, 4 }, XpGainPercentage = new[] { 1, 1 } } });
-		card = ScriptableObject.CreateInstance<Skill>();
-		card.Id = "GRENADE";
+		Skill card = ScriptableObject.CreateInstance<Skill>();
+		card.Id = id;
 		card.Levels = 3;
-		gameData.getSkills().SkillsDictionary[card.Id] = card;
-		gameData.AddBoughtSkillId(card.Id);
+		card.Category = category;
+		gameData.getSkills().SkillsDictionary[id] = card;
+		gameData.AddBoughtSkillId(id);
+		return card;
+	}
+
+	/// <summary>The shop's cards tile offering one card at 100 coins for 2 cards; a reroll costs 5 gems.</summary>
+	static ShopCardsTileHandler CardsTile(GameData gameData)
+	{
+		Card(gameData, "GRENADE");
 		var handler = Tile<ShopCardHandler>("Card0", "SkillCardPrefab", Tile<SkillCardHandler>("SkillCardPrefab").gameObject, "CommonCardFrequency", 1f);
 		var tile = Tile<ShopCardsTileHandler>("CardsTile", "ShopCardHandlers", new[] { handler }, "CommonCardCost", 100, "CommonCardAmount", 2, "RerollCost", 5);
 		FrameLoop.Step();
@@ -134,8 +142,7 @@ public class ShopJobsTests
 	public void ASkillCardBoughtForCoinsAddsItsTokens()
 	{
 		GameData gameData = StartShop();
-		Skill card;
-		ShopCardsTileHandler tile = CardsTile(gameData, out card);
+		ShopCardsTileHandler tile = CardsTile(gameData);
 		gameData.addCoins(150, "Test");
 		int coins = gameData.getCoins();
 		Assert.Equal(new[] { "GRENADE" }, gameData.ShopAvailableTokens);
@@ -152,8 +159,7 @@ public class ShopJobsTests
 	public void CardsCostCoinsAndRerollsCostGemsAndTooLittleOfEitherReportsTheLackAndChangesNothing()
 	{
 		GameData gameData = StartShop();
-		Skill card;
-		ShopCardsTileHandler tile = CardsTile(gameData, out card);
+		ShopCardsTileHandler tile = CardsTile(gameData);
 		int lackOfCoins = 0, lackOfGems = 0;
 		gameData.NotEnoughCoins += lack => lackOfCoins = lack;
 		gameData.NotEnoughGems += lack => lackOfGems = lack;
@@ -276,5 +282,43 @@ public class ShopJobsTests
 		gameData.ShopFreeGemsClaimTimestamp = Utils.getSystemTimestamp();
 		FrameLoop.Step();
 		Assert.False(badges.NotificationObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheCardsOfferShowsItsPriceAndTimerAndWhenItsTimeIsOverIsSavedAsSeenAndAnotherTakesItsPlace()
+	{
+		GameData gameData = StartShop();
+		PioneerSkills skills = gameData.getSkills();
+		skills.ActiveSkill = ScriptableObject.CreateInstance<SkillCategory>();
+		skills.PassiveSkill = ScriptableObject.CreateInstance<SkillCategory>();
+		skills.WeaponSkill = ScriptableObject.CreateInstance<SkillCategory>();
+		Card(gameData, "ASSAULT_RIFLE", skills.WeaponSkill);
+		var gear = new[] { EquipmentIds.GRENADE, EquipmentIds.TURRET, EquipmentIds.HEALTH_PACK };
+		for (int i = 0; i < gear.Length; i++)
+		{
+			Card(gameData, gear[i].ToString(), skills.ActiveSkill);
+			gameData.setActiveSkill(i, gear[i]);
+		}
+		foreach (string passive in new[] { "PASSIVE_A", "PASSIVE_B", "PASSIVE_C" })
+			Card(gameData, passive, skills.PassiveSkill);
+		Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE } });
+		Add<ShopOffersManager>("ShopOffersManager", "ShopOffersList", new[] { new ShopOffer { ProductSuffix = suffix.welcome_offer } });
+		var cardParents = new List<Transform> { new GameObject("Card0").transform, new GameObject("Card1").transform, new GameObject("Card2").transform };
+		var tile = Tile<ShopCustomOfferTileHandler>("CustomOfferTile", "activePurchaser", new GameObject("OfferPurchaser").AddComponent<ShopPurchaser>(),
+			"CardsParents", cardParents, "CardPrefab", Tile<SkillCardHandler>("SkillCardPrefab").gameObject);
+		FrameLoop.Step();
+		string first = gameData.LastDisplayedCardsBundleOffer;
+		Assert.StartsWith("CARDS_BUNDLE_", first);
+		Assert.Equal(string.Format(Localizer.text("BUY_NOW_FOR"), "$1.99"), tile.BuyNowForText.text);
+		Assert.StartsWith(string.Format(Localizer.text("ENDS_IN"), "2"), tile.TimeLeftText.text);
+		Assert.Equal("+1000", tile.CardsOfferCoinsAmount.text);
+
+		gameData.CustomOfferTimestamp -= tile.CustomOfferDuration;
+		FrameLoop.Step();
+
+		Assert.Contains("spe_off_s", gameData.GetSeenSpecialOfferIds());
+		Assert.Equal(1, gameData.DisplayedCustomOfferIndex);
+		Assert.StartsWith("CARDS_BUNDLE_", gameData.LastDisplayedCardsBundleOffer);
+		Assert.NotEqual(first, gameData.LastDisplayedCardsBundleOffer);
 	}
 }
