@@ -284,10 +284,9 @@ public class ShopJobsTests
 		Assert.False(badges.NotificationObject.activeSelf);
 	}
 
-	[Fact]
-	public void TheCardsOfferShowsItsPriceAndTimerAndWhenItsTimeIsOverIsSavedAsSeenAndAnotherTakesItsPlace()
+	/// <summary>The shop's custom offer tile for a player whose weapon, three gear and three passive cards can all be offered.</summary>
+	static ShopCustomOfferTileHandler CustomOfferTile(GameData gameData)
 	{
-		GameData gameData = StartShop();
 		PioneerSkills skills = gameData.getSkills();
 		skills.ActiveSkill = ScriptableObject.CreateInstance<SkillCategory>();
 		skills.PassiveSkill = ScriptableObject.CreateInstance<SkillCategory>();
@@ -304,8 +303,15 @@ public class ShopJobsTests
 		Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE } });
 		Add<ShopOffersManager>("ShopOffersManager", "ShopOffersList", new[] { new ShopOffer { ProductSuffix = suffix.welcome_offer } });
 		var cardParents = new List<Transform> { new GameObject("Card0").transform, new GameObject("Card1").transform, new GameObject("Card2").transform };
-		var tile = Tile<ShopCustomOfferTileHandler>("CustomOfferTile", "activePurchaser", new GameObject("OfferPurchaser").AddComponent<ShopPurchaser>(),
+		return Tile<ShopCustomOfferTileHandler>("CustomOfferTile", "activePurchaser", new GameObject("OfferPurchaser").AddComponent<ShopPurchaser>(),
 			"CardsParents", cardParents, "CardPrefab", Tile<SkillCardHandler>("SkillCardPrefab").gameObject);
+	}
+
+	[Fact]
+	public void TheCardsOfferShowsItsPriceAndTimerAndWhenItsTimeIsOverIsSavedAsSeenAndAnotherTakesItsPlace()
+	{
+		GameData gameData = StartShop();
+		ShopCustomOfferTileHandler tile = CustomOfferTile(gameData);
 		FrameLoop.Step();
 		string first = gameData.LastDisplayedCardsBundleOffer;
 		Assert.StartsWith("CARDS_BUNDLE_", first);
@@ -320,5 +326,28 @@ public class ShopJobsTests
 		Assert.Equal(1, gameData.DisplayedCustomOfferIndex);
 		Assert.StartsWith("CARDS_BUNDLE_", gameData.LastDisplayedCardsBundleOffer);
 		Assert.NotEqual(first, gameData.LastDisplayedCardsBundleOffer);
+	}
+
+	[Fact]
+	public void TheBoughtCardsOfferGrantsItsCardsAndCoinsAndIsSavedAsSeen()
+	{
+		GameData gameData = StartShop();
+		ShopCustomOfferTileHandler tile = CustomOfferTile(gameData);
+		ShopPurchaser purchaser = (ShopPurchaser)Get(tile, "activePurchaser");
+		purchaser.OnPurchaseComplete.AddPersistentListener(tile, "CustomOfferPurchaseCompleted");
+		FrameLoop.Step();
+		var cards = gameData.SavedCardsBundleOfferCards.ConvertAll(card => card.Split(' ')[0]);
+		int coins = gameData.getCoins();
+
+		UnityPurchasing.ApproveNextPurchase();
+		tile.ButtonBuyClicked();
+		purchaser.BuyProduct();
+		FrameLoop.Step();
+
+		Assert.Equal(coins + 1000, gameData.getCoins());
+		Assert.All(cards, card => Assert.Equal(5, gameData.getTokenCount(card)));
+		Assert.Contains("spe_off_s", gameData.GetVerifiedPurchasesIds());
+		Assert.Contains("spe_off_s", gameData.GetSeenSpecialOfferIds());
+		Assert.Equal(1, gameData.DisplayedCustomOfferIndex);
 	}
 }

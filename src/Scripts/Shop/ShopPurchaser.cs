@@ -324,6 +324,6 @@ public class ShopPurchaser : MonoBehaviour
             }
         }
 
-        ProductID = dictOfProducts[package];
+        ProductID = dictOfProducts.ContainsValue(newID) ? dictOfProducts[package] : newID;
     }
 }
