@@ -214,6 +214,8 @@ public class ShopJobsTests
 	{
 		GameData gameData = StartShop();
 		Add<AdvertisementManager>("AdvertisementManager");
+		Add<MainThreadExecManager>("MainThreadExecManager");
+		Tile<AdFadeManager>("AdFadeManager");
 		var gemsTile = FreeGemsTile(5);
 		gameData.ShopFreeGemsClaimTimestamp = Utils.getSystemTimestamp() - 3600;
 		FrameLoop.Run(40);
@@ -284,8 +286,8 @@ public class ShopJobsTests
 		Assert.False(badges.NotificationObject.activeSelf);
 	}
 
-	/// <summary>The shop's custom offer tile for a player whose weapon, three gear and three passive cards can all be offered.</summary>
-	static ShopCustomOfferTileHandler CustomOfferTile(GameData gameData)
+	/// <summary>The offers manager with the inspector's offers, for a player whose weapon, three gear and three passive cards can all be offered.</summary>
+	static void OffersManager(GameData gameData, params ShopOffer[] offers)
 	{
 		PioneerSkills skills = gameData.getSkills();
 		skills.ActiveSkill = ScriptableObject.CreateInstance<SkillCategory>();
@@ -301,7 +303,13 @@ public class ShopJobsTests
 		foreach (string passive in new[] { "PASSIVE_A", "PASSIVE_B", "PASSIVE_C" })
 			Card(gameData, passive, skills.PassiveSkill);
 		Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE } });
-		Add<ShopOffersManager>("ShopOffersManager", "ShopOffersList", new[] { new ShopOffer { ProductSuffix = suffix.welcome_offer } });
+		Add<ShopOffersManager>("ShopOffersManager", "ShopOffersList", offers);
+	}
+
+	/// <summary>The shop's custom offer tile, which shows the cards bundle offers.</summary>
+	static ShopCustomOfferTileHandler CustomOfferTile(GameData gameData)
+	{
+		OffersManager(gameData, new ShopOffer { ProductSuffix = suffix.welcome_offer });
 		var cardParents = new List<Transform> { new GameObject("Card0").transform, new GameObject("Card1").transform, new GameObject("Card2").transform };
 		return Tile<ShopCustomOfferTileHandler>("CustomOfferTile", "activePurchaser", new GameObject("OfferPurchaser").AddComponent<ShopPurchaser>(),
 			"CardsParents", cardParents, "CardPrefab", Tile<SkillCardHandler>("SkillCardPrefab").gameObject);
@@ -349,5 +357,39 @@ public class ShopJobsTests
 		Assert.Contains("spe_off_s", gameData.GetVerifiedPurchasesIds());
 		Assert.Contains("spe_off_s", gameData.GetSeenSpecialOfferIds());
 		Assert.Equal(1, gameData.DisplayedCustomOfferIndex);
+	}
+
+	[Fact]
+	public void TheWelcomeOfferComesFirstItsPopupShowsItsItemsAndPriceAndADayLaterItIsSeenAndGone()
+	{
+		GameData gameData = StartShop();
+		ShopItem gems = ScriptableObject.CreateInstance<ShopItem>();
+		gems.GemsAmount = 100;
+		var welcome = new ShopOffer { ProductSuffix = suffix.welcome_offer, Name = "WELCOME_OFFER", Rendered3DPrefabName = "3dAchievementOffer", ShopItems = { gems } };
+		OffersManager(gameData, welcome);
+		var description = new GameObject("Description", typeof(RectTransform)).AddComponent<Text>();
+		description.gameObject.AddComponent<ContentSizeFitter>();
+		new GameObject("Icon").AddComponent<Image>().transform.SetParent(description.transform, false);
+		var popup = Tile<ShopOfferPopupHandler>("OfferPopup", "ActivePurchaser", new GameObject("OfferPurchaser").AddComponent<ShopPurchaser>(),
+			"RenderedToTextureObjectHandler", Tile<RenderedToTextureObjectHandler>("OfferModel", "TargetRawImage", new GameObject("OfferImage").AddComponent<RawImage>()),
+			"Shop3DOfferUIHandler", Tile<Shop3DOfferUIHandler>("OfferTexts", "DescriptionTexts", new[] { description }));
+		popup.MainObject = popup.gameObject;
+		popup.gameObject.SetActive(false);
+		FrameLoop.Step();
+
+		ShopOffer offer = ShopOffersManager.Instance.GenerateSpecialOffer();
+		popup.SetDisplayedOffer(offer);
+		popup.MainObject.SetActive(true);
+		FrameLoop.Run(5);
+
+		Assert.Same(welcome, offer);
+		Assert.Equal("100", description.text);
+		Assert.Equal(string.Format(Localizer.text("BUY_NOW_FOR"), "$2.99"), popup.BuyNowForText.text);
+		Assert.Contains("welcome_offer", gameData.GetSeenOfferPopups());
+
+		gameData.SpecialOfferTimestamp = Utils.getSystemTimestamp() - 86400;
+		ShopOffersManager.Instance.DiscardOldShopOffers();
+		Assert.Contains("welcome_offer", gameData.GetSeenSpecialOfferIds());
+		Assert.Null(ShopOffersManager.Instance.GenerateSpecialOffer());
 	}
 }
