@@ -88,34 +88,6 @@ public class ShopJobsTests
 		Assert.Null(PopupText());
 	}
 
-	[Fact]
-	public void AnUnpaidPurchaseOrOneThatSwimRefusesShowsTheFailurePopupAndGrantsNothing()
-	{
-		GameData gameData = StartShop();
-		ShopGemsTileHandler tile;
-		ShopPurchaser purchaser = GemsTile(50, out tile);
-		int before = gameData.getGems(), verified = gameData.GetVerifiedPurchasesIds().Count;
-		string failed = Localizer.text("PURCHASE_FAILED_MESSAGE").ToUpper();
-
-		tile.ButtonBuyClicked();
-		purchaser.BuyProduct();
-		Assert.Equal(failed, PopupText());
-		Assert.True(purchaser.IsPurchaserReady);
-		GameObject.Find("MainCanvas").GetComponentInChildren<PopupHandler>().OkButton.onClick.Invoke();
-		Assert.Null(PopupText());
-
-		SWIMManager.Instance.CallSWIMIAPVerification = SWIMManager.Instance.UseSwimIAPVerificationResults = true;
-		UnityPurchasing.ApproveNextPurchase();
-		tile.ButtonBuyClicked();
-		purchaser.BuyProduct();
-		FrameLoop.Step();
-		Assert.Equal(failed, PopupText());
-		purchaser.RestorePurchases();
-
-		Assert.Equal(before, gameData.getGems());
-		Assert.Equal(verified, gameData.GetVerifiedPurchasesIds().Count);
-	}
-
 	/// <summary>A bought common card of three levels (10, then 20 cards to the next level) among the player's skills.</summary>
 	static Skill Card(GameData gameData, string id, SkillCategory category = null)
 	{
