@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Game.Tests;
+using SwrveUnity;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
@@ -9,8 +11,15 @@ using Xunit;
 using static Game.Tests.Inspector;
 
 // The shop's jobs as the main menu joins them: buying with real money through the store stand-in, offers, cards, free currency, the panel.
-public class ShopJobsTests
+public class ShopJobsTests : IDisposable
 {
+	/// <summary>Each test starts a new player without remote settings, and leaves no saved profile to the tests after it.</summary>
+	public void Dispose()
+	{
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.Save();
+	}
+
 	/// <summary>The component on a new object with its inspector values, and a blank part for each Text, Image, Button or GameObject that it points at.</summary>
 	static T Tile<T>(string name, params object[] fieldValues) where T : Component
 	{
@@ -32,6 +41,7 @@ public class ShopJobsTests
 	{
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
+		File.Delete(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile));
 		Add<SwrveComponent>("Swrve");
 		GameData gameData = Add<GameData>("GameData", "_pioneerTrophies", ScriptableObject.CreateInstance<PioneerTrophies>(), "_pioneerSkills", ScriptableObject.CreateInstance<PioneerSkills>());
 		Add<SWIMManager>("SWIMManager");
@@ -86,6 +96,9 @@ public class ShopJobsTests
 		Assert.Equal(before + 50, gameData.getGems());
 		Assert.Contains("small_hc", gameData.GetVerifiedPurchasesIds());
 		Assert.Null(PopupText());
+		purchaser.RestorePurchases();
+		FrameLoop.Step();
+		Assert.Equal(before + 50, gameData.getGems());
 	}
 
 	/// <summary>A bought common card of three levels (10, then 20 cards to the next level) among the player's skills.</summary>
