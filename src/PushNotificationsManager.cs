@@ -310,6 +310,7 @@ public class PushNotificationsManager : MonoBehaviour
 
     public void ScheduleLocalNotification(LocalPushNotificationIds Id, System.TimeSpan delay, string title, string message)
     {
+        CreateAndroidNotification(Id, delay, title, message);
     }
 
     public void Register()

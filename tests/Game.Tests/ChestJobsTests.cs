@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using Assets.SimpleAndroidNotifications;
 using Game.Tests;
 using GoogleMobileAds.Api;
 using Play;
@@ -146,5 +148,54 @@ public class ChestJobsTests : System.IDisposable
 			Assert.Equal(adsFill ? 6 : 3, gameData.getTokenCount("A"));
 			Assert.Equal(adsFill, panel.TapToOpen.activeSelf);
 		}
+	}
+
+	/// <summary>The shop's two free chest slots, shown once the menu has given them their chests.</summary>
+	static FreeChest[] FreeChests(ChestOpeningPanelHandler panel, bool watchAd = false)
+	{
+		var handler = Scenes.Add<FreeChestsHandler>();
+		handler.readyChestMaterial = new Material(Shader.Find("Standard"));
+		handler.grayedChestMaterial = new Material(Shader.Find("Standard"));
+		handler.FreeChests = new FreeChest[2];
+		for (int i = 0; i < 2; i++)
+		{
+			handler.FreeChests[i] = Scenes.Add<FreeChest>();
+			handler.FreeChests[i].gameObject.SetActive(false);
+			Inspector.Set(handler.FreeChests[i], "FreeChestsHandler", handler, "SlotIndex", i, "WatchAd", watchAd, "ChestOpeningPanel", panel, "ChestConfig", panel.ChestsConfigs[0]);
+		}
+		FrameLoop.Step();
+		handler.InitFreeChests();
+		foreach (FreeChest chest in handler.FreeChests) chest.gameObject.SetActive(true);
+		FrameLoop.Step();
+		return handler.FreeChests;
+	}
+
+	[Fact]
+	public void FreeChestsCountDownOpenWhenReadyAndNotifyTheNextOne()
+	{
+		GameData gameData = StartGame(false, Card("A", 9));
+		Scenes.Add<ColorConfig>();
+		Scenes.Add<PushNotificationsManager>();
+		NotificationManager.CancelAll();
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
+		FreeChest[] slots = FreeChests(panel);
+		Assert.Equal("READY!", slots[1].TopText.text);
+
+		slots[0].OnClick();
+		Assert.True(panel.gameObject.activeSelf);
+		FrameLoop.Step();
+		Assert.Equal(3, gameData.getTokenCount("A"));
+		panel.ClosePanel();
+		slots[1].OnClick();
+		FrameLoop.Run(61);
+		Assert.Equal(6, gameData.getTokenCount("A"));
+		Assert.Contains(slots[1].BottomText.text, new[] { "00:05:00", "00:04:59" });
+		Assert.InRange(NotificationManager.Scheduled.Single(n => n.Id == (int)LocalPushNotificationIds.NOTIFY_CHEST).Delay.TotalSeconds, 299, 300);
+
+		panel.ClosePanel();
+		slots[1].OnClick();
+		FrameLoop.Step();
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Equal(6, gameData.getTokenCount("A"));
 	}
 }
