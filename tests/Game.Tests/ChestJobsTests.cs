@@ -198,4 +198,52 @@ public class ChestJobsTests : System.IDisposable
 		Assert.False(panel.gameObject.activeSelf);
 		Assert.Equal(6, gameData.getTokenCount("A"));
 	}
+
+	/// <summary>The chapter map's star chest: a chest for 2 stars then one for 5; the player has the missions' stars.</summary>
+	static ChapterChestRewardUIHandler StarChest(GameData gameData, int stars, ChestOpeningPanelHandler panel)
+	{
+		gameData.getCampaign().ChestRewards = new List<StarsRewardChest> {
+			new StarsRewardChest { StarsAmount = 2, ChestReward = panel.ChestsConfigs[0] },
+			new StarsRewardChest { StarsAmount = 5, ChestReward = panel.ChestsConfigs[0] } };
+		for (int i = 0; i < stars; i++) gameData.setMissionStar(i / 3, i % 3);
+		var starChest = Scenes.Add<ChapterChestRewardUIHandler>();
+		starChest.ChestOpeningPanelHandler = panel;
+		starChest.ChestWaitAndDestroy = starChest.ChestContentsHint.AddComponent<WaitAndDestroy>();
+		starChest.ChestWaitAndDestroy.DisableInsteadOfDestroy = true;
+		FrameLoop.Step();
+		return starChest;
+	}
+
+	[Fact]
+	public void StarChestOpensWithEnoughStarsAndIsCounted()
+	{
+		GameData gameData = StartGame(false, Card("A", 9));
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 50, 0));
+		ChapterChestRewardUIHandler starChest = StarChest(gameData, 2, panel);
+		Assert.True(starChest.ClaimNotification.activeSelf);
+
+		starChest.ClaimButtonClicked();
+		FrameLoop.Step();
+		Assert.True(panel.gameObject.activeSelf);
+		Assert.Equal(1, gameData.GetClaimedCampaignChestsAmount());
+		Assert.Equal(3, gameData.getTokenCount("A"));
+		panel.OnContinueClicked();
+		Assert.Equal("2/5", starChest.StarsAmountText.text);
+	}
+
+	[Fact]
+	public void TooFewStarsOpenNoChestAndShowWhatItHolds()
+	{
+		GameData gameData = StartGame(false, Card("A", 9));
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 50, 0));
+		ChapterChestRewardUIHandler starChest = StarChest(gameData, 1, panel);
+		Assert.False(starChest.ClaimNotification.activeSelf);
+
+		starChest.ClaimButtonClicked();
+		FrameLoop.Step();
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.True(starChest.ChestContentsHint.activeSelf);
+		Assert.Equal(0, gameData.GetClaimedCampaignChestsAmount());
+		Assert.Equal(0, gameData.getTokenCount("A"));
+	}
 }
