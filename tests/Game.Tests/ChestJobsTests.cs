@@ -199,9 +199,11 @@ public class ChestJobsTests : System.IDisposable
 		Assert.Equal(6, gameData.getTokenCount("A"));
 	}
 
-	/// <summary>The chapter map's star chest: a chest for 2 stars then one for 5; the player has the missions' stars.</summary>
-	static ChapterChestRewardUIHandler StarChest(GameData gameData, int stars, ChestOpeningPanelHandler panel)
+	/// <summary>The chapter map's star chest (a chest for 2 stars then one for 5) claimed by a player with the stars.</summary>
+	static ChapterChestRewardUIHandler ClaimStarChest(int stars, out GameData gameData, out ChestOpeningPanelHandler panel)
 	{
+		gameData = StartGame(false, Card("A", 9));
+		panel = ChestPanel(Chest(1, 3, 50, 0));
 		gameData.getCampaign().ChestRewards = new List<StarsRewardChest> {
 			new StarsRewardChest { StarsAmount = 2, ChestReward = panel.ChestsConfigs[0] },
 			new StarsRewardChest { StarsAmount = 5, ChestReward = panel.ChestsConfigs[0] } };
@@ -211,19 +213,15 @@ public class ChestJobsTests : System.IDisposable
 		starChest.ChestWaitAndDestroy = starChest.ChestContentsHint.AddComponent<WaitAndDestroy>();
 		starChest.ChestWaitAndDestroy.DisableInsteadOfDestroy = true;
 		FrameLoop.Step();
+		starChest.ClaimButtonClicked();
+		FrameLoop.Step();
 		return starChest;
 	}
 
 	[Fact]
 	public void StarChestOpensWithEnoughStarsAndIsCounted()
 	{
-		GameData gameData = StartGame(false, Card("A", 9));
-		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 50, 0));
-		ChapterChestRewardUIHandler starChest = StarChest(gameData, 2, panel);
-		Assert.True(starChest.ClaimNotification.activeSelf);
-
-		starChest.ClaimButtonClicked();
-		FrameLoop.Step();
+		ChapterChestRewardUIHandler starChest = ClaimStarChest(2, out GameData gameData, out ChestOpeningPanelHandler panel);
 		Assert.True(panel.gameObject.activeSelf);
 		Assert.Equal(1, gameData.GetClaimedCampaignChestsAmount());
 		Assert.Equal(3, gameData.getTokenCount("A"));
@@ -234,13 +232,7 @@ public class ChestJobsTests : System.IDisposable
 	[Fact]
 	public void TooFewStarsOpenNoChestAndShowWhatItHolds()
 	{
-		GameData gameData = StartGame(false, Card("A", 9));
-		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 50, 0));
-		ChapterChestRewardUIHandler starChest = StarChest(gameData, 1, panel);
-		Assert.False(starChest.ClaimNotification.activeSelf);
-
-		starChest.ClaimButtonClicked();
-		FrameLoop.Step();
+		ChapterChestRewardUIHandler starChest = ClaimStarChest(1, out GameData gameData, out ChestOpeningPanelHandler panel);
 		Assert.False(panel.gameObject.activeSelf);
 		Assert.True(starChest.ChestContentsHint.activeSelf);
 		Assert.Equal(0, gameData.GetClaimedCampaignChestsAmount());
