@@ -4825,5 +4825,10 @@ public class GameData : MonoBehaviour
 
     void UpdataDatabase(Scene a, Scene b)
     {
+        if (dailyRewardsDatabase != null && dailyTasksDatabase != null)
+        {
+            dailyRewardsDatabase.UpdateVariables();
+            dailyTasksDatabase.UpdateVariables();
+        }
     }
 }

@@ -25,11 +25,11 @@ public class DailyRewardChest
         return new DailyRewardChest(swrveData[0], collectTimes);
     }
 
-    // The daily rewards chest fills with rewards collected on days in a row: a missed day empties it
+    // The daily rewards chest fills with rewards collected on days in a row: a missed day empties it, unless it is full to be opened
     public static void ValidateChestSeries()
     {
         long lastTimestamp = GameData.Instance.GetLastDailyRewardTimestap();
-        if (lastTimestamp <= 0 || GameData.Instance.GetDailyRewardChestCount(false) <= 0)
+        if (lastTimestamp <= 0 || GameData.Instance.GetDailyRewardChestCount(false) <= 0 || DailyLoginNotifications.HaveToOpenDailyChest())
         {
             return;
         }
