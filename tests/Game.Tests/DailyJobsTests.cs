@@ -65,7 +65,7 @@ public class DailyJobsTests : IDisposable
 		}
 		DailyRewards rewards = Asset<DailyRewards>("DailyRewards");
 		rewards.dailyRewardsTypesList = new DailyRewardType[] { RewardType<DailyRewardTypeCoins>("coins"), RewardType<DailyRewardTypeGems>("gems"), RewardType<DailyRewardTypeCrystal>("crystals") };
-		rewards.chests = new List<TokenCurrencyChest> { Asset<TokenCurrencyChest>("LoginChest"), Asset<TokenCurrencyChest>("CalendarChest"), Asset<TokenCurrencyChest>("TaskChest") };
+		rewards.chests = new[] { "LoginChest", "CalendarChest", "TaskChest" }.Select(name => Asset<TokenCurrencyChest>(name)).ToList();
 		DailyTasks tasks = Asset<DailyTasks>("DailyTasks");
 		tasks.tasksList = new[] { false, false, true };
 		GameData gameData = started = Inspector.Add<GameData>("GameData", "_pioneerTrophies", trophies, "_pioneerSkills", ScriptableObject.CreateInstance<PioneerSkills>(),
@@ -103,16 +103,42 @@ public class DailyJobsTests : IDisposable
 		return panel;
 	}
 
+	// The tasks panel makes a tile a slot from its prefab, which waits asleep among the assets.
+	static DailyTasksPanel TasksPanel(GameData gameData)
+	{
+		GameObject assets = new GameObject("Assets");
+		assets.SetActive(false);
+		DailyTaskTile tile = Wire(new GameObject("DailyTaskTile").AddComponent<DailyTaskTile>(), assets.transform);
+		DailyTaskChestTile chest = Wire(Inspector.Add<DailyTaskChestTile>("TaskChest", "dailyTasksDatabase", gameData.dailyTasksDatabase));
+		return Wire(Inspector.Add<DailyTasksPanel>("DailyTasksPanel", "dailyTasksDatabase", gameData.dailyTasksDatabase, "taskPrefab", tile.gameObject, "chestPanel", chest));
+	}
+
+	static List<string> SlotTrophies(GameData gameData)
+	{
+		return Enumerable.Range(0, 3).Select(slot => gameData.dailyTasksDatabase.GetDailyTaskDict()[gameData.GetDailyTaskID(slot)].trophyID).ToList();
+	}
+
+	// The trophy reaches its target, as TrophiesManager.SetTrophyProgress would save it (still empty: the trophies' jobs fill it)
+	static void Complete(GameData gameData, string trophyId)
+	{
+		SavedTrophyData saved = gameData.GetTrophiesData()[trophyId];
+		saved.Progress = gameData.getTrophies().TrophiesDictionary[trophyId].TargetValueProgress;
+		saved.ReadyToClaim = true;
+	}
+
 	static DailyRewardChestTile RewardChest(GameData gameData, bool isCalendar)
 	{
 		return Wire(Inspector.Add<DailyRewardChestTile>("RewardChest", "isCalendar", isCalendar, "dailyRewardsDatabase", gameData.dailyRewardsDatabase));
 	}
 
-	// The shop's chest opening panel, which the chest tiles hand their chest to.
+	// The shop's chest opening panel, which the chest tiles hand their chest to; it stays asleep in a closed screen (the chests' jobs run it).
 	static ChestOpeningPanelHandler ChestOpening(GameData gameData)
 	{
 		gameData.tutorialFirstGameplayCompleted = true;
+		GameObject screen = new GameObject("ShopScreen");
+		screen.SetActive(false);
 		GameObject holder = new GameObject("ChestOpeningPanel");
+		holder.transform.SetParent(screen.transform);
 		holder.SetActive(false);
 		ChestOpeningPanelHandler panel = holder.AddComponent<ChestOpeningPanelHandler>();
 		Inspector.Add<ShopManager>("ShopManager", "ChestOpeningPanel", panel);
@@ -162,6 +188,30 @@ public class DailyJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void TheLoginPopupOpensOnTheTabWithSomethingToClaim()
+	{
+		GameData gameData = StartMenu();
+		DailyRewardPanel panel = LoginPanel(false, 3);
+		GameObject closedShop = new GameObject("Shop");
+		closedShop.SetActive(false);
+		TabHelper[] tabs = Enumerable.Range(0, 3).Select(i => new TabHelper { Panel = new GameObject("Tab" + i), onTab = new GameObject[0], offTab = new GameObject[0], tabs = new GameObject[0] }).ToArray();
+		Array.ForEach(tabs, tab => tab.Panel.SetActive(false));
+		DailyLoginPopup popup = Wire(Inspector.Add<DailyLoginPopup>("DailyLoginPopup", "tabs", tabs, "shop", closedShop.AddComponent<ShopPanelHandler>()));
+		popup.gameObject.SetActive(false);
+		FrameLoop.Step();
+
+		popup.gameObject.SetActive(true);
+		FrameLoop.Step();
+		Assert.True(tabs[0].Panel.activeSelf);
+		popup.CloseClicked();
+		panel.CollectButtonPress();
+		popup.gameObject.SetActive(true);
+		Assert.True(tabs[2].Panel.activeSelf); // the calendar's day is still to claim
+		Assert.False(tabs[0].Panel.activeSelf);
+		Assert.True(popup.calendarRewardsOB.activeSelf);
+	}
+
+	[Fact]
 	public void AMissedDayEmptiesAPartlyFilledLoginChestButKeepsAFullOne()
 	{
 		GameData gameData = StartMenu();
@@ -180,5 +230,113 @@ public class DailyJobsTests : IDisposable
 		chest.RefreshStatus();
 		Assert.Equal(2, gameData.GetDailyRewardChestCount());
 		Assert.True(chest.claimPanel.activeSelf);
+	}
+
+	[Fact]
+	public void TheCalendarsChestIsClaimedOnceItsDaysAreCollected()
+	{
+		GameData gameData = StartMenu();
+		DailyCalendarPopupUIHandler popup = Wire(Inspector.Add<DailyCalendarPopupUIHandler>("CalendarPopup", "renderedTextureHandler", Inspector.Add<RenderedToTextureObjectHandler>("Rendered")));
+		DailyRewardPanel panel = LoginPanel(true, 2);
+		DailyRewardChestTile chest = RewardChest(gameData, true);
+		ChestOpeningPanelHandler opening = ChestOpening(gameData);
+		FrameLoop.Step();
+		Assert.Contains("CALENDAR_REWARDS_EVENT_POPUP_TITLE", popup.titleText.text);
+		int gems = gameData.getGems();
+
+		panel.CollectButtonPress();
+		Assert.Equal(gems + 5, gameData.getGems());
+		Assert.True(chest.claimPanel.activeSelf);
+		chest.ClaimButtonPress();
+		Assert.True(opening.gameObject.activeSelf);
+		Assert.Equal("CalendarChest", opening.ChestsConfigs.Single().name);
+		opening.ContinueButtonAction();
+
+		Assert.Equal(-1, gameData.GetDailyRewardChestCount(true));
+		chest.RefreshStatus();
+		Assert.True(chest.chestCalimedObject.activeSelf);
+		Assert.False(chest.claimPanel.activeSelf);
+	}
+
+	[Fact]
+	public void TheCalendarsChestWaitsForItsDaysAndTomorrowsRewardForTomorrow()
+	{
+		GameData gameData = StartMenu();
+		DailyRewardPanel panel = LoginPanel(true, 2);
+		DailyRewardChestTile chest = RewardChest(gameData, true);
+		ChestOpeningPanelHandler opening = ChestOpening(gameData);
+		FrameLoop.Step();
+		int coins = gameData.getCoins();
+
+		chest.ClaimButtonPress();
+		panel.SelectDay(1);
+		panel.CollectButtonPress();
+
+		Assert.False(opening.gameObject.activeSelf);
+		Assert.Equal(coins, gameData.getCoins());
+		Assert.Equal(0, gameData.GetDailyRewardChestCount(true));
+		Assert.False(gameData.IsCalendarCollected("1"));
+	}
+
+	[Fact]
+	public void DailyTasksAreDrawnWithoutRepeatsAndDoneOnesGiveRewardPointsAndTheChest()
+	{
+		GameData gameData = StartMenu();
+		DailyTasksPanel panel = TasksPanel(gameData);
+		ChestOpeningPanelHandler opening = ChestOpening(gameData);
+		FrameLoop.Step();
+		List<string> trophies = SlotTrophies(gameData);
+		Assert.Equal(3, panel.tasks.Count);
+		Assert.Equal(3, trophies.Distinct().Count());
+		Assert.StartsWith("B", trophies[2]);
+		int coins = gameData.getCoins(), gems = gameData.getGems();
+
+		Complete(gameData, trophies[0]);
+		panel.tasks[0].ButtonPress();
+		Assert.Equal(coins + 10, gameData.getCoins());
+		Assert.Equal("1/4", panel.chestPanel.progressText.text);
+		Assert.False(panel.chestPanel.claimPanel.activeSelf);
+
+		Complete(gameData, trophies[2]);
+		panel.tasks[2].ButtonPress();
+		Assert.Equal(gems + 4, gameData.getGems());
+		Assert.True(panel.chestPanel.claimPanel.activeSelf);
+		panel.chestPanel.ClaimButtonPress();
+		Assert.Equal("TaskChest", opening.ChestsConfigs.Single().name);
+		opening.ContinueButtonAction();
+		Assert.Equal(0, gameData.GetDailyTaskChestCount());
+		Assert.Equal(1, gameData.GetDailyTaskChestCollectedTimes());
+	}
+
+	[Fact]
+	public void ARerollCostsGemsTooFewChangeNothingAndRerollAllRedrawsEverySlot()
+	{
+		GameData gameData = StartMenu();
+		DailyTasksPanel panel = TasksPanel(gameData);
+		FrameLoop.Step();
+		int lack = 0;
+		gameData.NotEnoughGems += missing => lack = missing;
+		gameData.addGems(4 - gameData.getGems(), "Test");
+		List<string> before = SlotTrophies(gameData);
+
+		panel.tasks[0].ButtonPress();
+		Assert.Equal(1, lack);
+		panel.RerollAll();
+		Assert.Equal(11, lack);
+		Assert.Equal(before, SlotTrophies(gameData));
+		Assert.Equal(4, gameData.getGems());
+
+		gameData.addGems(16, "Test");
+		panel.tasks[0].ButtonPress();
+		List<string> rerolled = SlotTrophies(gameData);
+		Assert.Equal(15, gameData.getGems());
+		Assert.DoesNotContain(rerolled[0], before);
+		Assert.Equal(before.Skip(1), rerolled.Skip(1));
+
+		panel.RerollAll();
+		List<string> all = SlotTrophies(gameData);
+		Assert.Equal(0, gameData.getGems());
+		Assert.Equal(3, all.Distinct().Count());
+		Assert.All(Enumerable.Range(0, 3), slot => Assert.NotEqual(rerolled[slot], all[slot]));
 	}
 }
