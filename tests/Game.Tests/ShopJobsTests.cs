@@ -20,15 +20,15 @@ public class ShopJobsTests : IDisposable
 		PlayerPrefs.Save();
 	}
 
-	/// <summary>The component on a new object with its inspector values, and a blank part for each Text, Image, Button or GameObject that it points at.</summary>
+	/// <summary>The component on a new UI object with its inspector values, and a blank part for each Text, Image, Button, RectTransform or GameObject that it points at.</summary>
 	static T Tile<T>(string name, params object[] fieldValues) where T : Component
 	{
-		T tile = new GameObject(name).AddComponent<T>();
+		T tile = new GameObject(name, typeof(RectTransform)).AddComponent<T>();
 		for (Type t = typeof(T); t.Assembly != typeof(Component).Assembly; t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(tile) == null && (f.FieldType == typeof(GameObject) || f.FieldType == typeof(Text) || f.FieldType == typeof(Button) || f.FieldType == typeof(Image)))
+				if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(tile) == null && (f.FieldType == typeof(GameObject) || f.FieldType == typeof(Text) || f.FieldType == typeof(Button) || f.FieldType == typeof(Image) || f.FieldType == typeof(RectTransform)))
 				{
-					var part = new GameObject(f.Name);
+					var part = new GameObject(f.Name, typeof(RectTransform));
 					part.transform.SetParent(tile.transform, false);
 					if (f.Name.EndsWith("Button")) part.AddComponent<Button>();
 					f.SetValue(tile, f.FieldType == typeof(GameObject) ? part : (object)(part.GetComponent(f.FieldType) ?? part.AddComponent(f.FieldType)));
@@ -344,6 +344,15 @@ public class ShopJobsTests : IDisposable
 		Assert.Equal(1, gameData.DisplayedCustomOfferIndex);
 	}
 
+	/// <summary>An offer's item description: a text with its currency icon, sized to fit.</summary>
+	static Text OfferDescription()
+	{
+		var description = new GameObject("Description", typeof(RectTransform)).AddComponent<Text>();
+		description.gameObject.AddComponent<ContentSizeFitter>();
+		new GameObject("Icon").AddComponent<Image>().transform.SetParent(description.transform, false);
+		return description;
+	}
+
 	[Fact]
 	public void TheWelcomeOfferComesFirstItsPopupShowsItsItemsAndPriceAndADayLaterItIsSeenAndGone()
 	{
@@ -352,9 +361,7 @@ public class ShopJobsTests : IDisposable
 		gems.GemsAmount = 100;
 		var welcome = new ShopOffer { ProductSuffix = suffix.welcome_offer, Name = "WELCOME_OFFER", Rendered3DPrefabName = "3dAchievementOffer", ShopItems = { gems } };
 		OffersManager(gameData, welcome);
-		var description = new GameObject("Description", typeof(RectTransform)).AddComponent<Text>();
-		description.gameObject.AddComponent<ContentSizeFitter>();
-		new GameObject("Icon").AddComponent<Image>().transform.SetParent(description.transform, false);
+		Text description = OfferDescription();
 		var popup = Tile<ShopOfferPopupHandler>("OfferPopup", "ActivePurchaser", new GameObject("OfferPurchaser").AddComponent<ShopPurchaser>(),
 			"RenderedToTextureObjectHandler", Tile<RenderedToTextureObjectHandler>("OfferModel", "TargetRawImage", new GameObject("OfferImage").AddComponent<RawImage>()),
 			"Shop3DOfferUIHandler", Tile<Shop3DOfferUIHandler>("OfferTexts", "DescriptionTexts", new[] { description }));
@@ -376,5 +383,32 @@ public class ShopJobsTests : IDisposable
 		ShopOffersManager.Instance.DiscardOldShopOffers();
 		Assert.Contains("welcome_offer", gameData.GetSeenSpecialOfferIds());
 		Assert.Null(ShopOffersManager.Instance.GenerateSpecialOffer());
+	}
+
+	[Fact]
+	public void TheAchievementOfferShowsItsItemsPriceAndTimerAndWhenItsTimeIsOverIsSavedAsSeenAndHidden()
+	{
+		GameData gameData = StartShop();
+		OffersManager(gameData, new ShopOffer { ProductSuffix = suffix.welcome_offer });
+		Text description = OfferDescription();
+		Transform hidden = new GameObject("InactiveOffers").transform;
+		var tile = Tile<ShopAchievementOfferTileHandler>("AchievementOfferTile", "activePurchaser", new GameObject("OfferPurchaser").AddComponent<ShopPurchaser>(),
+			"Shop3DOfferUIHandler", Tile<Shop3DOfferUIHandler>("OfferTexts", "DescriptionTexts", new[] { description }), "ElementsToMove", new List<RectTransform>(),
+			"NotificationCounter", Tile<NotificationCounter>("Badges", "Notifications", new NotificationHandler[0], "ShopTiles", new RectTransform[0]), "ParentForInactiveState", hidden);
+		gameData.CurrentlyDisplayedAchievementOffer = "ACHIEVEMENT_OFFER_1";
+		gameData.AchievementOfferTimestamp = Utils.getSystemTimestamp();
+		FrameLoop.Step();
+
+		tile.Show("ACHIEVEMENT_OFFER_1");
+		FrameLoop.Step();
+		Assert.Equal("5000", description.text);
+		Assert.Equal(string.Format(Localizer.text("BUY_NOW_FOR"), "$1.99"), tile.BuyNowForText.text);
+		Assert.StartsWith(string.Format(Localizer.text("ENDS_IN"), "2"), tile.TimeLeftText.text);
+
+		gameData.AchievementOfferTimestamp -= tile.AchievementOfferDuration;
+		FrameLoop.Step();
+		Assert.Contains("ACHIEVEMENT_OFFER_1", gameData.GetSeenSpecialOfferIds());
+		Assert.False(tile.gameObject.activeSelf);
+		Assert.Same(hidden, tile.transform.parent);
 	}
 }
