@@ -1,13 +1,12 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Inspector;
 
 namespace Game.Tests
 {
-	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label, the pulsing glow, the drag relay, the daily login ship.
+	// Menu pieces that no screen job covers: the credits panel, the cinema stripes, the offer label, the pulsing glow, the daily login ship.
 	public class MenuWidgetsTests
 	{
 		public MenuWidgetsTests() { FrameLoop.Reset(); PlayerPrefs.DeleteAll(); }
