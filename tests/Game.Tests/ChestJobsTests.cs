@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Assets.SimpleAndroidNotifications;
 using Game.Tests;
 using GoogleMobileAds.Api;
 using Play;
+using SwrveUnity;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +18,7 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.Save();
+		File.Delete(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile));
 	}
 
 	/// <summary>The loading scene's managers that the jobs reach; a profile past the tutorial that owns the given cards.</summary>
@@ -237,5 +240,36 @@ public class ChestJobsTests : System.IDisposable
 		Assert.True(starChest.ChestContentsHint.activeSelf);
 		Assert.Equal(0, gameData.GetClaimedCampaignChestsAmount());
 		Assert.Equal(0, gameData.getTokenCount("A"));
+	}
+
+	[Fact]
+	public void TournamentRewardGivesItsGemsAndRankPointsSavesTheLeagueAndRemovesTheMessage()
+	{
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile), "{ \"LiveEvents\": {" +
+			" \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=500 COINS\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
+		GameData gameData = StartGame(false);
+		Scenes.Add<SwrveComponent>();
+		Scenes.Add<LeaderboardController>();
+		Scenes.Add<LiveEventsController>();
+		Scenes.Add<LiveEventsPanelHandler>();
+		Scenes.Add<RankPointsHandler>();
+		var message = new SWIMManager.TournamentEndMessage { tid = 7, bp = 1, sv = 900, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } };
+		gameData.AddTournamentEndMessage(message);
+		var tile = Scenes.Add<TournamentResultTileHandler>();
+		tile.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
+		for (int i = 0; i < 5; i++) tile.leaguesInfo[i].leagueEmblems = new Sprite[3];
+		FrameLoop.Step();
+		int gems = gameData.getGems();
+
+		tile.setTournamentResult(message);
+		Assert.Equal("+50", tile.currencyRewardAmountText.text);
+		tile.claimReward();
+		FrameLoop.Step();
+
+		gameData = Reloaded(gameData);
+		Assert.Equal(gems + 50, gameData.getGems());
+		Assert.Equal(60, gameData.getPlayerTotalRankPoints());
+		Assert.Equal(1, gameData.getTournamentLeagueIndex("HORDE", 0));
+		Assert.Empty(gameData.GetTournamentEndMessages());
 	}
 }

@@ -10,7 +10,7 @@ namespace Game.Tests
 	// The game's controls on the engine's UI and input: sliders, delayed buttons, drags, the connection state.
 	public class ControlsTests
 	{
-		public ControlsTests() { FrameLoop.Reset(); }
+		public ControlsTests() { FrameLoop.Reset(); PlayerPrefs.DeleteAll(); }
 
 		static GameData StartGameData()
 		{
