@@ -57,6 +57,14 @@ public class ChestJobsTests : System.IDisposable
 		return loaded;
 	}
 
+	/// <summary>Swrve's remote resources as the game reads them.</summary>
+	static void Swrve(string resources)
+	{
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile), resources);
+		Scenes.Add<SwrveComponent>();
+		FrameLoop.Step();
+	}
+
 	static Skill Card(string id, int levels)
 	{
 		Skill card = ScriptableObject.CreateInstance<Skill>();
@@ -178,7 +186,9 @@ public class ChestJobsTests : System.IDisposable
 	{
 		GameData gameData = StartGame(false, Card("A", 9));
 		Scenes.Add<ColorConfig>();
+		Scenes.Add<ShopManager>();
 		Scenes.Add<PushNotificationsManager>();
+		Swrve("{}");
 		NotificationManager.CancelAll();
 		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
 		FreeChest[] slots = FreeChests(panel);
@@ -245,10 +255,8 @@ public class ChestJobsTests : System.IDisposable
 	[Fact]
 	public void TournamentRewardGivesItsGemsAndRankPointsSavesTheLeagueAndRemovesTheMessage()
 	{
-		File.WriteAllText(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile), "{ \"LiveEvents\": {" +
-			" \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=500 COINS\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
 		GameData gameData = StartGame(false);
-		Scenes.Add<SwrveComponent>();
+		Swrve("{ \"LiveEvents\": { \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=500 COINS\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
 		Scenes.Add<LeaderboardController>();
 		Scenes.Add<LiveEventsController>();
 		Scenes.Add<LiveEventsPanelHandler>();
@@ -271,5 +279,128 @@ public class ChestJobsTests : System.IDisposable
 		Assert.Equal(60, gameData.getPlayerTotalRankPoints());
 		Assert.Equal(1, gameData.getTournamentLeagueIndex("HORDE", 0));
 		Assert.Empty(gameData.GetTournamentEndMessages());
+	}
+
+	/// <summary>A reward panel (the shared chest, fade and buttons) holding the given panel, both hidden until shown.</summary>
+	static T RewardPanel<T>() where T : Component
+	{
+		var rewardPanel = Scenes.Add<RewardPanelHandler>();
+		rewardPanel.gameObject.SetActive(false);
+		rewardPanel.Chest.AddComponent<SineMovement>();
+		rewardPanel.Chest.AddComponent<Animation>().clip = new AnimationClip();
+		var preview = Scenes.Add<Skills3DPreview>();
+		preview.Skill3dModels = new List<Skill3DModel>();
+		rewardPanel.Skills3DPrefab = preview.gameObject;
+		T panel = Scenes.Add<T>();
+		panel.gameObject.SetActive(false);
+		Inspector.Set(panel, "rewardPanel", rewardPanel);
+		return panel;
+	}
+
+	/// <summary>The player opens the shown panel's chest and presses continue.</summary>
+	static void OpenAndContinue(RewardPanelHandler rewardPanel)
+	{
+		FrameLoop.Run(180);
+		rewardPanel.TapToOpenClicked();
+		FrameLoop.Run(300);
+		Assert.True(rewardPanel.ContinueButton.activeSelf);
+		rewardPanel.ContinueClicked();
+		FrameLoop.Step();
+	}
+
+	[Fact]
+	public void AchievementRewardPanelGivesItsSkill()
+	{
+		StartGame(false);
+		Skill card = Card("Shotgun", 3);
+		var panel = RewardPanel<AchievementRewardPanel>();
+
+		panel.ShowCollectionReward(card, "3 BRONZE BADGES");
+		OpenAndContinue(panel.rewardPanel);
+
+		Assert.False(card.IsLocked());
+		Assert.False(panel.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void RankUpRewardPanelGivesTheRanksRewardOnce()
+	{
+		GameData gameData = StartGame(false);
+		Swrve("{ \"Ranks\": { \"RankReward_01\": \"500 COINS\" } }");
+		gameData.addPlayerRankPoints(50);
+		int coins = gameData.getCoins();
+		var panel = RewardPanel<RankUpRewardPanel>();
+
+		panel.Show();
+		OpenAndContinue(panel.rewardPanel);
+		Assert.Equal(coins + 500, gameData.getCoins());
+		Assert.False(panel.gameObject.activeSelf);
+
+		panel.Show();
+		FrameLoop.Run(300);
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Equal(coins + 500, gameData.getCoins());
+	}
+
+	[Fact]
+	public void LevelUpRewardPanelGivesEachLevelsCoinsOrSkillOnce()
+	{
+		Skill card = Card("L", 3);
+		card.IsUnlockedByLevel = true;
+		card.LevelRequirement = 5;
+		GameData gameData = StartGame(false);
+		gameData.getSkills().SkillsDictionary["L"] = card;
+		while (gameData.getPlayerLevel() < 5) gameData.addXp(100);
+		int coins = gameData.getCoins();
+		var panel = RewardPanel<LevelUpRewardPanel>();
+		panel.RewardedCoinsAmounts = new[] { 100, 300 };
+		panel.RewardedCoinsLevelThresholds = new[] { 0, 5 };
+
+		panel.Show();
+		OpenAndContinue(panel.rewardPanel);
+		Assert.Equal(coins + 100, gameData.getCoins());
+		Assert.True(card.IsLocked());
+		OpenAndContinue(panel.rewardPanel);
+		Assert.False(card.IsLocked());
+		Assert.Equal(coins + 100, gameData.getCoins());
+		Assert.Equal(5, gameData.getPlayerLevelRewardGiven());
+
+		panel.Show();
+		FrameLoop.Step();
+		Assert.False(panel.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void GalaxyResetPopupGivesItsGemsWhenClosed()
+	{
+		GameData gameData = StartGame(false);
+		gameData.setShouldShowGalaxyResetPopup(true);
+		int gems = gameData.getGems();
+		var popup = Scenes.Add<GalaxyResetPopupHandler>();
+		FrameLoop.Step();
+
+		popup.gameObject.SetActive(false);
+		FrameLoop.Step();
+		Assert.Equal(gems + 100, gameData.getGems());
+		Assert.False(gameData.getShouldShowGalaxyResetPopup());
+		Assert.True(popup == null);
+	}
+
+	[Fact]
+	public void EndlessModePopupOpensItsChestWhenClosed()
+	{
+		GameData gameData = StartGame(false, Card("A", 9));
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
+		var popup = Scenes.Add<EndlessModePopupHandler>();
+		popup.chestOpeningPanel = panel;
+		popup.rewardChest = panel.ChestsConfigs[0];
+		popup.endlessModePopupPrefabPath = "Prefabs/UI/EndlessModePopup";
+		FrameLoop.Step();
+
+		popup.transform.GetChild(popup.transform.childCount - 1).gameObject.SetActive(false);
+		FrameLoop.Run(2);
+		Assert.False(popup.gameObject.activeSelf);
+		Assert.True(panel.gameObject.activeSelf);
+		Assert.Equal(3, gameData.getTokenCount("A"));
 	}
 }
