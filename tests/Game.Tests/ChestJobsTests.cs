@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Assets.SimpleAndroidNotifications;
 using Game.Tests;
 using GoogleMobileAds.Api;
 using Play;
+using SwrveUnity;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +18,7 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.Save();
+		File.Delete(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile));
 	}
 
 	/// <summary>The loading scene's managers that the jobs reach; a profile past the tutorial that owns the given cards.</summary>
@@ -52,6 +55,14 @@ public class ChestJobsTests : System.IDisposable
 		GameData loaded = Scenes.Add<GameData>();
 		FrameLoop.Step();
 		return loaded;
+	}
+
+	/// <summary>Swrve's remote resources as the game reads them.</summary>
+	static void Swrve(string resources)
+	{
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile), resources);
+		Scenes.Add<SwrveComponent>();
+		FrameLoop.Step();
 	}
 
 	static Skill Card(string id, int levels)
@@ -175,7 +186,9 @@ public class ChestJobsTests : System.IDisposable
 	{
 		GameData gameData = StartGame(false, Card("A", 9));
 		Scenes.Add<ColorConfig>();
+		Scenes.Add<ShopManager>();
 		Scenes.Add<PushNotificationsManager>();
+		Swrve("{}");
 		NotificationManager.CancelAll();
 		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
 		FreeChest[] slots = FreeChests(panel);
@@ -237,5 +250,157 @@ public class ChestJobsTests : System.IDisposable
 		Assert.True(starChest.ChestContentsHint.activeSelf);
 		Assert.Equal(0, gameData.GetClaimedCampaignChestsAmount());
 		Assert.Equal(0, gameData.getTokenCount("A"));
+	}
+
+	[Fact]
+	public void TournamentRewardGivesItsGemsAndRankPointsSavesTheLeagueAndRemovesTheMessage()
+	{
+		GameData gameData = StartGame(false);
+		Swrve("{ \"LiveEvents\": { \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=500 COINS\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
+		Scenes.Add<LeaderboardController>();
+		Scenes.Add<LiveEventsController>();
+		Scenes.Add<LiveEventsPanelHandler>();
+		Scenes.Add<RankPointsHandler>();
+		var message = new SWIMManager.TournamentEndMessage { tid = 7, bp = 1, sv = 900, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } };
+		gameData.AddTournamentEndMessage(message);
+		var tile = Scenes.Add<TournamentResultTileHandler>();
+		tile.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
+		for (int i = 0; i < 5; i++) tile.leaguesInfo[i].leagueEmblems = new Sprite[3];
+		FrameLoop.Step();
+		int gems = gameData.getGems();
+
+		tile.setTournamentResult(message);
+		Assert.Equal("+50", tile.currencyRewardAmountText.text);
+		tile.claimReward();
+		FrameLoop.Step();
+
+		gameData = Reloaded(gameData);
+		Assert.Equal(gems + 50, gameData.getGems());
+		Assert.Equal(60, gameData.getPlayerTotalRankPoints());
+		Assert.Equal(1, gameData.getTournamentLeagueIndex("HORDE", 0));
+		Assert.Empty(gameData.GetTournamentEndMessages());
+	}
+
+	/// <summary>A reward panel (the shared chest, fade and buttons) holding the given panel, both hidden until shown.</summary>
+	static T RewardPanel<T>() where T : Component
+	{
+		var rewardPanel = Scenes.Add<RewardPanelHandler>();
+		rewardPanel.gameObject.SetActive(false);
+		rewardPanel.Chest.AddComponent<SineMovement>();
+		rewardPanel.Chest.AddComponent<Animation>().clip = new AnimationClip();
+		var preview = Scenes.Add<Skills3DPreview>();
+		preview.Skill3dModels = new List<Skill3DModel>();
+		rewardPanel.Skills3DPrefab = preview.gameObject;
+		T panel = Scenes.Add<T>();
+		panel.gameObject.SetActive(false);
+		Inspector.Set(panel, "rewardPanel", rewardPanel);
+		return panel;
+	}
+
+	/// <summary>The player opens the shown panel's chest and presses continue.</summary>
+	static void OpenAndContinue(RewardPanelHandler rewardPanel)
+	{
+		FrameLoop.Run(180);
+		rewardPanel.TapToOpenClicked();
+		FrameLoop.Run(300);
+		Assert.True(rewardPanel.ContinueButton.activeSelf);
+		rewardPanel.ContinueClicked();
+		FrameLoop.Step();
+	}
+
+	[Fact]
+	public void AchievementRewardPanelGivesItsSkill()
+	{
+		StartGame(false);
+		Skill card = Card("Shotgun", 3);
+		var panel = RewardPanel<AchievementRewardPanel>();
+
+		panel.ShowCollectionReward(card, "3 BRONZE BADGES");
+		OpenAndContinue(panel.rewardPanel);
+
+		Assert.False(card.IsLocked());
+		Assert.False(panel.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void RankUpRewardPanelGivesTheRanksRewardOnce()
+	{
+		GameData gameData = StartGame(false);
+		Swrve("{ \"Ranks\": { \"RankReward_01\": \"500 COINS\" } }");
+		gameData.addPlayerRankPoints(50);
+		int coins = gameData.getCoins();
+		var panel = RewardPanel<RankUpRewardPanel>();
+
+		panel.Show();
+		OpenAndContinue(panel.rewardPanel);
+		Assert.Equal(coins + 500, gameData.getCoins());
+		Assert.False(panel.gameObject.activeSelf);
+
+		panel.Show();
+		FrameLoop.Run(300);
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Equal(coins + 500, gameData.getCoins());
+	}
+
+	[Fact]
+	public void LevelUpRewardPanelGivesEachLevelsCoinsOrSkillOnce()
+	{
+		Skill card = Card("L", 3);
+		card.IsUnlockedByLevel = true;
+		card.LevelRequirement = 5;
+		GameData gameData = StartGame(false);
+		gameData.getSkills().SkillsDictionary["L"] = card;
+		while (gameData.getPlayerLevel() < 5) gameData.addXp(100);
+		int coins = gameData.getCoins();
+		var panel = RewardPanel<LevelUpRewardPanel>();
+		panel.RewardedCoinsAmounts = new[] { 100, 300 };
+		panel.RewardedCoinsLevelThresholds = new[] { 0, 5 };
+
+		panel.Show();
+		OpenAndContinue(panel.rewardPanel);
+		Assert.Equal(coins + 100, gameData.getCoins());
+		Assert.True(card.IsLocked());
+		OpenAndContinue(panel.rewardPanel);
+		Assert.False(card.IsLocked());
+		Assert.Equal(coins + 100, gameData.getCoins());
+		Assert.Equal(5, gameData.getPlayerLevelRewardGiven());
+
+		panel.Show();
+		FrameLoop.Step();
+		Assert.False(panel.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void GalaxyResetPopupGivesItsGemsWhenClosed()
+	{
+		GameData gameData = StartGame(false);
+		gameData.setShouldShowGalaxyResetPopup(true);
+		int gems = gameData.getGems();
+		var popup = Scenes.Add<GalaxyResetPopupHandler>();
+		FrameLoop.Step();
+
+		popup.gameObject.SetActive(false);
+		FrameLoop.Step();
+		Assert.Equal(gems + 100, gameData.getGems());
+		Assert.False(gameData.getShouldShowGalaxyResetPopup());
+		Assert.True(popup == null);
+	}
+
+	[Fact]
+	public void EndlessModePopupOpensItsChestWhenClosed()
+	{
+		GameData gameData = StartGame(false, Card("A", 9));
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
+		var popup = Scenes.Add<EndlessModePopupHandler>();
+		popup.chestOpeningPanel = panel;
+		popup.rewardChest = panel.ChestsConfigs[0];
+		popup.endlessModePopupPrefabPath = "Prefabs/UI/EndlessModePopup";
+		FrameLoop.Step();
+
+		popup.transform.GetChild(popup.transform.childCount - 1).gameObject.SetActive(false);
+		FrameLoop.Run(2);
+		Assert.False(popup.gameObject.activeSelf);
+		Assert.True(panel.gameObject.activeSelf);
+		Assert.Equal(3, gameData.getTokenCount("A"));
 	}
 }
