@@ -33,6 +33,16 @@ public class DailyJobsTests : IDisposable
 			{ "DailyBigTask_0", "B0,3,,true,7,gems,GEMS,4" }, { "DailyBigTask_1", "B1,3,,true,7,gems,GEMS,4" } } },
 	};
 
+	// A calendar of daily tasks instead of the rewards calendar: a small and a big task, the chest for all their points.
+	static Res TaskCalendar()
+	{
+		Res resources = new Res(Login);
+		resources.Remove("DailyRewardsCalendar");
+		resources["DailyTasksCalendar"] = new Dictionary<string, string> { { "Count", "1" }, { "TaskCalendar_0", "SPRING,SPRING_EVENT,SPRING_TAB,2," + DateTime.UtcNow.ToString("d-M") + ",3,TaskChest," } };
+		resources["DailyTasksCalendarConfig"] = new Dictionary<string, string> { { "SPRING_0", "S0,1,,true,3,coins,COINS,10" }, { "SPRING_1", "B0,3,,true,3,gems,GEMS,4,TRUE" } };
+		return resources;
+	}
+
 	static T Asset<T>(string name) where T : ScriptableObject
 	{
 		T asset = ScriptableObject.CreateInstance<T>();
@@ -48,7 +58,7 @@ public class DailyJobsTests : IDisposable
 	}
 
 	// GameData with its databases and the daily tasks' trophies; Swrve's resources are read when the main menu loads.
-	GameData StartMenu()
+	GameData StartMenu(Res resources = null)
 	{
 		FrameLoop.Reset();
 		SwrveComponent swrve = Inspector.Add<SwrveComponent>("Swrve");
@@ -73,7 +83,7 @@ public class DailyJobsTests : IDisposable
 		Inspector.Add<InternetConnectionManager>("InternetConnectionManager");
 		Inspector.Add<AdvertisementManager>("AdvertisementManager");
 		FrameLoop.Step();
-		swrve.SDK.UserResources = Login;
+		swrve.SDK.UserResources = resources ?? Login;
 		SceneManager.LoadScene("MainMenu");
 		FrameLoop.Step();
 		return gameData;
@@ -104,13 +114,13 @@ public class DailyJobsTests : IDisposable
 	}
 
 	// The tasks panel makes a tile a slot from its prefab, which waits asleep among the assets.
-	static DailyTasksPanel TasksPanel(GameData gameData)
+	static DailyTasksPanel TasksPanel(GameData gameData, bool isCalendar = false)
 	{
 		GameObject assets = new GameObject("Assets");
 		assets.SetActive(false);
 		DailyTaskTile tile = Wire(new GameObject("DailyTaskTile").AddComponent<DailyTaskTile>(), assets.transform);
-		DailyTaskChestTile chest = Wire(Inspector.Add<DailyTaskChestTile>("TaskChest", "dailyTasksDatabase", gameData.dailyTasksDatabase));
-		return Wire(Inspector.Add<DailyTasksPanel>("DailyTasksPanel", "dailyTasksDatabase", gameData.dailyTasksDatabase, "taskPrefab", tile.gameObject, "chestPanel", chest));
+		DailyTaskChestTile chest = Wire(Inspector.Add<DailyTaskChestTile>("TaskChest", "isCalendar", isCalendar, "dailyTasksDatabase", gameData.dailyTasksDatabase));
+		return Wire(Inspector.Add<DailyTasksPanel>("DailyTasksPanel", "isCalendar", isCalendar, "dailyTasksDatabase", gameData.dailyTasksDatabase, "taskPrefab", tile.gameObject, "chestPanel", chest));
 	}
 
 	static List<string> SlotTrophies(GameData gameData)
@@ -255,6 +265,35 @@ public class DailyJobsTests : IDisposable
 		Assert.Equal(-1, gameData.GetDailyRewardChestCount(true));
 		chest.RefreshStatus();
 		Assert.True(chest.chestCalimedObject.activeSelf);
+		Assert.False(chest.claimPanel.activeSelf);
+	}
+
+	[Fact]
+	public void TheTaskCalendarsChestOpensOnceAllItsTasksAreDone()
+	{
+		GameData gameData = StartMenu(TaskCalendar());
+		DailyCalendarPopupUIHandler popup = Wire(Inspector.Add<DailyCalendarPopupUIHandler>("CalendarPopup", "renderedTextureHandler", Inspector.Add<RenderedToTextureObjectHandler>("Rendered")));
+		DailyTasksPanel panel = TasksPanel(gameData, true);
+		ChestOpeningPanelHandler opening = ChestOpening(gameData);
+		FrameLoop.Step();
+		Assert.Contains("CALENDAR_TASKS_EVENT_POPUP_TITLE", popup.titleText.text);
+		DailyTaskChestTile chest = panel.chestPanel;
+		int coins = gameData.getCoins();
+
+		for (int slot = 0; slot < 2; slot++)
+		{
+			chest.ClaimButtonPress();
+			Assert.False(opening.gameObject.activeSelf);
+			Complete(gameData, gameData.GetCalendarTask(slot).trophyID);
+			panel.tasks[slot].ButtonPress();
+		}
+		Assert.Equal(coins + 10, gameData.getCoins());
+		Assert.Equal("4/4", chest.progressText.text);
+		chest.ClaimButtonPress();
+		Assert.Equal("TaskChest", opening.ChestsConfigs.Single().name);
+		opening.ContinueButtonAction();
+
+		Assert.Equal(-1, gameData.GetDailyTaskChestCount(true));
 		Assert.False(chest.claimPanel.activeSelf);
 	}
 
