@@ -31,7 +31,28 @@ public static class TrophiesManager
 
     public static void SetTrophyProgress(Trophy trophy, int progress, Dictionary<string, string> conditions = null, bool conditionsMandatory = false)
     {
-        // do nothing
+        if (trophy == null || !checkConditions(trophy, conditions, conditionsMandatory))
+            return;
+
+        // A daily task's trophy only counts while its task runs
+        if (trophy.isDailyTask && !GameData.Instance.IsTrophyDailyTaskActive(trophy.Id))
+            return;
+
+        int newProgress = Mathf.Min(progress, trophy.TargetValueProgress);
+        if (newProgress <= GetPlayerTrophyProgress(trophy))
+            return;
+
+        GameData.Instance.SetTrophyProgress(trophy, newProgress);
+
+        if (trophy.IsProgressCompleted())
+        {
+            GameData.Instance.GetTrophiesData()[trophy.Id].ReadyToClaim = true;
+            GameData.Instance.GetTrophiesNotificationsQueue().Add(trophy.Id);
+            if (!trophy.isDailyTask)
+                saveTrophyCompletionRedis(trophy.Id);
+            SendEventGained(trophy.Id, trophy.Tier.NameId);
+            TrophyCompleted?.Invoke(trophy);
+        }
     }
 
     static bool checkConditions(Trophy trophy, Dictionary<string, string> conditions, bool conditionsMandatory = false)
