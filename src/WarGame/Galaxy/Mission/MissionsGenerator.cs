@@ -115,7 +115,7 @@ public class MissionsGenerator : ScriptableObject
 
     void addEndObjective(Mission mission, GameObject endObjective, int mandatoryObjectivesCount)
     {
-        ObjectiveData endObjectiveData = new ObjectiveData();
+        ObjectiveData endObjectiveData = new ObjectiveData { ObjectiveDataAsset = ScriptableObject.CreateInstance<ObjectiveDataAsset>() };
         endObjectiveData.ObjectiveDataAsset.MainPrefab = endObjective;
         mission.ObjectivesData.Add(endObjectiveData);
 
@@ -134,7 +134,7 @@ public class MissionsGenerator : ScriptableObject
 
         for (int i = 0; i < objectivesCount; ++i)
         {
-            ObjectiveData objectiveData = new ObjectiveData();
+            ObjectiveData objectiveData = new ObjectiveData { ObjectiveDataAsset = ScriptableObject.CreateInstance<ObjectiveDataAsset>() };
             int index = Random.Range(0, copyObjectivesData.Count);
             objectiveData.ObjectiveDataAsset.MainPrefab = copyObjectivesData[index];
             copyObjectivesData.RemoveAt(index);
