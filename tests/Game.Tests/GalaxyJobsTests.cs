@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Game.Tests;
 using Play;
 using SwrveUnity;
 using UnityEngine;
@@ -103,5 +104,183 @@ public class GalaxyJobsTests : System.IDisposable
 
 		Assert.Equal(first, again);
 		Assert.NotEqual(first, other);
+	}
+
+	/// <summary>A profile past the tutorial that completed missions 1 to 3 (mission 1 with its three stars), in a campaign of two generated chapters.</summary>
+	static GameData StartGame()
+	{
+		FrameLoop.Reset();
+		PlayerPrefs.DeleteAll();
+		MissionsGenerator generator = Generator();
+		Scenes.Add<InternetConnectionManager>();
+		GameData gameData = Scenes.Add<GameData>();
+		Scenes.Add<AudioManager>();
+		Scenes.Add<SoundConfig>();
+		Scenes.Add<TransitionManager>();
+		Scenes.Add<AndroidBackButtonManager>();
+		FrameLoop.Step();
+		gameData.tutorialFirstGameplayCompleted = gameData.tutorialSecondGameplayCompleted = gameData.tutorialMedkitGameplayCompleted = true;
+		gameData.tutorialAbilityUpgradeCompleted = gameData.tutorialGearUpgradeCompleted = gameData.tutorialDailyRewardsCompleted = true;
+		Inspector.Set(gameData, "_galaxyCampaign", Campaign(generator, generator.GenerateRandomChapter(1, 1), generator.GenerateRandomChapter(2, 9)));
+		gameData.setLevelAsCompleted(2);
+		for (int i = 0; i < 3; i++) gameData.setMissionStar(0, i);
+		return gameData;
+	}
+
+	/// <summary>The main menu's galaxy map, as its prefab holds it: a chapter map of a planet (three stars) and a link, the three chapter containers, the dots and the links between chapters.</summary>
+	static GalaxyMapPanel GalaxyMap()
+	{
+		GalaxyMapPanel map = Scenes.Add<GalaxyMapPanel>();
+		PlanetUIHandler planet = Scenes.Add<PlanetUIHandler>(new GameObject("Planet", typeof(RectTransform)));
+		planet.MissionStars = Stars(planet.transform);
+		map.PlanetDetailsPopup.MissionStars = Stars(map.PlanetDetailsPopup.transform);
+		ChapterMapUIHandler chapter = new GameObject("ChapterMap", typeof(RectTransform)).AddComponent<ChapterMapUIHandler>();
+		chapter.PlanetTemplate = planet.gameObject;
+		chapter.PlanetLinkTemplate = Link(new GameObject("PlanetLink", typeof(RectTransform))).gameObject;
+		planet.transform.SetParent(chapter.transform, false);
+		chapter.PlanetLinkTemplate.transform.SetParent(chapter.transform, false);
+		ChaptersScrollView scroll = map.ChaptersScrollView;
+		scroll.ChapterMapContainers = new List<RectTransform> { scroll.ChapterContainerLeft, scroll.ChapterContainerCenter, scroll.ChapterContainerRight };
+		foreach (RectTransform container in scroll.ChapterMapContainers) container.SetParent(scroll.ScrollContent, false);
+		scroll.ChapterUIControlTemplate = chapter.gameObject;
+		chapter.transform.SetParent(scroll.ChapterContainerCenter, false);
+		map.NavigationDots.DotTemplate.gameObject.AddComponent<NavigationDot>().CircleIcon = map.NavigationDots.DotTemplate;
+		Link(map.ChaptersLinks.ChaptersLinkTemplate.gameObject);
+		foreach (Component part in new Component[] { scroll, map.NavigationDots, map.ChaptersLinks }) part.gameObject.SetActive(true);
+		FrameLoop.Step();
+		return map;
+	}
+
+	static List<MissionStarUIHandler> Stars(Transform parent)
+	{
+		var stars = new List<MissionStarUIHandler>();
+		for (int i = 0; i < 3; i++)
+		{
+			stars.Add(Scenes.Add<MissionStarUIHandler>(new GameObject("Star" + i)));
+			stars[i].StarIndex = i;
+			stars[i].transform.SetParent(parent, false);
+		}
+		return stars;
+	}
+
+	static PlanetLinkUIHandler Link(GameObject line)
+	{
+		PlanetLinkUIHandler link = Scenes.Add<PlanetLinkUIHandler>(line);
+		link.FullLineSprite = new Sprite { name = "Full" };
+		link.DottedLineSprite = new Sprite { name = "Dotted" };
+		return link;
+	}
+
+	/// <summary>The planet of the chapter that the map shows, and the line that leads to it.</summary>
+	static PlanetUIHandler Planet(GalaxyMapPanel map, int number, out string line)
+	{
+		Transform chapter = map.ChaptersScrollView.ChapterContainerCenter.GetChild(0);
+		line = number > 1 ? chapter.Find("PlanetLink " + (number - 1)).GetComponent<PlanetLinkUIHandler>().LineImage.sprite.name : null;
+		return chapter.GetComponent<ChapterMapUIHandler>().GetPlanetHandler(number);
+	}
+
+	static string State(GalaxyMapPanel map, int number)
+	{
+		PlanetUIHandler planet = Planet(map, number, out string line);
+		return planet.MissionNumberText.text + (planet.MissionNumberFlawlessCircle.gameObject.activeSelf ? " flawless " : planet.OverlayGlow.gameObject.activeSelf ? " done " : " infested ")
+			+ string.Concat(planet.MissionStars.Select(s => s.CompletedStar.activeSelf ? "*" : "-")) + " " + line;
+	}
+
+	static void Swipe(GalaxyMapPanel map, float fromX, float toX)
+	{
+		map.ChaptersScrollView.OnBeginDrag(new PointerEventData(null) { position = new Vector2(fromX, 500) });
+		map.ChaptersScrollView.OnEndDrag(new PointerEventData(null) { position = new Vector2(toX, 500) });
+		FrameLoop.Run(20);
+	}
+
+	[Fact]
+	public void GalaxyMapShowsPlanetStatesAndStarsSwipesToTheNextChapterAndHintsTheCurrentPlanet()
+	{
+		StartGame();
+		GalaxyMapPanel map = GalaxyMap();
+
+		Assert.Equal(new[] { "1 flawless *** ", "3 done --- Full", "4 infested --- Full", "5 infested --- Dotted" }, new[] { 1, 3, 4, 5 }.Select(n => State(map, n)));
+		Assert.Equal("CHAPTER 1", map.ChapterHeaderText.text);
+		Planet(map, 5, out _).PlanetButtonPressed();
+		Assert.True(map.NextPlanetToPlayHint.gameObject.activeSelf);
+		Assert.Equal("Your current mission is on planet 4", map.NextPlanetToPlayHint.HintText.text);
+		Assert.False(map.PlanetDetailsPopup.gameObject.activeSelf);
+
+		Swipe(map, 1500, 300);
+		Assert.Equal("CHAPTER 2", map.ChapterHeaderText.text);
+		Assert.Equal("9 infested --- ", State(map, 1));
+		Assert.True(map.NavigationDots.DotsLeftArrow.activeSelf);
+		Assert.False(map.NavigationDots.DotsRightArrow.activeSelf);
+	}
+
+	[Fact]
+	public void SwipingBeforeTheFirstChapterOrPastTheLastKeepsTheChapter()
+	{
+		StartGame();
+		GalaxyMapPanel map = GalaxyMap();
+		Swipe(map, 300, 1500);
+		Assert.Equal("1 flawless *** ", State(map, 1));
+		Swipe(map, 1500, 300);
+		Swipe(map, 1500, 300);
+		Assert.Equal("CHAPTER 2", map.ChapterHeaderText.text);
+		Assert.Equal("9 infested --- ", State(map, 1));
+	}
+
+	/// <summary>The player opens the current planet (mission 4) on the map, once the connection was checked, and presses play; gives the scenes that load.</summary>
+	static List<string> PressPlay(GalaxyMapPanel map, PopupHandler noConnectionPopup)
+	{
+		map.PlanetDetailsPopup.CheckInternetConnection.noConnectionPopup = noConnectionPopup;
+		noConnectionPopup.gameObject.SetActive(false);
+		FrameLoop.Run(70);
+		Planet(map, 4, out _).PlanetButtonPressed();
+		Assert.Equal("MISSION 4", map.PlanetDetailsPopup.HeaderText.text);
+		var scenes = new List<string>();
+		UnityEngine.Events.UnityAction<Scene, LoadSceneMode> loaded = (scene, mode) => scenes.Add(scene.name);
+		SceneManager.sceneLoaded += loaded;
+		map.PlanetDetailsPopup.ButtonPlayPressed();
+		FrameLoop.Run(120);
+		SceneManager.sceneLoaded -= loaded;
+		return scenes;
+	}
+
+	[Fact]
+	public void PlayStartsThePlanetsMissionSavesAndLoadsTheGameThroughTheTransitionScene()
+	{
+		GameData gameData = StartGame();
+		Mission mission = gameData.getCampaign().GetChapter(1).Missions[3];
+
+		Assert.Equal(new[] { "EmptyTransitionScene", "Game" }, PressPlay(GalaxyMap(), Scenes.Add<PopupHandler>()));
+		Assert.Equal("Game", SceneManager.GetActiveScene().name);
+		Assert.Equal(3, gameData.getSessionLevel());
+		Assert.Same(mission, gameData.GetCurrentMission());
+		Assert.Equal(4, gameData.LastMissionNumberPlayedThisSession);
+		Object.Destroy(gameData.gameObject);
+		FrameLoop.Step();
+		GameData loaded = Scenes.Add<GameData>();
+		FrameLoop.Step();
+		Assert.Equal(1, loaded.getTotalMissionNo());
+	}
+
+	[Fact]
+	public void WithoutConnectionPlayShowsTheNoConnectionPopupAndLoadsNothingUntilRetried()
+	{
+		GameData gameData = StartGame();
+		Application.internetReachability = NetworkReachability.NotReachable;
+		PopupHandler popup = Scenes.Add<PopupHandler>();
+
+		Assert.Empty(PressPlay(GalaxyMap(), popup));
+		Assert.True(popup.gameObject.activeSelf);
+		Assert.Equal("NO CONNECTION", popup.TitleText.text);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.Equal(0, gameData.getTotalMissionNo());
+		Assert.Equal(-1, gameData.LastMissionNumberPlayedThisSession);
+
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		FrameLoop.Run(300);
+		popup.OkButton.onClick.Invoke();
+		FrameLoop.Run(120);
+		Assert.False(popup.gameObject.activeSelf);
+		Assert.Equal("Game", SceneManager.GetActiveScene().name);
+		Assert.Equal(3, gameData.getSessionLevel());
 	}
 }
