@@ -201,6 +201,7 @@ public class GalaxyJobsTests : System.IDisposable
 
 		Assert.Equal(new[] { "1 flawless *** ", "3 done --- Full", "4 infested --- Full", "5 infested --- Dotted" }, new[] { 1, 3, 4, 5 }.Select(n => State(map, n)));
 		Assert.Equal("CHAPTER 1", map.ChapterHeaderText.text);
+		Assert.Equal("Dotted", map.ChaptersLinks.transform.Find("ChapterLink3").GetComponent<PlanetLinkUIHandler>().LineImage.sprite.name);
 		Planet(map, 5, out _).PlanetButtonPressed();
 		Assert.True(map.NextPlanetToPlayHint.gameObject.activeSelf);
 		Assert.Equal("Your current mission is on planet 4", map.NextPlanetToPlayHint.HintText.text);
