@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Game.Tests;
 using Play;
@@ -135,5 +136,103 @@ public class TrophyJobsTests : System.IDisposable
 		Assert.Equal(new List<Trophy> { bosses }, completed);
 		Assert.Equal(3, gameData.GetTrophyProgress(bosses));
 		Assert.Equal(1, gameData.GetTrophiesData()[bosses.Id].SuccessfulPlayersAmount);
+	}
+
+	/// <summary>A galactic card that the player owns, short of the given tokens to its last level.</summary>
+	static Skill GalacticCard(GameData gameData, int tokensToMax)
+	{
+		RarityConfig rarity = (RarityConfig)RarityConfig.instance;
+		rarity.specs = new[] { rarity.specs[0], new RaritySpecs { id = RarityIds.GALACTIC, CardsRequiredForLevel = new[] { tokensToMax }, UpgradePrices = new int[0], XpGainPercentage = new int[0] } };
+		Skill card = ScriptableObject.CreateInstance<Skill>();
+		card.Id = "LASER";
+		card.Levels = 2;
+		card.UpgradePrices = RarityIds.GALACTIC;
+		gameData.getSkills().SkillsDictionary.Clear();
+		gameData.getSkills().SkillsDictionary[card.Id] = card;
+		gameData.AddBoughtSkillId(card.Id);
+		return card;
+	}
+
+	/// <summary>The trophy room as the menu holds it: a tile for each trophy, the tiers' navigation, the reward panels.</summary>
+	static TrophyRoomPanelHandler Room(PioneerTrophies trophies)
+	{
+		TrophyTileHandler template = Scenes.Add<TrophyTileHandler>(new GameObject("TrophyTile", typeof(RectTransform)));
+		template.ActiveColors = template.InactiveColors = new List<Color> { Color.white, Color.white, Color.white };
+		template.Frames = new UnityEngine.UI.Image[0];
+		template.gameObject.SetActive(false);
+		TrophyRoomPanelHandler room = Scenes.Add<TrophyRoomPanelHandler>();
+		Scenes.Add<DisableWhenInvisibleOnScroll>(room.gameObject).ElementsToDisable = new List<RectTransform>();
+		room.TrophyTileTemplate = template;
+		room.DisplayedTrophies = new List<Trophy>(trophies.TrophiesDictionary.Values);
+		room.scrollTo.gameObject.AddComponent<UnityEngine.UI.ScrollRect>().content = (RectTransform)room.TrophyTilesParent;
+		room.scrollTo.gameObject.SetActive(true);
+		room.navigationBar.NavigationButtons = new List<NavigationButton>();
+		for (int i = 0; i < 3; i++)
+			room.navigationBar.NavigationButtons.Add(new GameObject("Tier" + i).AddComponent<NavigationButton>());
+		CardsGivingPanelHandler cards = room.trophyRewardPanel.cardsGivingPanel = Scenes.Add<CardsGivingPanelHandler>();
+		cards.SkillCardPrefab = Scenes.Add<SkillCardHandler>().gameObject;
+		cards.gameObject.SetActive(false);
+		return room;
+	}
+
+	static TrophyTileHandler Tile(TrophyRoomPanelHandler room, Trophy trophy)
+	{
+		return room.TrophyTilesParent.GetComponentsInChildren<TrophyTileHandler>(true).First(x => x.Trophy == trophy);
+	}
+
+	[Fact]
+	public void TheRoomShowsProgressAndPlayersShareAndClaimingGivesCardsAndGemsAndCountsTheTier()
+	{
+		PioneerTrophies trophies = Config();
+		GameData gameData = StartGame(trophies);
+		Skill card = GalacticCard(gameData, 2);
+		Trophy coins = trophies.CollectSomethingTrophies[0];
+		TrophiesManager.SetTrophyProgressToCompleted(trophies.FinishTutorial);
+		TrophiesManager.AddTrophyProgress(coins, 100);
+		TrophiesManager.AddListTrophyProgress(trophies.KillBossesTrophies, 2);
+		int gems = gameData.getGems();
+		TrophyRoomPanelHandler room = Room(trophies);
+		FrameLoop.Step();
+
+		TrophyTileHandler bossesTile = Tile(room, trophies.KillBossesTrophies[0]);
+		Assert.Equal("2/3", bossesTile.ProgressText.text);
+		Assert.Equal("0%", bossesTile.PercentageOfPlayersText.text);
+		TrophyTileHandler coinsTile = Tile(room, coins);
+		Assert.Equal("100%", coinsTile.PercentageOfPlayersText.text);
+		Assert.True(coinsTile.ClaimParent.activeSelf);
+
+		coinsTile.ClaimButtonPressed();
+		FrameLoop.Step();
+
+		CardsGivingPanelHandler cards = room.trophyRewardPanel.cardsGivingPanel;
+		Assert.True(cards.gameObject.activeSelf);
+		Assert.Equal(2, gameData.getTokenCount(card.Id));
+		Assert.Equal(gems + 3, gameData.getGems());
+		Assert.Equal(1, gameData.FinishedTrophiesAmount[trophies.BronzeTier]);
+		Assert.True(coins.IsFinished());
+		Assert.False(coinsTile.ClaimParent.activeSelf);
+		Assert.True(coinsTile.FinishParent.activeSelf);
+	}
+
+	[Fact]
+	public void TheBannerShowsACompletedTrophyThenHidesAndLeavesTheQueue()
+	{
+		PioneerTrophies trophies = Config();
+		GameData gameData = StartGame(trophies);
+		TrophyNotificationsManager banner = Scenes.Add<TrophyNotificationsManager>();
+		FrameLoop.Step();
+		Trophy bosses = trophies.KillBossesTrophies[0];
+
+		TrophiesManager.SetTrophyProgressToCompleted(bosses);
+		FrameLoop.Run(60);
+
+		Assert.True(banner.TileBackground.gameObject.activeSelf);
+		Assert.Equal(510, banner.TileBackground.localPosition.y, 1);
+		Assert.Equal("Trophy earned", banner.HeaderText.text);
+		Assert.Equal(Localizer.text(bosses.DescriptionId), banner.TrophyDescriptionText.text);
+		Assert.Equal(new List<string> { bosses.Id }, gameData.GetTrophiesNotificationsQueue());
+		FrameLoop.Run(60 * 6);
+		Assert.False(banner.TileBackground.gameObject.activeSelf);
+		Assert.Empty(gameData.GetTrophiesNotificationsQueue());
 	}
 }

@@ -2551,7 +2551,7 @@ public class GameData : MonoBehaviour
     {
         var currentValue = FinishedTrophiesAmount[tier];
         var collectionsReward = _pioneerTrophies.RewardsForCollection.Find(x => x.tier.Equals(tier) && x.amount <= currentValue && x.skill.IsLocked());
-        return collectionsReward.skill;
+        return collectionsReward?.skill;
     }
 
     public int GetAmountOfTrophiesToUnlockedSkill(Skill skill)

@@ -29,6 +29,7 @@ public class CardsGivingPanelHandler : MonoBehaviour
 
 	public void Show(Trophy trophy)
 	{
+		gameObject.SetActive(true);
 		HeaderText.text = Localizer.text(trophy.DescriptionId);
 		TrophyIcon.sprite = trophy.Icon;
 
@@ -54,7 +55,6 @@ public class CardsGivingPanelHandler : MonoBehaviour
 
 		skillCards.Clear();
 		gems = 0;
-		gameObject.SetActive(true);
 	}
 
 	public void Close()
