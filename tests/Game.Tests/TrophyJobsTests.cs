@@ -5,14 +5,20 @@ using Game.Tests;
 using Play;
 using Swim.Social;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // The trophy jobs: progress and the server's count of players, the trophy room and its claims, the collection rewards, the banner.
 public class TrophyJobsTests : System.IDisposable
 {
-	/// <summary>The next tests start with no saved profile.</summary>
+	/// <summary>The next tests start with no saved profile, and no banner left listening to scene changes (in the game it lives as long as the app).</summary>
 	public void Dispose()
 	{
+		var sceneChanged = (System.Delegate)typeof(SceneManager).GetField("activeSceneChanged", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		foreach (System.Delegate listener in sceneChanged.GetInvocationList())
+			if (listener.Target is TrophyNotificationsManager)
+				SceneManager.activeSceneChanged -= (UnityEngine.Events.UnityAction<Scene, Scene>)listener;
+		TrophiesManager.TrophyCompleted = null;
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.Save();
@@ -159,9 +165,13 @@ public class TrophyJobsTests : System.IDisposable
 		TrophyTileHandler template = Scenes.Add<TrophyTileHandler>(new GameObject("TrophyTile", typeof(RectTransform)));
 		template.ActiveColors = template.InactiveColors = new List<Color> { Color.white, Color.white, Color.white };
 		template.Frames = new UnityEngine.UI.Image[0];
+		template.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
 		template.gameObject.SetActive(false);
 		TrophyRoomPanelHandler room = Scenes.Add<TrophyRoomPanelHandler>();
-		Scenes.Add<DisableWhenInvisibleOnScroll>(room.gameObject).ElementsToDisable = new List<RectTransform>();
+		DisableWhenInvisibleOnScroll visible = Scenes.Add<DisableWhenInvisibleOnScroll>(room.gameObject);
+		visible.ElementsToDisable = new List<RectTransform>();
+		visible.ElementsParent = visible.ScrollContent = (RectTransform)room.TrophyTilesParent;
+		visible.Viewport.sizeDelta = new Vector2(1000, 600);
 		room.TrophyTileTemplate = template;
 		room.DisplayedTrophies = new List<Trophy>(trophies.TrophiesDictionary.Values);
 		room.scrollTo.gameObject.AddComponent<UnityEngine.UI.ScrollRect>().content = (RectTransform)room.TrophyTilesParent;
@@ -212,6 +222,72 @@ public class TrophyJobsTests : System.IDisposable
 		Assert.True(coins.IsFinished());
 		Assert.False(coinsTile.ClaimParent.activeSelf);
 		Assert.True(coinsTile.FinishParent.activeSelf);
+	}
+
+	[Fact]
+	public void ATrophyNotReadyOffersNoClaimUntilItCompletes()
+	{
+		PioneerTrophies trophies = Config();
+		StartGame(trophies);
+		Trophy bosses = trophies.KillBossesTrophies[0];
+		TrophiesManager.AddTrophyProgress(bosses, 2);
+		TrophyRoomPanelHandler room = Room(trophies);
+		FrameLoop.Step();
+		TrophyTileHandler tile = Tile(room, bosses);
+
+		Assert.False(tile.ClaimParent.activeSelf);
+		Assert.True(tile.ProgressParent.activeSelf);
+		Assert.False(Tile(room, trophies.FinishTutorial).ClaimParent.activeSelf);
+
+		TrophiesManager.AddTrophyProgress(bosses, 1);
+		Assert.True(tile.ClaimParent.activeSelf);
+		Assert.False(tile.ProgressParent.activeSelf);
+	}
+
+	[Fact]
+	public void ACompletedCollectionGivesItsSkillThenTheTrophysCards()
+	{
+		PioneerTrophies trophies = Config();
+		Skill shield = ScriptableObject.CreateInstance<Skill>();
+		shield.Id = "SHIELD";
+		trophies.RewardsForCollection.Add(new CollectionsReward { skillID = shield.Id, skill = shield, amount = 1, tier = trophies.BronzeTier });
+		GameData gameData = StartGame(trophies);
+		int gems = gameData.getGems();
+		TrophiesManager.SetTrophyProgressToCompleted(trophies.FinishTutorial);
+		TrophyRoomPanelHandler room = Room(trophies);
+		RewardPanelHandler rewardPanel = room.trophyRewardPanel.rewardPanel;
+		rewardPanel.Chest.AddComponent<SineMovement>();
+		rewardPanel.Chest.AddComponent<Animation>().clip = new AnimationClip { length = 1 };
+		Skills3DPreview preview = Scenes.Add<Skills3DPreview>();
+		preview.Skill3dModels = new List<Skill3DModel>();
+		preview.pioneer = new GameObject("Pioneer").AddComponent<Animator>();
+		preview.pioneer.transform.SetParent(preview.transform);
+		rewardPanel.Skills3DPrefab = preview.gameObject;
+		FrameLoop.Step();
+		Assert.True(shield.IsLocked());
+
+		Tile(room, trophies.FinishTutorial).ClaimButtonPressed();
+		FrameLoop.Run(120);
+		rewardPanel.TapToOpenButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		FrameLoop.Run(300);
+		rewardPanel.ContinueButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		FrameLoop.Step();
+
+		Assert.False(shield.IsLocked());
+		Assert.False(room.trophyRewardPanel.gameObject.activeSelf);
+		Assert.True(room.trophyRewardPanel.cardsGivingPanel.gameObject.activeSelf);
+		Assert.Equal(gems + 5, gameData.getGems());
+		Assert.Null(gameData.GetRewardUnlockedByTrophies(trophies.BronzeTier));
+
+		TrophyInfoPopupHandler info = Scenes.Add<TrophyInfoPopupHandler>();
+		info.Trophies = trophies;
+		info.TrophyTiers = new[] { trophies.BronzeTier, trophies.SilverTier, trophies.GoldTier };
+		info.RewardCardsMultiplierTexts = info.TrophyTiers.Select(x => new GameObject(x.NameId).AddComponent<UnityEngine.UI.Text>()).ToArray();
+		FrameLoop.Run(2);
+		TrophyInfoItemHandler item = info.UnlockItemsUIContainer.GetComponentInChildren<TrophyInfoItemHandler>();
+		Assert.True(item.CheckMark.activeSelf);
+		Assert.Equal("1", item.TierLevelText.text);
+		Assert.Equal("x10", info.RewardCardsMultiplierTexts[1].text);
 	}
 
 	[Fact]
