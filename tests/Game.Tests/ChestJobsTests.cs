@@ -252,33 +252,59 @@ public class ChestJobsTests : System.IDisposable
 		Assert.Equal(0, gameData.getTokenCount("A"));
 	}
 
-	[Fact]
-	public void TournamentRewardGivesItsGemsAndRankPointsSavesTheLeagueAndRemovesTheMessage()
+	/// <summary>The live events panel's result tile of a horde tournament that ended with the player at the position.</summary>
+	static TournamentResultTileHandler TournamentResult(int position, GameData gameData)
 	{
-		GameData gameData = StartGame(false);
-		Swrve("{ \"LiveEvents\": { \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=500 COINS\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
+		Swrve("{ \"LiveEvents\": { \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=TestChest\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
 		Scenes.Add<LeaderboardController>();
 		Scenes.Add<LiveEventsController>();
 		Scenes.Add<LiveEventsPanelHandler>();
 		Scenes.Add<RankPointsHandler>();
-		var message = new SWIMManager.TournamentEndMessage { tid = 7, bp = 1, sv = 900, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } };
+		var message = new SWIMManager.TournamentEndMessage { tid = 7, bp = position, sv = 900, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } };
 		gameData.AddTournamentEndMessage(message);
 		var tile = Scenes.Add<TournamentResultTileHandler>();
 		tile.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
 		for (int i = 0; i < 5; i++) tile.leaguesInfo[i].leagueEmblems = new Sprite[3];
 		FrameLoop.Step();
-		int gems = gameData.getGems();
-
 		tile.setTournamentResult(message);
+		return tile;
+	}
+
+	[Fact]
+	public void TournamentRewardGivesItsGemsAndRankPointsSavesTheLeagueAndRemovesTheMessage()
+	{
+		GameData gameData = StartGame(false);
+		int gems = gameData.getGems();
+		TournamentResultTileHandler tile = TournamentResult(1, gameData);
 		Assert.Equal("+50", tile.currencyRewardAmountText.text);
+
 		tile.claimReward();
 		FrameLoop.Step();
-
 		gameData = Reloaded(gameData);
 		Assert.Equal(gems + 50, gameData.getGems());
 		Assert.Equal(60, gameData.getPlayerTotalRankPoints());
 		Assert.Equal(1, gameData.getTournamentLeagueIndex("HORDE", 0));
 		Assert.Empty(gameData.GetTournamentEndMessages());
+	}
+
+	[Fact]
+	public void TournamentChestRewardOpensTheShopsChestPanelAndGivesTheRankPointsOnContinue()
+	{
+		string chestFile = Path.Combine(Resources.folder, ChestsConfig.ChestsResourcePath + "TestChest.json");
+		Directory.CreateDirectory(Path.GetDirectoryName(chestFile));
+		File.WriteAllText(chestFile, JsonUtility.ToJson(Chest(1, 3, 0, 0)));
+		GameData gameData = StartGame(false, Card("A", 9));
+		Scenes.Add<ShopManager>().ChestOpeningPanel = ChestPanel(Chest(1, 1, 0, 0));
+		TournamentResultTileHandler tile = TournamentResult(5, gameData);
+
+		tile.claimReward();
+		FrameLoop.Step();
+		Assert.True(ShopManager.Instance.ChestOpeningPanel.gameObject.activeSelf);
+		Assert.Equal(3, gameData.getTokenCount("A"));
+		Assert.Equal(0, gameData.getPlayerTotalRankPoints());
+		ShopManager.Instance.ChestOpeningPanel.OnContinueClicked();
+		Assert.Equal(20, gameData.getPlayerTotalRankPoints());
+		Assert.Equal(0, gameData.getTournamentLeagueIndex("HORDE", 0));
 	}
 
 	/// <summary>A reward panel (the shared chest, fade and buttons) holding the given panel, both hidden until shown.</summary>
