@@ -164,6 +164,11 @@ public class ChestJobsTests : System.IDisposable
 	/// <summary>The shop's two free chest slots, shown once the menu has given them their chests.</summary>
 	static FreeChest[] FreeChests(ChestOpeningPanelHandler panel, bool watchAd = false)
 	{
+		Scenes.Add<ColorConfig>();
+		Scenes.Add<ShopManager>();
+		Scenes.Add<PushNotificationsManager>();
+		Swrve("{}");
+		NotificationManager.CancelAll();
 		var handler = Scenes.Add<FreeChestsHandler>();
 		handler.readyChestMaterial = new Material(Shader.Find("Standard"));
 		handler.grayedChestMaterial = new Material(Shader.Find("Standard"));
@@ -177,7 +182,7 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Step();
 		handler.InitFreeChests();
 		foreach (FreeChest chest in handler.FreeChests) chest.gameObject.SetActive(true);
-		FrameLoop.Step();
+		FrameLoop.Run(70);
 		return handler.FreeChests;
 	}
 
@@ -185,11 +190,6 @@ public class ChestJobsTests : System.IDisposable
 	public void FreeChestsCountDownOpenWhenReadyAndNotifyTheNextOne()
 	{
 		GameData gameData = StartGame(false, Card("A", 9));
-		Scenes.Add<ColorConfig>();
-		Scenes.Add<ShopManager>();
-		Scenes.Add<PushNotificationsManager>();
-		Swrve("{}");
-		NotificationManager.CancelAll();
 		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
 		FreeChest[] slots = FreeChests(panel);
 		Assert.Equal("READY!", slots[1].TopText.text);
@@ -210,6 +210,21 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.False(panel.gameObject.activeSelf);
 		Assert.Equal(6, gameData.getTokenCount("A"));
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void FreeChestForAnAdOpensOnlyAfterTheAd(bool adsFill)
+	{
+		GameData gameData = StartGame(adsFill, Card("A", 9));
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
+		FreeChest[] slots = FreeChests(panel, true);
+
+		slots[0].OnClick();
+		FrameLoop.Step();
+		Assert.Equal(adsFill, panel.gameObject.activeSelf);
+		Assert.Equal(adsFill ? 3 : 0, gameData.getTokenCount("A"));
 	}
 
 	/// <summary>The chapter map's star chest (a chest for 2 stars then one for 5) claimed by a player with the stars.</summary>
