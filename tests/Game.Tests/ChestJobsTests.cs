@@ -17,7 +17,7 @@ public class ChestJobsTests : System.IDisposable
 	}
 
 	/// <summary>The loading scene's managers that the jobs reach; a profile past the tutorial that owns the given cards.</summary>
-	static GameData StartGame(bool adsFill, params Skill[] cards)
+	internal static GameData StartGame(bool adsFill, params Skill[] cards)
 	{
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
@@ -42,7 +42,7 @@ public class ChestJobsTests : System.IDisposable
 	}
 
 	/// <summary>The profile as the next start loads it.</summary>
-	static GameData Reloaded(GameData gameData)
+	internal static GameData Reloaded(GameData gameData)
 	{
 		FrameLoop.Step();
 		Object.Destroy(gameData.gameObject);

@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using Game.Tests;
+using Play;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The skill, equipment and progression jobs: unlocking and upgrading a card, equipping gear, the card views, XP and rank.
+public class SkillJobsTests : System.IDisposable
+{
+	/// <summary>The next tests start with no saved profile.</summary>
+	public void Dispose()
+	{
+		FrameLoop.Reset();
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.Save();
+	}
+
+	/// <summary>The loading scene's managers that the jobs reach; a new profile past the tutorial that knows the given cards, unbought.</summary>
+	static GameData StartGame(params Skill[] cards)
+	{
+		GameData gameData = ChestJobsTests.StartGame(false);
+		Scenes.Add<EquipmentConfig>();
+		FrameLoop.Step();
+		foreach (Skill card in cards)
+			gameData.getSkills().SkillsDictionary[card.Id] = card;
+		return gameData;
+	}
+
+	static Skill Card(string id, int levels, int buyCost = 0, string currency = "SC")
+	{
+		Skill card = ScriptableObject.CreateInstance<Skill>();
+		card.Id = id;
+		card.Levels = levels;
+		card.BuyCost = buyCost;
+		card.BuyCurrency = currency;
+		card.Category = ScriptableObject.CreateInstance<SkillCategory>();
+		return card;
+	}
+
+	/// <summary>A card panel of the menu with its cards' scroll list, shown.</summary>
+	static T Panel<T>(bool upgradePopup, params Skill[] cards) where T : SkillsPanelHandler
+	{
+		var viewport = new GameObject("Viewport", typeof(RectTransform), typeof(ScrollRect));
+		var content = new GameObject("Content", typeof(RectTransform), typeof(HorizontalLayoutGroup));
+		content.transform.SetParent(viewport.transform, false);
+		T panel = Scenes.Add<T>(new GameObject(typeof(T).Name, typeof(RectTransform)));
+		viewport.transform.SetParent(panel.transform, false);
+		panel.ButtonTemplate.transform.SetParent(content.transform, false);
+		panel.ButtonTemplate.gameObject.SetActive(true);
+		panel.DisplayedSkills = new List<Skill>(cards);
+		panel.SkillUpgradeStats = new List<SkillUpgradeStatsHandler>();
+		panel.DisableableButtons = new List<DisableableButton>();
+		panel.Skills3dManager.Skills3DPrefab = Scenes.Add<Skills3DPreview>().gameObject;
+		panel.Skills3dManager.ParticleSystems = new ParticleSystem[0];
+		if (upgradePopup) UpgradePopup(panel);
+		FrameLoop.Step();
+		return panel;
+	}
+
+	/// <summary>The panel's upgrade popup, and the menu's top bar that it carries the XP to.</summary>
+	static void UpgradePopup(SkillsPanelHandler panel)
+	{
+		Scenes.Add<XpToTopbarTransportHandler>(Scenes.Add<TopBarHandler>(new GameObject("TopBar")).gameObject);
+		panel.SkillUpgradePopup = Scenes.Add<SkillUpgradePopup>();
+		panel.SkillUpgradePopup.gameObject.SetActive(false);
+		panel.SkillUpgradePopup.SkillCardPrefab = Scenes.Add<SkillCardHandler>().gameObject;
+		panel.SkillUpgradePopup.SkillUpgradeStats = new List<SkillUpgradeStatsHandler>();
+		panel.SkillUpgradePopup.UpgradeButton.gameObject.AddComponent<DelayedButton>();
+		panel.SkillUpgradePopup.Upgrade4AdButton.gameObject.AddComponent<DelayedButton>();
+	}
+
+	static void Select(SkillsPanelHandler panel, Skill card)
+	{
+		panel.GetSkillButton(card).GetComponent<SkillButtonHandler>().Select();
+	}
+
+	[Fact]
+	public void UnlockingACardPaysItsPriceAndKeepsItBought()
+	{
+		Skill card = Card("PASSIVE_A", 3, 300);
+		GameData gameData = StartGame(card);
+		gameData.addCoins(500 - gameData.getCoins(), "Test", false);
+		var panel = Panel<PassiveSkillsPanelHandler>(false, card);
+		Assert.True(panel.LockedSkillPanel.activeSelf);
+
+		panel.UnlockSkillClicked();
+
+		Assert.False(panel.LockedSkillPanel.activeSelf);
+		gameData = ChestJobsTests.Reloaded(gameData);
+		Assert.Equal(200, gameData.getCoins());
+		Assert.Contains("PASSIVE_A", gameData.GetBoughtSkillsIds());
+	}
+
+	[Fact]
+	public void TooLittleCurrencyOpensTheNotEnoughPopupAndKeepsTheCardLocked()
+	{
+		Skill card = Card("GRENADE", 3, 50, "HC");
+		GameData gameData = StartGame(card);
+		gameData.spendGems(gameData.getGems() - 20);
+		var menu = new GameObject("MenuStateManager");
+		Scenes.Add<MenuPanelsManager>(menu);
+		Scenes.Add<CheckInternetConnection>(menu);
+		MenuStateManager menuState = Scenes.Add<MenuStateManager>(menu);
+		var panel = Panel<EquipmentPanelHandler>(false, card);
+
+		panel.UnlockSkillClicked();
+		panel.UnlockSkillClicked();
+
+		Assert.True(menuState.NotEnoughCurrencyPopUp.gameObject.activeSelf);
+		Assert.Contains("30", menuState.NotEnoughCurrencyPopUp.moneyLack.text);
+		Assert.Equal(20, gameData.getGems());
+		Assert.True(card.IsLocked());
+	}
+
+	[Fact]
+	public void UpgradingACardSpendsCoinsAndTokensRaisesItsLevelAndShowsTheLevelUpReward()
+	{
+		Skill card = Card("PASSIVE_A", 3);
+		GameData gameData = StartGame(card);
+		gameData.AddBoughtSkillId(card.Id);
+		gameData.addTokens(card.Id, 3);
+		gameData.addCoins(500 - gameData.getCoins(), "Test", false);
+		while (gameData.getPlayerLevel() < gameData.getPlayerLevelRewardGiven())
+			gameData.addXp(gameData.getRemainingXpToLevelUp());
+		int level = gameData.getPlayerLevel(), xpToLevelUp = gameData.getRemainingXpToLevelUp();
+		gameData.addXp(xpToLevelUp - 1);
+		var panel = Panel<PassiveSkillsPanelHandler>(true, card);
+		panel.UpgradeButtonClicked();
+		FrameLoop.Step();
+
+		panel.SkillUpgradePopup.UpgradeSkillClicked();
+		FrameLoop.Step();
+
+		Assert.True(panel.SkillUpgradePopup.LevelUpRewardPanel.gameObject.activeSelf);
+		gameData = ChestJobsTests.Reloaded(gameData);
+		Assert.Equal(1, gameData.getSkillLevel(card.Id));
+		Assert.Equal(1, gameData.getTokenCount(card.Id));
+		Assert.Equal(400, gameData.getCoins());
+		Assert.Equal(level + 1, gameData.getPlayerLevel());
+		Assert.Equal(xpToLevelUp / 10 - 1, gameData.getPlayerXp());
+	}
+}
