@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using Game.Tests;
+using GoogleMobileAds.Api;
 using Play;
+using SwrveUnity;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,14 +17,17 @@ public class SkillJobsTests : System.IDisposable
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.Save();
+		MobileAds.Fill = false;
+		File.Delete(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile));
 	}
 
 	/// <summary>The loading scene's managers that the jobs reach; a new profile past the tutorial that knows the given cards, unbought.</summary>
 	static GameData StartGame(params Skill[] cards)
 	{
-		GameData gameData = ChestJobsTests.StartGame(false);
+		GameData gameData = ChestJobsTests.StartGame(MobileAds.Fill);
 		Scenes.Add<EquipmentConfig>();
-		FrameLoop.Step();
+		Scenes.Add<SwrveComponent>();
+		FrameLoop.Run(MobileAds.Fill ? 200 : 1);
 		foreach (Skill card in cards)
 			gameData.getSkills().SkillsDictionary[card.Id] = card;
 		return gameData;
@@ -68,6 +74,19 @@ public class SkillJobsTests : System.IDisposable
 		panel.SkillUpgradePopup.SkillUpgradeStats = new List<SkillUpgradeStatsHandler>();
 		panel.SkillUpgradePopup.UpgradeButton.gameObject.AddComponent<DelayedButton>();
 		panel.SkillUpgradePopup.Upgrade4AdButton.gameObject.AddComponent<DelayedButton>();
+	}
+
+	/// <summary>A bought card with tokens, and its upgrade popup open.</summary>
+	static SkillUpgradePopup OpenUpgrade(Skill card, int tokens, int coins)
+	{
+		GameData gameData = StartGame(card);
+		gameData.AddBoughtSkillId(card.Id);
+		gameData.addTokens(card.Id, tokens);
+		gameData.addCoins(coins - gameData.getCoins(), "Test", false);
+		var panel = Panel<PassiveSkillsPanelHandler>(true, card);
+		panel.UpgradeButtonClicked();
+		FrameLoop.Step();
+		return panel.SkillUpgradePopup;
 	}
 
 	static void Select(SkillsPanelHandler panel, Skill card)
@@ -139,5 +158,49 @@ public class SkillJobsTests : System.IDisposable
 		Assert.Equal(400, gameData.getCoins());
 		Assert.Equal(level + 1, gameData.getPlayerLevel());
 		Assert.Equal(xpToLevelUp / 10 - 1, gameData.getPlayerXp());
+	}
+
+	[Fact]
+	public void AMaxedCardMissingTokensOrTooFewCoinsLeaveTheCardAsItIs()
+	{
+		SkillUpgradePopup popup = OpenUpgrade(Card("PASSIVE_A", 1), 5, 500);
+		Assert.False(popup.UpgradeButton.gameObject.activeSelf);
+		Assert.True(popup.MaxLevelSkillIndicator.activeSelf);
+
+		popup = OpenUpgrade(Card("PASSIVE_A", 3), 1, 500);
+		Assert.True(popup.UpgradeButton.gameObject.activeSelf);
+		Assert.False(popup.UpgradeButton.GetState());
+
+		popup = OpenUpgrade(Card("PASSIVE_A", 3), 2, 40);
+		int lack = 0;
+		GameData.Instance.NotEnoughCoins += missing => lack = missing;
+		popup.UpgradeSkillClicked();
+		Assert.Equal(60, lack);
+		Assert.Equal(0, GameData.Instance.getSkillLevel("PASSIVE_A"));
+		Assert.Equal(2, GameData.Instance.getTokenCount("PASSIVE_A"));
+		Assert.Equal(40, GameData.Instance.getCoins());
+	}
+
+	[Fact]
+	public void AWatchedAdUpgradesForFreeUpToTheThresholdLevelAndCutsThePriceAfter()
+	{
+		MobileAds.Fill = true;
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile), "{ \"AdsRewardedVideos\": { \"Upgrade4AdEnabled\": \"true\", " +
+			"\"Upgrade4AdTresholdLevel_COMMON\": \"1\", \"Upgrade4AdPercentage_COMMON\": \"50\" } }");
+		SkillUpgradePopup popup = OpenUpgrade(Card("PASSIVE_A", 4), 10, 500);
+		Assert.True(popup.Upgrade4AdButton.gameObject.activeSelf);
+
+		popup.Upgrade4AdButtonClicked();
+		FrameLoop.Run(5);
+		Assert.Equal(1, GameData.Instance.getSkillLevel("PASSIVE_A"));
+		Assert.Equal(500, GameData.Instance.getCoins());
+
+		Assert.True(popup.Upgrade4AdButton.gameObject.activeSelf);
+		popup.Upgrade4AdButtonClicked();
+		FrameLoop.Run(5);
+		Assert.Equal(1, GameData.Instance.getSkillLevel("PASSIVE_A"));
+		popup.UpgradeSkillClicked();
+		Assert.Equal(2, GameData.Instance.getSkillLevel("PASSIVE_A"));
+		Assert.Equal(400, GameData.Instance.getCoins());
 	}
 }
