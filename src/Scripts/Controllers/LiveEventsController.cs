@@ -101,6 +101,7 @@ public class LiveEventsController : MonoBehaviour {
     }
 
     processLiveEvents();
+    _nextRequestTournamentsTimestamp = getUpcomingTimeOfNextEvent();
     GameEvents.OnLiveEventsEvent();
   }
 
