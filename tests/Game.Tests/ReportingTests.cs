@@ -9,7 +9,7 @@ using static Game.Tests.Inspector;
 
 namespace Game.Tests
 {
-	// Reporting an issue from a popup: the report is posted to the address Swrve names.
+	// Reporting an issue from a popup: the report is posted to the address Swrve names, or copied when it can't be sent.
 	public class ReportingTests
 	{
 		public ReportingTests() { FrameLoop.Reset(); }
@@ -68,6 +68,20 @@ namespace Game.Tests
 			PopupHandler popup = reporting.GetComponent<PopupHandler>();
 			Assert.Equal("REPORT SENT", popup.AdditionalButtonText.text);
 			Assert.False(popup.AdditionalButtonText.GetComponent<DisableableButton>().GetState());
+		}
+
+		[Fact]
+		public void ReportThatCannotBeSentIsCopiedToTheClipboard()
+		{
+			ErrorReporting reporting = ReportPopup("http://127.0.0.1:1/report");
+			reporting.ReportIssue("0.100.0", "offline");
+			FrameLoop.Step();
+			PopupHandler popup = reporting.GetComponent<PopupHandler>();
+			Assert.True(popup.AdditionalButton.interactable);
+			popup.AdditionalButton.onClick.Invoke();
+			string copied = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(GUIUtility.systemCopyBuffer));
+			Assert.Contains("ec=0.100.0", copied);
+			Assert.Contains("det=offline", copied);
 		}
 	}
 }
