@@ -98,5 +98,18 @@ namespace Game.Tests
 			Add<DataPrivacyUnityButton>("privacy link", "dataPrivacyButton", privacy).DataPrivacyUnityButtonClicked();
 			Assert.Contains("privacy", Application.lastOpenedURL);
 		}
+
+		[Fact]
+		public void TooLittleMemoryClosesTheGameThroughItsInspectorWiring()
+		{
+			SystemInfo.systemMemorySize = 1000;
+			var check = Add<DeviceMemoryVerification>("memory");
+			((UnityEngine.Events.UnityEvent)Get(check, "OnInsufficientMemory")).AddPersistentListener(check, "CloseApplication");
+			FrameLoop.Step();
+			PlayerPrefs.SetString("quit test", "saved");
+			check.CheckMemoryRequirementsForUserDevice(2000);
+			Assert.True(Application.isQuitting);
+			Assert.Contains("quit test", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
+		}
 	}
 }

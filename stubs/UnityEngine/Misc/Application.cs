@@ -1,4 +1,4 @@
-// Stand-in for the rest of Unity's Application: a Linux player on the local network; OpenURL records the last URL.
+// Stand-in for the rest of Unity's Application: a Linux player on the local network; OpenURL records the last URL; Quit quits through the frame loop.
 using System;
 
 namespace UnityEngine
@@ -28,7 +28,8 @@ namespace UnityEngine
 		});
 
 		public static void OpenURL(string url) { lastOpenedURL = url; }
-		public static void Quit() { isQuitting = true; }
+		// As Unity quits: OnApplicationQuit and the PlayerPrefs written (once); the host stops its loop on isQuitting.
+		public static void Quit() { if (isQuitting) return; isQuitting = true; FrameLoop.Quit(); }
 
 		public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
 		// No advertising identifier on this platform: false, and the callback is not called.
