@@ -28,7 +28,6 @@ namespace UnityEngine
 		public void SetFloat(string name, float value, float dampTime, float deltaTime) { float v = GetFloat(name); SetFloat(name, dampTime <= 0 ? value : v + (value - v) * Mathf.Clamp01(deltaTime / dampTime)); }
 		public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
 		public void SetInteger(string name, int value) { parameters[StringToHash(name)] = value; }
-		public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
 		public void SetTrigger(int id) { parameters[id] = true; }
 		public void ResetTrigger(string name) { parameters[StringToHash(name)] = false; }
@@ -50,5 +49,4 @@ namespace UnityEngine
 
 	public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
 	public class Avatar : Object { }
-	public class RuntimeAnimatorController : Object { }
 }

@@ -49,8 +49,5 @@ namespace UnityEngine.Audio
 		public bool GetFloat(string name, out float value) { return parameters.TryGetValue(name, out value); }
 	}
 
-	public class AudioMixerGroup : Object
-	{
-		public AudioMixer audioMixer { get; set; }
-	}
+	public class AudioMixerGroup : Object { }
 }

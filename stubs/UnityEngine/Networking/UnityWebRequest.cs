@@ -13,8 +13,7 @@ namespace UnityEngine.Networking
 		public string method { get; set; }
 		public UploadHandler uploadHandler { get; set; }
 		public DownloadHandler downloadHandler { get; set; }
-		public long responseCode { get; private set; }
-		public string error { get; private set; }
+		long responseCode;
 		public bool isNetworkError { get; private set; }
 		public bool isHttpError { get { return responseCode >= 400; } }
 
@@ -33,12 +32,10 @@ namespace UnityEngine.Networking
 				HttpResponseMessage response = client.SendAsync(request).GetAwaiter().GetResult();
 				responseCode = (long)response.StatusCode;
 				if (downloadHandler != null) downloadHandler.data = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
-				if (isHttpError) error = "HTTP/1.1 " + responseCode;
 			}
 			catch (Exception e) when (e is HttpRequestException || e is InvalidOperationException || e is UriFormatException || e is ArgumentException || e is System.Threading.Tasks.TaskCanceledException)
 			{
 				isNetworkError = true;
-				error = e.Message;
 			}
 			var op = new UnityWebRequestAsyncOperation { webRequest = this };
 			op.Complete();

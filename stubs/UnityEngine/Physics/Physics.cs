@@ -26,7 +26,6 @@ namespace UnityEngine
 		Vector3 dir;
 		public Vector3 direction { get { return dir; } set { dir = value.normalized; } }
 		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-		public Vector3 GetPoint(float distance) { return origin + direction * distance; }
 	}
 
 	public struct RaycastHit
@@ -41,7 +40,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
 		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
 
@@ -51,8 +49,6 @@ namespace UnityEngine
 		public Vector3 size { get; set; } = Vector3.one;
 	}
 
-	public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; }
-	public class CapsuleCollider : Collider { public float radius { get; set; } = 0.5f; public float height { get; set; } = 2f; }
 
 	public class Collision
 	{
@@ -66,7 +62,6 @@ namespace UnityEngine
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
 		public RigidbodyConstraints constraints { get; set; }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public void MovePosition(Vector3 position) { transform.position = position; }

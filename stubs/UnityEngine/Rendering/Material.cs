@@ -55,6 +55,5 @@ namespace UnityEngine
 	public class Sprite : Object
 	{
 		public Rect rect { get; set; }
-		public Texture2D texture { get; set; }
 	}
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
 		public float scaleFactor { get; set; } = 1f;
 		public bool overrideSorting { get; set; }
 		public int sortingLayerID { get; set; }
-		public int sortingOrder { get; set; }
 		public static void ForceUpdateCanvases() { }
 	}
 
@@ -15,7 +14,5 @@ namespace UnityEngine
 	public class CanvasGroup : Behaviour
 	{
 		public float alpha { get; set; } = 1f;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 }

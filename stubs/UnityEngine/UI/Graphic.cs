@@ -20,20 +20,14 @@ namespace UnityEngine.UI
 	{
 		public virtual string text { get; set; } = "";
 		public int fontSize { get; set; } = 14;
-		public FontStyle fontStyle { get; set; }
-		public TextAnchor alignment { get; set; }
 		// No text layout here: about half the font size a character.
 		public virtual float preferredWidth { get { return (text ?? "").Length * fontSize * 0.5f; } }
 	}
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 		public enum OriginHorizontal { Left, Right }
 		public Sprite sprite { get; set; }
-		public Type type { get; set; }
-		public FillMethod fillMethod { get; set; }
 		public int fillOrigin { get; set; }
 		public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
 		float fill = 1f;

@@ -6,8 +6,6 @@ namespace UnityEngine
 		public enum Axis { Horizontal, Vertical }
 		public Vector2 sizeDelta { get; set; }
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchoredPosition
 		{
 			get { return new Vector2(localPosition.x, localPosition.y); }

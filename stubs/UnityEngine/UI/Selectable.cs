@@ -28,15 +28,13 @@ namespace UnityEngine.UI
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-		public float minValue { get; set; }
-		public float maxValue { get; set; } = 1f;
 		float current;
 		public float value
 		{
 			get { return current; }
 			set
 			{
-				float v = Mathf.Clamp(value, minValue, maxValue);
+				float v = Mathf.Clamp01(value);
 				if (v == current) return;
 				current = v;
 				onValueChanged.Invoke(v);
