@@ -52,7 +52,6 @@ namespace UnityEngine
 
 	public class TrailRenderer : Renderer
 	{
-		public float time { get; set; } = 5f;
 		public void Clear() { }
 	}
 }
