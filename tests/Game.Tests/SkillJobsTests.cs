@@ -50,7 +50,7 @@ public class SkillJobsTests : System.IDisposable
 		var viewport = new GameObject("Viewport", typeof(RectTransform), typeof(ScrollRect));
 		var content = new GameObject("Content", typeof(RectTransform), typeof(HorizontalLayoutGroup));
 		content.transform.SetParent(viewport.transform, false);
-		T panel = Scenes.Add<T>(new GameObject(typeof(T).Name, typeof(RectTransform)));
+		T panel = Scenes.Add<T>(new GameObject(typeof(T).Name, typeof(RectTransform), typeof(GraphicRaycaster)));
 		viewport.transform.SetParent(panel.transform, false);
 		panel.ButtonTemplate.transform.SetParent(content.transform, false);
 		panel.ButtonTemplate.gameObject.SetActive(true);
@@ -60,6 +60,13 @@ public class SkillJobsTests : System.IDisposable
 		panel.Skills3dManager.Skills3DPrefab = Scenes.Add<Skills3DPreview>().gameObject;
 		panel.Skills3dManager.ParticleSystems = new ParticleSystem[0];
 		if (upgradePopup) UpgradePopup(panel);
+		if (panel is EquipmentPanelHandler gear)
+		{
+			gear.EquipButton.gameObject.AddComponent<Button>();
+			gear.PopupSelectEquipSlot.EquipSlotButtons = new List<EquipSlotButton>();
+			for (int i = 0; i < 3; i++)
+				gear.PopupSelectEquipSlot.EquipSlotButtons.Add(Scenes.Add<EquipSlotButton>(new GameObject("Slot" + i, typeof(Button))));
+		}
 		FrameLoop.Step();
 		return panel;
 	}
@@ -202,5 +209,30 @@ public class SkillJobsTests : System.IDisposable
 		popup.UpgradeSkillClicked();
 		Assert.Equal(2, GameData.Instance.getSkillLevel("PASSIVE_A"));
 		Assert.Equal(400, GameData.Instance.getCoins());
+	}
+
+	[Fact]
+	public void EquippingGearPutsItIntoTheChosenSlotAndKeepsIt()
+	{
+		Skill card = Card("MINEFIELD", 3);
+		GameData gameData = StartGame(card);
+		gameData.AddBoughtSkillId(card.Id);
+		EquipmentConfig.instance.specs = new List<EquipmentSpecs>(EquipmentConfig.instance.specs) { new EquipmentSpecs { id = EquipmentIds.MINEFIELD, Skill = card } }.ToArray();
+		gameData.setActiveSkill(0, EquipmentIds.GRENADE);
+		gameData.setActiveSkill(1, EquipmentIds.TURRET);
+		gameData.setActiveSkill(2, EquipmentIds.HEALTH_PACK);
+		var panel = Panel<EquipmentPanelHandler>(false, card);
+		Assert.True(panel.EquipButton.GetState());
+
+		panel.EquipButtonClicked();
+		panel.PopupSelectEquipSlot.EquipSlotButtons[2].GetComponent<Button>().onClick.Invoke();
+
+		Assert.False(panel.PopupSelectEquipSlot.gameObject.activeSelf);
+		Assert.True(panel.EqippedIndicator.gameObject.activeSelf);
+		panel.EquipButtonClicked();
+		FrameLoop.Step();
+		Assert.Equal(card.GetName(), panel.PopupSelectEquipSlot.EquipSlotButtons[2].NameText.text);
+		gameData = ChestJobsTests.Reloaded(gameData);
+		Assert.Equal(new[] { EquipmentIds.GRENADE, EquipmentIds.TURRET, EquipmentIds.MINEFIELD }, gameData.getActiveSkills());
 	}
 }

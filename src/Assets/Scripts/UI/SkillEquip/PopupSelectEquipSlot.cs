@@ -26,6 +26,7 @@ public class PopupSelectEquipSlot : MonoBehaviour
     protected virtual void equipSkill(int slotId) {
         EquipmentIds skillId = ListConfig<EquipmentSpecs, EquipmentIds>.getIdByStringId(skill.Id);
         GameData.Instance.setActiveSkill(slotId, skillId);
+        GameData.Instance.savePlayerData();
         ClosePopup();
 
         if(SkillEquipped != null) {
