@@ -33,6 +33,8 @@ public class SkillJobsTests : System.IDisposable
 		return gameData;
 	}
 
+	static readonly SkillCategory Passive = ScriptableObject.CreateInstance<SkillCategory>();
+
 	static Skill Card(string id, int levels, int buyCost = 0, string currency = "SC")
 	{
 		Skill card = ScriptableObject.CreateInstance<Skill>();
@@ -40,7 +42,10 @@ public class SkillJobsTests : System.IDisposable
 		card.Levels = levels;
 		card.BuyCost = buyCost;
 		card.BuyCurrency = currency;
-		card.Category = ScriptableObject.CreateInstance<SkillCategory>();
+		card.Category = Passive;
+		var damage = new SkillUpgrade { UpgradeType = ScriptableObject.CreateInstance<SkillUpgradeType>(), Values = new[] { 10f, 15f, 25f } };
+		damage.UpgradeType.ValueDisplayFormat = "{0}%";
+		Inspector.Set(card, "upgrades", new List<SkillUpgrade> { damage });
 		return card;
 	}
 
@@ -55,7 +60,7 @@ public class SkillJobsTests : System.IDisposable
 		panel.ButtonTemplate.transform.SetParent(content.transform, false);
 		panel.ButtonTemplate.gameObject.SetActive(true);
 		panel.DisplayedSkills = new List<Skill>(cards);
-		panel.SkillUpgradeStats = new List<SkillUpgradeStatsHandler>();
+		panel.SkillUpgradeStats = new List<SkillUpgradeStatsHandler> { Scenes.Add<SkillUpgradeStatsHandler>() };
 		panel.DisableableButtons = new List<DisableableButton>();
 		panel.Skills3dManager.Skills3DPrefab = Scenes.Add<Skills3DPreview>().gameObject;
 		panel.Skills3dManager.ParticleSystems = new ParticleSystem[0];
@@ -234,5 +239,82 @@ public class SkillJobsTests : System.IDisposable
 		Assert.Equal(card.GetName(), panel.PopupSelectEquipSlot.EquipSlotButtons[2].NameText.text);
 		gameData = ChestJobsTests.Reloaded(gameData);
 		Assert.Equal(new[] { EquipmentIds.GRENADE, EquipmentIds.TURRET, EquipmentIds.MINEFIELD }, gameData.getActiveSkills());
+	}
+
+	[Fact]
+	public void TheCardViewsShowTheCardsLevelTokensAndValues()
+	{
+		Skill card = Card("PASSIVE_A", 3);
+		GameData gameData = StartGame(card);
+		gameData.AddBoughtSkillId(card.Id);
+		gameData.increaseSkillLevel(card.Id);
+		gameData.addTokens(card.Id, 3);
+		var panel = Panel<PassiveSkillsPanelHandler>(false, card);
+		SkillButtonHandler button = panel.GetSkillButton(card).GetComponent<SkillButtonHandler>();
+
+		Assert.Equal("3 / 4", button.ProgressText.text);
+		Assert.EndsWith(" 2", button.LevelText.text);
+		Assert.False(button.UpgradeNotification.activeSelf);
+		Assert.Equal(card.GetName(), panel.SkillsDescriptionHandler.HeaderText.text);
+		Assert.Equal("15%", panel.SkillUpgradeStats[0].ValueText.text);
+		Assert.Equal("+10%", panel.SkillUpgradeStats[0].UpgradeBonusText.text);
+		Assert.Equal("INFO", panel.UpgradeButtonText.text);
+
+		gameData.addTokens(card.Id, 1);
+		panel.refresh();
+		Assert.Equal("4 / 4", button.ProgressText.text);
+		Assert.True(button.UpgradeNotification.activeSelf);
+		Assert.True(panel.UpgradeNotification.activeSelf);
+	}
+
+	[Fact]
+	public void TheUpgradeBadgeCountsTheCategorysUpgradableCardsUpToNinePlus()
+	{
+		GameData gameData = StartGame();
+		var badge = Inspector.Set(Scenes.Add<SkillsNotificationHandler>(), "skillCategory", new List<SkillCategory> { Passive });
+		for (int i = 0; i < 11; i++)
+		{
+			Skill card = Card("PASSIVE_" + i, i == 0 ? 1 : 3);
+			if (i == 1) card.Category = ScriptableObject.CreateInstance<SkillCategory>();
+			gameData.getSkills().SkillsDictionary[card.Id] = card;
+			gameData.addTokens(card.Id, i == 2 ? 1 : 2);
+		}
+		FrameLoop.Step();
+		Assert.Equal("8", badge.SkillsCountText.text);
+
+		for (int i = 11; i < 13; i++)
+		{
+			gameData.getSkills().SkillsDictionary["PASSIVE_" + i] = Card("PASSIVE_" + i, 2);
+			gameData.addTokens("PASSIVE_" + i, 2);
+		}
+		badge.UpdateNotificationStatus();
+		Assert.Equal("9+", badge.SkillsCountText.text);
+		Assert.True(badge.NotificationObject.activeSelf);
+
+		gameData.getSkills().SkillsDictionary.Clear();
+		badge.UpdateNotificationStatus();
+		Assert.False(badge.NotificationObject.activeSelf);
+	}
+
+	[Fact]
+	public void ALockedCardShowsHowItUnlocksAndItsPrice()
+	{
+		Skill card = Card("PASSIVE_A", 3, 120, "HC");
+		card.IsUnlockedByLevel = true;
+		card.LevelRequirement = 7;
+		StartGame(card);
+		var locked = Scenes.Add<LockedSkillHandler>(new GameObject("LockedSkill", typeof(RectTransform)));
+		locked.HCSprite = Resources.Load<Sprite>("UI/Gems");
+		FrameLoop.Step();
+
+		locked.SetLockedSkill(card);
+		Assert.Equal("Unlocks at level 7", locked.LockedSkillInfo.text);
+		Assert.Equal("120", locked.AmountText.text);
+		Assert.Same(locked.HCSprite, locked.Icon.sprite);
+		Assert.True(locked.UnlockButton.gameObject.activeSelf);
+
+		card.BuyCost = 0;
+		locked.SetLockedSkill(card);
+		Assert.False(locked.UnlockButton.gameObject.activeSelf);
 	}
 }
