@@ -317,4 +317,26 @@ public class SkillJobsTests : System.IDisposable
 		locked.SetLockedSkill(card);
 		Assert.False(locked.UnlockButton.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void TheMissionsXpRaisesThePlayersLevelAtItsThresholdAndTheResultsBarCountsItUp()
+	{
+		GameData gameData = StartGame();
+		int level = gameData.getPlayerLevel(), xpToLevelUp = gameData.getRemainingXpToLevelUp();
+		gameData.recordGoblinKill(xpToLevelUp + 5);
+		var bar = Scenes.Add<XpLevelProgressHandler>();
+		bar.gameObject.SetActive(false);
+		FrameLoop.Step();
+
+		bar.SetLevelInformationBeforeAddXP(level, gameData.getPlayerXp());
+		gameData.addXp(bar.GetTotalXp());
+		bar.gameObject.SetActive(true);
+		FrameLoop.Run(600);
+
+		Assert.Equal(level + 1, gameData.getPlayerLevel());
+		Assert.Equal(5, gameData.getPlayerXp());
+		Assert.Equal((level + 1).ToString(), bar.currentLevelText.text);
+		Assert.Equal((level + 2).ToString(), bar.nextLevelText.text);
+		Assert.Equal("5 / " + gameData.GetExperienceToLevel(level + 2), bar.playerXpText.text);
+	}
 }
