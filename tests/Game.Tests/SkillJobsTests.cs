@@ -33,6 +33,8 @@ public class SkillJobsTests : System.IDisposable
 		return gameData;
 	}
 
+	static readonly SkillCategory Passive = ScriptableObject.CreateInstance<SkillCategory>();
+
 	static Skill Card(string id, int levels, int buyCost = 0, string currency = "SC")
 	{
 		Skill card = ScriptableObject.CreateInstance<Skill>();
@@ -40,7 +42,10 @@ public class SkillJobsTests : System.IDisposable
 		card.Levels = levels;
 		card.BuyCost = buyCost;
 		card.BuyCurrency = currency;
-		card.Category = ScriptableObject.CreateInstance<SkillCategory>();
+		card.Category = Passive;
+		var damage = new SkillUpgrade { UpgradeType = ScriptableObject.CreateInstance<SkillUpgradeType>(), Values = new[] { 10f, 15f, 25f } };
+		damage.UpgradeType.ValueDisplayFormat = "{0}%";
+		Inspector.Set(card, "upgrades", new List<SkillUpgrade> { damage });
 		return card;
 	}
 
@@ -50,16 +55,23 @@ public class SkillJobsTests : System.IDisposable
 		var viewport = new GameObject("Viewport", typeof(RectTransform), typeof(ScrollRect));
 		var content = new GameObject("Content", typeof(RectTransform), typeof(HorizontalLayoutGroup));
 		content.transform.SetParent(viewport.transform, false);
-		T panel = Scenes.Add<T>(new GameObject(typeof(T).Name, typeof(RectTransform)));
+		T panel = Scenes.Add<T>(new GameObject(typeof(T).Name, typeof(RectTransform), typeof(GraphicRaycaster)));
 		viewport.transform.SetParent(panel.transform, false);
 		panel.ButtonTemplate.transform.SetParent(content.transform, false);
 		panel.ButtonTemplate.gameObject.SetActive(true);
 		panel.DisplayedSkills = new List<Skill>(cards);
-		panel.SkillUpgradeStats = new List<SkillUpgradeStatsHandler>();
+		panel.SkillUpgradeStats = new List<SkillUpgradeStatsHandler> { Scenes.Add<SkillUpgradeStatsHandler>() };
 		panel.DisableableButtons = new List<DisableableButton>();
 		panel.Skills3dManager.Skills3DPrefab = Scenes.Add<Skills3DPreview>().gameObject;
 		panel.Skills3dManager.ParticleSystems = new ParticleSystem[0];
 		if (upgradePopup) UpgradePopup(panel);
+		if (panel is EquipmentPanelHandler gear)
+		{
+			gear.EquipButton.gameObject.AddComponent<Button>();
+			gear.PopupSelectEquipSlot.EquipSlotButtons = new List<EquipSlotButton>();
+			for (int i = 0; i < 3; i++)
+				gear.PopupSelectEquipSlot.EquipSlotButtons.Add(Scenes.Add<EquipSlotButton>(new GameObject("Slot" + i, typeof(Button))));
+		}
 		FrameLoop.Step();
 		return panel;
 	}
@@ -202,5 +214,129 @@ public class SkillJobsTests : System.IDisposable
 		popup.UpgradeSkillClicked();
 		Assert.Equal(2, GameData.Instance.getSkillLevel("PASSIVE_A"));
 		Assert.Equal(400, GameData.Instance.getCoins());
+	}
+
+	[Fact]
+	public void EquippingGearPutsItIntoTheChosenSlotAndKeepsIt()
+	{
+		Skill card = Card("MINEFIELD", 3);
+		GameData gameData = StartGame(card);
+		gameData.AddBoughtSkillId(card.Id);
+		EquipmentConfig.instance.specs = new List<EquipmentSpecs>(EquipmentConfig.instance.specs) { new EquipmentSpecs { id = EquipmentIds.MINEFIELD, Skill = card } }.ToArray();
+		gameData.setActiveSkill(0, EquipmentIds.GRENADE);
+		gameData.setActiveSkill(1, EquipmentIds.TURRET);
+		gameData.setActiveSkill(2, EquipmentIds.HEALTH_PACK);
+		var panel = Panel<EquipmentPanelHandler>(false, card);
+		Assert.True(panel.EquipButton.GetState());
+
+		panel.EquipButtonClicked();
+		panel.PopupSelectEquipSlot.EquipSlotButtons[2].GetComponent<Button>().onClick.Invoke();
+
+		Assert.False(panel.PopupSelectEquipSlot.gameObject.activeSelf);
+		Assert.True(panel.EqippedIndicator.gameObject.activeSelf);
+		panel.EquipButtonClicked();
+		FrameLoop.Step();
+		Assert.Equal(card.GetName(), panel.PopupSelectEquipSlot.EquipSlotButtons[2].NameText.text);
+		gameData = ChestJobsTests.Reloaded(gameData);
+		Assert.Equal(new[] { EquipmentIds.GRENADE, EquipmentIds.TURRET, EquipmentIds.MINEFIELD }, gameData.getActiveSkills());
+	}
+
+	[Fact]
+	public void TheCardViewsShowTheCardsLevelTokensAndValues()
+	{
+		Skill card = Card("PASSIVE_A", 3);
+		GameData gameData = StartGame(card);
+		gameData.AddBoughtSkillId(card.Id);
+		gameData.increaseSkillLevel(card.Id);
+		gameData.addTokens(card.Id, 3);
+		var panel = Panel<PassiveSkillsPanelHandler>(false, card);
+		SkillButtonHandler button = panel.GetSkillButton(card).GetComponent<SkillButtonHandler>();
+
+		Assert.Equal("3 / 4", button.ProgressText.text);
+		Assert.EndsWith(" 2", button.LevelText.text);
+		Assert.False(button.UpgradeNotification.activeSelf);
+		Assert.Equal(card.GetName(), panel.SkillsDescriptionHandler.HeaderText.text);
+		Assert.Equal("15%", panel.SkillUpgradeStats[0].ValueText.text);
+		Assert.Equal("+10%", panel.SkillUpgradeStats[0].UpgradeBonusText.text);
+		Assert.Equal("INFO", panel.UpgradeButtonText.text);
+
+		gameData.addTokens(card.Id, 1);
+		panel.refresh();
+		Assert.Equal("4 / 4", button.ProgressText.text);
+		Assert.True(button.UpgradeNotification.activeSelf);
+		Assert.True(panel.UpgradeNotification.activeSelf);
+	}
+
+	[Fact]
+	public void TheUpgradeBadgeCountsTheCategorysUpgradableCardsUpToNinePlus()
+	{
+		GameData gameData = StartGame();
+		var badge = Inspector.Set(Scenes.Add<SkillsNotificationHandler>(), "skillCategory", new List<SkillCategory> { Passive });
+		for (int i = 0; i < 11; i++)
+		{
+			Skill card = Card("PASSIVE_" + i, i == 0 ? 1 : 3);
+			if (i == 1) card.Category = ScriptableObject.CreateInstance<SkillCategory>();
+			gameData.getSkills().SkillsDictionary[card.Id] = card;
+			gameData.addTokens(card.Id, i == 2 ? 1 : 2);
+		}
+		FrameLoop.Step();
+		Assert.Equal("8", badge.SkillsCountText.text);
+
+		for (int i = 11; i < 13; i++)
+		{
+			gameData.getSkills().SkillsDictionary["PASSIVE_" + i] = Card("PASSIVE_" + i, 2);
+			gameData.addTokens("PASSIVE_" + i, 2);
+		}
+		badge.UpdateNotificationStatus();
+		Assert.Equal("9+", badge.SkillsCountText.text);
+		Assert.True(badge.NotificationObject.activeSelf);
+
+		gameData.getSkills().SkillsDictionary.Clear();
+		badge.UpdateNotificationStatus();
+		Assert.False(badge.NotificationObject.activeSelf);
+	}
+
+	[Fact]
+	public void ALockedCardShowsHowItUnlocksAndItsPrice()
+	{
+		Skill card = Card("PASSIVE_A", 3, 120, "HC");
+		card.IsUnlockedByLevel = true;
+		card.LevelRequirement = 7;
+		StartGame(card);
+		var locked = Scenes.Add<LockedSkillHandler>(new GameObject("LockedSkill", typeof(RectTransform)));
+		locked.HCSprite = Resources.Load<Sprite>("UI/Gems");
+		FrameLoop.Step();
+
+		locked.SetLockedSkill(card);
+		Assert.Equal("Unlocks at level 7", locked.LockedSkillInfo.text);
+		Assert.Equal("120", locked.AmountText.text);
+		Assert.Same(locked.HCSprite, locked.Icon.sprite);
+		Assert.True(locked.UnlockButton.gameObject.activeSelf);
+
+		card.BuyCost = 0;
+		locked.SetLockedSkill(card);
+		Assert.False(locked.UnlockButton.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheMissionsXpRaisesThePlayersLevelAtItsThresholdAndTheResultsBarCountsItUp()
+	{
+		GameData gameData = StartGame();
+		int level = gameData.getPlayerLevel(), xpToLevelUp = gameData.getRemainingXpToLevelUp();
+		gameData.recordGoblinKill(xpToLevelUp + 5);
+		var bar = Scenes.Add<XpLevelProgressHandler>();
+		bar.gameObject.SetActive(false);
+		FrameLoop.Step();
+
+		bar.SetLevelInformationBeforeAddXP(level, gameData.getPlayerXp());
+		gameData.addXp(bar.GetTotalXp());
+		bar.gameObject.SetActive(true);
+		FrameLoop.Run(600);
+
+		Assert.Equal(level + 1, gameData.getPlayerLevel());
+		Assert.Equal(5, gameData.getPlayerXp());
+		Assert.Equal((level + 1).ToString(), bar.currentLevelText.text);
+		Assert.Equal((level + 2).ToString(), bar.nextLevelText.text);
+		Assert.Equal("5 / " + gameData.GetExperienceToLevel(level + 2), bar.playerXpText.text);
 	}
 }
