@@ -11,14 +11,14 @@ namespace Game.Tests
 	{
 		public LeaderboardTests() { FrameLoop.Reset(); }
 
-		static RectTransform Rect(string name, Transform parent = null)
+		internal static RectTransform Rect(string name, Transform parent = null)
 		{
 			var rect = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
 			rect.SetParent(parent);
 			return rect;
 		}
 
-		static LeaderboardPlayerHandler Line(string name, Transform parent)
+		internal static LeaderboardPlayerHandler Line(string name, Transform parent)
 		{
 			var line = Rect(name, parent).gameObject.AddComponent<LeaderboardPlayerHandler>();
 			line.Name = new GameObject("name").AddComponent<Text>();

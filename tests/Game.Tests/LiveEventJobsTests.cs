@@ -141,4 +141,153 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.False(GameData.Instance.isLiveEventSession());
 		Assert.NotEqual("Game", SceneManager.GetActiveScene().name);
 	}
+
+	static T Part<T>(string name, Transform parent) where T : Component
+	{
+		return LeaderboardTests.Rect(name, parent).gameObject.AddComponent<T>();
+	}
+
+	// The leaderboard panel as its prefab holds it: the local board made from its own prefab, its rows and reward groups from theirs.
+	static LeaderboardHandler Leaderboard()
+	{
+		LeaderboardPlayerHandler row = LeaderboardTests.Line("PlayerPrefab", null);
+		row.emblemImage = Part<Image>("emblem", row.transform);
+		row.localUserColor = Color.yellow;
+		foreach (Component part in new Component[] { row.Name, row.Time, row.Rank, row.DecreaseIcon.transform, row.IncreaseIcon.transform, row.Background, row.circle, row.textsBoxes })
+			part.transform.SetParent(row.transform);
+		row.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 60);
+		var group = Part<TrophyGroup>("TrophyGroup", null);
+		group.gameObject.AddComponent<Image>();
+		group.rewardIcon = Part<Image>("icon", group.transform);
+		group.firstRewardValue = Part<Text>("first", group.transform);
+		group.secondRewardValue = Part<Text>("second", Part<Image>("secondBox", group.transform).transform);
+		Part<Image>("icon", group.firstRewardValue.transform);
+		Part<Image>("icon", group.secondRewardValue.transform);
+		var local = Part<LocalLeaderboardHandler>("LocalLeaderboard", null);
+		RectTransform content = LeaderboardTests.Rect("content", local.transform);
+		var scroll = Part<ScrollRect>("scroll", local.transform);
+		var icons = new List<LocalLeaderboardHandler.rewardCurrencyIcon> { new LocalLeaderboardHandler.rewardCurrencyIcon() };
+		Inspector.Set(local, "trophyGroup", group.gameObject, "contentPanel", content, "playersContainer", LeaderboardTests.Rect("players", content),
+			"hc", icons, "coin", icons, "PlayerPrefab", row.gameObject, "leagueNameText", Part<Text>("league", local.transform),
+			"leagueColorBar", Part<Image>("bar", local.transform), "leaguesInfo", new[] { new LocalLeaderboardHandler.LeagueInfo { leagueEmblems = new Sprite[3] } },
+			"LeaderboardAnimation", Inspector.Set(local.gameObject.AddComponent<LeaderboardAnimation>(), "ScrollRect", scroll, "ScrollContent", content));
+		return Inspector.Add<LeaderboardHandler>("Leaderboards", "LocalLeaderboardPrefab", local.gameObject,
+			"LocalLeaderboardParent", new GameObject("localParent"), "PlayerPrefab", row.gameObject, "Throbber", new GameObject("throbber"));
+	}
+
+	static List<LeaderboardPlayerHandler> Rows(LeaderboardHandler board)
+	{
+		var rows = new List<LeaderboardPlayerHandler>(board.local.playersContainer.GetComponentsInChildren<LeaderboardPlayerHandler>());
+		rows.Sort((a, b) => b.transform.localPosition.y.CompareTo(a.transform.localPosition.y));
+		return rows;
+	}
+
+	[Fact]
+	public void LocalLeaderboardShowsTheRowsInOrderWithMarksAgainstTheSavedLayout()
+	{
+		Schedule();
+		int me = SocialSDK.Instance.AccountID, ace = SwimServer.CreateAccount("Ace"), bolt = SwimServer.CreateAccount("Bolt");
+		SwimServer.SetScore(1, ace, 9000);
+		SwimServer.SetScore(1, bolt, 8345);
+		SwimServer.SetScore(1, me, 12000);
+		var layout = new GameData.LeaderboardLayout();
+		layout.playersPositions[(uint)bolt] = 0;
+		layout.playersPositions[(uint)ace] = 1;
+		layout.playersPositions[(uint)me] = 2;
+		GameData.Instance.saveLeaderboardLayout(1, layout);
+		LeaderboardHandler board = Leaderboard();
+		FrameLoop.Step();
+		board.local.SetTournament(0, 0);
+		board.SetLocalLeaderboardId(1);
+		board.ResfreshLeaderboard();
+		SwimJobsTests.Until(() => Rows(board).Count == 3);
+		FrameLoop.Run(5);
+
+		List<LeaderboardPlayerHandler> rows = Rows(board);
+		Assert.Equal(new[] { GameData.Instance.getPlayerName(), "Ace", "Bolt" }, rows.ConvertAll(r => r.Name.text));
+		Assert.Equal(new[] { "1", "2", "3" }, rows.ConvertAll(r => r.Rank.text));
+		Assert.Equal(new[] { "02:00.00", "01:30.00", "01:23.45" }, rows.ConvertAll(r => r.Time.text));
+		Assert.Equal(new[] { true, false, false }, rows.ConvertAll(r => r.IncreaseIcon.activeSelf));
+		Assert.Equal(new[] { false, false, true }, rows.ConvertAll(r => r.DecreaseIcon.activeSelf));
+		Assert.Equal(new[] { Color.yellow, Color.white, Color.white }, rows.ConvertAll(r => r.Background.color));
+		TrophyGroup[] groups = board.local.contentPanel.GetComponentsInChildren<TrophyGroup>();
+		Assert.Equal(new[] { "300", "20" }, System.Array.ConvertAll(groups, g => g.firstRewardValue.text));
+		Assert.Equal(new[] { "50", "20" }, System.Array.ConvertAll(groups, g => g.secondRewardValue.text));
+		Assert.Equal(LeaderboardStatus.Increase, GameData.Instance.loadLeaderboardLayout(1).playersStatus[(uint)me]);
+	}
+
+	// The level of an entered horde event, its time counted for 2.5 s: the event's timer, its leaderboards, the results popup (shown at the end) and the score sender.
+	static LiveEventSendLeaderboardScore Level()
+	{
+		LiveEventsController events = Schedule();
+		EntrancePopup();
+		events.playLiveEvent(events.getEvents(true)[0]);
+		SwimJobsTests.Until(() => SceneManager.GetActiveScene().name == "Game");
+		Inspector.Add<LevelController>("LevelController", "player", new GameObject("Player")).enabled = false;
+		var timer = Inspector.Add<LiveEventTimer>("LiveEventTimer", "timerText", new GameObject("time").AddComponent<Text>());
+		LeaderboardHandler board = Leaderboard();
+		var popup = Inspector.Add<LeaderboardsResultPopup>("LeaderboardsResult", "liveEventTimer", timer, "leaderboardHandler", board,
+			"currentScore", new GameObject("score").AddComponent<Text>());
+		popup.gameObject.SetActive(false);
+		var over = new GameObject("over");
+		over.SetActive(false);
+		var sender = Inspector.Add<LiveEventSendLeaderboardScore>("SendScore", "liveEventTimer", timer, "leaderboardHandler", board,
+			"leaderboardsResultPopup", popup.gameObject, "leaderboardsResultPopupScript", popup, "leaderboardsTournamentOverInfo", over,
+			"continueButton", new GameObject("continue").AddComponent<DelayedButton>(), "continueButtonImage", new GameObject("image").AddComponent<Image>(),
+			"continueButtonImageTop", new GameObject("top").AddComponent<Image>());
+		FrameLoop.Step();
+		for (int i = 0; i < 150; i++)
+		{
+			timer.updateTimer();
+			FrameLoop.Step();
+		}
+		return sender;
+	}
+
+	static void SendScore(LiveEventSendLeaderboardScore sender)
+	{
+		sender.leaderboardsResultPopup.SetActive(true);
+		sender.sendScore();
+	}
+
+	[Fact]
+	public void TheEventsTimeGoesToTheGlobalAndLocalLeaderboardsAndIsSaved()
+	{
+		LiveEventSendLeaderboardScore sender = Level();
+		int score = (int)(sender.liveEventTimer.getTime() * 100);
+		Assert.False(sender.continueButton.interactable);
+		SendScore(sender);
+		SwimJobsTests.Until(() => Rows(sender.leaderboardHandler).Count == 1);
+		PlayerRecord global = null;
+		LeaderboardController.Instance.getPlayerScore(900, (ok, record) => global = record);
+		FrameLoop.Run(2);
+
+		Assert.Equal(250, score);
+		Assert.Equal("00:02.50", sender.leaderboardsResultPopupScript.currentScore.text);
+		Assert.Equal(score, global.Score);
+		LeaderboardPlayerHandler row = Rows(sender.leaderboardHandler)[0];
+		Assert.Equal((GameData.Instance.getPlayerName(), "1", "00:02.50"), (row.Name.text, row.Rank.text, row.Time.text));
+		PlayerData.LastTournamentResult result = GameData.Instance.getLastLiveEventTournamentResult(0);
+		Assert.Equal((1, 0, score), (result.tournamentId, result.playerPosition, result.playerScore));
+		Assert.True(sender.continueButton.interactable);
+		Assert.False(sender.leaderboardsTournamentOverInfo.activeSelf);
+	}
+
+	[Fact]
+	public void AScoreSentWhileSwimIsLostGoesOnceItHasReconnected()
+	{
+		LiveEventSendLeaderboardScore sender = Level();
+		Application.internetReachability = NetworkReachability.NotReachable;
+		SwimJobsTests.Until(() => !SocialSDK.Instance.IsCheckedIn);
+		SendScore(sender);
+		FrameLoop.Run(20 * 60);
+		Assert.False(SocialSDK.Instance.IsCheckedIn);
+		Assert.False(sender.continueButton.interactable);
+
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		SwimJobsTests.Until(() => sender.continueButton.interactable, 20 * 60);
+		Assert.True(SocialSDK.Instance.IsCheckedIn);
+		Assert.Equal(250, GameData.Instance.getLastLiveEventTournamentResult(0).playerScore);
+	}
 }
+

@@ -13,6 +13,7 @@ public class SwrveComponent : MonoBehaviour
 	{
 		if (Instance != null && Instance != this) return;
 		Instance = this;
+		DontDestroyOnLoad(gameObject);
 		SDK.Init(AppId);
 	}
 
