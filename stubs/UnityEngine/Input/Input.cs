@@ -8,9 +8,13 @@ namespace UnityEngine
 		public static int touchCount { get { return touches.Length; } }
 		public static bool touchSupported { get; set; }
 		public static bool multiTouchEnabled { get; set; }
-		static readonly bool resets = HostState.OnReset(() => { mousePosition = Vector3.zero; touches = new Touch[0]; touchSupported = false; });
+		static readonly bool resets = HostState.OnReset(() => { mousePosition = Vector3.zero; touches = new Touch[0]; touchSupported = false; pressedFrame = -1; });
 		public static Touch GetTouch(int index) { return touches[index]; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		static KeyCode pressed;
+		static int pressedFrame = -1;
+		/// <summary>The host presses a key (the device's back button is Escape): GetKeyDown sees it during the next frame.</summary>
+		public static void PressKey(KeyCode key) { pressed = key; pressedFrame = Time.frameCount + 1; }
+		public static bool GetKeyDown(KeyCode key) { return key == pressed && Time.frameCount == pressedFrame; }
 		public static bool GetMouseButton(int button) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
 		public static bool GetMouseButtonUp(int button) { return false; }
