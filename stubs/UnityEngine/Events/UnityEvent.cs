@@ -17,7 +17,7 @@ namespace UnityEngine.Events
 		class PersistentCall { public Object target; public string methodName; public object argument; }
 
 		// Persistent listeners are serialized (Instantiate copies them); runtime ones are not.
-		List<PersistentCall> persistent = new List<PersistentCall>();
+		[SerializeField] List<PersistentCall> persistent = new List<PersistentCall>();
 		protected readonly List<Delegate> listeners = new List<Delegate>();
 
 		// The host's part of the inspector: wires a persistent listener.

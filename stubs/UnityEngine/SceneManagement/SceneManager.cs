@@ -133,6 +133,7 @@ namespace UnityEngine.SceneManagement
 
 		internal static void ResetScenes()
 		{
+			sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
 			loaded.Clear();
 			active = Named(buildScenes[0]);
 			loaded.Add(active.handle);
