@@ -1,0 +1,293 @@
+using System.Collections.Generic;
+using Game.Tests;
+using Swim.Social;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// The live events' jobs: the schedule from the SWIM server's tournaments, the events panel, entering an event, sending its time, the leaderboards.
+public class LiveEventJobsTests : System.IDisposable
+{
+	// Swrve's remote configuration of the events: tournament 1 (on the server from its start) is a horde, tournament 2 a boss fight.
+	const string Settings = "{ \"SWIM\": { \"ProfileSyncEnabled\": \"true\", \"ServerAddress\": \"localhost\", \"ServerPort\": \"7000\" },"
+		+ " \"LiveEvents\": { \"Tournament01_LiveEventConfig\": \"Horde1\", \"Tournament01_GlobalLeaderboardId\": \"900\", \"Tournament02_LiveEventConfig\": \"Boss1\","
+		+ " \"TournamentRewards_Level1_League1\": \"[1,1]=300 coins; [2,3]=20 gems\", \"TournamentRankPointsRewards_Level1_League1\": \"[1,1]=50; [2,3]=20\" },"
+		+ " \"Horde1\": { \"EventType\": \"Horde\", \"EventLevel\": \"1\", \"MapConfig\": \"HordeMapConfig01\", \"EntranceFee\": \"100 coins\","
+		+ " \"EventRewards\": \"500 coins, 20 gems, GoldChest\", \"RankPointsRewards\": \"[10, 5]\", \"WeaponRequirement\": \"rifle 2\","
+		+ " \"DifficultyDamageMultiplier\": \"[1,5]=1.5; [6,99]=2\", \"HordeConfig\": \"waves\" },"
+		+ " \"Boss1\": { \"EventType\": \"BossFight\", \"EventLevel\": \"2\", \"MapConfig\": \"BossMapConfig01\", \"EntranceFee\": \"5 gems\","
+		+ " \"EventRewards\": \"10 gems\", \"RankPointsRewards\": \"[20]\", \"RequiredPlayerLevel\": \"3\", \"WeaponRequirement\": \"\" } }";
+
+	public void Dispose()
+	{
+		FrameLoop.Reset();
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.Save();
+	}
+
+	// The loading scene's managers with a boss fight that starts in an hour; the schedule is asked for once SWIM has checked in.
+	static LiveEventsController Schedule(System.Action<GameData> profile = null)
+	{
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.Save();
+		SwimJobsTests.StartSwim(Settings);
+		SwimServer.AddTournament(2, "Boss", SwimServer.Now + 3600, SwimServer.Now + 7200, 4);
+		if (profile != null) profile(GameData.Instance);
+		Skill rifle = ScriptableObject.CreateInstance<Skill>();
+		rifle.Id = "ASSAULT_RIFLE";
+		GameData.Instance.getSkills().SkillsDictionary["RIFLE"] = rifle;
+		Inspector.Add<LeaderboardController>("LeaderboardController");
+		var events = Inspector.Add<LiveEventsController>("LiveEventsController");
+		SwimJobsTests.Until(() => events.isRequestTournamentsCompleted());
+		return events;
+	}
+
+	[Fact]
+	public void TournamentsOnTheServerBecomeTheHordeAndBossFightEvents()
+	{
+		LiveEventsController events = Schedule();
+		LiveEvent horde = Assert.Single(events.getEvents(true));
+		Assert.Equal(2, events.getEvents(false).Count);
+		LiveEvent boss = events.getEvents(false)[1];
+
+		Assert.Equal("HORDE", horde.eventType);
+		Assert.Equal(new[] { 1, 2, 3 }, horde.leagueIds);
+		Assert.Equal(900, horde.globalLeaderboardId);
+		Assert.Equal("Config/LiveEvents/HORDE/HordeMapConfig01", horde.mapConfig);
+		Assert.Equal((100, GameCurrency.COINS), (horde.entranceFeeCost, horde.entranceFeeCurrency));
+		Assert.Equal(new[] { RewardType.REWARD_COINS, RewardType.REWARD_GEMS, RewardType.REWARD_CHEST }, horde.rewards.ConvertAll(r => r.rewardType));
+		Assert.Equal("GoldChest", horde.rewards[2].chestName);
+		Assert.Equal(new List<int> { 10, 5 }, horde.rankPointsRewards);
+		Assert.Equal(1.5f, horde.difficultyDamageMultiplier);
+		Assert.Equal((WeaponIds.ASSAULT_RIFLE, 2), (horde.requiredWeaponId, horde.requiredWeaponLevel));
+		Assert.False(events.isWeaponRequirementsMet(horde));
+		Assert.Equal("BOSSFIGHT", boss.eventType);
+		Assert.Equal(1, boss.eventLevel);
+		Assert.Equal((5, GameCurrency.GEMS), (boss.entranceFeeCost, boss.entranceFeeCurrency));
+		Assert.Equal(0, boss.requiredWeaponLevel);
+		Assert.True(events.isLiveEventAvailable("HORDE"));
+		Assert.False(events.isLiveEventAvailable("BOSSFIGHT"));
+	}
+
+	[Fact]
+	public void AnEndedEventClearsTheHordeProgressAndWaitsForItsResults()
+	{
+		long ended = Utils.getSystemTimestamp() - 60;
+		Schedule(gameData =>
+		{
+			gameData.setLiveEventEndTimestamp(ended);
+			gameData.setLiveEventProgress(0, 3);
+			gameData.increaseLiveEventPlayedCount();
+			gameData.setLastLiveEventTournamentResult(1, 0, 4, 1234);
+		});
+		Assert.Equal(0, GameData.Instance.getLiveEventProgress(0));
+		Assert.Equal(0, GameData.Instance.getLiveEventPlayedCount());
+		Assert.Equal(0, GameData.Instance.getLiveEventEndTimestamp());
+		Assert.Equal(ended, GameData.Instance.getLastTournamentEndTimestamp());
+	}
+
+	static LiveEventsEntrancePopupHandler EntrancePopup()
+	{
+		Inspector.Set(TransitionManager.Instance, "fadeImage", new GameObject("fade").AddComponent<Image>());
+		var popup = Inspector.Add<LiveEventsEntrancePopupHandler>("EntranceFeePopup", "Title", new GameObject("title").AddComponent<Text>(),
+			"entranceFeeValue", new GameObject("fee").AddComponent<Text>(), "entranceFeeCurrencyIcon", new GameObject("icon").AddComponent<Image>());
+		FrameLoop.Step();
+		return popup;
+	}
+
+	[Fact]
+	public void EnteringAnEventPaysItsFeeSetsTheHordeSessionAndLoadsTheGame()
+	{
+		LiveEventsController events = Schedule();
+		LiveEvent horde = events.getEvents(true)[0];
+		LiveEventsEntrancePopupHandler popup = EntrancePopup();
+		GameData.Instance.addCoins(150, "Test");
+		int coins = GameData.Instance.getCoins();
+		popup.Setup(horde);
+		Assert.Equal("100", popup.entranceFeeValue.text);
+		popup.startClicked();
+		SwimJobsTests.Until(() => SceneManager.GetActiveScene().name == "Game");
+
+		Assert.Equal(coins - 100, GameData.Instance.getCoins());
+		Assert.False(popup.gameObject.activeSelf);
+		Assert.True(GameData.Instance.isHordeSession());
+		Assert.Same(horde, GameData.Instance.getSessionLiveEvent());
+		Assert.Equal(7, GameData.Instance.getHordeSessionLevelConfig().levelSeed);
+		Assert.Equal(horde.endTimestamp, GameData.Instance.getLiveEventEndTimestamp());
+		Assert.Equal(1, GameData.Instance.getLiveEventPlayedCount());
+	}
+
+	[Theory]
+	[InlineData(GameCurrency.COINS)]
+	[InlineData(GameCurrency.GEMS)]
+	public void TooLittleCurrencyForTheFeeShowsTheNotEnoughPopupAndEntersNothing(GameCurrency currency)
+	{
+		LiveEventsController events = Schedule();
+		LiveEvent horde = events.getEvents(true)[0];
+		horde.entranceFeeCurrency = currency;
+		horde.entranceFeeCost = (currency == GameCurrency.GEMS ? GameData.Instance.getGems() : GameData.Instance.getCoins()) + 30;
+		LiveEventsEntrancePopupHandler popup = EntrancePopup();
+		int lack = 0, coins = GameData.Instance.getCoins(), gems = GameData.Instance.getGems();
+		GameData.Instance.NotEnoughCoins += missing => lack = missing;
+		GameData.Instance.NotEnoughGems += missing => lack = -missing;
+		popup.Setup(horde);
+		popup.startClicked();
+		FrameLoop.Run(120);
+
+		Assert.Equal(currency == GameCurrency.GEMS ? -30 : 30, lack);
+		Assert.Equal((coins, gems), (GameData.Instance.getCoins(), GameData.Instance.getGems()));
+		Assert.True(popup.gameObject.activeSelf);
+		Assert.False(GameData.Instance.isLiveEventSession());
+		Assert.NotEqual("Game", SceneManager.GetActiveScene().name);
+	}
+
+	static T Part<T>(string name, Transform parent) where T : Component
+	{
+		return LeaderboardTests.Rect(name, parent).gameObject.AddComponent<T>();
+	}
+
+	// The leaderboard panel as its prefab holds it: the local board made from its own prefab, its rows and reward groups from theirs.
+	static LeaderboardHandler Leaderboard()
+	{
+		LeaderboardPlayerHandler row = LeaderboardTests.Line("PlayerPrefab", null);
+		row.emblemImage = Part<Image>("emblem", row.transform);
+		row.localUserColor = Color.yellow;
+		foreach (Component part in new Component[] { row.Name, row.Time, row.Rank, row.DecreaseIcon.transform, row.IncreaseIcon.transform, row.Background, row.circle, row.textsBoxes })
+			part.transform.SetParent(row.transform);
+		row.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 60);
+		var group = Part<TrophyGroup>("TrophyGroup", null);
+		group.gameObject.AddComponent<Image>();
+		group.rewardIcon = Part<Image>("icon", group.transform);
+		group.firstRewardValue = Part<Text>("first", group.transform);
+		group.secondRewardValue = Part<Text>("second", Part<Image>("secondBox", group.transform).transform);
+		Part<Image>("icon", group.firstRewardValue.transform);
+		Part<Image>("icon", group.secondRewardValue.transform);
+		var local = Part<LocalLeaderboardHandler>("LocalLeaderboard", null);
+		RectTransform content = LeaderboardTests.Rect("content", local.transform);
+		var scroll = Part<ScrollRect>("scroll", local.transform);
+		var icons = new List<LocalLeaderboardHandler.rewardCurrencyIcon> { new LocalLeaderboardHandler.rewardCurrencyIcon() };
+		Inspector.Set(local, "trophyGroup", group.gameObject, "contentPanel", content, "playersContainer", LeaderboardTests.Rect("players", content),
+			"hc", icons, "coin", icons, "PlayerPrefab", row.gameObject, "leagueNameText", Part<Text>("league", local.transform),
+			"leagueColorBar", Part<Image>("bar", local.transform), "leaguesInfo", new[] { new LocalLeaderboardHandler.LeagueInfo { leagueEmblems = new Sprite[3] } },
+			"LeaderboardAnimation", Inspector.Set(local.gameObject.AddComponent<LeaderboardAnimation>(), "ScrollRect", scroll, "ScrollContent", content));
+		return Inspector.Add<LeaderboardHandler>("Leaderboards", "LocalLeaderboardPrefab", local.gameObject,
+			"LocalLeaderboardParent", new GameObject("localParent"), "PlayerPrefab", row.gameObject, "Throbber", new GameObject("throbber"));
+	}
+
+	static List<LeaderboardPlayerHandler> Rows(LeaderboardHandler board)
+	{
+		var rows = new List<LeaderboardPlayerHandler>(board.local.playersContainer.GetComponentsInChildren<LeaderboardPlayerHandler>());
+		rows.Sort((a, b) => b.transform.localPosition.y.CompareTo(a.transform.localPosition.y));
+		return rows;
+	}
+
+	[Fact]
+	public void LocalLeaderboardShowsTheRowsInOrderWithMarksAgainstTheSavedLayout()
+	{
+		Schedule();
+		int me = SocialSDK.Instance.AccountID, ace = SwimServer.CreateAccount("Ace"), bolt = SwimServer.CreateAccount("Bolt");
+		SwimServer.SetScore(1, ace, 9000);
+		SwimServer.SetScore(1, bolt, 8345);
+		SwimServer.SetScore(1, me, 12000);
+		var layout = new GameData.LeaderboardLayout();
+		layout.playersPositions[(uint)bolt] = 0;
+		layout.playersPositions[(uint)ace] = 1;
+		layout.playersPositions[(uint)me] = 2;
+		GameData.Instance.saveLeaderboardLayout(1, layout);
+		LeaderboardHandler board = Leaderboard();
+		FrameLoop.Step();
+		board.local.SetTournament(0, 0);
+		board.SetLocalLeaderboardId(1);
+		board.ResfreshLeaderboard();
+		SwimJobsTests.Until(() => Rows(board).Count == 3);
+		FrameLoop.Run(5);
+
+		List<LeaderboardPlayerHandler> rows = Rows(board);
+		Assert.Equal(new[] { GameData.Instance.getPlayerName(), "Ace", "Bolt" }, rows.ConvertAll(r => r.Name.text));
+		Assert.Equal(new[] { "1", "2", "3" }, rows.ConvertAll(r => r.Rank.text));
+		Assert.Equal(new[] { "02:00.00", "01:30.00", "01:23.45" }, rows.ConvertAll(r => r.Time.text));
+		Assert.Equal(new[] { true, false, false }, rows.ConvertAll(r => r.IncreaseIcon.activeSelf));
+		Assert.Equal(new[] { false, false, true }, rows.ConvertAll(r => r.DecreaseIcon.activeSelf));
+		Assert.Equal(new[] { Color.yellow, Color.white, Color.white }, rows.ConvertAll(r => r.Background.color));
+		TrophyGroup[] groups = board.local.contentPanel.GetComponentsInChildren<TrophyGroup>();
+		Assert.Equal(new[] { "300", "20" }, System.Array.ConvertAll(groups, g => g.firstRewardValue.text));
+		Assert.Equal(new[] { "50", "20" }, System.Array.ConvertAll(groups, g => g.secondRewardValue.text));
+		Assert.Equal(LeaderboardStatus.Increase, GameData.Instance.loadLeaderboardLayout(1).playersStatus[(uint)me]);
+	}
+
+	// The level of an entered horde event, its time counted for 2.5 s: the event's timer, its leaderboards, the results popup (shown at the end) and the score sender.
+	static LiveEventSendLeaderboardScore Level()
+	{
+		LiveEventsController events = Schedule();
+		EntrancePopup();
+		events.playLiveEvent(events.getEvents(true)[0]);
+		SwimJobsTests.Until(() => SceneManager.GetActiveScene().name == "Game");
+		Inspector.Add<LevelController>("LevelController", "player", new GameObject("Player")).enabled = false;
+		var timer = Inspector.Add<LiveEventTimer>("LiveEventTimer", "timerText", new GameObject("time").AddComponent<Text>());
+		LeaderboardHandler board = Leaderboard();
+		var popup = Inspector.Add<LeaderboardsResultPopup>("LeaderboardsResult", "liveEventTimer", timer, "leaderboardHandler", board,
+			"currentScore", new GameObject("score").AddComponent<Text>());
+		popup.gameObject.SetActive(false);
+		var over = new GameObject("over");
+		over.SetActive(false);
+		var sender = Inspector.Add<LiveEventSendLeaderboardScore>("SendScore", "liveEventTimer", timer, "leaderboardHandler", board,
+			"leaderboardsResultPopup", popup.gameObject, "leaderboardsResultPopupScript", popup, "leaderboardsTournamentOverInfo", over,
+			"continueButton", new GameObject("continue").AddComponent<DelayedButton>(), "continueButtonImage", new GameObject("image").AddComponent<Image>(),
+			"continueButtonImageTop", new GameObject("top").AddComponent<Image>());
+		FrameLoop.Step();
+		for (int i = 0; i < 150; i++)
+		{
+			timer.updateTimer();
+			FrameLoop.Step();
+		}
+		return sender;
+	}
+
+	static void SendScore(LiveEventSendLeaderboardScore sender)
+	{
+		sender.leaderboardsResultPopup.SetActive(true);
+		sender.sendScore();
+	}
+
+	[Fact]
+	public void TheEventsTimeGoesToTheGlobalAndLocalLeaderboardsAndIsSaved()
+	{
+		LiveEventSendLeaderboardScore sender = Level();
+		int score = (int)(sender.liveEventTimer.getTime() * 100);
+		Assert.False(sender.continueButton.interactable);
+		SendScore(sender);
+		SwimJobsTests.Until(() => Rows(sender.leaderboardHandler).Count == 1);
+		PlayerRecord global = null;
+		LeaderboardController.Instance.getPlayerScore(900, (ok, record) => global = record);
+		FrameLoop.Run(2);
+
+		Assert.Equal(250, score);
+		Assert.Equal("00:02.50", sender.leaderboardsResultPopupScript.currentScore.text);
+		Assert.Equal(score, global.Score);
+		LeaderboardPlayerHandler row = Rows(sender.leaderboardHandler)[0];
+		Assert.Equal((GameData.Instance.getPlayerName(), "1", "00:02.50"), (row.Name.text, row.Rank.text, row.Time.text));
+		PlayerData.LastTournamentResult result = GameData.Instance.getLastLiveEventTournamentResult(0);
+		Assert.Equal((1, 0, score), (result.tournamentId, result.playerPosition, result.playerScore));
+		Assert.True(sender.continueButton.interactable);
+		Assert.False(sender.leaderboardsTournamentOverInfo.activeSelf);
+	}
+
+	[Fact]
+	public void AScoreSentWhileSwimIsLostGoesOnceItHasReconnected()
+	{
+		LiveEventSendLeaderboardScore sender = Level();
+		Application.internetReachability = NetworkReachability.NotReachable;
+		SwimJobsTests.Until(() => !SocialSDK.Instance.IsCheckedIn);
+		SendScore(sender);
+		FrameLoop.Run(20 * 60);
+		Assert.False(SocialSDK.Instance.IsCheckedIn);
+		Assert.False(sender.continueButton.interactable);
+
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		SwimJobsTests.Until(() => sender.continueButton.interactable, 20 * 60);
+		Assert.True(SocialSDK.Instance.IsCheckedIn);
+		Assert.Equal(250, GameData.Instance.getLastLiveEventTournamentResult(0).playerScore);
+	}
+}
+
