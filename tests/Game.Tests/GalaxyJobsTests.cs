@@ -8,7 +8,6 @@ using SwrveUnity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 // The galaxy jobs: the campaign's chapters generated from their seed, the galaxy map, starting a mission from a planet.
