@@ -22,7 +22,7 @@ public class MenuJobsTests : IDisposable
 	}
 
 	/// <summary>The loading scene's managers that the menu reaches, for a new player, or one past the tutorials.</summary>
-	static GameData Loading(bool veteran = true, string swrveResources = null)
+	internal static GameData Loading(bool veteran = true, string swrveResources = null)
 	{
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
@@ -57,7 +57,7 @@ public class MenuJobsTests : IDisposable
 		MenuPanelsManager panels = Scenes.Add<MenuPanelsManager>(go);
 		Scenes.Add<CheckInternetConnection>(go);
 		MenuStateManager menu = Scenes.Add<MenuStateManager>(go);
-		Add<ShopOffersManager>("ShopOffersManager", "ShopOffersList", new[] { new ShopOffer { ProductSuffix = suffix.welcome_offer } });
+		Add<ShopOffersManager>("ShopOffersManager", "ShopOffersList", new[] { new ShopOffer { ProductSuffix = suffix.welcome_offer, Name = "WELCOME_OFFER" } });
 		menu.FreeChestsHandler.FreeChests = new[] { new GameObject("FreeChest0").AddComponent<FreeChest>(), new GameObject("FreeChest1").AddComponent<FreeChest>() };
 		foreach (FreeChest chest in menu.FreeChestsHandler.FreeChests) chest.transform.SetParent(menu.FreeChestsHandler.transform);
 		menu.mainPanel = panels.InitialMenuPanel;
@@ -104,12 +104,14 @@ public class MenuJobsTests : IDisposable
 	[InlineData("rate-us", "RateUsPopup")]
 	[InlineData("level-up", "LevelUpPopup")]
 	[InlineData("update", "UpdateGamePopup")]
+	[InlineData("offer", "ShopOfferPopup")]
 	[InlineData("new player", "")]
 	[InlineData("veteran", "")]
 	public void TheMenuShowsAtItsStartThePopupsThatTheProfileCallsForAndNoOthers(string profile, string popups)
 	{
 		GameData gameData = Loading(profile != "new player", profile == "update" ? "{ \"Lifecycle\": { \"CurrentGameVersionAndroid\": \"99.0.0\" } }" : null);
 		if (profile == "rate-us" || profile == "new player") gameData.setLevelAsCompleted(4);
+		if (profile == "offer") gameData.setLevelAsCompleted(3);
 		if (profile == "level-up") { gameData.setPlayerLevelRewardGiven(1); gameData.addXp(gameData.GetExperienceToLevel(2)); }
 		MenuStateManager menu = MainMenu();
 		FrameLoop.Run(5);
@@ -121,5 +123,61 @@ public class MenuJobsTests : IDisposable
 		if (menu.ShopOfferPopup.MainObject.activeSelf) shown.Add("ShopOfferPopup");
 		if (menu.PopupScreen.gameObject.activeSelf) shown.Add("PopupScreen");
 		Assert.Equal(popups, string.Join(",", shown));
+	}
+
+	/// <summary>The profile as the next start loads it.</summary>
+	static GameData Reloaded(GameData gameData)
+	{
+		UnityEngine.Object.Destroy(gameData.gameObject);
+		FrameLoop.Step();
+		GameData loaded = Scenes.Add<GameData>();
+		FrameLoop.Step();
+		return loaded;
+	}
+
+	[Fact]
+	public void SoundAndMusicTogglesAreSavedAndReachThePlayingSoundsAndTheMixer()
+	{
+		GameData gameData = Loading();
+		var settings = Scenes.Add<SettingsScreenHandler>();
+		var pause = Scenes.Add<PauseScreenHandler>();
+		FrameLoop.Step();
+		settings.openSettings();
+		AudioManager.Instance.playSound(SoundIds.SOUND_VICTORY_PANEL);
+
+		settings.toggleSounds();
+		pause.toggleMusic();
+		Assert.True(ListConfig<SoundSpecs, SoundIds>.getSpecs(SoundIds.SOUND_VICTORY_PANEL).sources[0].mute);
+		Assert.True(settings.soundDisabledImage.gameObject.activeSelf && pause.musicDisabledImage.gameObject.activeSelf);
+		AudioManager.Instance.AudioMixerRef.GetFloat("MuteSfx", out float sfx);
+		AudioManager.Instance.AudioMixerRef.GetFloat("MuteMsx", out float music);
+		Assert.Equal(-80f, sfx);
+		Assert.Equal(-80f, music);
+		gameData = Reloaded(gameData);
+		Assert.False(gameData.isSoundEnabled() || gameData.isMusicEnabled());
+	}
+
+	[Fact]
+	public void TheBloodSettingIsSavedAndChoosingALanguageReloadsTheMenu()
+	{
+		GameData gameData = Loading();
+		var panel = Scenes.Add<PlayerPanelHandler>();
+		panel.userDeviceSwrveIdTextRef = null;
+		panel.BloodSlider.onValueChanged.AddPersistentListener(panel, "BloodSettingValueChanged");
+		var language = new GameObject("LanguageButton", typeof(RectTransform), typeof(CanvasGroup), typeof(DelayedButton), typeof(Text));
+		Set(language.AddComponent<DisableableButton>(), "Images", new Image[0]);
+		panel.LanguageSelectPopupHandlerRef.LanguageButtonPrefab = language;
+		panel.LanguageSelectPopupHandlerRef.gameObject.SetActive(true); // its buttons' texts are looked up among active objects
+		FrameLoop.Step();
+		panel.BloodSlider.value = 1f;
+		Assert.True(Reloaded(gameData).GetPlayerBloodVisible());
+
+		panel.ShowLanguagesPopup();
+		var buttons = panel.LanguageSelectPopupHandlerRef.Content.GetComponentsInChildren<DelayedButton>();
+		Assert.False(Array.Find(buttons, b => b.GetComponent<Text>().text == "ENGLISH").interactable);
+		Array.Find(buttons, b => b.GetComponent<Text>().text == "FRANÇAIS").onClick.Invoke();
+		FrameLoop.Run(200);
+		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal("en", GameData.Instance.GetPlayerLanguage());
 	}
 }
