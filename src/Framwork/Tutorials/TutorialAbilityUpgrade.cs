@@ -131,7 +131,12 @@ public class TutorialAbilityUpgrade : MonoBehaviour
         step7_ClickPlay.AddOnExecuteAction(() =>
         {
             SWRVE.SendEvent("tutorial.skillPlay");
-            step7_ClickPlay.SetEndButton(PlayButton.GetComponent<UnityEngine.UI.Button>(), () => SWRVE.SendEvent("tutorial.secondMissionStart"));
+            step7_ClickPlay.SetEndButton(PlayButton.GetComponent<UnityEngine.UI.Button>(), () =>
+            {
+                SWRVE.SendEvent("tutorial.secondMissionStart");
+                GameData.Instance.tutorialAbilityUpgradeCompleted = true;
+                GameData.Instance.savePlayerData();
+            });
             
             TutorialManager.Instance.RemoveAllUIElementsFromHightlight();
             StartCoroutine(delayedHandMovement(PlayButton, 0.3f));

@@ -154,7 +154,9 @@ public class TutorialGearUpgrade : MonoBehaviour
 				SWRVE.SendEvent( "tutorial.gearPlay", null );
                 step8_ClickPlay.SetEndButton(
 					PlayButton.GetComponent<Button>(),
-					() => { SWRVE.SendEvent( "tutorial.thirdMissionStart", null ); });
+					() => { SWRVE.SendEvent( "tutorial.thirdMissionStart", null );
+						GameData.Instance.tutorialGearUpgradeCompleted = true;
+						GameData.Instance.savePlayerData(); });
 
                 TutorialManager.Instance.RemoveAllUIElementsFromHightlight();
 
