@@ -22,7 +22,10 @@ public class ServicesJobsTests
 		AdvertisementManager.GameFlowSuspend = () => { shownAtScale = Time.timeScale; audioPausedWhileShown = AudioListener.pause; };
 		try
 		{
+			AdvertisementManager.RemoveInterstitials = false; // a new session (an earlier test's start may have turned them off)
+			AdvertisementManager.InterstitialSystemActive = true;
 			MobileAds.Fill = true;
+			ads.NetworkNotifierOnOnConnectivityChanged(true); // back online: a failed interstitial is asked for again
 			FrameLoop.Run(150);
 			Assert.True(ads.HasInterstitial());
 			int shown = AdvertisementManager.NumberOfInterstitialsShownThisSession;

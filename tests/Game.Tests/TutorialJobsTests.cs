@@ -72,4 +72,72 @@ public class TutorialJobsTests : System.IDisposable
 		Assert.True(gameData.tutorialAbilityUpgradeCompleted);
 		Assert.False(gameData.tutorialGearUpgradeCompleted);
 	}
+
+	/// <summary>The mission's player: its text bubble and health with their effects.</summary>
+	static GameObject MissionPlayer()
+	{
+		var player = new GameObject("Player") { tag = "Player" };
+		new GameObject("body", typeof(SkinnedMeshRenderer)).transform.SetParent(player.transform);
+		Set(player.AddComponent<IngameTextHandler>(), "targetText", new GameObject("text", typeof(RectTransform)).AddComponent<Text>(), "textBase", new GameObject("base").AddComponent<RectTransform>());
+		Set(player.AddComponent<PlayerHealthHandler>(), "healthBarRoot", new GameObject("bar"), "deathBloodEffect", new GameObject("blood").AddComponent<ParticleSystem>(),
+			"deathBloodPuddle", new GameObject("puddle").AddComponent<ParticleSystem>(), "hitBloodEffect", new GameObject("hit").AddComponent<ParticleSystem>());
+		return player;
+	}
+
+	[Fact]
+	public void FirstMissionTutorialHidesTheSkillsAndAsksToMoveUntilThePlayerRuns()
+	{
+		MenuJobsTests.Loading(false);
+		GameObject player = MissionPlayer();
+		var hud = new GameObject("hud");
+		hud.SetActive(false);
+		var slots = new SkillSlot[3];
+		for (int i = 0; i < 3; i++)
+		{
+			slots[i] = new GameObject("slot" + i).AddComponent<SkillSlot>();
+			slots[i].transform.SetParent(hud.transform);
+		}
+		Add<LevelController>("LevelController", "skillSlots", slots).enabled = false;
+		Text hint = new GameObject("hint").AddComponent<Text>();
+		var portraits = Add<TalkingPortraits>("TalkingPortraits", "BottomFadeText", hint, "BottomStripe", new GameObject("bottom").AddComponent<CanvasGroup>(), "TopStripe", new GameObject("top").AddComponent<CanvasGroup>());
+		var arrow = new GameObject("arrow");
+		arrow.SetActive(false);
+		var tutorial = Add<InGameTutorial>("InGameTutorial", "joystick", new GameObject("joystick"), "joystickTutorialArrow", arrow, "objectivesTracker", new GameObject("objectives").AddComponent<RectTransform>(), "talkingPortraits", portraits);
+		FrameLoop.Run(2);
+		Assert.False(slots[0].gameObject.activeSelf || slots[1].gameObject.activeSelf || slots[2].gameObject.activeSelf);
+		Assert.Equal(Localizer.text("TUTORIAL_MOVE_STICK"), hint.text);
+		Assert.True(arrow.activeSelf);
+
+		player.transform.position += new Vector3(1f, 0, 0);
+		FrameLoop.Step();
+		Assert.True(arrow.activeSelf);
+		player.transform.position += new Vector3(1f, 0, 0);
+		FrameLoop.Run(120);
+		Assert.False(arrow.activeSelf);
+		Assert.Equal(Localizer.text("TUTORIAL_FOLLOW_FOOTSTEPS"), player.GetComponent<IngameTextHandler>().targetText.text);
+
+		// the last step: the evacuation ends, and the first mission's tutorial is done
+		Mission mission = ScriptableObject.CreateInstance<Mission>();
+		mission.ObjectivesData = new System.Collections.Generic.List<ObjectiveData>();
+		Add<MissionController>("MissionController", "currentMission", mission).enabled = false;
+		Set(tutorial, "_tutorialState", 22);
+		FrameLoop.Step();
+		Assert.True(GameData.Instance.tutorialFirstGameplayCompleted);
+	}
+
+	[Fact]
+	public void MedkitTutorialInTheSecondMissionSavesItsFlagOnceTheMedkitIsUsed()
+	{
+		GameData gameData = MenuJobsTests.Loading(false);
+		gameData.tutorialFirstGameplayCompleted = true;
+		gameData.setActiveSkill(2, EquipmentIds.HEALTH_PACK);
+		MissionPlayer();
+		Add<InGameTutorial>("InGameTutorial", "joystick", new GameObject("joystick"), "joystickTutorialArrow", new GameObject("arrow"));
+		FrameLoop.Run(2);
+		Assert.False(gameData.tutorialMedkitGameplayCompleted);
+
+		gameData.recordItemUsed(2);
+		FrameLoop.Step();
+		Assert.True(gameData.tutorialMedkitGameplayCompleted);
+	}
 }

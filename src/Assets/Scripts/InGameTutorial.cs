@@ -620,6 +620,8 @@ public class InGameTutorial : MonoBehaviour
         {
             _tutorialState++;
             showText(string.Empty);
+            GameData.Instance.tutorialFirstGameplayCompleted = true;
+            GameData.Instance.savePlayerData();
         }
     }
 
