@@ -98,6 +98,7 @@ public class MenuJobsTests : IDisposable
 		Input.PressKey(KeyCode.Escape);
 		FrameLoop.Step();
 		Assert.True(menu.PopupScreen.gameObject.activeSelf);
+		Assert.Equal("QUIT", menu.PopupScreen.TitleText.text);
 	}
 
 	[Theory]
@@ -179,5 +180,107 @@ public class MenuJobsTests : IDisposable
 		FrameLoop.Run(200);
 		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Equal("en", GameData.Instance.GetPlayerLanguage());
+	}
+
+	/// <summary>A label with the text that the scene gives it and the localising component that the scene adds to it.</summary>
+	static Text Label<T>(string text) where T : Component
+	{
+		Text label = new GameObject(text).AddComponent<Text>();
+		label.text = text;
+		label.gameObject.AddComponent<T>();
+		return label;
+	}
+
+	[Fact]
+	public void LabelsShowTheirTextFromTheLanguageFileWithTheirPlaceholdersReplaced()
+	{
+		Loading();
+		Text title = Label<LocalizeThis>("SYS_QUIT_TITLE"), line = Label<LocalizeMultiple>("{BUY_BUTTON} / {SHOP_CLAIM}");
+		FrameLoop.Step();
+		Assert.Equal("QUIT", title.text);
+		Assert.Equal("SYS_QUIT_TITLE", title.GetComponent<LocalizeThis>().StringId);
+		Assert.Equal("BUY / CLAIM", line.text);
+	}
+
+	[Fact]
+	public void AMissingKeyShowsNotFoundWithTheKey()
+	{
+		Loading();
+		Text title = Label<LocalizeThis>("NO_SUCH_TEXT"), line = Label<LocalizeMultiple>("{BUY_BUTTON} {NO_SUCH_TEXT}");
+		FrameLoop.Step();
+		Assert.Equal("#NOTFOUND#NO_SUCH_TEXT", title.text);
+		Assert.Equal("BUY #NOTFOUND#NO_SUCH_TEXT", line.text);
+	}
+
+	[Fact]
+	public void CurrencyCountersFollowTheProfilesGemsAndCoins()
+	{
+		GameData gameData = Loading();
+		var gems = Scenes.Add<CurrencyDisplayHandler>();
+		gems.isGems = true;
+		var coins = Scenes.Add<CurrencyUpdater>();
+		var inGame = Scenes.Add<GemsGameplayHandler>();
+		FrameLoop.Step();
+		int before = gameData.getGems();
+		Assert.Equal(before.ToString(), gems.CurrencyText.text);
+
+		gameData.addGems(50, "Test");
+		gameData.addCoins(70, "Test");
+		FrameLoop.Step();
+		Assert.Equal(gameData.getCoins().ToString(), coins.coinsText.text);
+		Assert.Equal((before + 50).ToString(), inGame.countText.text);
+		Assert.Equal(before.ToString(), gems.CurrencyText.text);
+		FrameLoop.Run(170);
+		Assert.Equal((before + 50).ToString(), gems.CurrencyText.text);
+	}
+
+	[Fact]
+	public void TooFewGemsTwiceInAMomentOffersTheShopWhereYesTakesThePlayer()
+	{
+		GameData gameData = Loading();
+		MenuStateManager menu = MainMenu();
+		NotEnoughCurrencyPopup popup = menu.NotEnoughCurrencyPopUp;
+		popup.stateManager = menu;
+		popup.timeToDeactivate = 1f;
+
+		gameData.notEnoughGemsForPurchase(30);
+		FrameLoop.Run(70);
+		gameData.notEnoughGemsForPurchase(30);
+		Assert.False(popup.gameObject.activeSelf);
+		gameData.notEnoughGemsForPurchase(30);
+		Assert.True(popup.gameObject.activeSelf);
+		Assert.Equal("You need 30 more gems", popup.moneyLack.text);
+		Assert.Equal("NOT ENOUGH GEMS", popup.TitleText.text);
+
+		popup.OkButton.onClick.Invoke();
+		FrameLoop.Run(20);
+		Assert.False(popup.gameObject.activeSelf);
+		Assert.Same(menu.ShopPanelHandler.GetComponent<MenuPanel>(), menu.GetComponent<MenuPanelsManager>().currentActivePanel);
+	}
+
+	[Fact]
+	public void BadgesShowWhileTheirConditionHolds()
+	{
+		GameData gameData = Loading();
+		long now = Utils.getSystemTimestamp();
+		gameData.GetFreeChests().Clear();
+		gameData.GetFreeChests().AddRange(new[] { new FreeChestData(now + 60), new FreeChestData(now + 3600) });
+		var chest0 = Scenes.Add<FreeChestNotificationHandler>();
+		var chest1 = Scenes.Add<FreeChestNotificationHandler>();
+		chest1.FreeChestDataIndex = 1;
+		var hint = Scenes.Add<FreeChestHintHandler>();
+		Set(hint, "FreeChestHandler1", chest0, "FreeChestHandler2", chest1);
+		gameData.SpecialOfferTimestamp = now;
+		var offer = Scenes.Add<SpecialOfferNotificationHandler>();
+		FrameLoop.Step();
+		Assert.False(chest0.NotificationImage.activeSelf || chest1.NotificationImage.activeSelf || hint.NotificationHint.activeSelf);
+		Assert.True(offer.NotificationImage.activeSelf);
+
+		gameData.GetFreeChests()[0].openTimestamp = now - 1;
+		FrameLoop.Run(200);
+		Assert.True(chest0.NotificationImage.activeSelf && hint.NotificationHint.activeSelf);
+		Assert.False(chest1.NotificationImage.activeSelf);
+		Assert.False(offer.NotificationImage.activeSelf);
+		Assert.Equal(now, Reloaded(gameData).SpecialOfferNotificationTimestamp);
 	}
 }
