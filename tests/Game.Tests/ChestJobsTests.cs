@@ -22,7 +22,7 @@ public class ChestJobsTests : System.IDisposable
 	}
 
 	/// <summary>The loading scene's managers that the jobs reach; a profile past the tutorial that owns the given cards.</summary>
-	static GameData StartGame(bool adsFill, params Skill[] cards)
+	internal static GameData StartGame(bool adsFill, params Skill[] cards)
 	{
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
@@ -47,7 +47,7 @@ public class ChestJobsTests : System.IDisposable
 	}
 
 	/// <summary>The profile as the next start loads it.</summary>
-	static GameData Reloaded(GameData gameData)
+	internal static GameData Reloaded(GameData gameData)
 	{
 		FrameLoop.Step();
 		Object.Destroy(gameData.gameObject);
@@ -164,6 +164,11 @@ public class ChestJobsTests : System.IDisposable
 	/// <summary>The shop's two free chest slots, shown once the menu has given them their chests.</summary>
 	static FreeChest[] FreeChests(ChestOpeningPanelHandler panel, bool watchAd = false)
 	{
+		Scenes.Add<ColorConfig>();
+		Scenes.Add<ShopManager>();
+		Scenes.Add<PushNotificationsManager>();
+		Swrve("{}");
+		NotificationManager.CancelAll();
 		var handler = Scenes.Add<FreeChestsHandler>();
 		handler.readyChestMaterial = new Material(Shader.Find("Standard"));
 		handler.grayedChestMaterial = new Material(Shader.Find("Standard"));
@@ -177,7 +182,7 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Step();
 		handler.InitFreeChests();
 		foreach (FreeChest chest in handler.FreeChests) chest.gameObject.SetActive(true);
-		FrameLoop.Step();
+		FrameLoop.Run(70);
 		return handler.FreeChests;
 	}
 
@@ -185,11 +190,6 @@ public class ChestJobsTests : System.IDisposable
 	public void FreeChestsCountDownOpenWhenReadyAndNotifyTheNextOne()
 	{
 		GameData gameData = StartGame(false, Card("A", 9));
-		Scenes.Add<ColorConfig>();
-		Scenes.Add<ShopManager>();
-		Scenes.Add<PushNotificationsManager>();
-		Swrve("{}");
-		NotificationManager.CancelAll();
 		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
 		FreeChest[] slots = FreeChests(panel);
 		Assert.Equal("READY!", slots[1].TopText.text);
@@ -210,6 +210,21 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.False(panel.gameObject.activeSelf);
 		Assert.Equal(6, gameData.getTokenCount("A"));
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void FreeChestForAnAdOpensOnlyAfterTheAd(bool adsFill)
+	{
+		GameData gameData = StartGame(adsFill, Card("A", 9));
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
+		FreeChest[] slots = FreeChests(panel, true);
+
+		slots[0].OnClick();
+		FrameLoop.Step();
+		Assert.Equal(adsFill, panel.gameObject.activeSelf);
+		Assert.Equal(adsFill ? 3 : 0, gameData.getTokenCount("A"));
 	}
 
 	/// <summary>The chapter map's star chest (a chest for 2 stars then one for 5) claimed by a player with the stars.</summary>
@@ -252,33 +267,59 @@ public class ChestJobsTests : System.IDisposable
 		Assert.Equal(0, gameData.getTokenCount("A"));
 	}
 
-	[Fact]
-	public void TournamentRewardGivesItsGemsAndRankPointsSavesTheLeagueAndRemovesTheMessage()
+	/// <summary>The live events panel's result tile of a horde tournament that ended with the player at the position.</summary>
+	static TournamentResultTileHandler TournamentResult(int position, GameData gameData)
 	{
-		GameData gameData = StartGame(false);
-		Swrve("{ \"LiveEvents\": { \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=500 COINS\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
+		Swrve("{ \"LiveEvents\": { \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=TestChest\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
 		Scenes.Add<LeaderboardController>();
 		Scenes.Add<LiveEventsController>();
 		Scenes.Add<LiveEventsPanelHandler>();
 		Scenes.Add<RankPointsHandler>();
-		var message = new SWIMManager.TournamentEndMessage { tid = 7, bp = 1, sv = 900, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } };
+		var message = new SWIMManager.TournamentEndMessage { tid = 7, bp = position, sv = 900, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } };
 		gameData.AddTournamentEndMessage(message);
 		var tile = Scenes.Add<TournamentResultTileHandler>();
 		tile.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
 		for (int i = 0; i < 5; i++) tile.leaguesInfo[i].leagueEmblems = new Sprite[3];
 		FrameLoop.Step();
-		int gems = gameData.getGems();
-
 		tile.setTournamentResult(message);
+		return tile;
+	}
+
+	[Fact]
+	public void TournamentRewardGivesItsGemsAndRankPointsSavesTheLeagueAndRemovesTheMessage()
+	{
+		GameData gameData = StartGame(false);
+		int gems = gameData.getGems();
+		TournamentResultTileHandler tile = TournamentResult(1, gameData);
 		Assert.Equal("+50", tile.currencyRewardAmountText.text);
+
 		tile.claimReward();
 		FrameLoop.Step();
-
 		gameData = Reloaded(gameData);
 		Assert.Equal(gems + 50, gameData.getGems());
 		Assert.Equal(60, gameData.getPlayerTotalRankPoints());
 		Assert.Equal(1, gameData.getTournamentLeagueIndex("HORDE", 0));
 		Assert.Empty(gameData.GetTournamentEndMessages());
+	}
+
+	[Fact]
+	public void TournamentChestRewardOpensTheShopsChestPanelAndGivesTheRankPointsOnContinue()
+	{
+		string chestFile = Path.Combine(Resources.folder, ChestsConfig.ChestsResourcePath + "TestChest.json");
+		Directory.CreateDirectory(Path.GetDirectoryName(chestFile));
+		File.WriteAllText(chestFile, JsonUtility.ToJson(Chest(1, 3, 0, 0)));
+		GameData gameData = StartGame(false, Card("A", 9));
+		Scenes.Add<ShopManager>().ChestOpeningPanel = ChestPanel(Chest(1, 1, 0, 0));
+		TournamentResultTileHandler tile = TournamentResult(5, gameData);
+
+		tile.claimReward();
+		FrameLoop.Step();
+		Assert.True(ShopManager.Instance.ChestOpeningPanel.gameObject.activeSelf);
+		Assert.Equal(3, gameData.getTokenCount("A"));
+		Assert.Equal(0, gameData.getPlayerTotalRankPoints());
+		ShopManager.Instance.ChestOpeningPanel.OnContinueClicked();
+		Assert.Equal(20, gameData.getPlayerTotalRankPoints());
+		Assert.Equal(0, gameData.getTournamentLeagueIndex("HORDE", 0));
 	}
 
 	/// <summary>A reward panel (the shared chest, fade and buttons) holding the given panel, both hidden until shown.</summary>
