@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Game.Tests;
 using Play;
+using Swim.Social;
 using SwrveUnity;
 using UnityEngine;
 using UnityEngine.UI;
@@ -31,15 +32,22 @@ public class MenuJobsTests : IDisposable
 			File.WriteAllText(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile), swrveResources);
 			Scenes.Add<SwrveComponent>();
 		}
-		GameData gameData = Scenes.Add<GameData>();
+		Scenes.Add<GameData>();
 		Scenes.Add<InternetConnectionManager>();
+		Scenes.Add<TransitionManager>();
+		return Managers(veteran);
+	}
+
+	/// <summary>The loading scene's managers besides GameData and the connection's.</summary>
+	static GameData Managers(bool veteran = true)
+	{
 		Scenes.Add<AudioManager>();
 		Scenes.Add<SoundConfig>();
 		Scenes.Add<RarityConfig>();
 		Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE } });
-		Scenes.Add<TransitionManager>();
 		Scenes.Add<AndroidBackButtonManager>();
 		FrameLoop.Step();
+		GameData gameData = GameData.Instance;
 		if (veteran)
 		{
 			gameData.completeTutorial();
@@ -48,6 +56,22 @@ public class MenuJobsTests : IDisposable
 		Scenes.Add<ShopManager>();
 		FrameLoop.Step();
 		return gameData;
+	}
+
+	const string Swim = "{ \"SWIM\": { \"ProfileSyncEnabled\": \"true\", \"ServerAddress\": \"localhost\", \"ServerPort\": \"7000\" } }";
+
+	/// <summary>The loading scene with SWIM checked in at the server stand-in, or banned there, and the managers that the menu reaches.</summary>
+	static void SwimLoading(bool banned)
+	{
+		SwimJobsTests.StartSwim(Swim);
+		SwimJobsTests.Until(() => SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn);
+		if (banned)
+		{
+			SwimServer.Ban(SocialSDK.Instance.AccountID, "cheating", "speed hack", "");
+			SwimJobsTests.StartSwim(Swim, resetServer: false);
+			SwimJobsTests.Until(() => SWIMManager.Instance.ConnectionService != null && SWIMManager.Instance.ConnectionService.SwimPlayerIsBanned);
+		}
+		Managers();
 	}
 
 	/// <summary>The main menu scene as Play builds it, its panels listed in MenuPanelsManager and its buttons in the navigation bar.</summary>
@@ -235,7 +259,7 @@ public class MenuJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void TooFewGemsTwiceInAMomentOffersTheShopWhereYesTakesThePlayer()
+	public void TooFewGemsTwiceInAMomentOffersTheShopThatTheBackButtonClosesAndYesOpens()
 	{
 		GameData gameData = Loading();
 		MenuStateManager menu = MainMenu();
@@ -251,7 +275,13 @@ public class MenuJobsTests : IDisposable
 		Assert.True(popup.gameObject.activeSelf);
 		Assert.Equal("You need 30 more gems", popup.moneyLack.text);
 		Assert.Equal("NOT ENOUGH GEMS", popup.TitleText.text);
+		Input.PressKey(KeyCode.Escape);
+		FrameLoop.Run(20);
+		Assert.False(popup.gameObject.activeSelf);
+		Assert.Same(menu.mainPanel, menu.GetComponent<MenuPanelsManager>().currentActivePanel);
 
+		gameData.notEnoughGemsForPurchase(30);
+		gameData.notEnoughGemsForPurchase(30);
 		popup.OkButton.onClick.Invoke();
 		FrameLoop.Run(20);
 		Assert.False(popup.gameObject.activeSelf);
@@ -282,5 +312,24 @@ public class MenuJobsTests : IDisposable
 		Assert.False(chest1.NotificationImage.activeSelf);
 		Assert.False(offer.NotificationImage.activeSelf);
 		Assert.Equal(now, Reloaded(gameData).SpecialOfferNotificationTimestamp);
+	}
+
+	[Fact]
+	public void ThePlayerPanelShowsThePlayersIds()
+	{
+		SwimLoading(false);
+		var panel = Scenes.Add<PlayerPanelHandler>();
+		FrameLoop.Step();
+		Assert.Equal(string.Format("UID: {0}/{1}/{2}", SocialSDK.Instance.AccountID, SocialSDK.Instance.DeviceID, SwrveComponent.Instance.SDK.AppId), panel.userDeviceSwrveIdTextRef.text);
+	}
+
+	[Fact]
+	public void ABannedPlayerGetsTheBanPopupInTheMenu()
+	{
+		SwimLoading(true);
+		MenuStateManager menu = MainMenu();
+		FrameLoop.Step();
+		Assert.True(menu.PopupScreen.gameObject.activeSelf);
+		Assert.Equal("Your account has been suspended\n(error: 2.403.90)", menu.PopupScreen.PopupText.text);
 	}
 }
