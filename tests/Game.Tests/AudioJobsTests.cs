@@ -44,7 +44,7 @@ public class AudioJobsTests : IDisposable
 		var clips = new LevelSpecs { id = gameData.getSessionPlanet(), calmMusic = new AudioClip { length = 60f }, combatMusic = new AudioClip { length = 60f } };
 		Add<LevelConfig>("LevelConfig", "specs", new[] { clips });
 		LevelController level = Add<LevelController>("LevelController");
-		level.gameObject.AddComponent<LevelMusic>();
+		Set(level.gameObject.AddComponent<LevelMusic>(), "explorationGroup", new AudioMixerGroup(), "combatGroup", new AudioMixerGroup());
 		Add<LevelInfo>("LevelInfo");
 		FrameLoop.Run(2);
 		AudioSource[] sources = level.GetComponents<AudioSource>();
@@ -74,8 +74,17 @@ public class AudioJobsTests : IDisposable
 		var engine = Add<TurnOffAudioSourceIfSfxAreOff>("Engine", "AudioSourceReference", new GameObject("EngineSound").AddComponent<AudioSource>());
 		AudioSource click = ClickButton(SoundIds.SOUND_VICTORY_PANEL);
 		var (calm, combat) = LevelMusic(gameData);
+		var turret = new GameObject("Turret").AddComponent<AudioSource>();
+		turret.clip = new AudioClip();
+		turret.loop = true;
+		turret.Play();
+		Add<ChangeAudioSourceVolumeOnPlayerDistance>("TurretSound", "AudioSourceToAlterVolume", turret, "ParentTransform", turret.transform);
+		LevelController.Instance.player = new GameObject("Player");
+		LevelController.Instance.enabled = false; // its checks of the player are not this test's
+		FrameLoop.Step();
 		Assert.True(click.mute && calm.mute && combat.mute);
 		Assert.False(engine.AudioSourceReference.enabled);
+		Assert.Equal(0f, turret.volume);
 
 		gameData.setSoundOptions(true, false);
 		Assert.False(click.mute);
