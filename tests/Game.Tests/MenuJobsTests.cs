@@ -90,6 +90,7 @@ public class MenuJobsTests : IDisposable
 		menu.ShopPanelHandler.scrollHandler.gameObject.SetActive(true);
 		panels.MenuPanels = new List<MenuPanel> { menu.mainPanel, menu.ShopPanelHandler.GetComponent<MenuPanel>(), menu.liveEventsPanel };
 		menu.navigationBar.NavigationButtons = new List<NavigationButton> { menu.playButton, menu.ShopButton, menu.liveEventsButton };
+		foreach (NavigationButton button in menu.navigationBar.NavigationButtons) button.gameObject.SetActive(true);
 		menu.navigationBar.gameObject.SetActive(true);
 		menu.RateUsPopup.SetActive(false);
 		menu.UpdateGamePopup.SetActive(false);
@@ -111,8 +112,9 @@ public class MenuJobsTests : IDisposable
 		Assert.True(menu.liveEventsPanel.gameObject.activeSelf);
 		Assert.False(menu.mainPanel.gameObject.activeSelf);
 		menu.OpenShop(GameCurrency.GEMS);
-		FrameLoop.Run(20);
+		FrameLoop.Run(30);
 		Assert.Same(menu.ShopPanelHandler.GetComponent<MenuPanel>(), panels.currentActivePanel);
+		Assert.True(menu.ShopButton.ColoredIconImage.enabled && !menu.playButton.ColoredIconImage.enabled);
 		Assert.False(menu.liveEventsPanel.gameObject.activeSelf);
 
 		Input.PressKey(KeyCode.Escape);
