@@ -52,7 +52,7 @@ public class AudioJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void LevelMusicPlaysTheCalmMusicOutOfCombatAndFadesBothOutWhenTheGameStops()
+	public void LevelMusicPlaysTheCalmMusicOutOfCombatAndFadesOutWhenTheGameStopsAndTheResultsMusicFadesIn()
 	{
 		GameData gameData = MenuJobsTests.Loading();
 		var (calm, combat) = LevelMusic(gameData);
@@ -64,6 +64,14 @@ public class AudioJobsTests : IDisposable
 		LevelController.Instance.gameRunning = false;
 		FrameLoop.Run(31);
 		Assert.True(calm.volume <= 0f);
+
+		var jingle = new AudioClip { length = 60f };
+		Add<PlayMusic>("Results", "music", jingle, "group", new AudioMixerGroup(), "fadeIn", true);
+		FrameLoop.Step();
+		AudioSource results = AudioManager.Instance._musics.Find(m => m.clip == jingle);
+		Assert.True(results.isPlaying && results.volume < 0.1f);
+		FrameLoop.Run(65);
+		Assert.Equal(1f, results.volume, 3);
 	}
 
 	[Fact]
