@@ -339,4 +339,51 @@ public class SkillJobsTests : System.IDisposable
 		Assert.Equal((level + 2).ToString(), bar.nextLevelText.text);
 		Assert.Equal("5 / " + gameData.GetExperienceToLevel(level + 2), bar.playerXpText.text);
 	}
+
+	[Fact]
+	public void RankPointsRaiseTheRankAtItsThresholdsAndEachRanksRewardIsShown()
+	{
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile), "{ \"Ranks\": { \"RankPointsThresholds\": \"50, 500, 2500\", " +
+			"\"RankReward_01\": \"100 COINS\", \"RankReward_02\": \"5 GEMS\", \"RankReward_03\": \"TURRET\" } }");
+		GameData gameData = StartGame();
+		var ranks = new GameData.PlayerRankConfig[4];
+		for (int i = 0; i < ranks.Length; i++)
+			ranks[i] = new GameData.PlayerRankConfig { rankName = "RANK_" + i, rankIconPath = "UI/Ranks/Rank" + i };
+		Inspector.Set(gameData, "_ranks", ranks);
+		gameData.addPlayerRankPoints(60);
+		var hud = Scenes.Add<RankPointsHandler>();
+		hud.RankUpPopup = Scenes.Add<RankUpRewardPanel>().gameObject;
+		hud.RankUpPopup.SetActive(false);
+		FrameLoop.Step();
+		Assert.Equal("10 / 500", hud.rankPointsAmountText.text);
+
+		hud.setRankPoints(1, 10 + 500, 1f);
+		gameData.addPlayerRankPoints(500);
+		FrameLoop.Run(200);
+		Assert.Equal(2, gameData.getPlayerRankLevel());
+		Assert.Equal("10 / 2500", hud.rankPointsAmountText.text);
+		Assert.EndsWith("RANK_2", hud.currentRankTitle.text);
+		Assert.True(hud.RankUpPopup.activeSelf);
+
+		var panel = Scenes.Add<RankPanelHandler>();
+		RankFlagHandler flag = Scenes.Add<RankFlagHandler>(new GameObject("Flag", typeof(Button)));
+		flag.selectedFlagBg.gameObject.AddComponent<Image>();
+		panel.RankFlagPrefab = flag.gameObject;
+		panel.RewardHandler.Groups3D = Scenes.Add<Groups3DObjects>();
+		panel.RewardHandler.Groups3D.Skills.Skills3DPrefab = Scenes.Add<Skills3DPreview>().gameObject;
+		panel.coin = Resources.Load<Sprite>("UI/Coin");
+		panel.hc = Resources.Load<Sprite>("UI/Gems");
+		FrameLoop.Step();
+		RankFlagHandler[] flags = panel.RanksFlowParent.GetComponentsInChildren<RankFlagHandler>();
+		Assert.Equal(4, flags.Length);
+		Assert.False(flags[0].reward.gameObject.activeSelf);
+		Assert.Same(panel.coin, flags[1].reward.sprite);
+		Assert.Same(panel.hc, flags[2].reward.sprite);
+		Assert.Equal(new[] { 1f, 1f, 1f, 10f / 2500 }, System.Array.ConvertAll(flags, f => f.fillBar.fillAmount));
+		Assert.Equal(gameData.getSkills().Turret.GetName(), panel.RewardName.text);
+		Assert.Equal(panel.RewardName.text, panel.RewardHandler.nextRankReward.text);
+
+		flags[2].Select();
+		Assert.EndsWith(": 5", panel.RewardName.text);
+	}
 }
