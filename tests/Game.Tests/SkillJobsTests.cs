@@ -101,11 +101,6 @@ public class SkillJobsTests : System.IDisposable
 		return panel.SkillUpgradePopup;
 	}
 
-	static void Select(SkillsPanelHandler panel, Skill card)
-	{
-		panel.GetSkillButton(card).GetComponent<SkillButtonHandler>().Select();
-	}
-
 	[Fact]
 	public void UnlockingACardPaysItsPriceAndKeepsItBought()
 	{
