@@ -289,5 +289,99 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.True(SocialSDK.Instance.IsCheckedIn);
 		Assert.Equal(250, GameData.Instance.getLastLiveEventTournamentResult(0).playerScore);
 	}
+
+	static GameObject Child(string name, Transform parent)
+	{
+		return LeaderboardTests.Rect(name, parent).gameObject;
+	}
+
+	// An event tile's prefab (kept under an inactive root, as an asset is out of the scene) with the parts its event sets.
+	static T Tile<T>(LiveEventsPanelHandler panel, Transform prefabs) where T : LiveEventsTileHandler
+	{
+		T tile = Part<T>(typeof(T).Name, prefabs);
+		Transform t = tile.transform;
+		tile.LiveEventsPanelHandlerReference = panel;
+		tile.TypeTitleText = Part<Text>("title", t);
+		tile.PlayButtonTexts = new[] { Part<Text>("play", t), Part<Text>("playForFee", t), Part<Text>("notYet", t) };
+		tile.PlayButtonEntryFeeText = Part<Text>("fee", t);
+		tile.PlayButtonEntryFeeCurrencyImage = Part<Image>("feeIcon", t);
+		tile.PlayButtonTimerText = Part<Text>("timer", t);
+		tile.PlayButtonBackgroundColorImage = Part<Image>("buttonBack", t);
+		tile.PlayButtonTopColorImage = Part<Image>("buttonTop", t);
+		tile.PlayButton = Part<DelayedButton>("PlayButton", t).gameObject;
+		tile.PlayButton.AddComponent<CanvasGroup>();
+		tile.DisablealbeButtonHandler = Inspector.Set(tile.PlayButton.AddComponent<DisableableButton>(), "Images", new Image[0]);
+		tile.RequirementIconRootRef = Child("requirementIcon", t);
+		tile.RequirementIconImageRef = Part<Image>("icon", t);
+		tile.RequirementTextLine1Ref = Part<Text>("requirement1", t);
+		tile.RequirementTextLine2Ref = Part<Text>("requirement2", t);
+		tile.RequirementsPanelRoot = Child("requirements", t);
+		tile.BackgroundRawImageTextureRef = Part<RawImage>("background", t);
+		return tile;
+	}
+
+	static LiveEventsAllBackgroundsHandler Backgrounds(string name)
+	{
+		var all = Inspector.Add<LiveEventsAllBackgroundsHandler>(name);
+		all.Backgrounds = new LiveEventsBackgroundHandler[2];
+		for (int i = 0; i < all.Backgrounds.Length; i++)
+		{
+			LiveEventsBackgroundHandler background = all.Backgrounds[i] = Part<LiveEventsBackgroundHandler>("background" + i, all.transform);
+			background.NoLeaderboardsCameraObject = Part<Camera>("camera", background.transform).gameObject;
+			background.EnvironmentSceneRoot = Child("environment", background.transform);
+		}
+		return all;
+	}
+
+	// The menu's live events panel, opened.
+	static LiveEventsPanelHandler Panel()
+	{
+		var panel = Inspector.Add<LiveEventsPanelHandler>("LiveEventsPanel");
+		panel.gameObject.SetActive(false);
+		panel.tileContainer = Child("tiles", panel.transform);
+		GameObject prefabs = Child("Prefabs", null);
+		prefabs.SetActive(false);
+		panel.hordeTilePrefab = Tile<LiveEventsHordeTileHandler>(panel, prefabs.transform);
+		panel.bossFightTilePrefab = Tile<LiveEventsBossFightTileHandler>(panel, prefabs.transform);
+		var next = Tile<LiveEventsNextEventTileHandler>(panel, prefabs.transform);
+		next.StartsInText = Part<Text>("startsIn", next.transform);
+		next.InfoText = Part<Text>("info", next.transform);
+		panel.nextEventTilePrefab = next;
+		panel.EntranceFeePopup = EntrancePopup();
+		panel.LoadingImage = Child("loading", panel.transform);
+		panel.WaitingForRewardsPanel = Child("waiting", panel.transform);
+		panel.HordeBackgroundsHandler = Backgrounds("HordeBackgrounds");
+		panel.BossFightsBackgroundsHandler = Backgrounds("BossFightBackgrounds");
+		panel.LiveEventHordeEnvironments = panel.LiveEventBossFightEnvironments = new LiveEventHordeEnvironmentPrefabConfig[0];
+		panel.LiveEventBossFightEnemiesForLevelPrefabPath = new[] { "LiveEvents/Boss1", "LiveEvents/Boss2" };
+		panel.CoinsCurrencySprite = Resources.Load<Sprite>("UI/Coins");
+		panel.gameObject.SetActive(true);
+		return panel;
+	}
+
+	[Fact]
+	public void ThePanelMakesATilePerEventWithItsCountdownFeeAndRequirement()
+	{
+		Schedule();
+		Skill rifle = GameData.Instance.getSkills().SkillsDictionary["RIFLE"];
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, WeaponUpgradeSkills = new[] { rifle } } });
+		LiveEventsPanelHandler panel = Panel();
+		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
+		FrameLoop.Run(60);
+
+		var horde = panel.tileContainer.GetComponentInChildren<LiveEventsHordeTileHandler>();
+		var next = panel.tileContainer.GetComponentInChildren<LiveEventsNextEventTileHandler>();
+		Assert.False(panel.LoadingImage.activeSelf);
+		Assert.Equal("HORDE - LEVEL 1", horde.TypeTitleText.text);
+		Assert.Matches(@"^Ends in (7d 00h 00m 00s|6d 23h 59m \d\ds)$", horde.PlayButtonTimerText.text);
+		Assert.Equal("PLAY 100", horde.PlayButtonEntryFeeText.text);
+		Assert.Same(panel.CoinsCurrencySprite, horde.PlayButtonEntryFeeCurrencyImage.sprite);
+		Assert.True(horde.RequirementsPanelRoot.activeSelf);
+		Assert.Equal("LEVEL <color=#" + ColorUtility.ToHtmlStringRGBA(horde.RequirementLevelColor) + ">2</color>", horde.RequirementTextLine2Ref.text);
+		Assert.False(horde.PlayButton.GetComponent<DelayedButton>().interactable);
+		Assert.Equal("NEXT EVENT", next.TypeTitleText.text);
+		Assert.StartsWith("<color=orange>Boss fight starts in</color> ", next.StartsInText.text);
+		Assert.Equal(1, panel.BossFightsBackgroundsHandler.Backgrounds[1].EnvironmentSceneRoot.transform.childCount);
+	}
 }
 
