@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Assets.SimpleAndroidNotifications;
 using Game.Tests;
 using GoogleMobileAds.Api;
 using Play;
+using SwrveUnity;
 using UnityEngine;
 using Xunit;
 
@@ -16,10 +18,11 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.Save();
+		File.Delete(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile));
 	}
 
 	/// <summary>The loading scene's managers that the jobs reach; a profile past the tutorial that owns the given cards.</summary>
-	static GameData StartGame(bool adsFill, params Skill[] cards)
+	internal static GameData StartGame(bool adsFill, params Skill[] cards)
 	{
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
@@ -44,7 +47,7 @@ public class ChestJobsTests : System.IDisposable
 	}
 
 	/// <summary>The profile as the next start loads it.</summary>
-	static GameData Reloaded(GameData gameData)
+	internal static GameData Reloaded(GameData gameData)
 	{
 		FrameLoop.Step();
 		Object.Destroy(gameData.gameObject);
@@ -52,6 +55,14 @@ public class ChestJobsTests : System.IDisposable
 		GameData loaded = Scenes.Add<GameData>();
 		FrameLoop.Step();
 		return loaded;
+	}
+
+	/// <summary>Swrve's remote resources as the game reads them.</summary>
+	static void Swrve(string resources)
+	{
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile), resources);
+		Scenes.Add<SwrveComponent>();
+		FrameLoop.Step();
 	}
 
 	static Skill Card(string id, int levels)
@@ -153,6 +164,11 @@ public class ChestJobsTests : System.IDisposable
 	/// <summary>The shop's two free chest slots, shown once the menu has given them their chests.</summary>
 	static FreeChest[] FreeChests(ChestOpeningPanelHandler panel, bool watchAd = false)
 	{
+		Scenes.Add<ColorConfig>();
+		Scenes.Add<ShopManager>();
+		Scenes.Add<PushNotificationsManager>();
+		Swrve("{}");
+		NotificationManager.CancelAll();
 		var handler = Scenes.Add<FreeChestsHandler>();
 		handler.readyChestMaterial = new Material(Shader.Find("Standard"));
 		handler.grayedChestMaterial = new Material(Shader.Find("Standard"));
@@ -166,7 +182,7 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Step();
 		handler.InitFreeChests();
 		foreach (FreeChest chest in handler.FreeChests) chest.gameObject.SetActive(true);
-		FrameLoop.Step();
+		FrameLoop.Run(70);
 		return handler.FreeChests;
 	}
 
@@ -174,9 +190,6 @@ public class ChestJobsTests : System.IDisposable
 	public void FreeChestsCountDownOpenWhenReadyAndNotifyTheNextOne()
 	{
 		GameData gameData = StartGame(false, Card("A", 9));
-		Scenes.Add<ColorConfig>();
-		Scenes.Add<PushNotificationsManager>();
-		NotificationManager.CancelAll();
 		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
 		FreeChest[] slots = FreeChests(panel);
 		Assert.Equal("READY!", slots[1].TopText.text);
@@ -197,6 +210,21 @@ public class ChestJobsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.False(panel.gameObject.activeSelf);
 		Assert.Equal(6, gameData.getTokenCount("A"));
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void FreeChestForAnAdOpensOnlyAfterTheAd(bool adsFill)
+	{
+		GameData gameData = StartGame(adsFill, Card("A", 9));
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
+		FreeChest[] slots = FreeChests(panel, true);
+
+		slots[0].OnClick();
+		FrameLoop.Step();
+		Assert.Equal(adsFill, panel.gameObject.activeSelf);
+		Assert.Equal(adsFill ? 3 : 0, gameData.getTokenCount("A"));
 	}
 
 	/// <summary>The chapter map's star chest (a chest for 2 stars then one for 5) claimed by a player with the stars.</summary>
@@ -237,5 +265,183 @@ public class ChestJobsTests : System.IDisposable
 		Assert.True(starChest.ChestContentsHint.activeSelf);
 		Assert.Equal(0, gameData.GetClaimedCampaignChestsAmount());
 		Assert.Equal(0, gameData.getTokenCount("A"));
+	}
+
+	/// <summary>The live events panel's result tile of a horde tournament that ended with the player at the position.</summary>
+	static TournamentResultTileHandler TournamentResult(int position, GameData gameData)
+	{
+		Swrve("{ \"LiveEvents\": { \"TournamentRewards_Level1_League1\": \"[0,3]=50 GEMS;[3,10]=TestChest\", \"TournamentRankPointsRewards_Level1_League1\": \"[0,3]=60;[3,10]=20\" } }");
+		Scenes.Add<LeaderboardController>();
+		Scenes.Add<LiveEventsController>();
+		Scenes.Add<LiveEventsPanelHandler>();
+		Scenes.Add<RankPointsHandler>();
+		var message = new SWIMManager.TournamentEndMessage { tid = 7, bp = position, sv = 900, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } };
+		gameData.AddTournamentEndMessage(message);
+		var tile = Scenes.Add<TournamentResultTileHandler>();
+		tile.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
+		for (int i = 0; i < 5; i++) tile.leaguesInfo[i].leagueEmblems = new Sprite[3];
+		FrameLoop.Step();
+		tile.setTournamentResult(message);
+		return tile;
+	}
+
+	[Fact]
+	public void TournamentRewardGivesItsGemsAndRankPointsSavesTheLeagueAndRemovesTheMessage()
+	{
+		GameData gameData = StartGame(false);
+		int gems = gameData.getGems();
+		TournamentResultTileHandler tile = TournamentResult(1, gameData);
+		Assert.Equal("+50", tile.currencyRewardAmountText.text);
+
+		tile.claimReward();
+		FrameLoop.Step();
+		gameData = Reloaded(gameData);
+		Assert.Equal(gems + 50, gameData.getGems());
+		Assert.Equal(60, gameData.getPlayerTotalRankPoints());
+		Assert.Equal(1, gameData.getTournamentLeagueIndex("HORDE", 0));
+		Assert.Empty(gameData.GetTournamentEndMessages());
+	}
+
+	[Fact]
+	public void TournamentChestRewardOpensTheShopsChestPanelAndGivesTheRankPointsOnContinue()
+	{
+		string chestFile = Path.Combine(Resources.folder, ChestsConfig.ChestsResourcePath + "TestChest.json");
+		Directory.CreateDirectory(Path.GetDirectoryName(chestFile));
+		File.WriteAllText(chestFile, JsonUtility.ToJson(Chest(1, 3, 0, 0)));
+		GameData gameData = StartGame(false, Card("A", 9));
+		Scenes.Add<ShopManager>().ChestOpeningPanel = ChestPanel(Chest(1, 1, 0, 0));
+		TournamentResultTileHandler tile = TournamentResult(5, gameData);
+
+		tile.claimReward();
+		FrameLoop.Step();
+		Assert.True(ShopManager.Instance.ChestOpeningPanel.gameObject.activeSelf);
+		Assert.Equal(3, gameData.getTokenCount("A"));
+		Assert.Equal(0, gameData.getPlayerTotalRankPoints());
+		ShopManager.Instance.ChestOpeningPanel.OnContinueClicked();
+		Assert.Equal(20, gameData.getPlayerTotalRankPoints());
+		Assert.Equal(0, gameData.getTournamentLeagueIndex("HORDE", 0));
+	}
+
+	/// <summary>A reward panel (the shared chest, fade and buttons) holding the given panel, both hidden until shown.</summary>
+	static T RewardPanel<T>() where T : Component
+	{
+		var rewardPanel = Scenes.Add<RewardPanelHandler>();
+		rewardPanel.gameObject.SetActive(false);
+		rewardPanel.Chest.AddComponent<SineMovement>();
+		rewardPanel.Chest.AddComponent<Animation>().clip = new AnimationClip();
+		var preview = Scenes.Add<Skills3DPreview>();
+		preview.Skill3dModels = new List<Skill3DModel>();
+		rewardPanel.Skills3DPrefab = preview.gameObject;
+		T panel = Scenes.Add<T>();
+		panel.gameObject.SetActive(false);
+		Inspector.Set(panel, "rewardPanel", rewardPanel);
+		return panel;
+	}
+
+	/// <summary>The player opens the shown panel's chest and presses continue.</summary>
+	static void OpenAndContinue(RewardPanelHandler rewardPanel)
+	{
+		FrameLoop.Run(180);
+		rewardPanel.TapToOpenClicked();
+		FrameLoop.Run(300);
+		Assert.True(rewardPanel.ContinueButton.activeSelf);
+		rewardPanel.ContinueClicked();
+		FrameLoop.Step();
+	}
+
+	[Fact]
+	public void AchievementRewardPanelGivesItsSkill()
+	{
+		StartGame(false);
+		Skill card = Card("Shotgun", 3);
+		var panel = RewardPanel<AchievementRewardPanel>();
+
+		panel.ShowCollectionReward(card, "3 BRONZE BADGES");
+		OpenAndContinue(panel.rewardPanel);
+
+		Assert.False(card.IsLocked());
+		Assert.False(panel.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void RankUpRewardPanelGivesTheRanksRewardOnce()
+	{
+		GameData gameData = StartGame(false);
+		Swrve("{ \"Ranks\": { \"RankReward_01\": \"500 COINS\" } }");
+		gameData.addPlayerRankPoints(50);
+		int coins = gameData.getCoins();
+		var panel = RewardPanel<RankUpRewardPanel>();
+
+		panel.Show();
+		OpenAndContinue(panel.rewardPanel);
+		Assert.Equal(coins + 500, gameData.getCoins());
+		Assert.False(panel.gameObject.activeSelf);
+
+		panel.Show();
+		FrameLoop.Run(300);
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Equal(coins + 500, gameData.getCoins());
+	}
+
+	[Fact]
+	public void LevelUpRewardPanelGivesEachLevelsCoinsOrSkillOnce()
+	{
+		Skill card = Card("L", 3);
+		card.IsUnlockedByLevel = true;
+		card.LevelRequirement = 5;
+		GameData gameData = StartGame(false);
+		gameData.getSkills().SkillsDictionary["L"] = card;
+		while (gameData.getPlayerLevel() < 5) gameData.addXp(100);
+		int coins = gameData.getCoins();
+		var panel = RewardPanel<LevelUpRewardPanel>();
+		panel.RewardedCoinsAmounts = new[] { 100, 300 };
+		panel.RewardedCoinsLevelThresholds = new[] { 0, 5 };
+
+		panel.Show();
+		OpenAndContinue(panel.rewardPanel);
+		Assert.Equal(coins + 100, gameData.getCoins());
+		Assert.True(card.IsLocked());
+		OpenAndContinue(panel.rewardPanel);
+		Assert.False(card.IsLocked());
+		Assert.Equal(coins + 100, gameData.getCoins());
+		Assert.Equal(5, gameData.getPlayerLevelRewardGiven());
+
+		panel.Show();
+		FrameLoop.Step();
+		Assert.False(panel.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void GalaxyResetPopupGivesItsGemsWhenClosed()
+	{
+		GameData gameData = StartGame(false);
+		gameData.setShouldShowGalaxyResetPopup(true);
+		int gems = gameData.getGems();
+		var popup = Scenes.Add<GalaxyResetPopupHandler>();
+		FrameLoop.Step();
+
+		popup.gameObject.SetActive(false);
+		FrameLoop.Step();
+		Assert.Equal(gems + 100, gameData.getGems());
+		Assert.False(gameData.getShouldShowGalaxyResetPopup());
+		Assert.True(popup == null);
+	}
+
+	[Fact]
+	public void EndlessModePopupOpensItsChestWhenClosed()
+	{
+		GameData gameData = StartGame(false, Card("A", 9));
+		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
+		var popup = Scenes.Add<EndlessModePopupHandler>();
+		popup.chestOpeningPanel = panel;
+		popup.rewardChest = panel.ChestsConfigs[0];
+		popup.endlessModePopupPrefabPath = "Prefabs/UI/EndlessModePopup";
+		FrameLoop.Step();
+
+		popup.transform.GetChild(popup.transform.childCount - 1).gameObject.SetActive(false);
+		FrameLoop.Run(2);
+		Assert.False(popup.gameObject.activeSelf);
+		Assert.True(panel.gameObject.activeSelf);
+		Assert.Equal(3, gameData.getTokenCount("A"));
 	}
 }
