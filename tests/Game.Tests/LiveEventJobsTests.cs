@@ -347,6 +347,10 @@ public class LiveEventJobsTests : System.IDisposable
 		next.StartsInText = Part<Text>("startsIn", next.transform);
 		next.InfoText = Part<Text>("info", next.transform);
 		panel.nextEventTilePrefab = next;
+		panel.tournamentResultTilePrefab = Play.Scenes.Add<TournamentResultTileHandler>(Child("ResultTile", prefabs.transform));
+		panel.tournamentResultTilePrefab.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
+		for (int i = 0; i < 5; i++) panel.tournamentResultTilePrefab.leaguesInfo[i].leagueEmblems = new Sprite[3];
+		panel.LiveEventHordeEnemiesForLevelPrefabPath = new[] { "LiveEvents/Horde1", "LiveEvents/Horde2" };
 		panel.EntranceFeePopup = EntrancePopup();
 		panel.LoadingImage = Child("loading", panel.transform);
 		panel.WaitingForRewardsPanel = Child("waiting", panel.transform);
@@ -382,6 +386,30 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.Equal("NEXT EVENT", next.TypeTitleText.text);
 		Assert.StartsWith("<color=orange>Boss fight starts in</color> ", next.StartsInText.text);
 		Assert.Equal(1, panel.BossFightsBackgroundsHandler.Backgrounds[1].EnvironmentSceneRoot.transform.childCount);
+	}
+
+	[Fact]
+	public void AfterAnEventEndedThePanelWaitsForItsResultAndThenShowsTheResultTile()
+	{
+		Schedule(gameData =>
+		{
+			gameData.setLiveEventEndTimestamp(Utils.getSystemTimestamp() - 60);
+			gameData.setLastLiveEventTournamentResult(1, 0, 1, 8345);
+		});
+		SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":8345,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
+		LiveEventsPanelHandler panel = Panel();
+		FrameLoop.Step();
+		Assert.True(panel.WaitingForRewardsPanel.activeSelf);
+		Assert.Equal(0, panel.tileContainer.transform.childCount);
+		Inspector.Add<Deeplink>("Deeplink"); // SWIM reads its messages once the deep links can take them
+		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
+		FrameLoop.Step();
+
+		Assert.False(panel.WaitingForRewardsPanel.activeSelf);
+		Assert.Null(panel.tileContainer.GetComponentInChildren<LiveEventsHordeTileHandler>());
+		var result = panel.tileContainer.GetComponentInChildren<TournamentResultTileHandler>();
+		Assert.Equal(("HORDE - LEVEL 1", "2", "01:23.45", "+20"), (result.titleText.text, result.playerTournamentPositionText.text, result.playerBestTimeText.text, result.currencyRewardAmountText.text));
+		Assert.Equal(-1, GameData.Instance.getLastTournamentEndTimestamp());
 	}
 }
 

@@ -29,8 +29,8 @@ namespace UnityEngine
 
 		static Object Read(string path, Type type)
 		{
-			string dir = Path.Combine(folder, Path.GetDirectoryName(path) ?? "");
-			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault(f => textExtensions.Contains(Path.GetExtension(f).ToLowerInvariant())) : null;
+			string dir = Folder(Path.GetDirectoryName(path) ?? "");
+			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }).FirstOrDefault(f => textExtensions.Contains(Path.GetExtension(f).ToLowerInvariant())) : null;
 			if (file != null)
 			{
 				if (type.IsAssignableFrom(typeof(TextAsset)) && (type != typeof(Object) || !file.EndsWith(".json")))
@@ -59,6 +59,16 @@ namespace UnityEngine
 				catch (MissingMethodException) { return (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
 			}
 			return null;
+		}
+
+		/// <summary>The folder under Resources, its names matched without case as Unity's lookup does.</summary>
+		static string Folder(string relative)
+		{
+			string dir = folder;
+			foreach (string part in relative.Split('/', '\\'))
+				if (part.Length > 0)
+					dir = (Directory.Exists(dir) ? Directory.GetDirectories(dir).FirstOrDefault(d => string.Equals(Path.GetFileName(d), part, StringComparison.OrdinalIgnoreCase)) : null) ?? Path.Combine(dir, part);
+			return dir;
 		}
 
 		/// <summary>A prefab's stand-in: a .json whose "m_Components" lists its components, each its class ("m_Script") with its inspector values.</summary>
