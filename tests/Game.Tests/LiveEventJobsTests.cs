@@ -411,5 +411,30 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.Equal(("HORDE - LEVEL 1", "2", "01:23.45", "+20"), (result.titleText.text, result.playerTournamentPositionText.text, result.playerBestTimeText.text, result.currencyRewardAmountText.text));
 		Assert.Equal(-1, GameData.Instance.getLastTournamentEndTimestamp());
 	}
+
+	[Fact]
+	public void TheLevelShowsTheEventsTopPlayersWithTheirTimes()
+	{
+		LiveEventsController events = Schedule();
+		GameData.Instance.setHordeSession(events.getEvents(true)[0]);
+		int board = 0;
+		LeaderboardController.Instance.JoinTournament(1, 1, (ok, id) => board = id);
+		SwimJobsTests.Until(() => board > 0);
+		SwimServer.SetScore((uint)board, SwimServer.CreateAccount("Commander Ace"), 9000);
+		SwimServer.SetScore((uint)board, SocialSDK.Instance.AccountID, 8345);
+		var rows = new GameObject[3];
+		for (int i = 0; i < rows.Length; i++)
+			rows[i] = Inspector.Add<LiveEventTopPlayerObject>("top" + i, "Name", new GameObject("name").AddComponent<Text>(), "Points", new GameObject("points").AddComponent<Text>()).gameObject;
+		Inspector.Add<LiveEventTopPlayers>("TopPlayers", "topPlayersObjects", rows);
+		FrameLoop.Step();
+		SwimJobsTests.Until(() => rows[0].activeSelf);
+		FrameLoop.Step();
+
+		var shown = System.Array.ConvertAll(rows, r => r.GetComponent<LiveEventTopPlayerObject>());
+		Assert.Equal(new[] { true, true, false }, System.Array.ConvertAll(rows, r => r.activeSelf));
+		Assert.Equal(("Commande", "01:30.00"), (shown[0].Name.text, shown[0].Points.text));
+		Assert.Equal("01:23.45", shown[1].Points.text);
+		Assert.Equal(Color.white, shown[1].Name.color);
+	}
 }
 
