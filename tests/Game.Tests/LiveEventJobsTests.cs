@@ -436,5 +436,36 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.Equal("01:23.45", shown[1].Points.text);
 		Assert.Equal(Color.white, shown[1].Name.color);
 	}
+
+	static LeaderboardHeaderHandler Header(string name)
+	{
+		return Inspector.Add<LeaderboardHeaderHandler>(name, "background", new GameObject("background").AddComponent<Image>(), "inActiveEffect", new GameObject("inactive"));
+	}
+
+	[Fact]
+	public void TheGlobalLeaderboardListsItsTopPlayersAndThePlayersOwnRow()
+	{
+		Schedule();
+		SwimServer.SetScore(900, SwimServer.CreateAccount("Ace"), 9000);
+		SwimServer.SetScore(900, SocialSDK.Instance.AccountID, 12000);
+		LeaderboardHandler board = Leaderboard();
+		LeaderboardPlayerHandler mine = LeaderboardTests.Line("mine", null);
+		mine.gameObject.SetActive(false);
+		Inspector.Set(board, "LocalHeader", Header("local"), "GlobalHeader", Header("global"), "Global", new GameObject("Global"),
+			"GlobalPlayerPanel", new GameObject("GlobalPlayers"), "GlobalPlayingPlayer", mine, "active", Color.green, "deactive", Color.gray);
+		FrameLoop.Step();
+		board.SetGlobalLeaderboardId(900);
+		board.ChangeHeaderToLocal(false);
+		SwimJobsTests.Until(() => mine.gameObject.activeSelf);
+
+		var rows = board.GlobalPlayerPanel.GetComponentsInChildren<LeaderboardPlayerHandler>();
+		Assert.Equal(new[] { GameData.Instance.getPlayerName(), "Ace" }, System.Array.ConvertAll(rows, r => r.Name.text));
+		Assert.Equal(new[] { "02:00.00", "01:30.00" }, System.Array.ConvertAll(rows, r => r.Time.text));
+		Assert.Equal((GameData.Instance.getPlayerName(), "1"), (mine.Name.text, mine.Rank.text));
+		Assert.False(board.local.gameObject.activeSelf);
+		Assert.True(board.Global.activeSelf);
+		Assert.Equal((Color.gray, true), (board.LocalHeader.background.color, board.LocalHeader.inActiveEffect.activeSelf));
+		Assert.Equal((Color.green, false), (board.GlobalHeader.background.color, board.GlobalHeader.inActiveEffect.activeSelf));
+	}
 }
 
