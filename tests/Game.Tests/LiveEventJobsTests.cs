@@ -467,5 +467,26 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.Equal((Color.gray, true), (board.LocalHeader.background.color, board.LocalHeader.inActiveEffect.activeSelf));
 		Assert.Equal((Color.green, false), (board.GlobalHeader.background.color, board.GlobalHeader.inActiveEffect.activeSelf));
 	}
+
+	// The menu's live events button: the time left of the event, and a mark while a tournament's result waits (one of no tournament is dropped).
+	[Theory]
+	[InlineData(1, true)]
+	[InlineData(0, false)]
+	public void TheMenusEventTimerShowsTheTimeLeftAndMarksAWaitingResult(int tournamentId, bool marked)
+	{
+		Schedule(gameData => gameData.AddTournamentEndMessage(new SWIMManager.TournamentEndMessage
+			{ tid = tournamentId, bp = 1, sv = 8345, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } }));
+		var timerRoot = new GameObject("timer");
+		timerRoot.SetActive(false);
+		var timer = Inspector.Add<LiveEventsTimerHandler>("LiveEventsTimer", "TimerRoot", timerRoot, "TimerText", new GameObject("time").AddComponent<Text>(),
+			"NotificationRoot", new GameObject("notification"), "NotificationText", new GameObject("mark").AddComponent<Text>(), "HideInsideThisMenuPanels", new MenuPanel[0]);
+		FrameLoop.Run(2);
+
+		Assert.True(timerRoot.activeSelf);
+		Assert.Matches(@"^(7d 0h 0m|6d 23h 59m)$", timer.TimerText.text);
+		Assert.Equal(marked, timer.NotificationRoot.activeSelf);
+		Assert.Equal(marked ? "!" : "", timer.NotificationText.text);
+		Assert.Equal(marked ? 1 : 0, GameData.Instance.GetTournamentEndMessages().Count);
+	}
 }
 
