@@ -20,11 +20,16 @@ public class MissionJobsTests : System.IDisposable
 		File.Delete(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile));
 	}
 
-	/// <summary>An objective's prefab as the mission's asset names it: its name, XP, and the inspector's completion call.</summary>
+	/// <summary>An objective's prefab, its parts blank, as the mission's asset names it: its name, XP, and the inspector's completion call.</summary>
 	internal static ObjectiveData Objective<T>(bool optional, params object[] fieldValues) where T : Objective
 	{
-		var prefab = new GameObject(typeof(T).Name).AddComponent<T>();
-		Inspector.Set(prefab, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = typeof(T).Name, BaseObjectiveExp = 100 }, "objectiveCompletedCallback", new UnityEngine.Events.UnityEvent(), "linkedStateObjects", new GameObject[0]);
+		return Objective(Scenes.Add<T>(), optional, fieldValues);
+	}
+
+	/// <summary>An objective's prefab as the mission's asset names it: its name, XP, and the inspector's completion call.</summary>
+	internal static ObjectiveData Objective(Objective prefab, bool optional, params object[] fieldValues)
+	{
+		Inspector.Set(prefab, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = prefab.GetType().Name, BaseObjectiveExp = 100 }, "objectiveCompletedCallback", new UnityEngine.Events.UnityEvent(), "linkedStateObjects", new GameObject[0]);
 		Inspector.Set(prefab, fieldValues);
 		((UnityEngine.Events.UnityEvent)Inspector.Get(prefab, "objectiveCompletedCallback")).AddPersistentListener(prefab, "StandardEndObjectiveCallback");
 		var asset = ScriptableObject.CreateInstance<ObjectiveDataAsset>();
@@ -39,6 +44,7 @@ public class MissionJobsTests : System.IDisposable
 		GameData gameData = ChestJobsTests.StartGame(MobileAds.Fill);
 		Scenes.Add<SwrveComponent>();
 		Scenes.Add<PoolManager>();
+		Scenes.Add<WeaponConfig>();
 		gameData.getCampaign().EasyModeMultipliers.ObjectiveExpMultiplier = new AnimationCurve(new Keyframe(0, 2));
 		gameData.addGems(gems - gameData.getGems(), "Test");
 	}
@@ -87,5 +93,114 @@ public class MissionJobsTests : System.IDisposable
 		Assert.True(level.resultsScreen.victoryPanel.activeSelf);
 		Assert.Equal(400, GameData.Instance.getSessionMandatoryObjectivesXp());
 		Assert.True(GameData.Instance.getSessionMandatoryObjectivesCoins() > 0);
+	}
+
+	/// <summary>A person to escort: its walker, its body with health, its animator and what enemies aim at.</summary>
+	static ObjectiveData Escort()
+	{
+		var escort = Scenes.Add<Escort>();
+		escort.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>();
+		var person = new GameObject("Person", typeof(Animator), typeof(HealthHandler), typeof(AttackTarget));
+		person.transform.SetParent(escort.transform, false);
+		return Objective(escort, false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 });
+	}
+
+	[Fact]
+	public void AFailedObjectiveEndsTheLevelInFailure()
+	{
+		StartGame(0);
+		LevelController level = Level(new[] { Escort() });
+		Objective escort = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		Assert.True(escort.IsObjectiveActive);
+
+		escort.GetComponentInChildren<HealthHandler>().kill();
+		FrameLoop.Run(150);
+
+		Assert.True(escort.IsObjectiveFailed);
+		Assert.False(level.gameRunning);
+		Assert.True(level.resultsScreen.failureScreen.gameObject.activeSelf);
+		Assert.False(level.resultsScreen.victoryPanel.activeSelf);
+		Assert.Equal(LevelEndState.STATE_FAILED, GameData.Instance.getReturningFromLevelState());
+	}
+
+	/// <summary>The level of a mission with one objective to kill many, its player killed, and its failure screen shown.</summary>
+	static FailureScreenHandler PlayerKilled(int gems)
+	{
+		StartGame(gems);
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 10) });
+		level.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+		FrameLoop.Run(150);
+		return level.resultsScreen.failureScreen;
+	}
+
+	[Fact]
+	public void RevivingForGemsSpendsFiveAndRespawnsThePlayerInGodMode()
+	{
+		FailureScreenHandler failure = PlayerKilled(7);
+		Assert.True(failure.ReviveForHCButton.gameObject.activeSelf);
+
+		failure.reviveForHC();
+
+		LevelController level = LevelController.Instance;
+		Assert.Equal(2, GameData.Instance.getGems());
+		Assert.False(level.player.GetComponent<HealthHandler>().isDead());
+		Assert.True(level.player.GetComponent<HealthHandler>().getGodMode());
+		Assert.False(level.resultsScreen.gameObject.activeSelf);
+		Assert.True(level.gameRunning);
+		FrameLoop.Run(200);
+		Assert.False(level.player.GetComponent<HealthHandler>().getGodMode());
+	}
+
+	[Fact]
+	public void TooFewGemsRevivesNothing()
+	{
+		FailureScreenHandler failure = PlayerKilled(4);
+
+		failure.reviveForHC();
+
+		Assert.Equal(4, GameData.Instance.getGems());
+		Assert.True(LevelController.Instance.player.GetComponent<HealthHandler>().isDead());
+		Assert.True(failure.gameObject.activeSelf);
+	}
+
+	[Theory]
+	[InlineData(true, "Game")]
+	[InlineData(false, "MainMenu")]
+	public void TheFailureScreenRestartsTheMissionOrGoesToTheMenu(bool restart, string scene)
+	{
+		FailureScreenHandler failure = PlayerKilled(0);
+
+		if (restart) failure.restartMission();
+		else failure.continuePressed();
+		FrameLoop.Run(200);
+
+		Assert.Equal(scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void PauseStopsTheGamesTimeAndResumesItAndExitReturnsToTheMenu()
+	{
+		StartGame(0);
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 10) });
+		var pause = Scenes.Add<PauseScreenHandler>();
+		pause.controller = level;
+		pause.objectsToHide = new System.Collections.Generic.List<GameObject>();
+		FrameLoop.Step();
+
+		pause.togglePause();
+		FrameLoop.Run(10);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(pause.gameObject.activeSelf);
+		pause.togglePause();
+		FrameLoop.Run(30);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(pause.gameObject.activeSelf);
+
+		pause.togglePause();
+		pause.exitGame();
+		FrameLoop.Run(200);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(LevelEndState.STATE_CANCELLED, GameData.Instance.getReturningFromLevelState());
+		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 }
