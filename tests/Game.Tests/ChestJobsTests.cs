@@ -73,7 +73,7 @@ public class ChestJobsTests : System.IDisposable
 		return card;
 	}
 
-	static TokenCurrencyChest Chest(int cards, int tokens, int coins, int gemsCost, int coinsCost = 0)
+	internal static TokenCurrencyChest Chest(int cards, int tokens, int coins, int gemsCost, int coinsCost = 0)
 	{
 		TokenCurrencyChest chest = ScriptableObject.CreateInstance<TokenCurrencyChest>();
 		chest.name = chest.ChestName = "TestChest";
@@ -86,7 +86,7 @@ public class ChestJobsTests : System.IDisposable
 	}
 
 	/// <summary>The chest panel as the menu holds it, inactive, its cards made from a skill card.</summary>
-	static ChestOpeningPanelHandler ChestPanel(TokenCurrencyChest chest)
+	internal static ChestOpeningPanelHandler ChestPanel(TokenCurrencyChest chest)
 	{
 		var panel = Scenes.Add<ChestOpeningPanelHandler>();
 		panel.gameObject.SetActive(false);

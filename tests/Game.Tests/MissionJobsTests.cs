@@ -52,13 +52,27 @@ public class MissionJobsTests : System.IDisposable
 	/// <summary>The level of the mission (its objectives, each child after its parent), as the Game scene builds it.</summary>
 	internal static LevelController Level(ObjectiveData[] objectives, params (int parent, int child)[] dependencies)
 	{
+		return Level(objectives, new StarCondition[0], dependencies);
+	}
+
+	/// <summary>The level of the mission with its star conditions, shown by the objectives' tracker.</summary>
+	internal static LevelController Level(ObjectiveData[] objectives, StarCondition[] stars, params (int parent, int child)[] dependencies)
+	{
 		GameData gameData = GameData.Instance;
 		var mission = ScriptableObject.CreateInstance<Mission>();
 		mission.ObjectivesData.AddRange(objectives);
+		mission.StarsConditionsList.AddRange(stars);
+		var display = new GameObject("ObjectiveDisplay", typeof(RectTransform));
+		Scenes.Add<StarConditionHandler>(display);
+		Scenes.Add<ObjectiveDisplay>(display);
+		Scenes.Add<ObjectivesTracker>().TemplateDisplay = display;
+		Scenes.Add<MissionTimerHandler>();
 		foreach (var d in dependencies)
 			mission.ObjectivesDependencies.Add(new ObjectiveDependency { ParentIndex = d.parent, ChildIndex = d.child });
 		gameData.setSessionDataForLevel(0, mission);
 		typeof(Scenes).GetMethod("Game", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		ResultsScreenHandler results = Object.FindObjectOfType<ResultsScreenHandler>();
+		for (int i = 0; i < results.starContainers.Length; i++) results.starContainers[i] = Scenes.Add<StarContainer>();
 		FrameLoop.Run(2);
 		return LevelController.Instance;
 	}
@@ -93,6 +107,79 @@ public class MissionJobsTests : System.IDisposable
 		Assert.True(level.resultsScreen.victoryPanel.activeSelf);
 		Assert.Equal(400, GameData.Instance.getSessionMandatoryObjectivesXp());
 		Assert.True(GameData.Instance.getSessionMandatoryObjectivesCoins() > 0);
+	}
+
+	internal static StarCondition Star<T>(string param = "") where T : StarConditionScript
+	{
+		return new StarCondition { StarConditionScript = ScriptableObject.CreateInstance<T>(), StarConditionParam = param };
+	}
+
+	/// <summary>A mission of one kill with the star conditions won, something done in it before the kill, and its results shown.</summary>
+	static ResultsScreenHandler Won(System.Action during, params StarCondition[] stars)
+	{
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 1) }, stars);
+		during();
+		KillEnemy();
+		FrameLoop.Run(400);
+		level.resultsScreen.doubleCoinsInfo.AddComponent<UnityEngine.UI.Text>();
+		return level.resultsScreen;
+	}
+
+	[Fact]
+	public void VictoryAddsTheCoinsGemsAndXpAndSavesTheStarsEarned()
+	{
+		StartGame(0);
+		GameData gameData = GameData.Instance;
+		int coins = gameData.getCoins(), xp = gameData.getPlayerXp();
+		ResultsScreenHandler results = Won(() =>
+		{
+			LevelController.Instance.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+			gameData.recordCollectible(GameCurrency.GEMS, 3, CoinsSources.SOURCE_ENEMY);
+		}, Star<FinishMissionStarCondition>(), Star<AvoidGettingHitStarCondition>());
+
+		Assert.True(results.successScreen.activeSelf);
+		int won = gameData.getSessionMandatoryObjectivesCoins();
+		Assert.True(won > 0);
+		gameData = ChestJobsTests.Reloaded(gameData);
+		Assert.Equal(coins + won, gameData.getCoins());
+		Assert.Equal(3, gameData.getGems());
+		Assert.Equal(xp + 200, gameData.getPlayerXp());
+		Assert.True(gameData.isMissionStarObtained(0, 0));
+		Assert.False(gameData.isMissionStarObtained(0, 1));
+	}
+
+	[Theory]
+	[InlineData(true, 2)]
+	[InlineData(false, 1)]
+	public void MultiplyingTheCoinsPaysThemAgainOnlyAfterARewardedAd(bool adsFill, int times)
+	{
+		MobileAds.Fill = adsFill;
+		StartGame(0);
+		int coins = GameData.Instance.getCoins();
+		ResultsScreenHandler results = Won(() => { });
+
+		results.multiplyCoinsPressed(2);
+		FrameLoop.Run(5);
+
+		Assert.Equal(coins + times * GameData.Instance.getSessionMandatoryObjectivesCoins(), GameData.Instance.getCoins());
+	}
+
+	[Fact]
+	public void ContinueOpensTheChestPanelWithTheMissionsChest()
+	{
+		StartGame(0);
+		TokenCurrencyChest chest = ChestJobsTests.Chest(1, 1, 0, 0);
+		ResultsScreenHandler results = Won(() => { });
+		results.chestOpeningPanel = ChestJobsTests.ChestPanel(null);
+		results.passiveTokensChest = chest;
+		GameData.Instance.getTrophies().DontLetRobotDie = ScriptableObject.CreateInstance<Trophy>();
+
+		results.continuePressed();
+		FrameLoop.Step();
+
+		Assert.False(results.gameObject.activeSelf);
+		Assert.True(results.chestOpeningPanel.gameObject.activeSelf);
+		Assert.Equal(new[] { chest }, results.chestOpeningPanel.ChestsConfigs);
 	}
 
 	/// <summary>A person to escort: its walker, its body with health, its animator and what enemies aim at.</summary>
