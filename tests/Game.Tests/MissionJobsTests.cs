@@ -45,6 +45,7 @@ public class MissionJobsTests : System.IDisposable
 		Scenes.Add<SwrveComponent>();
 		Scenes.Add<PoolManager>();
 		Scenes.Add<WeaponConfig>();
+		Scenes.Add<ColorConfig>();
 		gameData.getCampaign().EasyModeMultipliers.ObjectiveExpMultiplier = new AnimationCurve(new Keyframe(0, 2));
 		gameData.addGems(gems - gameData.getGems(), "Test");
 	}

@@ -1,0 +1,80 @@
+using UnityEngine;
+using Xunit;
+
+// The objective types and star conditions of a mission, each reaching its end on its own rule.
+public class ObjectiveJobsTests : System.IDisposable
+{
+	public void Dispose()
+	{
+		new MissionJobsTests().Dispose();
+	}
+
+	/// <summary>The level of a mission with the one objective (made once the game started), which is active.</summary>
+	static Objective Active(System.Func<ObjectiveData> objective, params StarCondition[] stars)
+	{
+		MissionJobsTests.StartGame(0);
+		MissionJobsTests.Level(new[] { objective() }, stars);
+		Objective active = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		Assert.True(active.IsObjectiveActive);
+		return active;
+	}
+
+	static void HitPlayer()
+	{
+		LevelController.Instance.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+	}
+
+	[Fact]
+	public void KillsInGivenTimeCountAgainWhenTheTimeRunsOut()
+	{
+		Objective objective = Active(() => MissionJobsTests.Objective<KillXEnemiesInGivenTime>(false, "enemiesToKill", 2, "givenTime", 1f));
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(60);
+		MissionJobsTests.KillEnemy();
+		Assert.False(objective.IsObjectiveCompleted);
+
+		MissionJobsTests.KillEnemy();
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void UninterruptedKillsCountAgainAfterAHit()
+	{
+		Objective objective = Active(() => MissionJobsTests.Objective<UninterruptedKills>(false, "enemiesToKill", 2));
+		MissionJobsTests.KillEnemy();
+		HitPlayer();
+		MissionJobsTests.KillEnemy();
+		Assert.False(objective.IsObjectiveCompleted);
+
+		MissionJobsTests.KillEnemy();
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void AnAreaIsCapturedAfterThePlayerStaysInItForTheCaptureTime()
+	{
+		Objective objective = Active(() => MissionJobsTests.Objective<CaptureArea>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"captureAreaSpecificData", new CaptureAreaSpecificData { CaptureTime = 1 }));
+		GameObject player = LevelController.Instance.player;
+		player.transform.position = objective.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Run(90);
+		Assert.Equal(0f, objective.ObjectiveProgress);
+
+		player.transform.position = objective.transform.position + new Vector3(3, 0, 0);
+		FrameLoop.Run(90);
+		Assert.True(objective.IsObjectiveCompleted);
+		FrameLoop.Run(200);
+		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+	}
+
+	[Fact]
+	public void SurvivingTheGivenTimeCompletesTheObjective()
+	{
+		Objective objective = Active(() => MissionJobsTests.Objective<SurviveGivenTime>(false, "surviveGivenTimeSpecificData", new SurviveGivenTimeSpecificData { SurviveTime = 2 }));
+		FrameLoop.Run(60);
+		Assert.False(objective.IsObjectiveCompleted);
+
+		FrameLoop.Run(70);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+}
