@@ -77,4 +77,27 @@ public class ObjectiveJobsTests : System.IDisposable
 		FrameLoop.Run(70);
 		Assert.True(objective.IsObjectiveCompleted);
 	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void StarsAreEarnedForAQuickMissionWithHealthKeptAndEnoughKills(bool slowHurtAndFewKills)
+	{
+		MissionJobsTests.StartGame(0);
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 2) }, new[] {
+			MissionJobsTests.Star<FinishMissionStarCondition>("5"), MissionJobsTests.Star<KillXEnemiesStarCondition>("3"), MissionJobsTests.Star<LifeMaintainStarCondition>("0.5") });
+		HealthHandler health = level.player.GetComponent<HealthHandler>();
+		if (slowHurtAndFewKills)
+		{
+			FrameLoop.Run(360);
+			health.getHit(Vector3.zero, health.getMaxHealth() * 0.8f, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+		}
+		for (int i = slowHurtAndFewKills ? 2 : 3; i > 0; i--)
+			MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		for (int star = 0; star < 3; star++)
+			Assert.Equal(!slowHurtAndFewKills, GameData.Instance.isMissionStarObtained(0, star));
+	}
 }
