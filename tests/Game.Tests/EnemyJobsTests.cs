@@ -11,6 +11,7 @@ public class EnemyJobsTests : System.IDisposable
 	internal static GameObject Level(params WeaponSpecs[] weapons)
 	{
 		MissionJobsTests.StartGame(0);
+		GameData.Instance.getCampaign().EasyModeMultipliers.EnemyDamageMultiplier = new AnimationCurve(new Keyframe(0, 2));
 		Inspector.Add<LevelInfo>("LevelInfo");
 		Inspector.Add<WeaponConfig>("Weapons", "specs", weapons);
 		GameObject player = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 100) }).player;
@@ -53,5 +54,28 @@ public class EnemyJobsTests : System.IDisposable
 		Assert.True(spider.GetComponent<HealthHandler>().isDead());
 		Assert.Equal(700, player.GetComponent<HealthHandler>().getHealth());
 		Assert.NotNull(GameObject.Find("Explosion(Clone)"));
+	}
+
+	[Fact]
+	public void AnActionEnemyChasesItsAttackerAndHitsItWhenItsAttackLands()
+	{
+		GameObject player = Level();
+		var enemy = new GameObject("Zombie");
+		enemy.transform.position = player.transform.position + new Vector3(10, 0, 0);
+		enemy.AddComponent<BoxCollider>();
+		enemy.AddComponent<Animator>();
+		enemy.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 6;
+		HealthHandler health = Inspector.Set(enemy.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		Inspector.Set(enemy.AddComponent<AIAttackHandler>(), "meleeDamage", 25f);
+		enemy.AddComponent<ChaseAIAction>();
+		enemy.AddComponent<AttackAIAction>();
+		enemy.AddComponent<AIController>();
+		FrameLoop.Step();
+		health.getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Run(150);
+		Assert.True(Vector3.Distance(enemy.transform.position, player.transform.position) < 2);
+		Assert.True(enemy.GetComponent<AIAttackHandler>().IsAttacking());
+		enemy.SendMessage("AttackStartEvent");
+		Assert.Equal(950, player.GetComponent<HealthHandler>().getHealth());
 	}
 }
