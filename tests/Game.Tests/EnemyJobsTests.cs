@@ -78,4 +78,53 @@ public class EnemyJobsTests : System.IDisposable
 		enemy.SendMessage("AttackStartEvent");
 		Assert.Equal(950, player.GetComponent<HealthHandler>().getHealth());
 	}
+
+	/// <summary>The enemies' specs and the zombie's prefab (its health, its collider, its model), the mission's weights for the spawners.</summary>
+	static void Zombies()
+	{
+		Inspector.Add<EnemyConfig>("Enemies", "specs", new[] { new EnemySpecs { id = EnemyIds.ENEMY_ZOMBIE_PLAIN, resourcePath = "Enemies/Zombie", xp = 7 } });
+		GameObject prefab = Resources.Load<GameObject>("Enemies/Zombie");
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<MeshRenderer>();
+		Inspector.Set(prefab.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		GameData.Instance.GetCurrentMission().EasyModeWeights = new[] { new WeightedEnemy { EnemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, Weight = 1 } };
+		MultipliersData multipliers = GameData.Instance.getCampaign().EasyModeMultipliers;
+		multipliers.MaximumEnemyCountMultiplier = multipliers.EnemiesPerWaveCountMultiplier = multipliers.EnemiesWaveIntervalMultiplier = multipliers.EnemyHealthMultiplier = multipliers.EnemyExpMultiplier = new AnimationCurve(new Keyframe(0, 1));
+		multipliers.EliteEnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 10));
+		FrameLoop.Step();
+	}
+
+	[Fact]
+	public void ASpawnerSendsItsWaveAroundItAndKillsAreRecorded()
+	{
+		GameObject player = Level();
+		Zombies();
+		var spawner = Inspector.Add<ObjectiveEnemySpawner>("Spawner", "spawnerSettings", new EnemySpawnerSettings { MaxEnemiesCount = 3, EnemiesPerWaveCount = 2, WaveInterval = 1 });
+		spawner.transform.position = player.transform.position;
+		FrameLoop.Step();
+		spawner.SetSpawnerActive(true);
+		FrameLoop.Run(240);
+		var zombies = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+		Assert.Equal(3, zombies.Length);
+		Assert.All(zombies, z => Assert.InRange(Vector3.Distance(z.transform.position, spawner.transform.position), 0.3f, 1.4f));
+		zombies[0].kill();
+		FrameLoop.Step();
+		Assert.Equal(1, GameData.Instance.getSessionKillCount());
+		Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_ZOMBIE_PLAIN));
+	}
+
+	[Fact]
+	public void AnEliteIsBiggerAndStrongerAndAnEnemyFarFromThePlayerIsPutAway()
+	{
+		GameObject player = Level();
+		Zombies();
+		GameObject elite = SpawnerUtils.SpawnEnemy(player.transform.position + new Vector3(5, 0, 0), EnemyIds.ENEMY_ZOMBIE_PLAIN, EnemyMode.Elite, false, true);
+		FrameLoop.Step();
+		Assert.Equal(1.25f, elite.transform.localScale.x);
+		Assert.Equal(500, elite.GetComponent<HealthHandler>().getMaxHealth());
+		Assert.True(elite.activeSelf);
+		elite.transform.position = player.transform.position + new Vector3(40, 0, 0);
+		FrameLoop.Run(61);
+		Assert.False(elite.activeSelf);
+	}
 }
