@@ -64,4 +64,38 @@ public class MapJobsTests : System.IDisposable
 		Assert.Equal(layout, Layout(Map(3)));
 		Assert.NotEqual(layout, Layout(Map(4)));
 	}
+
+	/// <summary>A unit of the side at the place, with its target priority when it has one; it registers itself in the level as it starts.</summary>
+	static GameObject Unit(HealthType side, float x, int? priority = null)
+	{
+		var unit = new GameObject(side + " " + x).AddComponent<HealthHandler>();
+		unit.type = side;
+		unit.healthBase = 100f;
+		unit.transform.position = new Vector3(x, 0f, 1f);
+		if (priority.HasValue) unit.gameObject.AddComponent<AttackTarget>().defaultPriority = priority.Value;
+		return unit.gameObject;
+	}
+
+	[Fact]
+	public void TheLevelFindsItsUnitsByAreaAndTheTargetByPriorityLessDistance()
+	{
+		MenuJobsTests.Loading();
+		LevelInfo level = new GameObject("LevelInfo").AddComponent<LevelInfo>();
+		FrameLoop.Step();
+		GameObject near = Unit(HealthType.TYPE_HOSTILE, 3f), far = Unit(HealthType.TYPE_HOSTILE, 10f, 20), friend = Unit(HealthType.TYPE_FRIENDLY, 1f);
+		GameObject ignored = Unit(HealthType.TYPE_HOSTILE, 2f, -1);
+		FrameLoop.Step();
+
+		Assert.Equal(new[] { near, friend, ignored }, level.getObjectsInArea(Vector3.zero, 5f).Select(o => o.obj));
+		Assert.Same(far, level.findClosestPriorityAdjusted(Vector3.zero, HealthType.TYPE_HOSTILE));
+		Assert.Same(near, level.findClosestPriorityAdjusted(Vector3.zero, false, HealthType.TYPE_HOSTILE, 8f));
+		Assert.Same(friend, level.findClosestPriorityAdjusted(Vector3.zero, HealthType.TYPE_FRIENDLY));
+
+		// a hidden unit is not found, a destroyed one leaves the registry
+		far.SetActive(false);
+		Object.Destroy(near);
+		FrameLoop.Step();
+		Assert.Null(level.findClosestPriorityAdjusted(Vector3.zero, HealthType.TYPE_HOSTILE));
+		Assert.Equal(new[] { friend, ignored }, level.getObjectsInArea(Vector3.zero, 50f).Select(o => o.obj));
+	}
 }
