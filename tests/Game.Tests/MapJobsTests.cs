@@ -98,4 +98,46 @@ public class MapJobsTests : System.IDisposable
 		Assert.Null(level.findClosestPriorityAdjusted(Vector3.zero, HealthType.TYPE_HOSTILE));
 		Assert.Equal(new[] { friend, ignored }, level.getObjectsInArea(Vector3.zero, 50f).Select(o => o.obj));
 	}
+
+	/// <summary>Prefabs picked by weight; a null prefab is a weighted empty slot.</summary>
+	static WeightedFrequencyPrefabsContainer Weighted(params GameObject[] prefabs)
+	{
+		var container = new WeightedFrequencyPrefabsContainer { WeightedFrequencyPrefabs = prefabs.Select(p => new WeightedFrequencyPrefab { Prefab = p, Frequency = 1f }).ToList() };
+		container.Initialize();
+		return container;
+	}
+
+	[Fact]
+	public void ABrushPlacesItsTileWhereItsPatternMatchesTurnedToFitAndSkipsReplacedTiles()
+	{
+		FrameLoop.Reset();
+		var pattern = ScriptableObject.CreateInstance<MapGeneratorBrushPattern>();
+		pattern.TileRules[7] = TileRule.Match; // a road on the tile's +x side
+		typeof(MapGeneratorBrushPattern).GetMethod("OnEnable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pattern, null);
+		var brush = ScriptableObject.CreateInstance<MapGeneratorBrush>();
+		brush.BrushPrefabsPatterns.Add(new BrushPrefabsPattern { Pattern = pattern, PrefabsContainer = Weighted(new GameObject("Curb")) });
+		// sidewalks on both sides of a road running along y
+		var mapData = new int[5, 3];
+		for (int x = 0; x < 5; x++) for (int y = 0; y < 3; y++) mapData[x, y] = x == 2 ? 4 : 1;
+		var replaced = new bool[5, 3];
+		replaced[1, 1] = true;
+
+		GameObject[,] tiles = new MapGeneratorTileBrushPlacer(1, 4, brush).ApplyBrush(mapData, replaced, new GameObject("SidewalkContainer").transform);
+		var placed = Enumerable.Range(0, 15).Where(i => tiles[i / 3, i % 3] != null).Select(i => (i / 3, i % 3));
+		Assert.Equal(new[] { (1, 0), (1, 2), (3, 0), (3, 1), (3, 2) }, placed);
+		Assert.Equal(new Vector3(15f, 0f, 5f), tiles[3, 1].transform.position);
+		Assert.Equal(180f, Quaternion.Angle(tiles[1, 0].transform.rotation, tiles[3, 0].transform.rotation), 3);
+	}
+
+	[Fact]
+	public void ADecorationSpawnerPlacesOneOfItsPrefabsOrNothingForAnEmptySlot()
+	{
+		FrameLoop.Reset();
+		Random.InitState(1);
+		var rock = new GameObject("Rock");
+		var spawners = Enumerable.Range(0, 20).Select(i => Inspector.Add<RandomDecorationSpawner>("Spot" + i, "Prefabs", Weighted(rock, null))).ToList();
+		FrameLoop.Step();
+		Assert.InRange(spawners.Count(s => s.transform.childCount == 1), 1, 19);
+		Assert.All(spawners.Where(s => s.transform.childCount > 0), s => Assert.Equal("Rock(Clone)", s.transform.GetChild(0).name));
+	}
 }
