@@ -333,9 +333,28 @@ public class LiveEventJobsTests : System.IDisposable
 		return all;
 	}
 
-	// The menu's live events panel, opened.
+	static LiveEventsHordeInfoPanelHandler HordeInfoPanel(Transform prefabs)
+	{
+		var info = Part<LiveEventsHordeInfoPanelHandler>("HordeInfoPanel", prefabs);
+		info.PanelTitleText = Part<Text>("title", info.transform);
+		RewardProgressBar bar = info.RewardProgressBarHandler = Part<RewardProgressBar>("rewards", info.transform);
+		bar.fillbar = Part<Image>("fill", bar.transform);
+		bar.rewardContainers = new List<RewardProgressBar.RewardContainer>();
+		for (int i = 0; i < 3; i++)
+		{
+			Transform reward = Child("reward" + i, bar.transform).transform;
+			bar.rewardContainers.Add(new RewardProgressBar.RewardContainer { rewardContainer = reward.gameObject, rewardBG = Part<Image>("bg", reward),
+				rewardIcon = Part<Image>("icon", reward), rewardAmount = Part<Text>("amount", reward), archievedParticle = Child("particle", reward),
+				checkmark = Child("check", reward), ShowRankPoints = true, RankPointsTextRef = Part<Text>("points", reward) });
+		}
+		return info;
+	}
+
+	// The menu's live events panel (the weapons' specs at hand for the requirements), opened.
 	static LiveEventsPanelHandler Panel()
 	{
+		Skill rifle = GameData.Instance.getSkills().SkillsDictionary["RIFLE"];
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, WeaponUpgradeSkills = new[] { rifle } } });
 		var panel = Inspector.Add<LiveEventsPanelHandler>("LiveEventsPanel");
 		panel.gameObject.SetActive(false);
 		panel.tileContainer = Child("tiles", panel.transform);
@@ -347,6 +366,8 @@ public class LiveEventJobsTests : System.IDisposable
 		next.StartsInText = Part<Text>("startsIn", next.transform);
 		next.InfoText = Part<Text>("info", next.transform);
 		panel.nextEventTilePrefab = next;
+		panel.MainCanvas = Inspector.Add<Canvas>("Canvas");
+		panel.hordeTilePrefab.InfoPanel = HordeInfoPanel(prefabs.transform);
 		panel.tournamentResultTilePrefab = Play.Scenes.Add<TournamentResultTileHandler>(Child("ResultTile", prefabs.transform));
 		panel.tournamentResultTilePrefab.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
 		for (int i = 0; i < 5; i++) panel.tournamentResultTilePrefab.leaguesInfo[i].leagueEmblems = new Sprite[3];
@@ -367,8 +388,6 @@ public class LiveEventJobsTests : System.IDisposable
 	public void ThePanelMakesATilePerEventWithItsCountdownFeeAndRequirement()
 	{
 		Schedule();
-		Skill rifle = GameData.Instance.getSkills().SkillsDictionary["RIFLE"];
-		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, WeaponUpgradeSkills = new[] { rifle } } });
 		LiveEventsPanelHandler panel = Panel();
 		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
 		FrameLoop.Run(60);
@@ -487,6 +506,31 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.Equal(marked, timer.NotificationRoot.activeSelf);
 		Assert.Equal(marked ? "!" : "", timer.NotificationText.text);
 		Assert.Equal(marked ? 1 : 0, GameData.Instance.GetTournamentEndMessages().Count);
+	}
+
+	[Fact]
+	public void TheHordeTilesInfoShowsItsRewardsAndTheOnesWon()
+	{
+		LiveEventsController events = Schedule(gameData => gameData.setLiveEventProgress(0, 1));
+		events.getEvents(true)[0].rewards.RemoveAt(2);
+		Play.Scenes.Add<AudioManager>();
+		Play.Scenes.Add<SoundConfig>();
+		LiveEventsPanelHandler panel = Panel();
+		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
+		panel.tileContainer.GetComponentInChildren<LiveEventsHordeTileHandler>().ClickInfo();
+		FrameLoop.Step();
+
+		var info = (LiveEventsHordeInfoPanelHandler)panel.CurrentInfoPanel;
+		Assert.Same(panel.MainCanvas.transform, info.transform.parent);
+		Assert.Equal("EVENT INFO", info.PanelTitleText.text);
+		List<RewardProgressBar.RewardContainer> rewards = info.RewardProgressBarHandler.rewardContainers;
+		Assert.Equal(new[] { true, true, false }, rewards.ConvertAll(r => r.rewardContainer.activeSelf));
+		Assert.Equal(new[] { "x500", "x20" }, rewards.GetRange(0, 2).ConvertAll(r => r.rewardAmount.text));
+		Assert.Equal(new[] { "+10 RANK POINTS", "+5 RANK POINTS" }, rewards.GetRange(0, 2).ConvertAll(r => r.RankPointsTextRef.text));
+		Assert.Equal(new[] { true, false }, rewards.GetRange(0, 2).ConvertAll(r => r.checkmark.activeSelf));
+		info.ClosePanel();
+		FrameLoop.Step();
+		Assert.Null(panel.CurrentInfoPanel);
 	}
 }
 
