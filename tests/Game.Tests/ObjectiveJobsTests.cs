@@ -100,4 +100,19 @@ public class ObjectiveJobsTests : System.IDisposable
 		for (int star = 0; star < 3; star++)
 			Assert.Equal(!slowHurtAndFewKills, GameData.Instance.isMissionStarObtained(0, star));
 	}
+
+	[Fact]
+	public void AMultipleObjectiveRunsItsPartsInTurnAndEndsWithTheLast()
+	{
+		Objective objective = Active(() => MissionJobsTests.Objective<MultipleObjective>(false, "objectivesDataAssets", new[] {
+			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1).ObjectiveDataAsset, MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1).ObjectiveDataAsset }));
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Step();
+		Assert.Equal(0.5f, objective.ObjectiveProgress);
+
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(60);
+		Assert.True(objective.IsObjectiveCompleted);
+		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+	}
 }
