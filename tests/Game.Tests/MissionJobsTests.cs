@@ -110,6 +110,24 @@ public class MissionJobsTests : System.IDisposable
 		Assert.True(GameData.Instance.getSessionMandatoryObjectivesCoins() > 0);
 	}
 
+	[Fact]
+	public void AnOptionalObjectiveRecordsItsXpAndLeavesTheLevelRunning()
+	{
+		StartGame(0);
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 2), Objective<KillXEnemies>(true, "enemiesToKill", 1) });
+		KillEnemy();
+		FrameLoop.Run(60);
+		Assert.True(GameData.Instance.GetCurrentMission().ObjectivesData[1].Objective.IsObjectiveCompleted);
+		Assert.Equal(200, GameData.Instance.getSessionOptionalObjectivesXp());
+		Assert.Equal(0, GameData.Instance.getSessionMandatoryObjectivesXp());
+		Assert.True(level.gameRunning);
+
+		KillEnemy();
+		FrameLoop.Run(60);
+		Assert.False(level.gameRunning);
+		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+	}
+
 	internal static StarCondition Star<T>(string param = "") where T : StarConditionScript
 	{
 		return new StarCondition { StarConditionScript = ScriptableObject.CreateInstance<T>(), StarConditionParam = param };
