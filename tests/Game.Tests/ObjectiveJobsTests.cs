@@ -115,4 +115,26 @@ public class ObjectiveJobsTests : System.IDisposable
 		Assert.True(objective.IsObjectiveCompleted);
 		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
 	}
+
+	[Fact]
+	public void MedsThatEnemiesDropArePickedUpByThePlayer()
+	{
+		Objective objective = Active(() =>
+		{
+			var med = new GameObject("Med");
+			med.SetActive(false);
+			med.AddComponent<CollectHandler>();
+			return MissionJobsTests.Objective<PickupMedsFromEnemies>(false, "pickupMedsFromEnemiesSpecificData",
+				new PickupMedsFromEnemiesSpecificData { MedsToCollect = 1, MedDropChance = 1, MedsPrefabs = new[] { med } });
+		});
+		GameObject player = LevelController.Instance.player;
+		player.AddComponent<BoxCollider>();
+		MissionJobsTests.KillEnemy();
+		CollectHandler dropped = Object.FindObjectOfType<CollectHandler>();
+		Assert.False(objective.IsObjectiveCompleted);
+
+		dropped.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		FrameLoop.Run(60);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
 }
