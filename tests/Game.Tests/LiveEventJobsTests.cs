@@ -347,6 +347,10 @@ public class LiveEventJobsTests : System.IDisposable
 		next.StartsInText = Part<Text>("startsIn", next.transform);
 		next.InfoText = Part<Text>("info", next.transform);
 		panel.nextEventTilePrefab = next;
+		panel.tournamentResultTilePrefab = Play.Scenes.Add<TournamentResultTileHandler>(Child("ResultTile", prefabs.transform));
+		panel.tournamentResultTilePrefab.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
+		for (int i = 0; i < 5; i++) panel.tournamentResultTilePrefab.leaguesInfo[i].leagueEmblems = new Sprite[3];
+		panel.LiveEventHordeEnemiesForLevelPrefabPath = new[] { "LiveEvents/Horde1", "LiveEvents/Horde2" };
 		panel.EntranceFeePopup = EntrancePopup();
 		panel.LoadingImage = Child("loading", panel.transform);
 		panel.WaitingForRewardsPanel = Child("waiting", panel.transform);
@@ -382,6 +386,107 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.Equal("NEXT EVENT", next.TypeTitleText.text);
 		Assert.StartsWith("<color=orange>Boss fight starts in</color> ", next.StartsInText.text);
 		Assert.Equal(1, panel.BossFightsBackgroundsHandler.Backgrounds[1].EnvironmentSceneRoot.transform.childCount);
+	}
+
+	[Fact]
+	public void AfterAnEventEndedThePanelWaitsForItsResultAndThenShowsTheResultTile()
+	{
+		Schedule(gameData =>
+		{
+			gameData.setLiveEventEndTimestamp(Utils.getSystemTimestamp() - 60);
+			gameData.setLastLiveEventTournamentResult(1, 0, 1, 8345);
+		});
+		SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":8345,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
+		LiveEventsPanelHandler panel = Panel();
+		FrameLoop.Step();
+		Assert.True(panel.WaitingForRewardsPanel.activeSelf);
+		Assert.Equal(0, panel.tileContainer.transform.childCount);
+		Inspector.Add<Deeplink>("Deeplink"); // SWIM reads its messages once the deep links can take them
+		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
+		FrameLoop.Step();
+
+		Assert.False(panel.WaitingForRewardsPanel.activeSelf);
+		Assert.Null(panel.tileContainer.GetComponentInChildren<LiveEventsHordeTileHandler>());
+		var result = panel.tileContainer.GetComponentInChildren<TournamentResultTileHandler>();
+		Assert.Equal(("HORDE - LEVEL 1", "2", "01:23.45", "+20"), (result.titleText.text, result.playerTournamentPositionText.text, result.playerBestTimeText.text, result.currencyRewardAmountText.text));
+		Assert.Equal(-1, GameData.Instance.getLastTournamentEndTimestamp());
+	}
+
+	[Fact]
+	public void TheLevelShowsTheEventsTopPlayersWithTheirTimes()
+	{
+		LiveEventsController events = Schedule();
+		GameData.Instance.setHordeSession(events.getEvents(true)[0]);
+		int board = 0;
+		LeaderboardController.Instance.JoinTournament(1, 1, (ok, id) => board = id);
+		SwimJobsTests.Until(() => board > 0);
+		SwimServer.SetScore((uint)board, SwimServer.CreateAccount("Commander Ace"), 9000);
+		SwimServer.SetScore((uint)board, SocialSDK.Instance.AccountID, 8345);
+		var rows = new GameObject[3];
+		for (int i = 0; i < rows.Length; i++)
+			rows[i] = Inspector.Add<LiveEventTopPlayerObject>("top" + i, "Name", new GameObject("name").AddComponent<Text>(), "Points", new GameObject("points").AddComponent<Text>()).gameObject;
+		Inspector.Add<LiveEventTopPlayers>("TopPlayers", "topPlayersObjects", rows);
+		FrameLoop.Step();
+		SwimJobsTests.Until(() => rows[0].activeSelf);
+		FrameLoop.Step();
+
+		var shown = System.Array.ConvertAll(rows, r => r.GetComponent<LiveEventTopPlayerObject>());
+		Assert.Equal(new[] { true, true, false }, System.Array.ConvertAll(rows, r => r.activeSelf));
+		Assert.Equal(("Commande", "01:30.00"), (shown[0].Name.text, shown[0].Points.text));
+		Assert.Equal("01:23.45", shown[1].Points.text);
+		Assert.Equal(Color.white, shown[1].Name.color);
+	}
+
+	static LeaderboardHeaderHandler Header(string name)
+	{
+		return Inspector.Add<LeaderboardHeaderHandler>(name, "background", new GameObject("background").AddComponent<Image>(), "inActiveEffect", new GameObject("inactive"));
+	}
+
+	[Fact]
+	public void TheGlobalLeaderboardListsItsTopPlayersAndThePlayersOwnRow()
+	{
+		Schedule();
+		SwimServer.SetScore(900, SwimServer.CreateAccount("Ace"), 9000);
+		SwimServer.SetScore(900, SocialSDK.Instance.AccountID, 12000);
+		LeaderboardHandler board = Leaderboard();
+		LeaderboardPlayerHandler mine = LeaderboardTests.Line("mine", null);
+		mine.gameObject.SetActive(false);
+		Inspector.Set(board, "LocalHeader", Header("local"), "GlobalHeader", Header("global"), "Global", new GameObject("Global"),
+			"GlobalPlayerPanel", new GameObject("GlobalPlayers"), "GlobalPlayingPlayer", mine, "active", Color.green, "deactive", Color.gray);
+		FrameLoop.Step();
+		board.SetGlobalLeaderboardId(900);
+		board.ChangeHeaderToLocal(false);
+		SwimJobsTests.Until(() => mine.gameObject.activeSelf);
+
+		var rows = board.GlobalPlayerPanel.GetComponentsInChildren<LeaderboardPlayerHandler>();
+		Assert.Equal(new[] { GameData.Instance.getPlayerName(), "Ace" }, System.Array.ConvertAll(rows, r => r.Name.text));
+		Assert.Equal(new[] { "02:00.00", "01:30.00" }, System.Array.ConvertAll(rows, r => r.Time.text));
+		Assert.Equal((GameData.Instance.getPlayerName(), "1"), (mine.Name.text, mine.Rank.text));
+		Assert.False(board.local.gameObject.activeSelf);
+		Assert.True(board.Global.activeSelf);
+		Assert.Equal((Color.gray, true), (board.LocalHeader.background.color, board.LocalHeader.inActiveEffect.activeSelf));
+		Assert.Equal((Color.green, false), (board.GlobalHeader.background.color, board.GlobalHeader.inActiveEffect.activeSelf));
+	}
+
+	// The menu's live events button: the time left of the event, and a mark while a tournament's result waits (one of no tournament is dropped).
+	[Theory]
+	[InlineData(1, true)]
+	[InlineData(0, false)]
+	public void TheMenusEventTimerShowsTheTimeLeftAndMarksAWaitingResult(int tournamentId, bool marked)
+	{
+		Schedule(gameData => gameData.AddTournamentEndMessage(new SWIMManager.TournamentEndMessage
+			{ tid = tournamentId, bp = 1, sv = 8345, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } }));
+		var timerRoot = new GameObject("timer");
+		timerRoot.SetActive(false);
+		var timer = Inspector.Add<LiveEventsTimerHandler>("LiveEventsTimer", "TimerRoot", timerRoot, "TimerText", new GameObject("time").AddComponent<Text>(),
+			"NotificationRoot", new GameObject("notification"), "NotificationText", new GameObject("mark").AddComponent<Text>(), "HideInsideThisMenuPanels", new MenuPanel[0]);
+		FrameLoop.Run(2);
+
+		Assert.True(timerRoot.activeSelf);
+		Assert.Matches(@"^(7d 0h 0m|6d 23h 59m)$", timer.TimerText.text);
+		Assert.Equal(marked, timer.NotificationRoot.activeSelf);
+		Assert.Equal(marked ? "!" : "", timer.NotificationText.text);
+		Assert.Equal(marked ? 1 : 0, GameData.Instance.GetTournamentEndMessages().Count);
 	}
 }
 
