@@ -100,4 +100,41 @@ public class ObjectiveJobsTests : System.IDisposable
 		for (int star = 0; star < 3; star++)
 			Assert.Equal(!slowHurtAndFewKills, GameData.Instance.isMissionStarObtained(0, star));
 	}
+
+	[Fact]
+	public void AMultipleObjectiveRunsItsPartsInTurnAndEndsWithTheLast()
+	{
+		Objective objective = Active(() => MissionJobsTests.Objective<MultipleObjective>(false, "objectivesDataAssets", new[] {
+			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1).ObjectiveDataAsset, MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1).ObjectiveDataAsset }));
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Step();
+		Assert.Equal(0.5f, objective.ObjectiveProgress);
+
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(60);
+		Assert.True(objective.IsObjectiveCompleted);
+		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+	}
+
+	[Fact]
+	public void MedsThatEnemiesDropArePickedUpByThePlayer()
+	{
+		Objective objective = Active(() =>
+		{
+			var med = new GameObject("Med");
+			med.SetActive(false);
+			med.AddComponent<CollectHandler>();
+			return MissionJobsTests.Objective<PickupMedsFromEnemies>(false, "pickupMedsFromEnemiesSpecificData",
+				new PickupMedsFromEnemiesSpecificData { MedsToCollect = 1, MedDropChance = 1, MedsPrefabs = new[] { med } });
+		});
+		GameObject player = LevelController.Instance.player;
+		player.AddComponent<BoxCollider>();
+		MissionJobsTests.KillEnemy();
+		CollectHandler dropped = Object.FindObjectOfType<CollectHandler>();
+		Assert.False(objective.IsObjectiveCompleted);
+
+		dropped.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		FrameLoop.Run(60);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
 }
