@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Game.Tests;
 using UnityEngine;
 using UnityEngine.UI;
@@ -62,7 +63,7 @@ public class CombatJobsTests : System.IDisposable
 	{
 		string name = "CombatTestBullet" + movement;
 		File.WriteAllText(Path.Combine(Resources.folder, name + ".json"), "{ \"m_Components\": [ { \"m_Script\": \"UnityEngine.BoxCollider\" }, { \"m_Script\": \"" + movement + "\" }, { \"m_Script\": \"BulletHandler\", \"removeOnHit\": true } ] }");
-		return new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, resourcePath = name, initialPoolSize = 2, damage = 30, firerate = 0.25f, range = 6, projectileSpeed = 12, clipSize = 3, reloadTime = 0.5f, nrOfBullets = 1 };
+		return new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, resourcePath = name, initialPoolSize = 2, damage = 30, firerate = 0.25f, range = 6, projectileSpeed = 12, nrOfBullets = 1 };
 	}
 
 	static HealthHandler Enemy(Vector3 position)
@@ -153,5 +154,58 @@ public class CombatJobsTests : System.IDisposable
 		FrameLoop.Run(60);
 		Assert.Equal(2, GameData.Instance.getSessionGemCount());
 		Assert.All(gems, gem => Assert.False(gem != null && gem.gameObject.activeSelf));
+	}
+
+	/// <summary>The player's gun: its model holds the bullet spawn point, its overheat time, damage and range come from its upgrade card.</summary>
+	static PlayerShootingHandler Gun(LevelController level, WeaponSpecs weapon, float overheatTime)
+	{
+		PioneerSkills skills = GameData.Instance.getSkills();
+		Skill card = ScriptableObject.CreateInstance<Skill>();
+		card.Id = "COMBAT_TEST_GUN";
+		var upgrades = new System.Collections.Generic.List<SkillUpgrade>();
+		foreach (var (type, value) in new[] { (skills.WeaponOverheat, overheatTime), (skills.WeaponDamage, weapon.damage), (skills.WeaponRange, weapon.range) })
+			upgrades.Add(new SkillUpgrade { UpgradeType = type, Values = new[] { value, value } });
+		Inspector.Set(card, "upgrades", upgrades);
+		skills.SkillsDictionary[card.Id] = card;
+		weapon.WeaponUpgradeSkills = new[] { card };
+		weapon.weaponPrefabPath = "CombatTestGun";
+		ListConfig<WeaponSpecs, WeaponIds>.instance.specs = new[] { weapon };
+		new GameObject("BulletSpawnPoint").transform.SetParent(((GameObject)Resources.Load(weapon.weaponPrefabPath)).transform);
+		Play.Scenes.Add<ConsoleManager>();
+		Play.Scenes.Add<IngameTextHandler>(level.player);
+		var gun = level.player.AddComponent<PlayerShootingHandler>();
+		gun.isOverheatSystemAvaible = true;
+		gun.weaponSpawnTransform = level.player.transform;
+		gun.GetComponent<OverheatHandler>().CoolingIndicator = new GameObject("CoolingIndicator", typeof(RectTransform)).AddComponent<Image>();
+		return gun;
+	}
+
+	[Fact]
+	public void HoldingAttackFiresPooledBulletsAtTheRateUntilTheGunOverheatsThenItCools()
+	{
+		LevelController level = Level();
+		WeaponSpecs weapon = Weapon("LinearMovementHandler");
+		weapon.coolingTime = 0.5f;
+		weapon.range = 30;
+		PlayerShootingHandler gun = Gun(level, weapon, 1f);
+		var button = new GameObject("AttackButton", typeof(Button)).AddComponent<AttackButton>();
+		gun.attackButton = button;
+		FrameLoop.Step();
+		int Fired() => ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].Count(b => b.activeSelf);
+		OverheatHandler heat = gun.GetComponent<OverheatHandler>();
+
+		button.OnPointerDown(null);
+		FrameLoop.Run(40);
+		Assert.Equal(3, Fired());
+		Assert.False(heat.IsOverheat);
+		FrameLoop.Run(35);
+		Assert.True(heat.IsOverheat);
+		int fired = Fired();
+		FrameLoop.Run(30);
+		Assert.Equal(fired, Fired());
+		button.OnPointerUp(null);
+		FrameLoop.Run(60);
+		Assert.False(heat.IsOverheat || heat.IsCooling);
+		Assert.Equal(0f, heat.WeaponTemperature);
 	}
 }
