@@ -16,6 +16,13 @@ public class CombatJobsTests : System.IDisposable
 	static LevelController Level()
 	{
 		MissionJobsTests.StartGame(0);
+		PioneerSkills skills = GameData.Instance.getSkills();
+		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
+		GameData.Instance.setActiveSkill(0, EquipmentIds.GRENADE);
+		GameData.Instance.setActiveSkill(1, EquipmentIds.NONE);
+		GameData.Instance.setActiveSkill(2, EquipmentIds.NONE);
+		File.WriteAllText(Path.Combine(Resources.folder, "CombatTestItem.json"), "{ \"m_Components\": [ { \"m_Script\": \"PlayerSpawned\" } ] }");
+		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 2, resourcePath = "CombatTestItem" } };
 		Inspector.Add<ListConfig<WeaponSpecs, WeaponIds>>("WeaponConfig", "specs", new[] { new WeaponSpecs() });
 		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 99) });
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -207,5 +214,31 @@ public class CombatJobsTests : System.IDisposable
 		FrameLoop.Run(60);
 		Assert.False(heat.IsOverheat || heat.IsCooling);
 		Assert.Equal(0f, heat.WeaponTemperature);
+	}
+
+	[Fact]
+	public void AnItemSlotPlacesItsItemBesideThePlayerCountsTheUseAndWaitsForItsCooldown()
+	{
+		LevelController level = Level();
+		SkillSlot slot = level.skillSlots[0];
+		FrameLoop.Step();
+		GameObject[] Items() => ListConfig<EquipmentSpecs, EquipmentIds>.instance.pool[EquipmentIds.GRENADE].Where(i => i.activeSelf).ToArray();
+
+		slot.activated();
+		FrameLoop.Run(3);
+		Assert.Single(Items());
+		Assert.Equal(1.5f, Vector3.Distance(level.player.transform.position, Items()[0].transform.position), 2);
+		Assert.Equal(1, GameData.Instance.getItemUsed(0));
+		Assert.True(slot.cooldownBase.activeSelf);
+		slot.activated();
+		FrameLoop.Run(3);
+		Assert.Single(Items());
+
+		FrameLoop.Run(120);
+		Assert.False(slot.cooldownBase.activeSelf);
+		slot.activated();
+		FrameLoop.Run(3);
+		Assert.Equal(2, Items().Length);
+		Assert.Equal(2, GameData.Instance.getItemUsed(0));
 	}
 }
