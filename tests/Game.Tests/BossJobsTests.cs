@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using Game.Tests;
+using UnityEngine;
+using Xunit;
+
+// The boss jobs: a boss picks the weighted actions whose conditions hold, its actions, its death.
+public class BossJobsTests : System.IDisposable
+{
+	public void Dispose() { new MissionJobsTests().Dispose(); }
+
+	static T Asset<T>(params object[] fieldValues) where T : ScriptableObject
+	{
+		return Inspector.Set(ScriptableObject.CreateInstance<T>(), fieldValues);
+	}
+
+	/// <summary>A boss in the level at the distance from the player, its fight's actions each with its conditions.</summary>
+	internal static GameObject Boss(GameObject player, float distance, params BossActionContainer[] actions)
+	{
+		var boss = new GameObject("Boss");
+		boss.transform.position = player.transform.position + new Vector3(distance, 0, 0);
+		boss.AddComponent<BoxCollider>();
+		boss.AddComponent<Animator>();
+		Inspector.Set(boss.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
+		var fight = Asset<BossFightConfig>();
+		fight.ActionContainers.AddRange(actions);
+		boss.AddComponent<BossBehaviour>().BossFightConfig = fight;
+		return boss;
+	}
+
+	[Fact]
+	public void ABossRunsTheActionsWhoseConditionsHold()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		GameObject boss = Boss(player, 12,
+			new BossActionContainer { BossAction = Asset<MoveToPlayerAction>("TargetDistance", 3f), ActionConditions = new List<ActionCondition> { Asset<DistanceToPlayerCondition>("ComparisonOperator", EComparisonOperator.Greater, "TargetDistance", 5f) } },
+			new BossActionContainer { BossAction = Asset<ScaleSizeAction>("Scale", 2f), ActionConditions = new List<ActionCondition> { Asset<SelfHealthPercentageCondition>("ComparisonOperator", EComparisonOperator.Less, "TargetPercentage", 0.5f), Asset<UsageCountCondition>("numberOfUses", 1) } });
+		FrameLoop.Run(480);
+		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 0, 3.5f);
+		Assert.Equal(Vector3.one, boss.transform.localScale);
+		boss.GetComponent<HealthHandler>().setHealth(40);
+		FrameLoop.Run(240);
+		Assert.Equal(2f, boss.transform.localScale.x, 2);
+	}
+}
