@@ -41,4 +41,30 @@ public class BossJobsTests : System.IDisposable
 		FrameLoop.Run(240);
 		Assert.Equal(2f, boss.transform.localScale.x, 2);
 	}
+
+	[Fact]
+	public void ABossDropsItsCoinsAndGemsWhenItDies()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		GameData.Instance.getCampaign().EasyModeMultipliers.EnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 1));
+		foreach (string collectible in new[] { "Prefabs/3dgem", "Prefabs/3dCoinSmall", "Prefabs/3dCoinMedium", "Prefabs/3dCoinLarge" })
+		{
+			var prefab = (GameObject)Resources.Load(collectible);
+			prefab.AddComponent<Rigidbody>();
+			prefab.AddComponent<CollectibleHandler>();
+		}
+		Inspector.Set(GameData.Instance, "bossCoinRewardAtLevel", new AnimationCurve(new Keyframe(0, 4)));
+		GameData.Instance.increaseEarnedStars();
+		GameData.Instance.increaseEarnedStars();
+		GameObject boss = Boss(player, 12);
+		boss.AddComponent<MeshRenderer>();
+		boss.AddComponent<BossEnemyHandler>();
+		FrameLoop.Run(2);
+		Assert.Equal(1000, boss.GetComponent<HealthHandler>().getMaxHealth());
+		boss.GetComponent<HealthHandler>().kill();
+		var drops = Object.FindObjectsOfType<CollectibleHandler>();
+		Assert.Equal(2, System.Array.FindAll(drops, d => d.currencyType == GameCurrency.GEMS).Length);
+		Assert.Contains(drops, d => d.currencyType == GameCurrency.COINS);
+		Assert.False(boss.activeSelf);
+	}
 }
