@@ -67,4 +67,19 @@ public class BossJobsTests : System.IDisposable
 		Assert.Contains(drops, d => d.currencyType == GameCurrency.COINS);
 		Assert.False(boss.activeSelf);
 	}
+
+	[Fact]
+	public void ABossTurnsToThePlayerThenEndsItsTurn()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		GameObject boss = Boss(player, 12,
+			new BossActionContainer { BossAction = Asset<RotateToPlayerAction>("RotationDegreesPerSecond", 90f), ActionConditions = new List<ActionCondition> { Asset<UsageCountCondition>("numberOfUses", 1) } },
+			new BossActionContainer { BossAction = Asset<ScaleSizeAction>("Scale", 2f), ActionConditions = new List<ActionCondition> { Asset<UsageCountCondition>("numberOfUses", 1) }, Frequency = 0.0001f });
+		FrameLoop.Run(30);
+		Assert.Equal(Vector3.one, boss.transform.localScale);
+		FrameLoop.Run(90);
+		Assert.True(Vector3.Angle(boss.transform.forward, player.transform.position - boss.transform.position) < 1.5f);
+		FrameLoop.Run(120);
+		Assert.Equal(2f, boss.transform.localScale.x, 2);
+	}
 }
