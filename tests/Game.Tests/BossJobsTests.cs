@@ -82,4 +82,25 @@ public class BossJobsTests : System.IDisposable
 		FrameLoop.Run(120);
 		Assert.Equal(2f, boss.transform.localScale.x, 2);
 	}
+
+	[Fact]
+	public void ABossShootsItsBulletFanAtThePlayerAndABulletThatHitsDamagesIt()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_BOSS_DESERT_BULLET, initialPoolSize = 3, resourcePath = "Bosses/Bullet" } });
+		GameObject prefab = Resources.Load<GameObject>("Bosses/Bullet");
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<LinearMovementHandler>();
+		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		GameObject boss = Boss(player, 12, new BossActionContainer { BossAction = Asset<BulletSpreadShootAction>("AngularSpread", 20f, "BulletDamage", 6f), ActionConditions = new List<ActionCondition> { Asset<UsageCountCondition>("numberOfUses", 1) } });
+		FrameLoop.Run(3);
+		var bullets = System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		Assert.Equal(3, bullets.Length);
+		Vector3 toPlayer = player.transform.position - boss.transform.position;
+		var angles = System.Array.ConvertAll(bullets, b => Vector3.SignedAngle(toPlayer, Vector3.Scale(b.transform.position - boss.transform.position, new Vector3(1, 0, 1)), Vector3.up));
+		System.Array.Sort(angles);
+		Assert.Equal(new[] { -20f, 0f, 20f }, System.Array.ConvertAll(angles, a => Mathf.Round(a)));
+		bullets[0].SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(988, player.GetComponent<HealthHandler>().getHealth());
+	}
 }
