@@ -20,11 +20,16 @@ public class MissionJobsTests : System.IDisposable
 		File.Delete(Path.Combine(Application.persistentDataPath, SwrveSDK.ResourcesFile));
 	}
 
-	/// <summary>An objective's prefab as the mission's asset names it: its name, XP, and the inspector's completion call.</summary>
+	/// <summary>An objective's prefab, its parts blank, as the mission's asset names it: its name, XP, and the inspector's completion call.</summary>
 	internal static ObjectiveData Objective<T>(bool optional, params object[] fieldValues) where T : Objective
 	{
-		var prefab = new GameObject(typeof(T).Name).AddComponent<T>();
-		Inspector.Set(prefab, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = typeof(T).Name, BaseObjectiveExp = 100 }, "objectiveCompletedCallback", new UnityEngine.Events.UnityEvent(), "linkedStateObjects", new GameObject[0]);
+		return Objective(Scenes.Add<T>(), optional, fieldValues);
+	}
+
+	/// <summary>An objective's prefab as the mission's asset names it: its name, XP, and the inspector's completion call.</summary>
+	internal static ObjectiveData Objective(Objective prefab, bool optional, params object[] fieldValues)
+	{
+		Inspector.Set(prefab, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = prefab.GetType().Name, BaseObjectiveExp = 100 }, "objectiveCompletedCallback", new UnityEngine.Events.UnityEvent(), "linkedStateObjects", new GameObject[0]);
 		Inspector.Set(prefab, fieldValues);
 		((UnityEngine.Events.UnityEvent)Inspector.Get(prefab, "objectiveCompletedCallback")).AddPersistentListener(prefab, "StandardEndObjectiveCallback");
 		var asset = ScriptableObject.CreateInstance<ObjectiveDataAsset>();
@@ -39,6 +44,8 @@ public class MissionJobsTests : System.IDisposable
 		GameData gameData = ChestJobsTests.StartGame(MobileAds.Fill);
 		Scenes.Add<SwrveComponent>();
 		Scenes.Add<PoolManager>();
+		Scenes.Add<WeaponConfig>();
+		Scenes.Add<ColorConfig>();
 		gameData.getCampaign().EasyModeMultipliers.ObjectiveExpMultiplier = new AnimationCurve(new Keyframe(0, 2));
 		gameData.addGems(gems - gameData.getGems(), "Test");
 	}
@@ -46,13 +53,27 @@ public class MissionJobsTests : System.IDisposable
 	/// <summary>The level of the mission (its objectives, each child after its parent), as the Game scene builds it.</summary>
 	internal static LevelController Level(ObjectiveData[] objectives, params (int parent, int child)[] dependencies)
 	{
+		return Level(objectives, new StarCondition[0], dependencies);
+	}
+
+	/// <summary>The level of the mission with its star conditions, shown by the objectives' tracker.</summary>
+	internal static LevelController Level(ObjectiveData[] objectives, StarCondition[] stars, params (int parent, int child)[] dependencies)
+	{
 		GameData gameData = GameData.Instance;
 		var mission = ScriptableObject.CreateInstance<Mission>();
 		mission.ObjectivesData.AddRange(objectives);
+		mission.StarsConditionsList.AddRange(stars);
+		var display = new GameObject("ObjectiveDisplay", typeof(RectTransform));
+		Scenes.Add<StarConditionHandler>(display);
+		Scenes.Add<ObjectiveDisplay>(display);
+		Scenes.Add<ObjectivesTracker>().TemplateDisplay = display;
+		Scenes.Add<MissionTimerHandler>();
 		foreach (var d in dependencies)
 			mission.ObjectivesDependencies.Add(new ObjectiveDependency { ParentIndex = d.parent, ChildIndex = d.child });
 		gameData.setSessionDataForLevel(0, mission);
 		typeof(Scenes).GetMethod("Game", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		ResultsScreenHandler results = Object.FindObjectOfType<ResultsScreenHandler>();
+		for (int i = 0; i < results.starContainers.Length; i++) results.starContainers[i] = Scenes.Add<StarContainer>();
 		FrameLoop.Run(2);
 		return LevelController.Instance;
 	}
@@ -87,5 +108,187 @@ public class MissionJobsTests : System.IDisposable
 		Assert.True(level.resultsScreen.victoryPanel.activeSelf);
 		Assert.Equal(400, GameData.Instance.getSessionMandatoryObjectivesXp());
 		Assert.True(GameData.Instance.getSessionMandatoryObjectivesCoins() > 0);
+	}
+
+	internal static StarCondition Star<T>(string param = "") where T : StarConditionScript
+	{
+		return new StarCondition { StarConditionScript = ScriptableObject.CreateInstance<T>(), StarConditionParam = param };
+	}
+
+	/// <summary>A mission of one kill with the star conditions won, something done in it before the kill, and its results shown.</summary>
+	static ResultsScreenHandler Won(System.Action during, params StarCondition[] stars)
+	{
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 1) }, stars);
+		during();
+		KillEnemy();
+		FrameLoop.Run(400);
+		level.resultsScreen.doubleCoinsInfo.AddComponent<UnityEngine.UI.Text>();
+		return level.resultsScreen;
+	}
+
+	[Fact]
+	public void VictoryAddsTheCoinsGemsAndXpAndSavesTheStarsEarned()
+	{
+		StartGame(0);
+		GameData gameData = GameData.Instance;
+		int coins = gameData.getCoins(), xp = gameData.getPlayerXp();
+		ResultsScreenHandler results = Won(() =>
+		{
+			LevelController.Instance.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+			gameData.recordCollectible(GameCurrency.GEMS, 3, CoinsSources.SOURCE_ENEMY);
+		}, Star<FinishMissionStarCondition>(), Star<AvoidGettingHitStarCondition>());
+
+		Assert.True(results.successScreen.activeSelf);
+		int won = gameData.getSessionMandatoryObjectivesCoins();
+		Assert.True(won > 0);
+		gameData = ChestJobsTests.Reloaded(gameData);
+		Assert.Equal(coins + won, gameData.getCoins());
+		Assert.Equal(3, gameData.getGems());
+		Assert.Equal(xp + 200, gameData.getPlayerXp());
+		Assert.True(gameData.isMissionStarObtained(0, 0));
+		Assert.False(gameData.isMissionStarObtained(0, 1));
+	}
+
+	[Theory]
+	[InlineData(true, 2)]
+	[InlineData(false, 1)]
+	public void MultiplyingTheCoinsPaysThemAgainOnlyAfterARewardedAd(bool adsFill, int times)
+	{
+		MobileAds.Fill = adsFill;
+		StartGame(0);
+		int coins = GameData.Instance.getCoins();
+		ResultsScreenHandler results = Won(() => { });
+
+		results.multiplyCoinsPressed(2);
+		FrameLoop.Run(5);
+
+		Assert.Equal(coins + times * GameData.Instance.getSessionMandatoryObjectivesCoins(), GameData.Instance.getCoins());
+	}
+
+	[Fact]
+	public void ContinueOpensTheChestPanelWithTheMissionsChest()
+	{
+		StartGame(0);
+		TokenCurrencyChest chest = ChestJobsTests.Chest(1, 1, 0, 0);
+		ResultsScreenHandler results = Won(() => { });
+		results.chestOpeningPanel = ChestJobsTests.ChestPanel(null);
+		results.passiveTokensChest = chest;
+		GameData.Instance.getTrophies().DontLetRobotDie = ScriptableObject.CreateInstance<Trophy>();
+
+		results.continuePressed();
+		FrameLoop.Step();
+
+		Assert.False(results.gameObject.activeSelf);
+		Assert.True(results.chestOpeningPanel.gameObject.activeSelf);
+		Assert.Equal(new[] { chest }, results.chestOpeningPanel.ChestsConfigs);
+	}
+
+	/// <summary>A person to escort: its walker, its body with health, its animator and what enemies aim at.</summary>
+	static ObjectiveData Escort()
+	{
+		var escort = Scenes.Add<Escort>();
+		escort.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>();
+		var person = new GameObject("Person", typeof(Animator), typeof(HealthHandler), typeof(AttackTarget));
+		person.transform.SetParent(escort.transform, false);
+		return Objective(escort, false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 });
+	}
+
+	[Fact]
+	public void AFailedObjectiveEndsTheLevelInFailure()
+	{
+		StartGame(0);
+		LevelController level = Level(new[] { Escort() });
+		Objective escort = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		Assert.True(escort.IsObjectiveActive);
+
+		escort.GetComponentInChildren<HealthHandler>().kill();
+		FrameLoop.Run(150);
+
+		Assert.True(escort.IsObjectiveFailed);
+		Assert.False(level.gameRunning);
+		Assert.True(level.resultsScreen.failureScreen.gameObject.activeSelf);
+		Assert.False(level.resultsScreen.victoryPanel.activeSelf);
+		Assert.Equal(LevelEndState.STATE_FAILED, GameData.Instance.getReturningFromLevelState());
+	}
+
+	/// <summary>The level of a mission with one objective to kill many, its player killed, and its failure screen shown.</summary>
+	static FailureScreenHandler PlayerKilled(int gems)
+	{
+		StartGame(gems);
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 10) });
+		level.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+		FrameLoop.Run(150);
+		return level.resultsScreen.failureScreen;
+	}
+
+	[Fact]
+	public void RevivingForGemsSpendsFiveAndRespawnsThePlayerInGodMode()
+	{
+		FailureScreenHandler failure = PlayerKilled(7);
+		Assert.True(failure.ReviveForHCButton.gameObject.activeSelf);
+
+		failure.reviveForHC();
+
+		LevelController level = LevelController.Instance;
+		Assert.Equal(2, GameData.Instance.getGems());
+		Assert.False(level.player.GetComponent<HealthHandler>().isDead());
+		Assert.True(level.player.GetComponent<HealthHandler>().getGodMode());
+		Assert.False(level.resultsScreen.gameObject.activeSelf);
+		Assert.True(level.gameRunning);
+		FrameLoop.Run(200);
+		Assert.False(level.player.GetComponent<HealthHandler>().getGodMode());
+	}
+
+	[Fact]
+	public void TooFewGemsRevivesNothing()
+	{
+		FailureScreenHandler failure = PlayerKilled(4);
+
+		failure.reviveForHC();
+
+		Assert.Equal(4, GameData.Instance.getGems());
+		Assert.True(LevelController.Instance.player.GetComponent<HealthHandler>().isDead());
+		Assert.True(failure.gameObject.activeSelf);
+	}
+
+	[Theory]
+	[InlineData(true, "Game")]
+	[InlineData(false, "MainMenu")]
+	public void TheFailureScreenRestartsTheMissionOrGoesToTheMenu(bool restart, string scene)
+	{
+		FailureScreenHandler failure = PlayerKilled(0);
+
+		if (restart) failure.restartMission();
+		else failure.continuePressed();
+		FrameLoop.Run(200);
+
+		Assert.Equal(scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void PauseStopsTheGamesTimeAndResumesItAndExitReturnsToTheMenu()
+	{
+		StartGame(0);
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 10) });
+		var pause = Scenes.Add<PauseScreenHandler>();
+		pause.controller = level;
+		pause.objectsToHide = new System.Collections.Generic.List<GameObject>();
+		FrameLoop.Step();
+
+		pause.togglePause();
+		FrameLoop.Run(10);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(pause.gameObject.activeSelf);
+		pause.togglePause();
+		FrameLoop.Run(30);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(pause.gameObject.activeSelf);
+
+		pause.togglePause();
+		pause.exitGame();
+		FrameLoop.Run(200);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(LevelEndState.STATE_CANCELLED, GameData.Instance.getReturningFromLevelState());
+		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 }
