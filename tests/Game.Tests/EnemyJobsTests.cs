@@ -79,6 +79,25 @@ public class EnemyJobsTests : System.IDisposable
 		Assert.Equal(950, player.GetComponent<HealthHandler>().getHealth());
 	}
 
+	[Fact]
+	public void AScoutShotAtRaisesTheAlarmAndTurnsHostileAndTougher()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		ScoutAI scout = Enemy<ScoutAI>(player, 20, 100);
+		Inspector.Set(scout, "scoutTimeSeconds", 1f, "healthIncreaseModifier", 2f, "scoutIndicator", new GameObject("Indicator"), "scoutIndicatorFill", new GameObject("Fill").AddComponent<UnityEngine.UI.Image>());
+		FrameLoop.Run(2);
+		HealthHandler health = scout.GetComponent<HealthHandler>();
+		Assert.Equal(HealthType.TYPE_NEUTRAL, health.type);
+		health.getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Run(30);
+		Assert.True(scout.scoutIndicator.activeSelf);
+		Assert.Equal(HealthType.TYPE_NEUTRAL, health.type);
+		FrameLoop.Run(40);
+		Assert.False(scout.scoutIndicator.activeSelf);
+		Assert.Equal(HealthType.TYPE_HOSTILE, health.type);
+		Assert.Equal(200, health.getMaxHealth());
+	}
+
 	/// <summary>The enemies' specs and the zombie's prefab (its health, its collider, its model), the mission's weights for the spawners.</summary>
 	static void Zombies()
 	{
