@@ -289,5 +289,248 @@ public class LiveEventJobsTests : System.IDisposable
 		Assert.True(SocialSDK.Instance.IsCheckedIn);
 		Assert.Equal(250, GameData.Instance.getLastLiveEventTournamentResult(0).playerScore);
 	}
+
+	static GameObject Child(string name, Transform parent)
+	{
+		return LeaderboardTests.Rect(name, parent).gameObject;
+	}
+
+	// An event tile's prefab (kept under an inactive root, as an asset is out of the scene) with the parts its event sets.
+	static T Tile<T>(LiveEventsPanelHandler panel, Transform prefabs) where T : LiveEventsTileHandler
+	{
+		T tile = Part<T>(typeof(T).Name, prefabs);
+		Transform t = tile.transform;
+		tile.LiveEventsPanelHandlerReference = panel;
+		tile.TypeTitleText = Part<Text>("title", t);
+		tile.PlayButtonTexts = new[] { Part<Text>("play", t), Part<Text>("playForFee", t), Part<Text>("notYet", t) };
+		tile.PlayButtonEntryFeeText = Part<Text>("fee", t);
+		tile.PlayButtonEntryFeeCurrencyImage = Part<Image>("feeIcon", t);
+		tile.PlayButtonTimerText = Part<Text>("timer", t);
+		tile.PlayButtonBackgroundColorImage = Part<Image>("buttonBack", t);
+		tile.PlayButtonTopColorImage = Part<Image>("buttonTop", t);
+		tile.PlayButton = Part<DelayedButton>("PlayButton", t).gameObject;
+		tile.PlayButton.AddComponent<CanvasGroup>();
+		tile.DisablealbeButtonHandler = Inspector.Set(tile.PlayButton.AddComponent<DisableableButton>(), "Images", new Image[0]);
+		tile.RequirementIconRootRef = Child("requirementIcon", t);
+		tile.RequirementIconImageRef = Part<Image>("icon", t);
+		tile.RequirementTextLine1Ref = Part<Text>("requirement1", t);
+		tile.RequirementTextLine2Ref = Part<Text>("requirement2", t);
+		tile.RequirementsPanelRoot = Child("requirements", t);
+		tile.BackgroundRawImageTextureRef = Part<RawImage>("background", t);
+		return tile;
+	}
+
+	static LiveEventsAllBackgroundsHandler Backgrounds(string name)
+	{
+		var all = Inspector.Add<LiveEventsAllBackgroundsHandler>(name);
+		all.Backgrounds = new LiveEventsBackgroundHandler[2];
+		for (int i = 0; i < all.Backgrounds.Length; i++)
+		{
+			LiveEventsBackgroundHandler background = all.Backgrounds[i] = Part<LiveEventsBackgroundHandler>("background" + i, all.transform);
+			background.NoLeaderboardsCameraObject = Part<Camera>("camera", background.transform).gameObject;
+			background.EnvironmentSceneRoot = Child("environment", background.transform);
+		}
+		return all;
+	}
+
+	static LiveEventsHordeInfoPanelHandler HordeInfoPanel(Transform prefabs)
+	{
+		var info = Part<LiveEventsHordeInfoPanelHandler>("HordeInfoPanel", prefabs);
+		info.PanelTitleText = Part<Text>("title", info.transform);
+		RewardProgressBar bar = info.RewardProgressBarHandler = Part<RewardProgressBar>("rewards", info.transform);
+		bar.fillbar = Part<Image>("fill", bar.transform);
+		bar.rewardContainers = new List<RewardProgressBar.RewardContainer>();
+		for (int i = 0; i < 3; i++)
+		{
+			Transform reward = Child("reward" + i, bar.transform).transform;
+			bar.rewardContainers.Add(new RewardProgressBar.RewardContainer { rewardContainer = reward.gameObject, rewardBG = Part<Image>("bg", reward),
+				rewardIcon = Part<Image>("icon", reward), rewardAmount = Part<Text>("amount", reward), archievedParticle = Child("particle", reward),
+				checkmark = Child("check", reward), ShowRankPoints = true, RankPointsTextRef = Part<Text>("points", reward) });
+		}
+		return info;
+	}
+
+	// The menu's live events panel (the weapons' specs at hand for the requirements), opened.
+	static LiveEventsPanelHandler Panel()
+	{
+		Skill rifle = GameData.Instance.getSkills().SkillsDictionary["RIFLE"];
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, WeaponUpgradeSkills = new[] { rifle } } });
+		var panel = Inspector.Add<LiveEventsPanelHandler>("LiveEventsPanel");
+		panel.gameObject.SetActive(false);
+		panel.tileContainer = Child("tiles", panel.transform);
+		GameObject prefabs = Child("Prefabs", null);
+		prefabs.SetActive(false);
+		panel.hordeTilePrefab = Tile<LiveEventsHordeTileHandler>(panel, prefabs.transform);
+		panel.bossFightTilePrefab = Tile<LiveEventsBossFightTileHandler>(panel, prefabs.transform);
+		var next = Tile<LiveEventsNextEventTileHandler>(panel, prefabs.transform);
+		next.StartsInText = Part<Text>("startsIn", next.transform);
+		next.InfoText = Part<Text>("info", next.transform);
+		panel.nextEventTilePrefab = next;
+		panel.MainCanvas = Inspector.Add<Canvas>("Canvas");
+		panel.hordeTilePrefab.InfoPanel = HordeInfoPanel(prefabs.transform);
+		panel.tournamentResultTilePrefab = Play.Scenes.Add<TournamentResultTileHandler>(Child("ResultTile", prefabs.transform));
+		panel.tournamentResultTilePrefab.leaguesInfo = new TournamentResultTileHandler.LeagueInfo[5];
+		for (int i = 0; i < 5; i++) panel.tournamentResultTilePrefab.leaguesInfo[i].leagueEmblems = new Sprite[3];
+		panel.LiveEventHordeEnemiesForLevelPrefabPath = new[] { "LiveEvents/Horde1", "LiveEvents/Horde2" };
+		panel.EntranceFeePopup = EntrancePopup();
+		panel.LoadingImage = Child("loading", panel.transform);
+		panel.WaitingForRewardsPanel = Child("waiting", panel.transform);
+		panel.HordeBackgroundsHandler = Backgrounds("HordeBackgrounds");
+		panel.BossFightsBackgroundsHandler = Backgrounds("BossFightBackgrounds");
+		panel.LiveEventHordeEnvironments = panel.LiveEventBossFightEnvironments = new LiveEventHordeEnvironmentPrefabConfig[0];
+		panel.LiveEventBossFightEnemiesForLevelPrefabPath = new[] { "LiveEvents/Boss1", "LiveEvents/Boss2" };
+		panel.CoinsCurrencySprite = Resources.Load<Sprite>("UI/Coins");
+		panel.gameObject.SetActive(true);
+		return panel;
+	}
+
+	[Fact]
+	public void ThePanelMakesATilePerEventWithItsCountdownFeeAndRequirement()
+	{
+		Schedule();
+		LiveEventsPanelHandler panel = Panel();
+		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
+		FrameLoop.Run(60);
+
+		var horde = panel.tileContainer.GetComponentInChildren<LiveEventsHordeTileHandler>();
+		var next = panel.tileContainer.GetComponentInChildren<LiveEventsNextEventTileHandler>();
+		Assert.False(panel.LoadingImage.activeSelf);
+		Assert.Equal("HORDE - LEVEL 1", horde.TypeTitleText.text);
+		Assert.Matches(@"^Ends in (7d 00h 00m 00s|6d 23h 59m \d\ds)$", horde.PlayButtonTimerText.text);
+		Assert.Equal("PLAY 100", horde.PlayButtonEntryFeeText.text);
+		Assert.Same(panel.CoinsCurrencySprite, horde.PlayButtonEntryFeeCurrencyImage.sprite);
+		Assert.True(horde.RequirementsPanelRoot.activeSelf);
+		Assert.Equal("LEVEL <color=#" + ColorUtility.ToHtmlStringRGBA(horde.RequirementLevelColor) + ">2</color>", horde.RequirementTextLine2Ref.text);
+		Assert.False(horde.PlayButton.GetComponent<DelayedButton>().interactable);
+		Assert.Equal("NEXT EVENT", next.TypeTitleText.text);
+		Assert.StartsWith("<color=orange>Boss fight starts in</color> ", next.StartsInText.text);
+		Assert.Equal(1, panel.BossFightsBackgroundsHandler.Backgrounds[1].EnvironmentSceneRoot.transform.childCount);
+	}
+
+	[Fact]
+	public void AfterAnEventEndedThePanelWaitsForItsResultAndThenShowsTheResultTile()
+	{
+		Schedule(gameData =>
+		{
+			gameData.setLiveEventEndTimestamp(Utils.getSystemTimestamp() - 60);
+			gameData.setLastLiveEventTournamentResult(1, 0, 1, 8345);
+		});
+		SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":8345,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
+		LiveEventsPanelHandler panel = Panel();
+		FrameLoop.Step();
+		Assert.True(panel.WaitingForRewardsPanel.activeSelf);
+		Assert.Equal(0, panel.tileContainer.transform.childCount);
+		Inspector.Add<Deeplink>("Deeplink"); // SWIM reads its messages once the deep links can take them
+		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
+		FrameLoop.Step();
+
+		Assert.False(panel.WaitingForRewardsPanel.activeSelf);
+		Assert.Null(panel.tileContainer.GetComponentInChildren<LiveEventsHordeTileHandler>());
+		var result = panel.tileContainer.GetComponentInChildren<TournamentResultTileHandler>();
+		Assert.Equal(("HORDE - LEVEL 1", "2", "01:23.45", "+20"), (result.titleText.text, result.playerTournamentPositionText.text, result.playerBestTimeText.text, result.currencyRewardAmountText.text));
+		Assert.Equal(-1, GameData.Instance.getLastTournamentEndTimestamp());
+	}
+
+	[Fact]
+	public void TheLevelShowsTheEventsTopPlayersWithTheirTimes()
+	{
+		LiveEventsController events = Schedule();
+		GameData.Instance.setHordeSession(events.getEvents(true)[0]);
+		int board = 0;
+		LeaderboardController.Instance.JoinTournament(1, 1, (ok, id) => board = id);
+		SwimJobsTests.Until(() => board > 0);
+		SwimServer.SetScore((uint)board, SwimServer.CreateAccount("Commander Ace"), 9000);
+		SwimServer.SetScore((uint)board, SocialSDK.Instance.AccountID, 8345);
+		var rows = new GameObject[3];
+		for (int i = 0; i < rows.Length; i++)
+			rows[i] = Inspector.Add<LiveEventTopPlayerObject>("top" + i, "Name", new GameObject("name").AddComponent<Text>(), "Points", new GameObject("points").AddComponent<Text>()).gameObject;
+		Inspector.Add<LiveEventTopPlayers>("TopPlayers", "topPlayersObjects", rows);
+		FrameLoop.Step();
+		SwimJobsTests.Until(() => rows[0].activeSelf);
+		FrameLoop.Step();
+
+		var shown = System.Array.ConvertAll(rows, r => r.GetComponent<LiveEventTopPlayerObject>());
+		Assert.Equal(new[] { true, true, false }, System.Array.ConvertAll(rows, r => r.activeSelf));
+		Assert.Equal(("Commande", "01:30.00"), (shown[0].Name.text, shown[0].Points.text));
+		Assert.Equal("01:23.45", shown[1].Points.text);
+		Assert.Equal(Color.white, shown[1].Name.color);
+	}
+
+	static LeaderboardHeaderHandler Header(string name)
+	{
+		return Inspector.Add<LeaderboardHeaderHandler>(name, "background", new GameObject("background").AddComponent<Image>(), "inActiveEffect", new GameObject("inactive"));
+	}
+
+	[Fact]
+	public void TheGlobalLeaderboardListsItsTopPlayersAndThePlayersOwnRow()
+	{
+		Schedule();
+		SwimServer.SetScore(900, SwimServer.CreateAccount("Ace"), 9000);
+		SwimServer.SetScore(900, SocialSDK.Instance.AccountID, 12000);
+		LeaderboardHandler board = Leaderboard();
+		LeaderboardPlayerHandler mine = LeaderboardTests.Line("mine", null);
+		mine.gameObject.SetActive(false);
+		Inspector.Set(board, "LocalHeader", Header("local"), "GlobalHeader", Header("global"), "Global", new GameObject("Global"),
+			"GlobalPlayerPanel", new GameObject("GlobalPlayers"), "GlobalPlayingPlayer", mine, "active", Color.green, "deactive", Color.gray);
+		FrameLoop.Step();
+		board.SetGlobalLeaderboardId(900);
+		board.ChangeHeaderToLocal(false);
+		SwimJobsTests.Until(() => mine.gameObject.activeSelf);
+
+		var rows = board.GlobalPlayerPanel.GetComponentsInChildren<LeaderboardPlayerHandler>();
+		Assert.Equal(new[] { GameData.Instance.getPlayerName(), "Ace" }, System.Array.ConvertAll(rows, r => r.Name.text));
+		Assert.Equal(new[] { "02:00.00", "01:30.00" }, System.Array.ConvertAll(rows, r => r.Time.text));
+		Assert.Equal((GameData.Instance.getPlayerName(), "1"), (mine.Name.text, mine.Rank.text));
+		Assert.False(board.local.gameObject.activeSelf);
+		Assert.True(board.Global.activeSelf);
+		Assert.Equal((Color.gray, true), (board.LocalHeader.background.color, board.LocalHeader.inActiveEffect.activeSelf));
+		Assert.Equal((Color.green, false), (board.GlobalHeader.background.color, board.GlobalHeader.inActiveEffect.activeSelf));
+	}
+
+	// The menu's live events button: the time left of the event, and a mark while a tournament's result waits (one of no tournament is dropped).
+	[Theory]
+	[InlineData(1, true)]
+	[InlineData(0, false)]
+	public void TheMenusEventTimerShowsTheTimeLeftAndMarksAWaitingResult(int tournamentId, bool marked)
+	{
+		Schedule(gameData => gameData.AddTournamentEndMessage(new SWIMManager.TournamentEndMessage
+			{ tid = tournamentId, bp = 1, sv = 8345, tcfg = new SWIMManager.TournamentCustomConfig { eventLevel = 1, eventType = "HORDE" } }));
+		var timerRoot = new GameObject("timer");
+		timerRoot.SetActive(false);
+		var timer = Inspector.Add<LiveEventsTimerHandler>("LiveEventsTimer", "TimerRoot", timerRoot, "TimerText", new GameObject("time").AddComponent<Text>(),
+			"NotificationRoot", new GameObject("notification"), "NotificationText", new GameObject("mark").AddComponent<Text>(), "HideInsideThisMenuPanels", new MenuPanel[0]);
+		FrameLoop.Run(2);
+
+		Assert.True(timerRoot.activeSelf);
+		Assert.Matches(@"^(7d 0h 0m|6d 23h 59m)$", timer.TimerText.text);
+		Assert.Equal(marked, timer.NotificationRoot.activeSelf);
+		Assert.Equal(marked ? "!" : "", timer.NotificationText.text);
+		Assert.Equal(marked ? 1 : 0, GameData.Instance.GetTournamentEndMessages().Count);
+	}
+
+	[Fact]
+	public void TheHordeTilesInfoShowsItsRewardsAndTheOnesWon()
+	{
+		LiveEventsController events = Schedule(gameData => gameData.setLiveEventProgress(0, 1));
+		events.getEvents(true)[0].rewards.RemoveAt(2);
+		Play.Scenes.Add<AudioManager>();
+		Play.Scenes.Add<SoundConfig>();
+		LiveEventsPanelHandler panel = Panel();
+		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
+		panel.tileContainer.GetComponentInChildren<LiveEventsHordeTileHandler>().ClickInfo();
+		FrameLoop.Step();
+
+		var info = (LiveEventsHordeInfoPanelHandler)panel.CurrentInfoPanel;
+		Assert.Same(panel.MainCanvas.transform, info.transform.parent);
+		Assert.Equal("EVENT INFO", info.PanelTitleText.text);
+		List<RewardProgressBar.RewardContainer> rewards = info.RewardProgressBarHandler.rewardContainers;
+		Assert.Equal(new[] { true, true, false }, rewards.ConvertAll(r => r.rewardContainer.activeSelf));
+		Assert.Equal(new[] { "x500", "x20" }, rewards.GetRange(0, 2).ConvertAll(r => r.rewardAmount.text));
+		Assert.Equal(new[] { "+10 RANK POINTS", "+5 RANK POINTS" }, rewards.GetRange(0, 2).ConvertAll(r => r.RankPointsTextRef.text));
+		Assert.Equal(new[] { true, false }, rewards.GetRange(0, 2).ConvertAll(r => r.checkmark.activeSelf));
+		info.ClosePanel();
+		FrameLoop.Step();
+		Assert.Null(panel.CurrentInfoPanel);
+	}
 }
 

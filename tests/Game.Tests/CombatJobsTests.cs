@@ -1,0 +1,244 @@
+using System.IO;
+using System.Linq;
+using Game.Tests;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandardAssets.Characters.ThirdPerson;
+using Xunit;
+
+// The player in combat: moving, shooting, bullets and hits, health and status, pickups, items and allies.
+public class CombatJobsTests : System.IDisposable
+{
+	/// <summary>The next tests start with no saved profile.</summary>
+	public void Dispose() { new MissionJobsTests().Dispose(); }
+
+	/// <summary>The Game scene of a mission that lasts, its player able to walk.</summary>
+	static LevelController Level()
+	{
+		MissionJobsTests.StartGame(0);
+		PioneerSkills skills = GameData.Instance.getSkills();
+		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
+		GameData.Instance.setActiveSkill(0, EquipmentIds.GRENADE);
+		GameData.Instance.setActiveSkill(1, EquipmentIds.NONE);
+		GameData.Instance.setActiveSkill(2, EquipmentIds.NONE);
+		File.WriteAllText(Path.Combine(Resources.folder, "CombatTestItem.json"), "{ \"m_Components\": [ { \"m_Script\": \"PlayerSpawned\" } ] }");
+		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 2, resourcePath = "CombatTestItem" } };
+		Inspector.Add<ListConfig<WeaponSpecs, WeaponIds>>("WeaponConfig", "specs", new[] { new WeaponSpecs() });
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 99) });
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		level.player.AddComponent<BoxCollider>();
+		level.player.AddComponent<Rigidbody>();
+		level.player.AddComponent<ThirdPersonCharacter>();
+		return level;
+	}
+
+	[Fact]
+	public void TheJoystickWalksThePlayerAndTheCameraFollowsAndShakes()
+	{
+		LevelController level = Level();
+		var joystick = new GameObject("Joystick", typeof(RectTransform), typeof(Image));
+		new GameObject("Inner", typeof(RectTransform), typeof(Image)).transform.SetParent(joystick.transform, false);
+		JoystickHandler stick = joystick.AddComponent<JoystickHandler>();
+		level.player.AddComponent<MeleeHandler>();
+		Inspector.Set(level.player.AddComponent<TapToMove>(), "joystick", joystick);
+		FrameLoop.Run(120);
+
+		Vector3 start = level.player.transform.position;
+		stick.OnPointerDown(new Vector2(100, 1));
+		FrameLoop.Run(60);
+		Vector3 walked = level.player.transform.position;
+		Vector3 way = walked - start;
+		Assert.True(way.x > 1f && way.z < -1f);
+		Assert.True(Mathf.Abs(way.x + way.z) < 0.1f);
+
+		stick.OnPointerUp(Vector2.zero);
+		FrameLoop.Run(10);
+		Assert.Equal(walked, level.player.transform.position);
+		CameraFollow follow = level.mainCamera.GetComponent<CameraFollow>();
+		Vector3 still = level.mainCamera.transform.position;
+		Assert.Equal(walked.x + follow.xOffset, still.x, 1);
+
+		follow.shake(0.5f, 2f);
+		FrameLoop.Step();
+		Assert.NotEqual(still, level.mainCamera.transform.position);
+		FrameLoop.Run(40);
+		Assert.Equal(still, level.mainCamera.transform.position);
+	}
+
+	/// <summary>A weapon whose bullet prefab (a collider, a movement and the BulletHandler) the pool loads from Resources.</summary>
+	static WeaponSpecs Weapon(string movement)
+	{
+		string name = "CombatTestBullet" + movement;
+		File.WriteAllText(Path.Combine(Resources.folder, name + ".json"), "{ \"m_Components\": [ { \"m_Script\": \"UnityEngine.BoxCollider\" }, { \"m_Script\": \"" + movement + "\" }, { \"m_Script\": \"BulletHandler\", \"removeOnHit\": true } ] }");
+		return new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, resourcePath = name, initialPoolSize = 2, damage = 30, firerate = 0.25f, range = 6, projectileSpeed = 12, nrOfBullets = 1 };
+	}
+
+	static HealthHandler Enemy(Vector3 position)
+	{
+		var enemy = Inspector.Add<HealthHandler>("Enemy", "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
+		enemy.gameObject.AddComponent<BoxCollider>();
+		enemy.transform.position = position;
+		FrameLoop.Step();
+		return enemy;
+	}
+
+	[Fact]
+	public void ABulletFliesHitsItsTargetDealsItsDamageAndGoesBackToThePool()
+	{
+		LevelController level = Level();
+		WeaponSpecs weapon = Weapon("LinearMovementHandler");
+		ListConfig<WeaponSpecs, WeaponIds>.instance.specs = new[] { weapon };
+		ListConfig<WeaponSpecs, WeaponIds>.AddNewElementsToPool(weapon);
+		Vector3 from = level.player.transform.position;
+		HealthHandler enemy = Enemy(from + Vector3.forward * 3);
+
+		BulletHandler Fire(Vector3 at)
+		{
+			BulletHandler bullet = ListConfig<WeaponSpecs, WeaponIds>.getFromPool(weapon.id).GetComponent<BulletHandler>();
+			bullet.transform.position = from;
+			bullet.init(weapon.projectileSpeed, 1, weapon.damage, DamageType.TYPE_DEFAULT, level.player);
+			bullet.MaxRange = weapon.range;
+			bullet.setTarget(at);
+			return bullet;
+		}
+		BulletHandler hit = Fire(enemy.transform.position), miss = Fire(from + Vector3.back * 20);
+		FrameLoop.Run(10);
+		Assert.Equal(from.z + 2f, hit.transform.position.z, 0);
+		hit.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+
+		Assert.Equal(70f, enemy.getHealth());
+		Assert.False(hit.gameObject.activeSelf);
+		Assert.True(miss.gameObject.activeSelf);
+		FrameLoop.Run(25);
+		Assert.False(miss.gameObject.activeSelf);
+		Assert.Equal(from.z - weapon.range, miss.transform.position.z, 0);
+		Assert.Same(hit.gameObject, ListConfig<WeaponSpecs, WeaponIds>.getFromPool(weapon.id));
+	}
+
+	[Fact]
+	public void FrozenStopsTheEnemyAndHurtsGodModeBlocksDamageAndTheKillIsCounted()
+	{
+		LevelController level = Level();
+		var enemy = new GameObject("Enemy");
+		enemy.AddComponent<BoxCollider>();
+		Inspector.Set(enemy.AddComponent<StatusEffectHandler>(), "effects", new[] { new StatusEffect { id = StatusEffectIds.STATUS_FROZEN } });
+		var health = Inspector.Set(enemy.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
+		var attack = enemy.AddComponent<MeleeHandler>();
+		var movement = enemy.AddComponent<LinearMovementHandler>();
+		FrameLoop.Step();
+		SpawnerUtils.EnemySpawned(enemy);
+
+		enemy.GetComponent<StatusEffectHandler>().applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f, 10f, level.player);
+		FrameLoop.Run(30);
+		Assert.False(attack.enabled || movement.enabled);
+		Assert.Equal(95f, health.getHealth(), 0);
+		FrameLoop.Run(35);
+		Assert.True(attack.enabled && movement.enabled);
+		Assert.Equal(90f, health.getHealth(), 0);
+
+		health.setGodMode(true);
+		health.getHit(Vector3.zero, 50f, DamageType.TYPE_DEFAULT, level.player);
+		Assert.Equal(90f, health.getHealth(), 0);
+		health.setGodMode(false);
+		health.getHit(Vector3.zero, 200f, DamageType.TYPE_DEFAULT, level.player);
+		Assert.True(health.isDead());
+		Assert.Equal("1/99", MissionController.Instance.TopObjectiveCounter.text);
+	}
+
+	[Fact]
+	public void AKilledEnemyDropsGemsThatFlyToThePlayerAndCountInTheSession()
+	{
+		LevelController level = Level();
+		HealthHandler enemy = Enemy(level.player.transform.position + Vector3.forward * 4);
+		Inspector.Set(enemy.gameObject.AddComponent<CollectibleSource>(), "currencyType", GameCurrency.GEMS, "minSpawnCount", 2, "maxSpawnCount", 2);
+		FrameLoop.Step();
+
+		enemy.getHit(Vector3.zero, 100f, DamageType.TYPE_DEFAULT, level.player);
+		CollectibleHandler[] gems = Object.FindObjectsOfType<CollectibleHandler>();
+		Assert.Equal(2, gems.Length);
+		FrameLoop.Run(30);
+		Assert.Equal(0, GameData.Instance.getSessionGemCount());
+		FrameLoop.Run(60);
+		Assert.Equal(2, GameData.Instance.getSessionGemCount());
+		Assert.All(gems, gem => Assert.False(gem != null && gem.gameObject.activeSelf));
+	}
+
+	/// <summary>The player's gun: its model holds the bullet spawn point, its overheat time, damage and range come from its upgrade card.</summary>
+	static PlayerShootingHandler Gun(LevelController level, WeaponSpecs weapon, float overheatTime)
+	{
+		PioneerSkills skills = GameData.Instance.getSkills();
+		Skill card = ScriptableObject.CreateInstance<Skill>();
+		card.Id = "COMBAT_TEST_GUN";
+		var upgrades = new System.Collections.Generic.List<SkillUpgrade>();
+		foreach (var (type, value) in new[] { (skills.WeaponOverheat, overheatTime), (skills.WeaponDamage, weapon.damage), (skills.WeaponRange, weapon.range) })
+			upgrades.Add(new SkillUpgrade { UpgradeType = type, Values = new[] { value, value } });
+		Inspector.Set(card, "upgrades", upgrades);
+		skills.SkillsDictionary[card.Id] = card;
+		weapon.WeaponUpgradeSkills = new[] { card };
+		weapon.weaponPrefabPath = "CombatTestGun";
+		ListConfig<WeaponSpecs, WeaponIds>.instance.specs = new[] { weapon };
+		new GameObject("BulletSpawnPoint").transform.SetParent(((GameObject)Resources.Load(weapon.weaponPrefabPath)).transform);
+		Play.Scenes.Add<ConsoleManager>();
+		Play.Scenes.Add<IngameTextHandler>(level.player);
+		var gun = level.player.AddComponent<PlayerShootingHandler>();
+		gun.isOverheatSystemAvaible = true;
+		gun.weaponSpawnTransform = level.player.transform;
+		gun.GetComponent<OverheatHandler>().CoolingIndicator = new GameObject("CoolingIndicator", typeof(RectTransform)).AddComponent<Image>();
+		return gun;
+	}
+
+	[Fact]
+	public void HoldingAttackFiresPooledBulletsAtTheRateUntilTheGunOverheatsThenItCools()
+	{
+		LevelController level = Level();
+		WeaponSpecs weapon = Weapon("LinearMovementHandler");
+		weapon.coolingTime = 0.5f;
+		weapon.range = 30;
+		PlayerShootingHandler gun = Gun(level, weapon, 1f);
+		var button = new GameObject("AttackButton", typeof(Button)).AddComponent<AttackButton>();
+		gun.attackButton = button;
+		FrameLoop.Step();
+		int Fired() => ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].Count(b => b.activeSelf);
+		OverheatHandler heat = gun.GetComponent<OverheatHandler>();
+
+		button.OnPointerDown(null);
+		FrameLoop.Run(40);
+		Assert.Equal(3, Fired());
+		Assert.False(heat.IsOverheat);
+		FrameLoop.Run(35);
+		Assert.True(heat.IsOverheat);
+		int fired = Fired();
+		FrameLoop.Run(30);
+		Assert.Equal(fired, Fired());
+		button.OnPointerUp(null);
+		FrameLoop.Run(60);
+		Assert.False(heat.IsOverheat || heat.IsCooling);
+		Assert.Equal(0f, heat.WeaponTemperature);
+	}
+
+	[Fact]
+	public void AnItemSlotPlacesItsItemBesideThePlayerCountsTheUseAndWaitsForItsCooldown()
+	{
+		LevelController level = Level();
+		SkillSlot slot = level.skillSlots[0];
+		FrameLoop.Step();
+		GameObject[] Items() => ListConfig<EquipmentSpecs, EquipmentIds>.instance.pool[EquipmentIds.GRENADE].Where(i => i.activeSelf).ToArray();
+
+		slot.activated();
+		FrameLoop.Run(3);
+		Assert.Single(Items());
+		Assert.Equal(1.5f, Vector3.Distance(level.player.transform.position, Items()[0].transform.position), 2);
+		Assert.Equal(1, GameData.Instance.getItemUsed(0));
+		Assert.True(slot.cooldownBase.activeSelf);
+		slot.activated();
+		FrameLoop.Run(3);
+		Assert.Single(Items());
+
+		FrameLoop.Run(120);
+		Assert.False(slot.cooldownBase.activeSelf);
+		slot.activated();
+		FrameLoop.Run(3);
+		Assert.Equal(2, Items().Length);
+		Assert.Equal(2, GameData.Instance.getItemUsed(0));
+	}
+}
