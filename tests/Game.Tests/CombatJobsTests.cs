@@ -241,4 +241,39 @@ public class CombatJobsTests : System.IDisposable
 		Assert.Equal(2, Items().Length);
 		Assert.Equal(2, GameData.Instance.getItemUsed(0));
 	}
+
+	[Fact]
+	public void ADestroyedHordeTurretIsRepairedByStandingInItsCircle()
+	{
+		LevelController level = Level();
+		var turret = new GameObject("Turret");
+		turret.transform.position = level.player.transform.position + Vector3.right * 10;
+		turret.AddComponent<BoxCollider>();
+		HealthHandler health = Play.Scenes.Add<HealthHandler>(turret);
+		health.hitAnimationBone = null;
+		var bar = new GameObject("Bar");
+		bar.transform.SetParent(turret.transform, false);
+		health.healthbar.transform.SetParent(bar.transform, false);
+		turret.AddComponent<TurretShootingHandler>();
+		turret.AddComponent<TurretAI>();
+		Play.Scenes.Add<IngameTextHandler>(turret);
+		new GameObject("Circle").AddComponent<ObjectiveCircle>().transform.SetParent(turret.transform, false);
+		HordeTurretHandler handler = Play.Scenes.Add<HordeTurretHandler>(turret);
+		handler.timeToHeal = 1;
+		FrameLoop.Step();
+
+		health.getHit(Vector3.zero, 100f, DamageType.TYPE_DEFAULT, null);
+		FrameLoop.Run(90);
+		Assert.True(health.isDead());
+		Assert.False(turret.GetComponent<TurretShootingHandler>().enabled || bar.activeSelf);
+		Assert.True(handler.progressBase.activeSelf);
+
+		level.player.transform.position = turret.transform.position + Vector3.forward * 3;
+		FrameLoop.Run(30);
+		Assert.InRange(handler.progressFill.fillAmount, 0.4f, 0.6f);
+		FrameLoop.Run(40);
+		Assert.Equal(health.getMaxHealth(), health.getHealth());
+		Assert.True(turret.GetComponent<TurretShootingHandler>().enabled && bar.activeSelf);
+		Assert.False(handler.progressBase.activeSelf);
+	}
 }
