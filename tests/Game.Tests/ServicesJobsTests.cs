@@ -13,7 +13,6 @@ public class ServicesJobsTests
 	public void AdsPauseAudioWhileTheyShowAndTimeInAMissionAndTheRewardedCapHoldsVideosBack()
 	{
 		FrameLoop.Reset();
-		AdvertisementManager.InterstitialSystemActive = true; // a static that an earlier start (a loading-screen error) may have switched off
 		Add<InternetConnectionManager>("InternetConnectionManager");
 		Add<MainThreadExecManager>("MainThreadExecManager");
 		Add<AdFadeManager>("AdFadeManager", "Fade", new GameObject("AdFade"));
