@@ -46,7 +46,7 @@ public class TrophyJobsTests : System.IDisposable
 	}
 
 	/// <summary>The trophies' config: the tutorial's trophy, two to collect things, one to kill bosses, one tier each for the last three.</summary>
-	static PioneerTrophies Config()
+	internal static PioneerTrophies Config()
 	{
 		PioneerTrophies trophies = ScriptableObject.CreateInstance<PioneerTrophies>();
 		trophies.BronzeTier = Tier("TROPHY_BRONZE", 5);
@@ -61,7 +61,7 @@ public class TrophyJobsTests : System.IDisposable
 	}
 
 	/// <summary>The loading scene's managers with a new profile and the given trophies' config.</summary>
-	static GameData StartGame(PioneerTrophies trophies)
+	internal static GameData StartGame(PioneerTrophies trophies)
 	{
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
@@ -160,7 +160,7 @@ public class TrophyJobsTests : System.IDisposable
 	}
 
 	/// <summary>The trophy room as the menu holds it: a tile for each trophy, the tiers' navigation, the reward panels.</summary>
-	static TrophyRoomPanelHandler Room(PioneerTrophies trophies)
+	internal static TrophyRoomPanelHandler Room(PioneerTrophies trophies)
 	{
 		TrophyTileHandler template = Scenes.Add<TrophyTileHandler>(new GameObject("TrophyTile", typeof(RectTransform)));
 		template.ActiveColors = template.InactiveColors = new List<Color> { Color.white, Color.white, Color.white };

@@ -14,7 +14,7 @@ public class TutorialJobsTests : System.IDisposable
 	}
 
 	/// <summary>The menu's tutorial overlay: the fade, the hint with its typewriter, the hand.</summary>
-	static TutorialManager Overlay()
+	internal static TutorialManager Overlay()
 	{
 		var hint = new GameObject("hint", typeof(RectTransform), typeof(Image));
 		Add<Typewriter>("typewriter", "targetText", new GameObject("text").AddComponent<Text>()).transform.SetParent(hint.transform);

@@ -1,0 +1,51 @@
+using Play;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The menu tutorials that lead to the daily reward and through the trophy room.
+public class TutorialFlowsTests : System.IDisposable
+{
+	public void Dispose()
+	{
+		FrameLoop.Reset();
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.Save();
+	}
+
+	[Fact]
+	public void DailyRewardTutorialLeadsFromTheStoreToPlayAndSavesTheTutorialDone()
+	{
+		GameData gameData = MenuJobsTests.Loading(false, "{}");
+		Game.Tests.Inspector.Set(gameData, "_pioneerTrophies", TrophyJobsTests.Config());
+		gameData.IncreaseTotalFreeChests();
+		new GameObject("Main Camera", typeof(Camera), typeof(CameraMain)) { tag = "MainCamera" };
+		Scenes.Add<PushNotificationsManager>();
+		Scenes.Add<CheckInternetConnection>().enabled = false;
+		TutorialManager overlay = TutorialJobsTests.Overlay();
+		overlay.TutorialHint.gameObject.AddComponent<CanvasGroup>();
+		TutorialDailyReward tutorial = Scenes.Add<TutorialDailyReward>();
+		tutorial.ScrollHandler.gameObject.AddComponent<ScrollRect>();
+		Transform hand = overlay.TutorialHandHandler.handRoot.transform;
+		tutorial.StoreNavigationButton.transform.position = new Vector3(100, 50, 0);
+		FrameLoop.Run(30);
+		Assert.True(tutorial.StoreNavigationButton.GetComponent<Canvas>().overrideSorting);
+		Assert.NotEqual(Vector3.zero, hand.position);
+
+		tutorial.StoreNavigationButton.GetComponent<Button>().onClick.Invoke();
+		FrameLoop.Step();
+		Assert.True(tutorial.PopupHandler.gameObject.activeSelf);
+		tutorial.PopupHandler.OkButton.onClick.Invoke();
+		FrameLoop.Run(10);
+		Assert.NotNull(tutorial.PlayNavigationButton.GetComponent<Canvas>());
+		Assert.False(gameData.tutorialDailyRewardsCompleted);
+
+		tutorial.PlayNavigationButton.GetComponent<Button>().onClick.Invoke();
+		Assert.False(overlay.BackgroundFade.gameObject.activeSelf);
+		FrameLoop.Step();
+		FrameLoop.Reset(); // the next start reads the saved profile
+		gameData = Scenes.Add<GameData>();
+		FrameLoop.Step();
+		Assert.True(gameData.tutorialDailyRewardsCompleted);
+	}
+}
