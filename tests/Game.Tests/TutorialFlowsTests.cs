@@ -48,4 +48,45 @@ public class TutorialFlowsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.True(gameData.tutorialDailyRewardsCompleted);
 	}
+
+	[Fact]
+	public void TrophyRoomTutorialLeadsThroughTheFirstClaimAndSavesItsFlag()
+	{
+		PioneerTrophies trophies = TrophyJobsTests.Config();
+		GameData gameData = TrophyJobsTests.StartGame(trophies);
+		gameData.tutorialFirstGameplayCompleted = gameData.tutorialAbilityUpgradeCompleted = gameData.tutorialSecondGameplayCompleted = true;
+		gameData.tutorialGearUpgradeCompleted = gameData.tutorialMedkitGameplayCompleted = gameData.tutorialDailyRewardsCompleted = true;
+		TrophiesManager.SetTrophyProgressToCompleted(trophies.FinishTutorial); // as the daily-reward tutorial ends
+		Scenes.Add<AndroidBackButtonManager>();
+		new GameObject("Main Camera", typeof(Camera), typeof(CameraMain)) { tag = "MainCamera" };
+		TutorialManager overlay = TutorialJobsTests.Overlay();
+		overlay.TutorialHint.gameObject.AddComponent<CanvasGroup>();
+		Button fade = overlay.BackgroundFade.gameObject.AddComponent<Button>();
+		TrophyRoomPanelHandler room = TrophyJobsTests.Room(trophies);
+		new GameObject("claim", typeof(RectTransform), typeof(Button)).transform.SetParent(room.TrophyTileTemplate.ClaimParent.transform);
+		room.TrophyTileTemplate.gameObject.SetActive(true); // a prefab: its tiles are active from the start
+		TutorialTrophyRoom tutorial = room.TutorialTrophyRoom;
+		tutorial.CardsContinue.AddComponent<Button>();
+		tutorial.Fade.AddComponent<Button>();
+		FrameLoop.Run(30);
+		Assert.True(tutorial.gameObject.activeSelf);
+		Assert.True(overlay.BackgroundFade.gameObject.activeSelf);
+		Transform hand = overlay.TutorialHandHandler.handRoot.transform;
+		Vector3 handAtHint = hand.position;
+
+		fade.onClick.Invoke();
+		FrameLoop.Run(30);
+		Assert.True(tutorial.FirstTrophy.GetComponent<Canvas>().overrideSorting);
+		Assert.NotEqual(handAtHint, hand.position);
+
+		tutorial.ClaimReward.GetComponent<Button>().onClick.Invoke();
+		FrameLoop.Step();
+		Assert.Null(tutorial.FirstTrophy.GetComponent<Canvas>());
+		tutorial.CardsContinue.GetComponentInChildren<Button>().onClick.Invoke();
+		Assert.False(gameData.tutorialTrophyRoomCompleted);
+		tutorial.Fade.GetComponentInChildren<Button>().onClick.Invoke();
+		Assert.True(gameData.tutorialTrophyRoomCompleted);
+		FrameLoop.Run(70);
+		Assert.False(overlay.BackgroundFade.gameObject.activeSelf);
+	}
 }
