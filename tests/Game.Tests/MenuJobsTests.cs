@@ -75,7 +75,7 @@ public class MenuJobsTests : IDisposable
 	}
 
 	/// <summary>The main menu scene as Play builds it, its panels listed in MenuPanelsManager and its buttons in the navigation bar.</summary>
-	static MenuStateManager MainMenu()
+	internal static MenuStateManager MainMenu()
 	{
 		var go = new GameObject("MenuStateManager");
 		MenuPanelsManager panels = Scenes.Add<MenuPanelsManager>(go);

@@ -89,4 +89,23 @@ public class TutorialFlowsTests : System.IDisposable
 		FrameLoop.Run(70);
 		Assert.False(overlay.BackgroundFade.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void ACompletedFlowDoesNotStartAgain()
+	{
+		MenuJobsTests.Loading();
+		MenuStateManager menu = MenuJobsTests.MainMenu();
+		Assert.False(menu.TutorialDailyReward.gameObject.activeSelf || menu.TutorialAbilityUpgrade.gameObject.activeSelf || menu.TutorialUpgradeGear.gameObject.activeSelf);
+
+		PioneerTrophies trophies = TrophyJobsTests.Config();
+		GameData gameData = TrophyJobsTests.StartGame(trophies);
+		gameData.completeTutorial();
+		gameData.tutorialTrophyRoomCompleted = true;
+		TrophiesManager.SetTrophyProgressToCompleted(trophies.FinishTutorial);
+		TrophyRoomPanelHandler room = TrophyJobsTests.Room(trophies);
+		new GameObject("claim", typeof(RectTransform), typeof(Button)).transform.SetParent(room.TrophyTileTemplate.ClaimParent.transform);
+		room.TrophyTileTemplate.gameObject.SetActive(true);
+		FrameLoop.Run(2);
+		Assert.False(room.TutorialTrophyRoom.gameObject.activeSelf);
+	}
 }
