@@ -108,4 +108,24 @@ public class TutorialFlowsTests : System.IDisposable
 		FrameLoop.Run(2);
 		Assert.False(room.TutorialTrophyRoom.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void DataPrivacyLinkOfflineShowsTheNoConnectionPopupWithItsErrorCodeAndOkClosesIt()
+	{
+		MenuJobsTests.Loading();
+		Application.internetReachability = NetworkReachability.NotReachable;
+		PopupHandler popup = Scenes.Add<PopupHandler>();
+		popup.gameObject.AddComponent<ErrorReporting>();
+		popup.gameObject.SetActive(false);
+		FrameLoop.Step();
+		Game.Tests.Inspector.Add<DataPrivacyUnityButton>("privacy link", "noConnectionPopup", popup).DataPrivacyUnityButtonClicked();
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Assert.True(popup.gameObject.activeSelf);
+		Assert.Equal("NO CONNECTION", popup.TitleText.text);
+		Assert.Contains("(error: 0.100.0)", popup.PopupText.text);
+		Assert.False(popup.BackButton.gameObject.activeSelf);
+
+		popup.OkButton.onClick.Invoke();
+		Assert.False(popup.gameObject.activeSelf);
+	}
 }
