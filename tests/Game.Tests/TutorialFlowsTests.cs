@@ -128,4 +128,16 @@ public class TutorialFlowsTests : System.IDisposable
 		popup.OkButton.onClick.Invoke();
 		Assert.False(popup.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void MemchkCommandSpawnsTheMemoryCheckerWhichMeasuresEachSecond()
+	{
+		MenuJobsTests.Loading();
+		Game.Tests.Inspector.Add<ConsoleManager>("ConsoleManager");
+		FrameLoop.Step();
+		ConsoleCommandManager.CallConsoleCommand("memchk");
+		FrameLoop.Run(200);
+		MemoryChecker checker = Object.FindObjectOfType<MemoryChecker>();
+		Assert.InRange((int)Game.Tests.Inspector.Get(checker, "leakChecks"), 1, 3);
+	}
 }
