@@ -1,0 +1,59 @@
+using UnityEngine;
+using Xunit;
+
+// The rules of the objective types and star conditions that ObjectiveJobsTests leaves: each judged on its own rule.
+public class ObjectiveRulesTests : System.IDisposable
+{
+	public void Dispose()
+	{
+		new MissionJobsTests().Dispose();
+	}
+
+	/// <summary>A profile with the assault rifle (as the skill "RIFLE", not bought, beside the shotgun) in hand, and a mission of two kills with the star condition.</summary>
+	static LevelController WithRifle(StarCondition star)
+	{
+		MissionJobsTests.StartGame(0);
+		Skill rifle = ScriptableObject.CreateInstance<Skill>();
+		rifle.Id = "ASSAULT_RIFLE";
+		GameData.Instance.getSkills().SkillsDictionary["RIFLE"] = rifle;
+		Skill shotgun = ScriptableObject.CreateInstance<Skill>();
+		shotgun.Id = "SHOTGUN";
+		GameData.Instance.getSkills().SkillsDictionary["SHOTGUN"] = shotgun;
+		Object.FindObjectOfType<WeaponConfig>().specs = new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, WeaponUpgradeSkills = new[] { rifle } },
+			new WeaponSpecs { id = WeaponIds.SHOTGUN, WeaponUpgradeSkills = new[] { shotgun } } };
+		GameData.Instance.setActiveWeapon(WeaponIds.ASSAULT_RIFLE);
+		return MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 2) }, new[] { star });
+	}
+
+	[Theory]
+	[InlineData("RIFLE 0 2", 2, true)]
+	[InlineData("RIFLE 0 2", 1, false)]
+	[InlineData("RIFLE 1 1", 2, false)]
+	public void KillsWithTheWeaponAtItsLevelEarnTheStar(string value, int kills, bool earned)
+	{
+		LevelController level = WithRifle(MissionJobsTests.Star<KillsWithWeaponStarCondition>(value));
+		for (int i = 0; i < 2; i++)
+		{
+			if (i < kills)
+				level.AIKillCallback?.Invoke(); // as an enemy's AIHandler does when the player's shot kills it
+			MissionJobsTests.KillEnemy();
+		}
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		Assert.Equal(earned, GameData.Instance.isMissionStarObtained(0, 0));
+	}
+
+	[Theory]
+	[InlineData("RIFLE 0", true)]
+	[InlineData("RIFLE 1", false)]
+	[InlineData("SHOTGUN 0", false)]
+	public void FinishingWithTheWeaponAtItsLevelEarnsTheStar(string value, bool earned)
+	{
+		LevelController level = WithRifle(MissionJobsTests.Star<FinishMissionWithWeaponStarCondition>(value));
+		MissionJobsTests.KillEnemy();
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		Assert.Equal(earned, GameData.Instance.isMissionStarObtained(0, 0));
+	}
+}
