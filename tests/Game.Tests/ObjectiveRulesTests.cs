@@ -56,4 +56,20 @@ public class ObjectiveRulesTests : System.IDisposable
 		Assert.True(level.resultsScreen.successScreen.activeSelf);
 		Assert.Equal(earned, GameData.Instance.isMissionStarObtained(0, 0));
 	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void AnOverheatedGunLosesTheStar(bool overheat)
+	{
+		MissionJobsTests.StartGame(0);
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1) }, new[] { MissionJobsTests.Star<AvoidOverheatStarCondition>() });
+		if (overheat)
+			level.player.GetComponent<OverheatHandler>().IsOverheat = true; // as the gun's ShootingHandler does at the top temperature
+		FrameLoop.Step();
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		Assert.Equal(!overheat, GameData.Instance.isMissionStarObtained(0, 0));
+	}
 }
