@@ -72,4 +72,25 @@ public class ObjectiveRulesTests : System.IDisposable
 		Assert.True(level.resultsScreen.successScreen.activeSelf);
 		Assert.Equal(!overheat, GameData.Instance.isMissionStarObtained(0, 0));
 	}
+
+	[Fact]
+	public void AnAreaIsDefendedForItsTimeOnceThePlayerEnteredItEvenIfHeLeaves()
+	{
+		MissionJobsTests.StartGame(0);
+		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<DefendArea>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5, ActivationMode = AreaSpecificData.AreaActivationMode.Circle_Stay },
+			"defendAreaSpecificData", new DefendAreaSpeicifcData { DefendTime = 2 }, "healthHandlers", new HealthHandler[0]) });
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		GameObject player = LevelController.Instance.player;
+		player.transform.position = objective.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Run(60);
+		Assert.Equal(0f, objective.ObjectiveProgress);
+
+		player.transform.position = objective.transform.position;
+		FrameLoop.Run(30);
+		player.transform.position = objective.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Run(60);
+		Assert.False(objective.IsObjectiveCompleted);
+		FrameLoop.Run(60);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
 }
