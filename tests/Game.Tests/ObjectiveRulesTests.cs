@@ -93,4 +93,31 @@ public class ObjectiveRulesTests : System.IDisposable
 		FrameLoop.Run(60);
 		Assert.True(objective.IsObjectiveCompleted);
 	}
+
+	[Fact]
+	public void TheToiToiShakesOutABandageOnceThePlayerCameAndPickingItUpCompletesTheObjective()
+	{
+		MissionJobsTests.StartGame(0);
+		var bandage = new GameObject("Bandage");
+		bandage.SetActive(false);
+		bandage.AddComponent<CollectHandler>();
+		var spawn = new GameObject("BandageSpawn");
+		spawn.transform.position = new Vector3(0, 0.5f, 10);
+		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<ToiToi>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"toiToiSpecificData", new ToiToiSpecificData { ToiToi = new GameObject("ToiToi"), BandagesToPick = 1, BandagePrefab = bandage, SpawnTransform = spawn.transform }) });
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		GameObject player = LevelController.Instance.player;
+		player.AddComponent<BoxCollider>();
+		player.transform.position = objective.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Run(30);
+		Assert.Null(Object.FindObjectOfType<CollectHandler>());
+
+		player.transform.position = objective.transform.position;
+		FrameLoop.Run(30);
+		CollectHandler dropped = Object.FindObjectOfType<CollectHandler>();
+		Assert.Equal(spawn.transform.position, dropped.transform.position);
+		dropped.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		FrameLoop.Run(60);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
 }
