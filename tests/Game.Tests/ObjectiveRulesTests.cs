@@ -1,0 +1,123 @@
+using UnityEngine;
+using Xunit;
+
+// The rules of the objective types and star conditions that ObjectiveJobsTests leaves: each judged on its own rule.
+public class ObjectiveRulesTests : System.IDisposable
+{
+	public void Dispose()
+	{
+		new MissionJobsTests().Dispose();
+	}
+
+	/// <summary>A profile with the assault rifle (as the skill "RIFLE", not bought, beside the shotgun) in hand, and a mission of two kills with the star condition.</summary>
+	static LevelController WithRifle(StarCondition star)
+	{
+		MissionJobsTests.StartGame(0);
+		Skill rifle = ScriptableObject.CreateInstance<Skill>();
+		rifle.Id = "ASSAULT_RIFLE";
+		GameData.Instance.getSkills().SkillsDictionary["RIFLE"] = rifle;
+		Skill shotgun = ScriptableObject.CreateInstance<Skill>();
+		shotgun.Id = "SHOTGUN";
+		GameData.Instance.getSkills().SkillsDictionary["SHOTGUN"] = shotgun;
+		Object.FindObjectOfType<WeaponConfig>().specs = new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, WeaponUpgradeSkills = new[] { rifle } },
+			new WeaponSpecs { id = WeaponIds.SHOTGUN, WeaponUpgradeSkills = new[] { shotgun } } };
+		GameData.Instance.setActiveWeapon(WeaponIds.ASSAULT_RIFLE);
+		return MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 2) }, new[] { star });
+	}
+
+	[Theory]
+	[InlineData("RIFLE 0 2", 2, true)]
+	[InlineData("RIFLE 0 2", 1, false)]
+	[InlineData("RIFLE 1 1", 2, false)]
+	public void KillsWithTheWeaponAtItsLevelEarnTheStar(string value, int kills, bool earned)
+	{
+		LevelController level = WithRifle(MissionJobsTests.Star<KillsWithWeaponStarCondition>(value));
+		for (int i = 0; i < 2; i++)
+		{
+			if (i < kills)
+				level.AIKillCallback?.Invoke(); // as an enemy's AIHandler does when the player's shot kills it
+			MissionJobsTests.KillEnemy();
+		}
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		Assert.Equal(earned, GameData.Instance.isMissionStarObtained(0, 0));
+	}
+
+	[Theory]
+	[InlineData("RIFLE 0", true)]
+	[InlineData("RIFLE 1", false)]
+	[InlineData("SHOTGUN 0", false)]
+	public void FinishingWithTheWeaponAtItsLevelEarnsTheStar(string value, bool earned)
+	{
+		LevelController level = WithRifle(MissionJobsTests.Star<FinishMissionWithWeaponStarCondition>(value));
+		MissionJobsTests.KillEnemy();
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		Assert.Equal(earned, GameData.Instance.isMissionStarObtained(0, 0));
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void AnOverheatedGunLosesTheStar(bool overheat)
+	{
+		MissionJobsTests.StartGame(0);
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1) }, new[] { MissionJobsTests.Star<AvoidOverheatStarCondition>() });
+		if (overheat)
+			level.player.GetComponent<OverheatHandler>().IsOverheat = true; // as the gun's ShootingHandler does at the top temperature
+		FrameLoop.Step();
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		Assert.Equal(!overheat, GameData.Instance.isMissionStarObtained(0, 0));
+	}
+
+	[Fact]
+	public void AnAreaIsDefendedForItsTimeOnceThePlayerEnteredItEvenIfHeLeaves()
+	{
+		MissionJobsTests.StartGame(0);
+		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<DefendArea>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5, ActivationMode = AreaSpecificData.AreaActivationMode.Circle_Stay },
+			"defendAreaSpecificData", new DefendAreaSpeicifcData { DefendTime = 2 }, "healthHandlers", new HealthHandler[0]) });
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		GameObject player = LevelController.Instance.player;
+		player.transform.position = objective.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Run(60);
+		Assert.Equal(0f, objective.ObjectiveProgress);
+
+		player.transform.position = objective.transform.position;
+		FrameLoop.Run(30);
+		player.transform.position = objective.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Run(60);
+		Assert.False(objective.IsObjectiveCompleted);
+		FrameLoop.Run(60);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void TheToiToiShakesOutABandageOnceThePlayerCameAndPickingItUpCompletesTheObjective()
+	{
+		MissionJobsTests.StartGame(0);
+		var bandage = new GameObject("Bandage");
+		bandage.SetActive(false);
+		bandage.AddComponent<CollectHandler>();
+		var spawn = new GameObject("BandageSpawn");
+		spawn.transform.position = new Vector3(0, 0.5f, 10);
+		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<ToiToi>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"toiToiSpecificData", new ToiToiSpecificData { ToiToi = new GameObject("ToiToi"), BandagesToPick = 1, BandagePrefab = bandage, SpawnTransform = spawn.transform }) });
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		GameObject player = LevelController.Instance.player;
+		player.AddComponent<BoxCollider>();
+		player.transform.position = objective.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Run(30);
+		Assert.Null(Object.FindObjectOfType<CollectHandler>());
+
+		player.transform.position = objective.transform.position;
+		FrameLoop.Run(30);
+		CollectHandler dropped = Object.FindObjectOfType<CollectHandler>();
+		Assert.Equal(spawn.transform.position, dropped.transform.position);
+		dropped.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		FrameLoop.Run(60);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+}
