@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using Game.Tests;
+using UnityEngine;
+using Xunit;
+
+// The special enemies and the boss actions that the enemy and boss jobs' tests leave: summons, moves.
+public class EnemyKindsTests : System.IDisposable
+{
+	public void Dispose() { new MissionJobsTests().Dispose(); }
+
+	static BossActionContainer Once<T>(params object[] fieldValues) where T : BossAction
+	{
+		var action = Inspector.Set(ScriptableObject.CreateInstance<T>(), fieldValues);
+		var once = Inspector.Set(ScriptableObject.CreateInstance<UsageCountCondition>(), "numberOfUses", 1);
+		return new BossActionContainer { BossAction = action, ActionConditions = new List<ActionCondition> { once } };
+	}
+
+	[Fact]
+	public void ABossSummonsAHealingDroneThatHealsItUntilItDies()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		var drone = new GameObject("Drone");
+		drone.AddComponent<BoxCollider>();
+		Inspector.Set(drone.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 10f, "healthBarRoot", new GameObject("Bar"));
+		drone.AddComponent<TargetChaseHandler>().speed = 4;
+		drone.AddComponent<HealingDroneAI>().particlesTransform = new GameObject("Particles").transform;
+		drone.SetActive(false);
+		GameObject boss = BossJobsTests.Boss(player, 12, Once<SpawnHealingDroneAction>("TeleportEffect", new GameObject("Teleport"), "DronePrefab", drone));
+		FrameLoop.Run(2);
+		boss.GetComponent<HealthHandler>().setHealth(40);
+		FrameLoop.Run(61);
+		HealthHandler summoned = System.Array.Find(Object.FindObjectsOfType<HealingDroneAI>(), d => d.gameObject.activeSelf).GetComponent<HealthHandler>();
+		Assert.InRange(boss.GetComponent<HealthHandler>().getHealth(), 45, 50);
+		boss.SetActive(false);
+		FrameLoop.Step();
+		Assert.False(summoned.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ASequenceRunsItsActionsInTurnAndAFasterBossRunsFaster()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		GameObject boss = BossJobsTests.Boss(player, 12);
+		boss.AddComponent<LinearMovementHandler>().speed = 2;
+		AIHandler ai = boss.AddComponent<SpiderAI>();
+		var sequence = Once<SequentialAction>();
+		((SequentialAction)sequence.BossAction).BossActionsSequence = new List<BossAction> { Inspector.Set(ScriptableObject.CreateInstance<ScaleSpeedAction>(), "Scale", 3f), Inspector.Set(ScriptableObject.CreateInstance<ScaleSizeAction>(), "Scale", 2f) };
+		boss.GetComponent<BossBehaviour>().BossFightConfig.ActionContainers.Add(sequence);
+		float runSpeed = ai.runAnimationSpeed;
+		FrameLoop.Run(120);
+		Assert.Equal(6, boss.GetComponent<MovementHandler>().speed);
+		Assert.Equal(3 * runSpeed, ai.runAnimationSpeed);
+		Assert.Equal(2f, boss.transform.localScale.x, 2);
+	}
+}
