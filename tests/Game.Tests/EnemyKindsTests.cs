@@ -52,4 +52,29 @@ public class EnemyKindsTests : System.IDisposable
 		Assert.Equal(3 * runSpeed, ai.runAnimationSpeed);
 		Assert.Equal(2f, boss.transform.localScale.x, 2);
 	}
+
+	[Fact]
+	public void AnActionEnemyWandersNearItsSpawnSlowlyAndRetreatsFromThePlayerComingClose()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		var enemy = new GameObject("Soldier");
+		Vector3 spawn = enemy.transform.position = player.transform.position + new Vector3(20, 0, 0);
+		enemy.AddComponent<BoxCollider>();
+		enemy.AddComponent<Animator>();
+		var agent = enemy.AddComponent<UnityEngine.AI.NavMeshAgent>();
+		agent.speed = 6;
+		Inspector.Set(enemy.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		enemy.AddComponent<AIAttackHandler>();
+		enemy.AddComponent<WanderingAIAction>();
+		enemy.AddComponent<RetreatAIAction>().delayBetweenRetreats = 0;
+		enemy.AddComponent<AIController>();
+		FrameLoop.Run(300);
+		Assert.Equal(2, agent.speed, 1);
+		Assert.InRange(Vector3.Distance(enemy.transform.position, spawn), 0.1f, 8);
+		player.transform.position = enemy.transform.position + new Vector3(2, 0, 0);
+		FrameLoop.Run(30);
+		Assert.Equal(6, agent.speed, 1);
+		FrameLoop.Run(90);
+		Assert.True(Vector3.Distance(enemy.transform.position, player.transform.position) > 5);
+	}
 }
