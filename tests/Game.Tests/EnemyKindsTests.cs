@@ -77,4 +77,17 @@ public class EnemyKindsTests : System.IDisposable
 		FrameLoop.Run(90);
 		Assert.True(Vector3.Distance(enemy.transform.position, player.transform.position) > 5);
 	}
+
+	[Fact]
+	public void ABossBreathesFireOnThePlayerInItsConeForItsDuration()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		var flames = new GameObject("Flames");
+		flames.AddComponent<ParticleSystem>();
+		GameObject boss = BossJobsTests.Boss(player, 4, Once<ConeBreathAction>("Duration", 1f, "DamagePerSecond", 60f, "FlameParticlesDesertPrefab", flames, "FlameParticlesJunglePrefab", flames, "FlameParticlesArcticPrefab", flames));
+		boss.transform.LookAt(player.transform);
+		FrameLoop.Run(90);
+		Assert.InRange(player.GetComponent<HealthHandler>().getHealth(), 935, 945);
+		Assert.Null(GameObject.Find("Flames(Clone)"));
+	}
 }
