@@ -90,4 +90,22 @@ public class EnemyKindsTests : System.IDisposable
 		Assert.InRange(player.GetComponent<HealthHandler>().getHealth(), 935, 945);
 		Assert.Null(GameObject.Find("Flames(Clone)"));
 	}
+
+	[Fact]
+	public void ABossGetsTiredShowingItsDizzinessForItsTimeThenGoesOn()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		BossActionContainer next = Once<ScaleSizeAction>("Scale", 2f);
+		next.Frequency = 0.0001f;
+		GameObject boss = BossJobsTests.Boss(player, 12, Once<GetTiredAction>("TimeSeconds", 2f), next);
+		new GameObject("Spine4").transform.parent = boss.transform;
+		FrameLoop.Run(90);
+		GameObject dizzy = GameObject.Find("ConfusedBossEffect(Clone)");
+		Assert.True(dizzy.activeSelf);
+		Assert.Equal(Vector3.one, boss.transform.localScale);
+		FrameLoop.Run(90);
+		Assert.False(dizzy.activeSelf);
+		FrameLoop.Run(60);
+		Assert.Equal(2f, boss.transform.localScale.x, 2);
+	}
 }
