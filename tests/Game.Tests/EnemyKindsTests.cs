@@ -108,4 +108,23 @@ public class EnemyKindsTests : System.IDisposable
 		FrameLoop.Run(60);
 		Assert.Equal(2f, boss.transform.localScale.x, 2);
 	}
+
+	[Fact]
+	public void ABossStompSendsOutAGrowingShockWaveThatHitsThePlayer()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SHOCK_WAVE, initialPoolSize = 1, resourcePath = "Bosses/ShockWave" } });
+		Resources.Load<GameObject>("Bosses/ShockWave").AddComponent<ShockWave>();
+		GameObject boss = BossJobsTests.Boss(player, 12, Once<ShockWaveAction>("Dmg", 12f, "Radius", 10f, "Time", 1f));
+		FrameLoop.Run(2);
+		boss.SendMessage("AnimationEvent", "ShockWave");
+		ShockWave wave = Object.FindObjectOfType<ShockWave>();
+		Assert.Equal(boss.transform.position, wave.transform.position);
+		FrameLoop.Run(30);
+		Assert.InRange(wave.transform.localScale.x, 3, 7);
+		wave.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(988, player.GetComponent<HealthHandler>().getHealth());
+		FrameLoop.Run(40);
+		Assert.True(wave == null);
+	}
 }

@@ -18,6 +18,7 @@ public class ShockWaveAction : BossAction
 
     public override void Initialize()
     {
+        createPool(PoolIds.POOLED_SHOCK_WAVE);
     }
 
     public override void StartAction(GameObject parent, GameObject target = null)
