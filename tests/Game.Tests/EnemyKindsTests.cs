@@ -127,4 +127,28 @@ public class EnemyKindsTests : System.IDisposable
 		FrameLoop.Run(40);
 		Assert.True(wave == null);
 	}
+
+	[Fact]
+	public void AToxicEnemysAuraPoisonsThePlayerNearItAndBlowsUpWhenItDies()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_TOXIC_AURA, initialPoolSize = 1, resourcePath = "Effects/ToxicAura" } });
+		GameObject prefab = Resources.Load<GameObject>("Effects/ToxicAura");
+		prefab.AddComponent<ParticleSystem>();
+		prefab.AddComponent<ToxicAuraHandler>().auraDurationTime = 1;
+		var enemy = new GameObject("Toxic");
+		enemy.transform.position = player.transform.position + Vector3.right;
+		Inspector.Set(enemy.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		enemy.AddComponent<ToxicAuraSpawner>();
+		HealthHandler health = player.GetComponent<HealthHandler>();
+		FrameLoop.Run(61);
+		ToxicAuraHandler aura = Object.FindObjectOfType<ToxicAuraHandler>();
+		Assert.Equal(enemy.transform.position, aura.transform.position);
+		float poisoned = health.getHealth();
+		Assert.InRange(poisoned, 985, 995);
+		enemy.GetComponent<HealthHandler>().kill();
+		Assert.Equal(poisoned - 25, health.getHealth());
+		FrameLoop.Run(90);
+		Assert.False(aura.gameObject.activeSelf);
+	}
 }
