@@ -151,4 +151,29 @@ public class EnemyKindsTests : System.IDisposable
 		FrameLoop.Run(90);
 		Assert.False(aura.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void AGorillaRunsSlowerForAPlayerWhoHasNotCompletedALevel()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		GorillaAI gorilla = EnemyJobsTests.Enemy<GorillaAI>(player, 10);
+		gorilla.runAnimationSpeed = 2;
+		FrameLoop.Run(60);
+		Assert.Equal(3, gorilla.GetComponent<MovementHandler>().speed);
+		Assert.Equal(1, gorilla.runAnimationSpeed);
+	}
+
+	[Fact]
+	public void APlantLetsGoOfATargetOutOfItsReachAndHitsOneWithinIt()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 2 });
+		PlantAI plant = EnemyJobsTests.Enemy<PlantAI>(player, 6);
+		plant.GetComponent<MovementHandler>().speed = 0;
+		FrameLoop.Run(120);
+		Assert.Null(plant.GetComponent<AttackHandler>().getTarget());
+		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
+		player.transform.position = plant.transform.position + Vector3.right;
+		FrameLoop.Run(120);
+		Assert.True(player.GetComponent<HealthHandler>().getHealth() < 1000);
+	}
 }
