@@ -176,4 +176,18 @@ public class EnemyKindsTests : System.IDisposable
 		FrameLoop.Run(120);
 		Assert.True(player.GetComponent<HealthHandler>().getHealth() < 1000);
 	}
+
+	[Fact]
+	public void AScientistNeitherGoesForThePlayerNorStrikesBackWhenShot()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		ScientistAI scientist = EnemyJobsTests.Enemy<ScientistAI>(player, 3);
+		Vector3 start = scientist.transform.position;
+		FrameLoop.Run(30);
+		scientist.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Run(120);
+		Assert.Equal(start, scientist.transform.position);
+		Assert.Null(scientist.GetComponent<AttackHandler>().getTarget());
+		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
+	}
 }
