@@ -190,4 +190,29 @@ public class EnemyKindsTests : System.IDisposable
 		Assert.Null(scientist.GetComponent<AttackHandler>().getTarget());
 		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
 	}
+
+	[Fact]
+	public void ALavaGolemStopsToHurlLavaAtThePlayerAtRange()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 },
+			new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 20, projectileSpeed = 10, resourcePath = "Enemies/Lava", initialPoolSize = 1 });
+		GameObject prefab = Resources.Load<GameObject>("Enemies/Lava");
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<LinearMovementHandler>();
+		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		LavaGolemAI golem = EnemyJobsTests.Enemy<LavaGolemAI>(player, 8);
+		var attack = new AnimationClip { name = "LavaAttack" };
+		golem.gameObject.AddComponent<Animation>().AddClip(attack, attack.name);
+		Inspector.Set(golem, "lavaAttackWeaponId", WeaponIds.SHOTGUN, "lavaAttackAnimation", attack, "lavaAttackSpawn", golem.transform, "meleeAttackFx", new GameObject("Fx"), "lavaAttackDelay", 0.5f);
+		FrameLoop.Run(75);
+		Vector3 stopped = golem.transform.position;
+		FrameLoop.Run(40);
+		Assert.Equal(stopped, golem.transform.position);
+		BulletHandler lava = System.Array.Find(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		float flown = Vector3.Distance(lava.transform.position, player.transform.position);
+		FrameLoop.Run(5);
+		Assert.True(Vector3.Distance(lava.transform.position, player.transform.position) < flown);
+		lava.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(980, player.GetComponent<HealthHandler>().getHealth());
+	}
 }
