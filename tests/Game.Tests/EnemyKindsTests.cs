@@ -215,4 +215,19 @@ public class EnemyKindsTests : System.IDisposable
 		lava.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 		Assert.Equal(980, player.GetComponent<HealthHandler>().getHealth());
 	}
+
+	[Fact]
+	public void AFrogGrabsThePlayerWithItsTonguePullsItInAndBitesIt()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		GameObject frog = BossJobsTests.Boss(player, 8, Once<FrogBiteAttackAction>("DamageBite", 30f, "DamageTongue", 10f));
+		frog.transform.LookAt(player.transform);
+		var tongue = new GameObject("Tongue");
+		tongue.transform.SetParent(frog.transform, false);
+		tongue.transform.localPosition = new Vector3(0, 0, 2);
+		frog.AddComponent<FrogTongueHandler>().TongueBone = tongue.transform;
+		FrameLoop.Run(180);
+		Assert.Equal(960, player.GetComponent<HealthHandler>().getHealth());
+		Assert.True(Vector3.Distance(frog.transform.position, player.transform.position) < 3);
+	}
 }
