@@ -230,4 +230,20 @@ public class EnemyKindsTests : System.IDisposable
 		Assert.Equal(960, player.GetComponent<HealthHandler>().getHealth());
 		Assert.True(Vector3.Distance(frog.transform.position, player.transform.position) < 3);
 	}
+
+	[Fact]
+	public void AFrogLeapsOntoThePlayerAndItsStompHitsAndPushesIt()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		((GameObject)Resources.Load("Prefabs/Weapons/FrogAreaAttackIndicator")).AddComponent<FrogAreaAttackIndicator>().TimerImage = new GameObject("Timer").AddComponent<UnityEngine.UI.Image>();
+		GameObject frog = BossJobsTests.Boss(player, 10, Once<FrogStompAction>("Damage", 50f, "JumpTime", 1f));
+		frog.transform.LookAt(player.transform);
+		Vector3 before = player.transform.position;
+		FrameLoop.Run(30);
+		Assert.True(frog.transform.position.y > 5);
+		FrameLoop.Run(60);
+		Assert.Equal(before, frog.transform.position);
+		Assert.Equal(950, player.GetComponent<HealthHandler>().getHealth());
+		Assert.Equal(2, Vector3.Distance(before, player.transform.position), 2);
+	}
 }
