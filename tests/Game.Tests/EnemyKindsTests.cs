@@ -190,4 +190,60 @@ public class EnemyKindsTests : System.IDisposable
 		Assert.Null(scientist.GetComponent<AttackHandler>().getTarget());
 		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
 	}
+
+	[Fact]
+	public void ALavaGolemStopsToHurlLavaAtThePlayerAtRange()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 },
+			new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 20, projectileSpeed = 10, resourcePath = "Enemies/Lava", initialPoolSize = 1 });
+		GameObject prefab = Resources.Load<GameObject>("Enemies/Lava");
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<LinearMovementHandler>();
+		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		LavaGolemAI golem = EnemyJobsTests.Enemy<LavaGolemAI>(player, 8);
+		var attack = new AnimationClip { name = "LavaAttack" };
+		golem.gameObject.AddComponent<Animation>().AddClip(attack, attack.name);
+		Inspector.Set(golem, "lavaAttackWeaponId", WeaponIds.SHOTGUN, "lavaAttackAnimation", attack, "lavaAttackSpawn", golem.transform, "meleeAttackFx", new GameObject("Fx"), "lavaAttackDelay", 0.5f);
+		FrameLoop.Run(75);
+		Vector3 stopped = golem.transform.position;
+		FrameLoop.Run(40);
+		Assert.Equal(stopped, golem.transform.position);
+		BulletHandler lava = System.Array.Find(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		float flown = Vector3.Distance(lava.transform.position, player.transform.position);
+		FrameLoop.Run(5);
+		Assert.True(Vector3.Distance(lava.transform.position, player.transform.position) < flown);
+		lava.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(980, player.GetComponent<HealthHandler>().getHealth());
+	}
+
+	[Fact]
+	public void AFrogGrabsThePlayerWithItsTonguePullsItInAndBitesIt()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		GameObject frog = BossJobsTests.Boss(player, 8, Once<FrogBiteAttackAction>("DamageBite", 30f, "DamageTongue", 10f));
+		frog.transform.LookAt(player.transform);
+		var tongue = new GameObject("Tongue");
+		tongue.transform.SetParent(frog.transform, false);
+		tongue.transform.localPosition = new Vector3(0, 0, 2);
+		frog.AddComponent<FrogTongueHandler>().TongueBone = tongue.transform;
+		FrameLoop.Run(180);
+		Assert.Equal(960, player.GetComponent<HealthHandler>().getHealth());
+		Assert.True(Vector3.Distance(frog.transform.position, player.transform.position) < 3);
+	}
+
+	[Fact]
+	public void AFrogLeapsOntoThePlayerAndItsStompHitsAndPushesIt()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		((GameObject)Resources.Load("Prefabs/Weapons/FrogAreaAttackIndicator")).AddComponent<FrogAreaAttackIndicator>().TimerImage = new GameObject("Timer").AddComponent<UnityEngine.UI.Image>();
+		GameObject frog = BossJobsTests.Boss(player, 10, Once<FrogStompAction>("Damage", 50f, "JumpTime", 1f));
+		frog.transform.LookAt(player.transform);
+		Vector3 before = player.transform.position;
+		FrameLoop.Run(30);
+		Assert.True(frog.transform.position.y > 5);
+		FrameLoop.Run(60);
+		Assert.Equal(before, frog.transform.position);
+		Assert.Equal(950, player.GetComponent<HealthHandler>().getHealth());
+		Assert.Equal(2, Vector3.Distance(before, player.transform.position), 2);
+	}
 }
