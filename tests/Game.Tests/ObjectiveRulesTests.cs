@@ -1,3 +1,4 @@
+using Game.Tests;
 using UnityEngine;
 using Xunit;
 
@@ -119,5 +120,23 @@ public class ObjectiveRulesTests : System.IDisposable
 		dropped.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 		FrameLoop.Run(60);
 		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void TheHatchOfAnObjectiveClosesWhenItIsCompleted()
+	{
+		MissionJobsTests.StartGame(0);
+		ObjectiveData data = MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1);
+		var hatch = new GameObject("Hatch");
+		hatch.transform.SetParent(data.ObjectiveDataAsset.MainPrefab.transform, false);
+		Inspector.Set(hatch.AddComponent<HatchCloser>(), "objective", data.ObjectiveDataAsset.MainPrefab.GetComponent<Objective>());
+		MissionJobsTests.Level(new[] { data });
+		Transform closed = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective.transform.Find("Hatch");
+		FrameLoop.Run(60);
+		Assert.Equal(0f, closed.localEulerAngles.x);
+
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(60);
+		Assert.Equal(1.8f, closed.localEulerAngles.x, 2);
 	}
 }
