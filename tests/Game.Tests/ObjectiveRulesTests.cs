@@ -139,4 +139,28 @@ public class ObjectiveRulesTests : System.IDisposable
 		FrameLoop.Run(60);
 		Assert.Equal(1.8f, closed.localEulerAngles.x, 2);
 	}
+
+	[Theory]
+	[InlineData("TURRET 0", true, true)]
+	[InlineData("TURRET 1", true, false)]
+	[InlineData("TURRET 0", false, false)]
+	public void FinishingWithTheGearEquippedAtItsLevelEarnsTheStar(string value, bool equipped, bool earned)
+	{
+		MissionJobsTests.StartGame(0);
+		Skill turret = ScriptableObject.CreateInstance<Skill>();
+		turret.Id = "TURRET";
+		PioneerSkills skills = GameData.Instance.getSkills();
+		skills.SkillsDictionary["TURRET"] = turret;
+		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
+		(Object.FindObjectOfType<EquipmentConfig>() ?? Play.Scenes.Add<EquipmentConfig>()).specs = new[] { new EquipmentSpecs { id = EquipmentIds.TURRET, Skill = turret, Cooldown = 2 } };
+		for (int slot = 0; slot < 3; slot++)
+			GameData.Instance.setActiveSkill(slot, EquipmentIds.NONE);
+		if (equipped)
+			GameData.Instance.setActiveSkill(1, EquipmentIds.TURRET);
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1) }, new[] { MissionJobsTests.Star<FinishMissionWithGearStarCondition>(value) });
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		Assert.Equal(earned, GameData.Instance.isMissionStarObtained(0, 0));
+	}
 }
