@@ -163,4 +163,24 @@ public class ObjectiveRulesTests : System.IDisposable
 		Assert.True(level.resultsScreen.successScreen.activeSelf);
 		Assert.Equal(earned, GameData.Instance.isMissionStarObtained(0, 0));
 	}
+
+	[Fact]
+	public void ACapturedEvacuationAreaFliesThePlayerOutAndThenWinsTheLevel()
+	{
+		MissionJobsTests.StartGame(0);
+		ObjectiveData data = MissionJobsTests.Objective<CaptureAreaEvacuate>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"captureAreaSpecificData", new CaptureAreaSpecificData { CaptureTime = 1 });
+		Objective prefab = data.ObjectiveDataAsset.MainPrefab.GetComponent<Objective>();
+		var evacuate = new UnityEngine.Events.UnityEvent();
+		evacuate.AddPersistentListener(prefab, "EvacuateEndCallback");
+		Inspector.Set(prefab, "objectiveCompletedCallback", evacuate);
+		LevelController level = MissionJobsTests.Level(new[] { data });
+		level.player.transform.position = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective.transform.position;
+		FrameLoop.Run(240);
+		Assert.True(level.player.GetComponent<HealthHandler>().getGodMode());
+		Assert.NotEqual(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+
+		FrameLoop.Run(60 * 15);
+		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+	}
 }
