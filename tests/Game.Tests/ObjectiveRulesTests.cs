@@ -183,4 +183,30 @@ public class ObjectiveRulesTests : System.IDisposable
 		FrameLoop.Run(60 * 15);
 		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
 	}
+
+	[Fact]
+	public void TheStuffIsPackedPieceByPieceAsTheAreaIsCaptured()
+	{
+		MissionJobsTests.StartGame(0);
+		ObjectiveData data = MissionJobsTests.Objective<CaptureAreaPackStuff>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"captureAreaSpecificData", new CaptureAreaSpecificData { CaptureTime = 2 });
+		var stage = new GameObject("Stage");
+		stage.transform.SetParent(data.ObjectiveDataAsset.MainPrefab.transform, false);
+		for (int i = 0; i < 4; i++)
+		{
+			var piece = new GameObject("Piece");
+			piece.transform.SetParent(stage.transform, false);
+			piece.SetActive(false);
+		}
+		Inspector.Set(data.ObjectiveDataAsset.MainPrefab.GetComponent<Objective>(), "stageGameObjects", new[] { stage });
+		LevelController level = MissionJobsTests.Level(new[] { data });
+		Transform packed = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective.transform.Find("Stage");
+		int Packed() => System.Linq.Enumerable.Count(System.Linq.Enumerable.Range(0, 4), i => packed.GetChild(i).gameObject.activeSelf);
+		level.player.transform.position = packed.position;
+		FrameLoop.Run(60);
+		Assert.InRange(Packed(), 1, 3);
+
+		FrameLoop.Run(90);
+		Assert.Equal(4, Packed());
+	}
 }
