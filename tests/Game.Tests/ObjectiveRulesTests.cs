@@ -1,3 +1,4 @@
+using Game.Tests;
 using UnityEngine;
 using Xunit;
 
@@ -119,5 +120,93 @@ public class ObjectiveRulesTests : System.IDisposable
 		dropped.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 		FrameLoop.Run(60);
 		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void TheHatchOfAnObjectiveClosesWhenItIsCompleted()
+	{
+		MissionJobsTests.StartGame(0);
+		ObjectiveData data = MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1);
+		var hatch = new GameObject("Hatch");
+		hatch.transform.SetParent(data.ObjectiveDataAsset.MainPrefab.transform, false);
+		Inspector.Set(hatch.AddComponent<HatchCloser>(), "objective", data.ObjectiveDataAsset.MainPrefab.GetComponent<Objective>());
+		MissionJobsTests.Level(new[] { data });
+		Transform closed = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective.transform.Find("Hatch");
+		FrameLoop.Run(60);
+		Assert.Equal(0f, closed.localEulerAngles.x);
+
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(60);
+		Assert.Equal(1.8f, closed.localEulerAngles.x, 2);
+	}
+
+	[Theory]
+	[InlineData("TURRET 0", true, true)]
+	[InlineData("TURRET 1", true, false)]
+	[InlineData("TURRET 0", false, false)]
+	public void FinishingWithTheGearEquippedAtItsLevelEarnsTheStar(string value, bool equipped, bool earned)
+	{
+		MissionJobsTests.StartGame(0);
+		Skill turret = ScriptableObject.CreateInstance<Skill>();
+		turret.Id = "TURRET";
+		PioneerSkills skills = GameData.Instance.getSkills();
+		skills.SkillsDictionary["TURRET"] = turret;
+		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
+		(Object.FindObjectOfType<EquipmentConfig>() ?? Play.Scenes.Add<EquipmentConfig>()).specs = new[] { new EquipmentSpecs { id = EquipmentIds.TURRET, Skill = turret, Cooldown = 2 } };
+		for (int slot = 0; slot < 3; slot++)
+			GameData.Instance.setActiveSkill(slot, EquipmentIds.NONE);
+		if (equipped)
+			GameData.Instance.setActiveSkill(1, EquipmentIds.TURRET);
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1) }, new[] { MissionJobsTests.Star<FinishMissionWithGearStarCondition>(value) });
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		Assert.Equal(earned, GameData.Instance.isMissionStarObtained(0, 0));
+	}
+
+	[Fact]
+	public void ACapturedEvacuationAreaFliesThePlayerOutAndThenWinsTheLevel()
+	{
+		MissionJobsTests.StartGame(0);
+		ObjectiveData data = MissionJobsTests.Objective<CaptureAreaEvacuate>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"captureAreaSpecificData", new CaptureAreaSpecificData { CaptureTime = 1 });
+		Objective prefab = data.ObjectiveDataAsset.MainPrefab.GetComponent<Objective>();
+		var evacuate = new UnityEngine.Events.UnityEvent();
+		evacuate.AddPersistentListener(prefab, "EvacuateEndCallback");
+		Inspector.Set(prefab, "objectiveCompletedCallback", evacuate);
+		LevelController level = MissionJobsTests.Level(new[] { data });
+		level.player.transform.position = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective.transform.position;
+		FrameLoop.Run(240);
+		Assert.True(level.player.GetComponent<HealthHandler>().getGodMode());
+		Assert.NotEqual(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+
+		FrameLoop.Run(60 * 15);
+		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+	}
+
+	[Fact]
+	public void TheStuffIsPackedPieceByPieceAsTheAreaIsCaptured()
+	{
+		MissionJobsTests.StartGame(0);
+		ObjectiveData data = MissionJobsTests.Objective<CaptureAreaPackStuff>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"captureAreaSpecificData", new CaptureAreaSpecificData { CaptureTime = 2 });
+		var stage = new GameObject("Stage");
+		stage.transform.SetParent(data.ObjectiveDataAsset.MainPrefab.transform, false);
+		for (int i = 0; i < 4; i++)
+		{
+			var piece = new GameObject("Piece");
+			piece.transform.SetParent(stage.transform, false);
+			piece.SetActive(false);
+		}
+		Inspector.Set(data.ObjectiveDataAsset.MainPrefab.GetComponent<Objective>(), "stageGameObjects", new[] { stage });
+		LevelController level = MissionJobsTests.Level(new[] { data });
+		Transform packed = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective.transform.Find("Stage");
+		int Packed() => System.Linq.Enumerable.Count(System.Linq.Enumerable.Range(0, 4), i => packed.GetChild(i).gameObject.activeSelf);
+		level.player.transform.position = packed.position;
+		FrameLoop.Run(60);
+		Assert.InRange(Packed(), 1, 3);
+
+		FrameLoop.Run(90);
+		Assert.Equal(4, Packed());
 	}
 }
