@@ -209,4 +209,23 @@ public class ObjectiveRulesTests : System.IDisposable
 		FrameLoop.Run(90);
 		Assert.Equal(4, Packed());
 	}
+
+	[Fact]
+	public void AMultipleAreaObjectiveTakesTheNameOfEachPartInTurnAndEndsWithTheLast()
+	{
+		MissionJobsTests.StartGame(0);
+		ObjectiveData first = MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1), second = MissionJobsTests.Objective<SurviveGivenTime>(false,
+			"surviveGivenTimeSpecificData", new SurviveGivenTimeSpecificData { SurviveTime = 1 });
+		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<MultipleAreaObjective>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"objectivesDataAssets", new[] { first.ObjectiveDataAsset, second.ObjectiveDataAsset }) });
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		Assert.Equal("KillXEnemies", objective.ObjectiveName);
+
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Step();
+		Assert.Equal("SurviveGivenTime", objective.ObjectiveName);
+		Assert.False(objective.IsObjectiveCompleted);
+		FrameLoop.Run(90);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
 }
