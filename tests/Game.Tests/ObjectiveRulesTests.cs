@@ -228,4 +228,27 @@ public class ObjectiveRulesTests : System.IDisposable
 		FrameLoop.Run(90);
 		Assert.True(objective.IsObjectiveCompleted);
 	}
+
+	[Fact]
+	public void AHordeIsGatheredWhenEnoughEnemiesStandInTheArea()
+	{
+		MissionJobsTests.StartGame(0);
+		Inspector.Add<LevelInfo>("LevelInfo");
+		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<GatherHorde>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"gatherHordeSpecificData", new GatherHordeSpecificData { EnemiesToGather = 2 }) });
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		HealthHandler Enemy(float x)
+		{
+			var enemy = Inspector.Add<HealthHandler>("Enemy", "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
+			enemy.transform.position = objective.transform.position + new Vector3(x, 0, 0);
+			return enemy;
+		}
+		HealthHandler inside = Enemy(2), outside = Enemy(20);
+		FrameLoop.Run(5);
+		Assert.Equal(0.5f, objective.ObjectiveProgress);
+
+		outside.transform.position = inside.transform.position;
+		FrameLoop.Run(2);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
 }
