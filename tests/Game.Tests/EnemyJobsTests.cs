@@ -99,7 +99,7 @@ public class EnemyJobsTests : System.IDisposable
 	}
 
 	/// <summary>The enemies' specs and the zombie's prefab (its health, its collider, its model), the mission's weights for the spawners.</summary>
-	static void Zombies()
+	internal static void Zombies()
 	{
 		Inspector.Add<EnemyConfig>("Enemies", "specs", new[] { new EnemySpecs { id = EnemyIds.ENEMY_ZOMBIE_PLAIN, resourcePath = "Enemies/Zombie", xp = 7 } });
 		GameObject prefab = Resources.Load<GameObject>("Enemies/Zombie");

@@ -251,4 +251,31 @@ public class ObjectiveRulesTests : System.IDisposable
 		FrameLoop.Run(2);
 		Assert.True(objective.IsObjectiveCompleted);
 	}
+
+	[Fact]
+	public void ASwarmIsDestroyedWhenItsWholeWaveIsKilled()
+	{
+		MissionJobsTests.StartGame(0);
+		Inspector.Add<LevelInfo>("LevelInfo");
+		ObjectiveData data = MissionJobsTests.Objective<DestroySwarm>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 });
+		var spawner = Inspector.Add<ObjectiveEnemySpawner>("Spawner", "spawnerSettings", new EnemySpawnerSettings { MaxEnemiesCount = 2, EnemiesPerWaveCount = 2, WaveInterval = 1 });
+		spawner.transform.SetParent(data.ObjectiveDataAsset.MainPrefab.transform, false);
+		Inspector.Set(data.ObjectiveDataAsset.MainPrefab.GetComponent<Objective>(), "spawner", spawner);
+		spawner.enabled = false; // it starts with the mission's enemy weights, set once the level made the mission
+		LevelController level = MissionJobsTests.Level(new[] { data });
+		EnemyJobsTests.Zombies();
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		objective.GetComponentInChildren<ObjectiveEnemySpawner>().enabled = true;
+		objective.transform.position = level.player.transform.position;
+		FrameLoop.Run(120);
+		var zombies = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+		Assert.Equal(2, zombies.Length);
+
+		zombies[0].kill();
+		FrameLoop.Step();
+		Assert.Equal(0.5f, objective.ObjectiveProgress);
+		zombies[1].kill();
+		FrameLoop.Step();
+		Assert.True(objective.IsObjectiveCompleted);
+	}
 }
