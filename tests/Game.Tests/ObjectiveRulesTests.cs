@@ -209,4 +209,73 @@ public class ObjectiveRulesTests : System.IDisposable
 		FrameLoop.Run(90);
 		Assert.Equal(4, Packed());
 	}
+
+	[Fact]
+	public void AMultipleAreaObjectiveTakesTheNameOfEachPartInTurnAndEndsWithTheLast()
+	{
+		MissionJobsTests.StartGame(0);
+		ObjectiveData first = MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1), second = MissionJobsTests.Objective<SurviveGivenTime>(false,
+			"surviveGivenTimeSpecificData", new SurviveGivenTimeSpecificData { SurviveTime = 1 });
+		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<MultipleAreaObjective>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"objectivesDataAssets", new[] { first.ObjectiveDataAsset, second.ObjectiveDataAsset }) });
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		Assert.Equal("KillXEnemies", objective.ObjectiveName);
+
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Step();
+		Assert.Equal("SurviveGivenTime", objective.ObjectiveName);
+		Assert.False(objective.IsObjectiveCompleted);
+		FrameLoop.Run(90);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void AHordeIsGatheredWhenEnoughEnemiesStandInTheArea()
+	{
+		MissionJobsTests.StartGame(0);
+		Inspector.Add<LevelInfo>("LevelInfo");
+		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<GatherHorde>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
+			"gatherHordeSpecificData", new GatherHordeSpecificData { EnemiesToGather = 2 }) });
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		HealthHandler Enemy(float x)
+		{
+			var enemy = Inspector.Add<HealthHandler>("Enemy", "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
+			enemy.transform.position = objective.transform.position + new Vector3(x, 0, 0);
+			return enemy;
+		}
+		HealthHandler inside = Enemy(2), outside = Enemy(20);
+		FrameLoop.Run(5);
+		Assert.Equal(0.5f, objective.ObjectiveProgress);
+
+		outside.transform.position = inside.transform.position;
+		FrameLoop.Run(2);
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void ASwarmIsDestroyedWhenItsWholeWaveIsKilled()
+	{
+		MissionJobsTests.StartGame(0);
+		Inspector.Add<LevelInfo>("LevelInfo");
+		ObjectiveData data = MissionJobsTests.Objective<DestroySwarm>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 });
+		var spawner = Inspector.Add<ObjectiveEnemySpawner>("Spawner", "spawnerSettings", new EnemySpawnerSettings { MaxEnemiesCount = 2, EnemiesPerWaveCount = 2, WaveInterval = 1 });
+		spawner.transform.SetParent(data.ObjectiveDataAsset.MainPrefab.transform, false);
+		Inspector.Set(data.ObjectiveDataAsset.MainPrefab.GetComponent<Objective>(), "spawner", spawner);
+		spawner.enabled = false; // it starts with the mission's enemy weights, set once the level made the mission
+		LevelController level = MissionJobsTests.Level(new[] { data });
+		EnemyJobsTests.Zombies();
+		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+		objective.GetComponentInChildren<ObjectiveEnemySpawner>().enabled = true;
+		objective.transform.position = level.player.transform.position;
+		FrameLoop.Run(120);
+		var zombies = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+		Assert.Equal(2, zombies.Length);
+
+		zombies[0].kill();
+		FrameLoop.Step();
+		Assert.Equal(0.5f, objective.ObjectiveProgress);
+		zombies[1].kill();
+		FrameLoop.Step();
+		Assert.True(objective.IsObjectiveCompleted);
+	}
 }
