@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using Game.Tests;
+using UnityEngine;
+using Xunit;
+
+// The player's items and allies in combat: the assistant drone, the item kinds that the skill slots activate, homing needles, decoys, the robot and ghost allies.
+public class ItemsJobsTests : System.IDisposable
+{
+	/// <summary>The next tests start with no saved profile.</summary>
+	public void Dispose() { new MissionJobsTests().Dispose(); }
+
+	/// <summary>An item's upgrade card: the value of the upgrade at every level, known to the profile.</summary>
+	static Skill Card(SkillUpgradeType type, float value)
+	{
+		Skill card = ScriptableObject.CreateInstance<Skill>();
+		card.Id = "ITEMS_TEST_" + type.name;
+		Inspector.Set(card, "upgrades", new List<SkillUpgrade> { new SkillUpgrade { UpgradeType = type, Values = new[] { value } } });
+		GameData.Instance.getSkills().SkillsDictionary[card.Id] = card;
+		return card;
+	}
+
+	/// <summary>A hostile enemy standing at the position, registered in the level.</summary>
+	static HealthHandler Enemy(Vector3 position)
+	{
+		var enemy = Inspector.Add<HealthHandler>("Enemy", "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
+		enemy.gameObject.AddComponent<BoxCollider>();
+		enemy.transform.position = position;
+		return enemy;
+	}
+
+	/// <summary>A pooled prefab of the level (PoolManager's specs) with the components, blank but for them.</summary>
+	static GameObject Pooled(PoolIds id, params System.Type[] components)
+	{
+		ListConfig<PoolSpecs, PoolIds>.instance.specs = new[] { new PoolSpecs { id = id, initialPoolSize = 3, resourcePath = "ItemsTest/" + id } };
+		GameObject prefab = Resources.Load<GameObject>("ItemsTest/" + id);
+		foreach (System.Type type in components) prefab.AddComponent(type);
+		return prefab;
+	}
+
+	[Fact]
+	public void TheAssistantDronePullsInGemsNearItAndZapsTheClosestEnemy()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		Pooled(PoolIds.POOLED_ELECTRIC_BULLET, typeof(BoxCollider), typeof(LinearMovementHandler), typeof(BulletHandler));
+		var drone = new GameObject("Drone");
+		drone.SetActive(false);
+		drone.transform.position = player.transform.position + new Vector3(20, 0, 0);
+		drone.AddComponent<BoxCollider>();
+		drone.AddComponent<TargetChaseHandler>().speed = 2;
+		Inspector.Set(drone.AddComponent<AssistantDroneAI>(), "ModelTransform", drone.transform, "DroneSkill", Card(GameData.Instance.getSkills().DamageIncreaseUpgrade, 7));
+		var gem = Inspector.Add<CollectibleHandler>("Gem", "currencyType", GameCurrency.GEMS);
+		gem.transform.position = drone.transform.position + new Vector3(0, 0, 2);
+		HealthHandler enemy = Enemy(drone.transform.position + new Vector3(6, 0, 0));
+		FrameLoop.Step();
+		drone.SetActive(true);
+
+		FrameLoop.Run(30);
+		Assert.Equal(1, GameData.Instance.getSessionGemCount());
+		Assert.True(Vector3.Distance(gem.transform.position, drone.transform.position) < 2);
+		var bolts = System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		Assert.Equal(3, bolts.Length);
+		bolts[0].SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+		Assert.Equal(93, enemy.getHealth());
+	}
+}
