@@ -62,4 +62,42 @@ public class ItemsJobsTests : System.IDisposable
 		bolts[0].SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
 		Assert.Equal(93, enemy.getHealth());
 	}
+
+	/// <summary>A mission whose first item slot holds the item (the grenade's slot, its prefab blank but for what the test adds), set up before the level starts.</summary>
+	static GameObject Item(float duration = 0)
+	{
+		MissionJobsTests.StartGame(0);
+		PioneerSkills skills = GameData.Instance.getSkills();
+		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
+		GameData.Instance.setActiveSkill(0, EquipmentIds.GRENADE);
+		GameData.Instance.setActiveSkill(1, EquipmentIds.NONE);
+		GameData.Instance.setActiveSkill(2, EquipmentIds.NONE);
+		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, Duration = duration, resourcePath = "ItemsTest/Item" } };
+		return Resources.Load<GameObject>("ItemsTest/Item");
+	}
+
+	static LevelController Level()
+	{
+		return MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 99) });
+	}
+
+	[Fact]
+	public void AWeaponItemArmsThePlayerWithItsWeaponForItsDuration()
+	{
+		Item(2).AddComponent<EquipWeapon>().weaponId = WeaponIds.SHOTGUN;
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 6 }, new WeaponSpecs { id = WeaponIds.SHOTGUN, range = 3 } });
+		LevelController level = Level();
+		level.player.AddComponent<BoxCollider>();
+		ShootingHandler gun = level.player.AddComponent<ShootingHandler>();
+		FrameLoop.Step();
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(3);
+		Assert.Equal(WeaponIds.SHOTGUN, gun.getSpecs().id);
+		Assert.Equal(3, gun.getRange());
+		FrameLoop.Run(110);
+		Assert.Equal(WeaponIds.SHOTGUN, gun.getSpecs().id);
+		FrameLoop.Run(20);
+		Assert.Equal(WeaponIds.ASSAULT_RIFLE, gun.getSpecs().id);
+	}
 }
