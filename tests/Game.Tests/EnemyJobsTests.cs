@@ -103,7 +103,7 @@ public class EnemyJobsTests : System.IDisposable
 	{
 		Inspector.Add<EnemyConfig>("Enemies", "specs", new[] { new EnemySpecs { id = EnemyIds.ENEMY_ZOMBIE_PLAIN, resourcePath = "Enemies/Zombie", xp = 7 } });
 		GameObject prefab = Resources.Load<GameObject>("Enemies/Zombie");
-		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<BoxCollider>().size = new Vector3(0.5f, 2f, 0.5f);
 		prefab.AddComponent<MeshRenderer>();
 		Inspector.Set(prefab.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
 		GameData.Instance.GetCurrentMission().EasyModeWeights = new[] { new WeightedEnemy { EnemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, Weight = 1 } };
@@ -119,7 +119,7 @@ public class EnemyJobsTests : System.IDisposable
 		GameObject player = Level();
 		Zombies();
 		var spawner = Inspector.Add<ObjectiveEnemySpawner>("Spawner", "spawnerSettings", new EnemySpawnerSettings { MaxEnemiesCount = 3, EnemiesPerWaveCount = 2, WaveInterval = 1 });
-		spawner.transform.position = player.transform.position;
+		spawner.transform.position = player.transform.position + new Vector3(5, 0, 0);
 		FrameLoop.Step();
 		spawner.SetSpawnerActive(true);
 		FrameLoop.Run(240);

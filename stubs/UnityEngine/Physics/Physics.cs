@@ -1,23 +1,82 @@
-// Stand-in for Unity's physics: colliders and rigidbodies keep their settings; there is no physics engine, so casts and overlaps find nothing.
+// Stand-in for Unity's physics, not a physics engine: casts and overlaps test the colliders' world bounds (axis-aligned boxes: a rotated
+// BoxCollider counts as the box that holds it, as its bounds say; a cast sphere or box counts as its bounding box); a non-kinematic Rigidbody
+// moves by its velocity and gravity in the fixed step and stops at the first solid collider in its way (OnCollisionEnter to both sides).
+// Trigger messages stay the host's to send.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
 	public static class Physics
 	{
 		const float Inf = float.PositiveInfinity;
+		public const int DefaultRaycastLayers = ~(1 << 2);
 		public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = -1) { return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = -1) { hitInfo = default(RaycastHit); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = -1) { hitInfo = default(RaycastHit); return false; }
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = -1) { return new RaycastHit[0]; }
-		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Inf, int layerMask = -1) { return 0; }
-		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = -1) { hitInfo = default(RaycastHit); return false; }
-		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = -1) { hitInfo = default(RaycastHit); return false; }
-		public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Inf, int layerMask = -1) { return new RaycastHit[0]; }
-		public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Inf, int layerMask = -1) { return new RaycastHit[0]; }
-		public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction) { return new RaycastHit[0]; }
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) { return new Collider[0]; }
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = -1) { return false; }
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers) { return Raycast(origin, direction, out _, maxDistance, layerMask); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers) { return Nearest(Cast(origin, direction, Vector3.zero, maxDistance, layerMask), out hitInfo); }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, Vector3.zero, maxDistance, layerMask).ToArray(); }
+		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Inf, int layerMask = DefaultRaycastLayers)
+		{
+			List<RaycastHit> hits = Cast(origin, direction, Vector3.zero, maxDistance, layerMask);
+			int n = Mathf.Min(hits.Count, results.Length);
+			hits.CopyTo(0, results, 0, n);
+			return n;
+		}
+		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers) { return Nearest(Cast(origin, direction, Vector3.one * radius, maxDistance, layerMask), out hitInfo); }
+		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers) { return SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask); }
+		public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Inf, int layerMask = DefaultRaycastLayers) { return SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask); }
+		public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, Vector3.one * radius, maxDistance, layerMask, true).ToArray(); }
+		public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction) { return Cast(center, direction, halfExtents, Inf, DefaultRaycastLayers, true).ToArray(); }
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0) { return Colliders(layerMask).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray(); }
+		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return OverlapSphere(position, radius, layerMask).Length > 0; }
+
+		/// <summary>The enabled colliders of active objects on the mask's layers.</summary>
+		internal static IEnumerable<Collider> Colliders(int layerMask)
+		{
+			return GameObject.all.Where(go => go.activeInHierarchy && (layerMask & (1 << go.layer)) != 0)
+				.SelectMany(go => go.components.OfType<Collider>()).Where(c => c.enabled && !c.destroyed);
+		}
+
+		static bool Nearest(List<RaycastHit> hits, out RaycastHit hit) { hit = hits.FirstOrDefault(); return hits.Count > 0; }
+
+		/// <summary>Sweeps a box of half size `grow` (zero: a ray) from origin; hits sorted by distance. Colliders that the cast starts in are left out,
+		/// or, for the sphere and box *All casts (withStarting), reported at distance 0 with the normal against the sweep, as Unity does.</summary>
+		internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, Vector3 grow, float maxDistance, int layerMask, bool withStarting = false, IEnumerable<Collider> colliders = null)
+		{
+			Vector3 dir = direction.normalized;
+			var hits = new List<RaycastHit>();
+			foreach (Collider c in colliders ?? Colliders(layerMask))
+			{
+				Bounds b = c.bounds;
+				float t = Enter(origin, dir, new Bounds(b.center, b.size + 2f * grow), out Vector3 normal);
+				if (t < 0f && !float.IsNegativeInfinity(t) && withStarting) hits.Add(new RaycastHit { collider = c, normal = -dir });
+				else if (t >= 0f && t <= maxDistance)
+					hits.Add(new RaycastHit { collider = c, distance = t, normal = normal, point = grow == Vector3.zero ? origin + dir * t : b.ClosestPoint(origin + dir * t) });
+			}
+			return hits.OrderBy(h => h.distance).ToList();
+		}
+
+		/// <summary>Where a ray enters a box (slab method) and the face's normal; negative when it starts inside, -Infinity on a miss.</summary>
+		internal static float Enter(Vector3 origin, Vector3 dir, Bounds box, out Vector3 normal)
+		{
+			float enter = float.NegativeInfinity, exit = Inf;
+			Vector3 min = box.min, max = box.max;
+			normal = Vector3.zero;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Mathf.Abs(dir[i]) < 1e-8f)
+				{
+					if (origin[i] < min[i] || origin[i] > max[i]) return float.NegativeInfinity;
+					continue;
+				}
+				float near = ((dir[i] > 0f ? min[i] : max[i]) - origin[i]) / dir[i], far = ((dir[i] > 0f ? max[i] : min[i]) - origin[i]) / dir[i];
+				if (near > enter) { enter = near; normal = Vector3.zero; normal[i] = dir[i] > 0f ? -1f : 1f; }
+				exit = Mathf.Min(exit, far);
+			}
+			return enter <= exit && exit >= 0f ? enter : float.NegativeInfinity;
+		}
 	}
 
 	public struct Ray
@@ -40,16 +99,33 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		public bool isTrigger { get; set; }
+		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
 
 	public class BoxCollider : Collider
 	{
 		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
+
+		/// <summary>The world box that holds the collider's box, placed, scaled and turned by its transform.</summary>
+		public override Bounds bounds
+		{
+			get
+			{
+				Vector3 half = Vector3.Scale(size, transform.lossyScale) * 0.5f, extents = Vector3.zero;
+				Quaternion rotation = transform.rotation;
+				for (int i = 0; i < 3; i++)
+				{
+					Vector3 axis = Vector3.zero;
+					axis[i] = half[i];
+					axis = rotation * axis;
+					extents += new Vector3(Mathf.Abs(axis.x), Mathf.Abs(axis.y), Mathf.Abs(axis.z));
+				}
+				return new Bounds(transform.TransformPoint(center), extents * 2f);
+			}
+		}
 	}
-
-
 	public class Collision
 	{
 		public Collider collider { get; set; }
