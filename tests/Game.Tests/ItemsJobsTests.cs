@@ -100,4 +100,47 @@ public class ItemsJobsTests : System.IDisposable
 		FrameLoop.Run(20);
 		Assert.Equal(WeaponIds.ASSAULT_RIFLE, gun.getSpecs().id);
 	}
+
+	/// <summary>The level's player, armed and able to walk: its collider, gun, hands and movement.</summary>
+	static GameObject Player(LevelController level)
+	{
+		GameObject player = level.player;
+		player.AddComponent<BoxCollider>();
+		player.AddComponent<Rigidbody>();
+		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
+		player.AddComponent<TapToMove>();
+		player.AddComponent<ShootingHandler>();
+		foreach (string part in new[] { "Biped_Shadow:LMiddle1", "Biped_Shadow:RMiddle1", "weapon" })
+			new GameObject(part).transform.SetParent(player.transform.Find("Spine_03"), false);
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		FrameLoop.Step();
+		return player;
+	}
+
+	[Fact]
+	public void AMeleeItemSwingsFromTheHandKeepsThePlayerSafeThenHitsInFrontAndEnds()
+	{
+		GameObject prefab = Item();
+		Inspector.Set(prefab.AddComponent<MaleeSkill>(), "AttackAnimationTriggerName", "Hammer", "AnimationLengthSeconds", 1f, "SpawnEndPrefabAfterSeconds", 0.5f, "PrefabSpawnedOnEnd", new GameObject("Smash"), "PrefabSpawnedOnEndFrontOffset", 2f);
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 6 } });
+		LevelController level = Level();
+		GameObject player = Player(level);
+		GameObject weapon = player.transform.Find("Spine_03/weapon").gameObject;
+		HealthHandler health = player.GetComponent<HealthHandler>();
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(3);
+		MaleeSkill swing = Object.FindObjectOfType<MaleeSkill>();
+		Assert.Equal("Biped_Shadow:RMiddle1", swing.transform.parent.name);
+		Assert.True(player.GetComponent<Animator>().GetBool("Hammer"));
+		Assert.True(health.getGodMode() && player.GetComponent<ShootingHandler>().preventAttacks && SkillSlot.isAnyItemActive);
+		Assert.False(weapon.activeSelf);
+		FrameLoop.Run(30);
+		GameObject smash = GameObject.Find("Smash(Clone)");
+		Assert.Equal(player.transform.position + player.transform.forward * 2, smash.transform.position);
+
+		FrameLoop.Run(35);
+		Assert.True(swing == null && weapon.activeSelf);
+		Assert.False(health.getGodMode() || player.GetComponent<ShootingHandler>().preventAttacks || SkillSlot.isAnyItemActive);
+	}
 }
