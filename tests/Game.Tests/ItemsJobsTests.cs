@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Linq;
 using Game.Tests;
 using UnityEngine;
 using Xunit;
@@ -10,11 +10,11 @@ public class ItemsJobsTests : System.IDisposable
 	public void Dispose() { new MissionJobsTests().Dispose(); }
 
 	/// <summary>An item's upgrade card: the value of the upgrade at every level, known to the profile.</summary>
-	static Skill Card(SkillUpgradeType type, float value)
+	static Skill Card(params (SkillUpgradeType type, float value)[] upgrades)
 	{
 		Skill card = ScriptableObject.CreateInstance<Skill>();
-		card.Id = "ITEMS_TEST_" + type.name;
-		Inspector.Set(card, "upgrades", new List<SkillUpgrade> { new SkillUpgrade { UpgradeType = type, Values = new[] { value } } });
+		card.Id = "ITEMS_TEST_" + upgrades[0].type.name;
+		Inspector.Set(card, "upgrades", upgrades.Select(u => new SkillUpgrade { UpgradeType = u.type, Values = new[] { u.value } }).ToList());
 		GameData.Instance.getSkills().SkillsDictionary[card.Id] = card;
 		return card;
 	}
@@ -47,7 +47,7 @@ public class ItemsJobsTests : System.IDisposable
 		drone.transform.position = player.transform.position + new Vector3(20, 0, 0);
 		drone.AddComponent<BoxCollider>();
 		drone.AddComponent<TargetChaseHandler>().speed = 2;
-		Inspector.Set(drone.AddComponent<AssistantDroneAI>(), "ModelTransform", drone.transform, "DroneSkill", Card(GameData.Instance.getSkills().DamageIncreaseUpgrade, 7));
+		Inspector.Set(drone.AddComponent<AssistantDroneAI>(), "ModelTransform", drone.transform, "DroneSkill", Card((GameData.Instance.getSkills().DamageIncreaseUpgrade, 7)));
 		var gem = Inspector.Add<CollectibleHandler>("Gem", "currencyType", GameCurrency.GEMS);
 		gem.transform.position = drone.transform.position + new Vector3(0, 0, 2);
 		HealthHandler enemy = Enemy(drone.transform.position + new Vector3(6, 0, 0));
@@ -118,13 +118,18 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void AMeleeItemSwingsFromTheHandKeepsThePlayerSafeThenHitsInFrontAndEnds()
+	public void AHammerItemSwingsFromTheHandKeepsThePlayerSafeThenSmashesTheEnemiesInFrontAndEnds()
 	{
 		GameObject prefab = Item();
-		Inspector.Set(prefab.AddComponent<MaleeSkill>(), "AttackAnimationTriggerName", "Hammer", "AnimationLengthSeconds", 1f, "SpawnEndPrefabAfterSeconds", 0.5f, "PrefabSpawnedOnEnd", new GameObject("Smash"), "PrefabSpawnedOnEndFrontOffset", 2f);
+		GameObject smashPrefab = Resources.Load<GameObject>("ItemsTest/Smash");
+		PioneerSkills skills = GameData.Instance.getSkills();
+		smashPrefab.AddComponent<HammerHit>().HammerSkillReference = Card((skills.RadiusIncreaseUpgrade, 2), (skills.DamageIncreaseUpgrade, 40));
+		Inspector.Set(prefab.AddComponent<MaleeSkill>(), "AttackAnimationTriggerName", "Hammer", "AnimationLengthSeconds", 1f, "SpawnEndPrefabAfterSeconds", 0.5f, "PrefabSpawnedOnEnd", smashPrefab, "PrefabSpawnedOnEndFrontOffset", 3f);
 		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 6 } });
 		LevelController level = Level();
 		GameObject player = Player(level);
+		Vector3 front = player.transform.position + player.transform.forward * 3;
+		HealthHandler near = Enemy(front + Vector3.right * 2), far = Enemy(front + Vector3.right * 4);
 		GameObject weapon = player.transform.Find("Spine_03/weapon").gameObject;
 		HealthHandler health = player.GetComponent<HealthHandler>();
 
@@ -135,11 +140,13 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.True(player.GetComponent<Animator>().GetBool("Hammer"));
 		Assert.True(health.getGodMode() && player.GetComponent<ShootingHandler>().preventAttacks && SkillSlot.isAnyItemActive);
 		Assert.False(weapon.activeSelf);
-		FrameLoop.Run(30);
+		FrameLoop.Run(33);
 		GameObject smash = GameObject.Find("Smash(Clone)");
-		Assert.Equal(player.transform.position + player.transform.forward * 2, smash.transform.position);
+		Assert.Equal(front, smash.transform.position);
+		Assert.Equal(60, near.getHealth());
+		Assert.Equal(100, far.getHealth());
 
-		FrameLoop.Run(35);
+		FrameLoop.Run(32);
 		Assert.True(swing == null && weapon.activeSelf);
 		Assert.False(health.getGodMode() || player.GetComponent<ShootingHandler>().preventAttacks || SkillSlot.isAnyItemActive);
 	}
