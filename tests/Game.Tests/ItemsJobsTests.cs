@@ -72,6 +72,7 @@ public class ItemsJobsTests : System.IDisposable
 		GameData.Instance.setActiveSkill(0, EquipmentIds.GRENADE);
 		GameData.Instance.setActiveSkill(1, EquipmentIds.NONE);
 		GameData.Instance.setActiveSkill(2, EquipmentIds.NONE);
+		Inspector.Add<LevelInfo>("LevelInfo");
 		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, Duration = duration, resourcePath = "ItemsTest/Item" } };
 		return Resources.Load<GameObject>("ItemsTest/Item");
 	}
@@ -149,5 +150,33 @@ public class ItemsJobsTests : System.IDisposable
 		FrameLoop.Run(32);
 		Assert.True(swing == null && weapon.activeSelf);
 		Assert.False(health.getGodMode() || player.GetComponent<ShootingHandler>().preventAttacks || SkillSlot.isAnyItemActive);
+	}
+
+	[Fact]
+	public void AnOrbitalStrikeFollowsTheClosestEnemyAndStrikesItsCountOfTimesAroundIt()
+	{
+		GameObject prefab = Item();
+		prefab.AddComponent<PlayerSpawned>().resetOnDropComplete = true;
+		var lines = new[] { new GameObject("Area"), new GameObject("Strike") };
+		foreach (GameObject line in lines) line.transform.SetParent(prefab.transform);
+		Inspector.Set(prefab.AddComponent<OrbitalStriker>(), "count", 2, "explosionDmg", 30f, "explosionRadius", 3f, "interval", 1f, "strikeDelay", 1f, "startCooldown", 1f, "movementSpeed", 20f,
+			"explosionEffect", PoolIds.POOLED_GROUND_EXPLOSION, "dmgAreaLine", lines[0].AddComponent<LineRenderer>(), "strikeLine", lines[1].AddComponent<LineRenderer>(),
+			"targetType", HealthType.TYPE_HOSTILE, "damagesTypes", new[] { HealthType.TYPE_HOSTILE });
+		LevelController level = Level();
+		Pooled(PoolIds.POOLED_GROUND_EXPLOSION);
+		Vector3 at = level.player.transform.position + new Vector3(8, 0, 0);
+		HealthHandler closest = Enemy(at), beside = Enemy(at + new Vector3(0, 0, 2)), away = Enemy(at + new Vector3(0, 0, 6));
+		FrameLoop.Step();
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(100);
+		OrbitalStriker striker = Object.FindObjectOfType<OrbitalStriker>();
+		Assert.Equal(at, striker.transform.position);
+		Assert.Equal(100, closest.getHealth());
+		FrameLoop.Run(30);
+		Assert.Equal(new[] { 70f, 70f, 100f }, new[] { closest.getHealth(), beside.getHealth(), away.getHealth() });
+		FrameLoop.Run(60);
+		Assert.Equal(new[] { 40f, 40f, 100f }, new[] { closest.getHealth(), beside.getHealth(), away.getHealth() });
+		Assert.False(striker.gameObject.activeSelf);
 	}
 }
