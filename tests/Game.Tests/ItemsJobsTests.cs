@@ -179,4 +179,49 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.Equal(new[] { 40f, 40f, 100f }, new[] { closest.getHealth(), beside.getHealth(), away.getHealth() });
 		Assert.False(striker.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void AMinefieldItemScattersItsCardsCountOfMinesAroundItOnItsTimerAndGoes()
+	{
+		GameObject prefab = Item();
+		prefab.AddComponent<PlayerSpawned>();
+		Inspector.Set(prefab.AddComponent<SpawnItems>(), "spawnIds", new[] { PoolIds.POOLED_TIMED_GRENADE }, "chance", 1f, "onTimer", 1f, "countIncreaseSkill", Card((GameData.Instance.getSkills().CountIncreaseUpgrade, 4)));
+		LevelController level = Level();
+		Pooled(PoolIds.POOLED_TIMED_GRENADE);
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(30);
+		SpawnItems field = Object.FindObjectOfType<SpawnItems>();
+		GameObject[] Mines() => ListConfig<PoolSpecs, PoolIds>.instance.pool[PoolIds.POOLED_TIMED_GRENADE].Where(m => m.activeSelf).ToArray();
+		Assert.Empty(Mines());
+		FrameLoop.Run(35);
+		Assert.Equal(4, Mines().Length);
+		Assert.All(Mines(), mine => Assert.Equal(1.5f, Vector3.Distance(mine.transform.position, field.transform.position), 3));
+		Assert.Equal(4, Mines().Select(mine => mine.transform.position).Distinct().Count());
+		Assert.False(field.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void AHomingNeedleSeeksOutAnEnemyNearThePlayerAndTurnsBackToHitItAgain()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		GameObject hit = Resources.Load<GameObject>("ItemsTest/NeedleHit");
+		hit.AddComponent<ParticleSystem>();
+		var needle = new GameObject("Needle");
+		needle.transform.position = player.transform.position;
+		Inspector.Set(needle.AddComponent<HomingNeedleAI>(), "HitFxPrefab", hit, "DamageUpgrade", Card((GameData.Instance.getSkills().DamageIncreaseUpgrade, 15)));
+		HealthHandler enemy = Enemy(player.transform.position + new Vector3(-5, 0, 8));
+
+		void Pass()
+		{
+			FrameLoop.Run(20);
+			for (int i = 0; i < 240 && Vector3.Distance(needle.transform.position, enemy.transform.position + Vector3.up * 0.5f) > 0.5f; i++) FrameLoop.Step();
+			needle.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+		}
+		Pass();
+		Assert.Equal(85, enemy.getHealth());
+		Assert.True(GameObject.Find("NeedleHit(Clone)").activeSelf);
+		Pass();
+		Assert.Equal(70, enemy.getHealth());
+	}
 }

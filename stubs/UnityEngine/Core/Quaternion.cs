@@ -71,11 +71,11 @@ namespace UnityEngine
 		{
 			Vector3 axis = Vector3.Cross(from, to);
 			float angle = Vector3.Angle(from, to);
-			if (axis.sqrMagnitude < 1e-12f)
+			if (axis.sqrMagnitude <= 1e-10f)
 			{
 				if (Vector3.Dot(from, to) >= 0f) return identity;
 				axis = Vector3.Cross(from, Vector3.right);
-				if (axis.sqrMagnitude < 1e-12f) axis = Vector3.Cross(from, Vector3.up);
+				if (axis.sqrMagnitude <= 1e-10f) axis = Vector3.Cross(from, Vector3.up);
 			}
 			return AngleAxis(angle, axis);
 		}
