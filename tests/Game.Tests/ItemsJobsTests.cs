@@ -224,4 +224,23 @@ public class ItemsJobsTests : System.IDisposable
 		Pass();
 		Assert.Equal(70, enemy.getHealth());
 	}
+
+	[Fact]
+	public void ADecoyMakesTheEnemiesNearItDropTheirTarget()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, range = 1 });
+		Vector3 at = player.transform.position + new Vector3(10, 0, 0);
+		MeleeHandler near = Enemy(at + new Vector3(5, 0, 0)).gameObject.AddComponent<MeleeHandler>(), far = Enemy(at + new Vector3(20, 0, 0)).gameObject.AddComponent<MeleeHandler>();
+		FrameLoop.Step();
+		near.setTarget(player);
+		far.setTarget(player);
+
+		new GameObject("Decoy").AddComponent<RobotDecoy>().transform.position = at;
+		FrameLoop.Step();
+		Assert.Null(near.getTarget());
+		Assert.Same(player, far.getTarget());
+		near.setTarget(player);
+		FrameLoop.Run(61);
+		Assert.Null(near.getTarget());
+	}
 }
