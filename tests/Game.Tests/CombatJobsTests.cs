@@ -29,7 +29,16 @@ public class CombatJobsTests : System.IDisposable
 		level.player.AddComponent<BoxCollider>();
 		level.player.AddComponent<Rigidbody>();
 		level.player.AddComponent<ThirdPersonCharacter>();
+		Ground(level.player);
 		return level;
+	}
+
+	/// <summary>The scene's terrain: a wide box that the player's collider stands on.</summary>
+	internal static void Ground(GameObject player)
+	{
+		var terrain = new GameObject("Terrain") { layer = LayerMask.NameToLayer("TerrainPlane") };
+		terrain.AddComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
+		terrain.transform.position = player.transform.position + Vector3.down;
 	}
 
 	[Fact]
@@ -52,6 +61,8 @@ public class CombatJobsTests : System.IDisposable
 		Assert.True(Mathf.Abs(way.x + way.z) < 0.1f);
 
 		stick.OnPointerUp(Vector2.zero);
+		FrameLoop.Step();
+		walked = level.player.transform.position;
 		FrameLoop.Run(10);
 		Assert.Equal(walked, level.player.transform.position);
 		CameraFollow follow = level.mainCamera.GetComponent<CameraFollow>();

@@ -15,6 +15,7 @@ public class PlayerMovementTests
 		var player = new GameObject("Player");
 		player.AddComponent<BoxCollider>();
 		var body = player.AddComponent<Rigidbody>();
+		CombatJobsTests.Ground(player);
 		var character = player.AddComponent<ThirdPersonCharacter>();
 		player.AddComponent<MeleeHandler>();
 		var movement = player.AddComponent<TapToMove>();

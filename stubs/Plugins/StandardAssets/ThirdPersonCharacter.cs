@@ -1,4 +1,4 @@
-// Stand-in for Unity Standard Assets' ThirdPersonCharacter (as the game changed it): Move walks and turns its transform, Stop halts it.
+// Stand-in for Unity Standard Assets' ThirdPersonCharacter (as the game changed it): Move walks (through its Rigidbody's velocity when it has a non-kinematic one) and turns its transform, Stop halts it.
 using UnityEngine;
 
 namespace UnityStandardAssets.Characters.ThirdPerson
@@ -14,10 +14,10 @@ namespace UnityStandardAssets.Characters.ThirdPerson
 		public void Move(Vector3 move, float speedModifier)
 		{
 			Vector3 velocity = move * m_MoveSpeed * speedModifier;
-			transform.position += velocity * Time.deltaTime;
-			if (move != Vector3.zero) transform.rotation = Quaternion.LookRotation(move);
 			var body = GetComponent<Rigidbody>();
-			if (body != null) body.velocity = velocity;
+			if (body == null || body.isKinematic) transform.position += velocity * Time.deltaTime;
+			if (move != Vector3.zero) transform.rotation = Quaternion.LookRotation(move);
+			if (body != null) body.velocity = new Vector3(velocity.x, body.velocity.y, velocity.z);
 			if (m_Animator != null) m_Animator.SetFloat("Forward", move.magnitude * speedModifier);
 		}
 

@@ -70,6 +70,7 @@ namespace UnityEngine
 					Time.inFixedStep = true;
 					Time.fixedTime += Time.fixedDeltaTime;
 					Send("FixedUpdate");
+					Rigidbody.Simulate();
 					RunCoroutines(Phase.Fixed);
 					Time.inFixedStep = false;
 				}

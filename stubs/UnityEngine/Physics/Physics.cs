@@ -1,7 +1,7 @@
 // Stand-in for Unity's physics, not a physics engine: casts and overlaps test the colliders' world bounds (axis-aligned boxes: a rotated
 // BoxCollider counts as the box that holds it, as its bounds say; a cast sphere or box counts as its bounding box); a non-kinematic Rigidbody
-// moves by its velocity and gravity in the fixed step and stops at the first solid collider in its way (OnCollisionEnter to both sides).
-// Trigger messages stay the host's to send.
+// moves in the fixed step by its velocity (gravity, the prefab's m_Drag, frozen axes), axis by axis, its collider stopping at the first solid
+// collider in its way (that axis' speed is lost; OnCollisionEnter to both sides when the contact begins). Trigger messages stay the host's to send.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -138,11 +138,62 @@ namespace UnityEngine
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
+		public bool useGravity { get; set; } = true;
 		public RigidbodyConstraints constraints { get; set; }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		[SerializeField] float m_Drag;
+		readonly HashSet<Collider> touching = new HashSet<Collider>();
 		public void MovePosition(Vector3 position) { transform.position = position; }
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { if (mode == ForceMode.Impulse || mode == ForceMode.VelocityChange) velocity += force; }
 		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { }
+
+		/// <summary>The fixed step: each active non-kinematic body moves by its velocity, after gravity.</summary>
+		internal static void Simulate()
+		{
+			foreach (Rigidbody body in GameObject.all.Where(go => go.activeInHierarchy).SelectMany(go => go.components.OfType<Rigidbody>()).ToArray())
+				if (!body.destroyed && !body.isKinematic) body.Move(Time.fixedDeltaTime);
+		}
+
+		/// <summary>Moves axis by axis; the body's collider (if any) stops at the nearest solid collider on the way, losing that axis' speed.
+		/// Both sides get OnCollisionEnter when a contact begins.</summary>
+		void Move(float dt)
+		{
+			if (useGravity) velocity += Physics.gravity * dt;
+			Vector3 v = velocity * Mathf.Clamp01(1f - m_Drag * dt);
+			Collider own = GetComponent<Collider>();
+			var contacts = new HashSet<Collider>();
+			for (int i = 0; i < 3; i++)
+			{
+				if ((constraints & (RigidbodyConstraints)(2 << i)) != 0) v[i] = 0f;
+				if (v[i] == 0f) continue;
+				Vector3 dir = Vector3.zero, step = Vector3.zero;
+				dir[i] = Mathf.Sign(v[i]);
+				float distance = Mathf.Abs(v[i]) * dt;
+				if (own != null && own.enabled && !own.isTrigger)
+				{
+					Bounds b = own.bounds;
+					Collider hit = null;
+					foreach (Collider c in Physics.Colliders(~0).Where(c => !c.isTrigger && c.GetComponentInParent<Rigidbody>() != this))
+					{
+						float t = Physics.Enter(b.center, dir, new Bounds(c.bounds.center, c.bounds.size + b.size), out _);
+						if (t < -1e-4f || t > distance) continue;
+						distance = Mathf.Max(t, 0f);
+						hit = c;
+					}
+					if (hit != null) { contacts.Add(hit); v[i] = 0f; }
+				}
+				step[i] = dir[i] * distance;
+				transform.position += step;
+			}
+			velocity = v;
+			foreach (Collider c in contacts.Where(c => !touching.Contains(c)).ToArray())
+			{
+				c.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = own }, SendMessageOptions.DontRequireReceiver);
+				gameObject.SendMessage("OnCollisionEnter", new Collision { collider = c }, SendMessageOptions.DontRequireReceiver);
+			}
+			touching.Clear();
+			touching.UnionWith(contacts);
+		}
 	}
 
 	[System.Flags]
