@@ -108,6 +108,7 @@ public class ItemsJobsTests : System.IDisposable
 		GameObject player = level.player;
 		player.AddComponent<BoxCollider>();
 		player.AddComponent<Rigidbody>();
+		CombatJobsTests.Ground(player);
 		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
 		player.AddComponent<TapToMove>();
 		player.AddComponent<ShootingHandler>();
@@ -242,5 +243,34 @@ public class ItemsJobsTests : System.IDisposable
 		near.setTarget(player);
 		FrameLoop.Run(61);
 		Assert.Null(near.getTarget());
+	}
+
+	[Fact]
+	public void TheRobotAllyFollowsThePlayerHitsThePlayersTargetAndItsDeathIsRecorded()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, range = 1 }, new WeaponSpecs { id = WeaponIds.SHOTGUN, isMeleeAttack = true, damage = 10, firerate = 0.5f, range = 6 });
+		player.AddComponent<MeleeHandler>();
+		GameData.Instance.robotHPBoost = 0.5f;
+		var robot = new GameObject("Robot");
+		robot.transform.position = player.transform.position + new Vector3(15, 0, 0);
+		robot.AddComponent<BoxCollider>();
+		robot.AddComponent<Rigidbody>();
+		HealthHandler health = Inspector.Set(robot.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
+		Inspector.Set(robot.AddComponent<MeleeHandler>(), "weaponId", WeaponIds.SHOTGUN, "damageBase", 1f);
+		robot.AddComponent<TargetChaseHandler>().speed = 6;
+		Inspector.Set(robot.GetComponent<TargetChaseHandler>(), "maxDistance", 3f, "maxAngleDelta", 720f);
+		CombatJobsTests.Ground(player);
+		robot.AddComponent<RobotFriendController>().recordKillFlag = false;
+		HealthHandler enemy = Enemy(player.transform.position + new Vector3(5, 0, 5));
+		FrameLoop.Step();
+		player.GetComponent<MeleeHandler>().setTarget(enemy.gameObject);
+
+		FrameLoop.Run(240);
+		Assert.InRange(Vector3.Distance(robot.transform.position, player.transform.position), 2, 3.5f);
+		Assert.Equal(150, health.getMaxHealth());
+		Assert.True(enemy.getHealth() <= 80);
+		Assert.True(GameData.Instance.isWithoutRobotDeath());
+		health.kill();
+		Assert.False(GameData.Instance.isWithoutRobotDeath());
 	}
 }
