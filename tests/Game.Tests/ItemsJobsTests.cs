@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Game.Tests;
 using UnityEngine;
@@ -272,5 +273,60 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.True(GameData.Instance.isWithoutRobotDeath());
 		health.kill();
 		Assert.False(GameData.Instance.isWithoutRobotDeath());
+	}
+
+	/// <summary>The ghost's prefab: a pioneer as the player is, its gun the rifle, its AI the ghost's.</summary>
+	static GameObject Ghost()
+	{
+		PioneerSkills skills = GameData.Instance.getSkills();
+		var rifle = new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, resourcePath = "ItemsTest/Bullet", weaponPrefabPath = "ItemsTest/Gun", initialPoolSize = 4, firerate = 0.25f, projectileSpeed = 12, nrOfBullets = 1, coolingTime = 0.5f,
+			WeaponUpgradeSkills = new[] { Card((skills.WeaponOverheat, 10), (skills.WeaponDamage, 10), (skills.WeaponRange, 12)) } };
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { rifle });
+		foreach (System.Type part in new[] { typeof(BoxCollider), typeof(LinearMovementHandler), typeof(BulletHandler) }) Resources.Load<GameObject>(rifle.resourcePath).AddComponent(part);
+		new GameObject("BulletSpawnPoint").transform.SetParent(((GameObject)Resources.Load(rifle.weaponPrefabPath)).transform);
+		Inspector.Set(skills.PassiveIncreasedHealth, "upgrades", new List<SkillUpgrade> { new SkillUpgrade { UpgradeType = skills.ArmourIncreaseUpgrade, Values = new[] { 200f } } });
+		Play.Scenes.Add<ConsoleManager>();
+		new GameObject("VignetteEffect", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+		GameObject ghost = Resources.Load<GameObject>("ItemsTest/Ghost");
+		foreach (string part in new[] { "ObjectiveIndicators", "Body" }) new GameObject(part).transform.SetParent(ghost.transform, false);
+		ghost.transform.Find("Body").gameObject.AddComponent<SkinnedMeshRenderer>();
+		foreach (System.Type part in new[] { typeof(BoxCollider), typeof(Rigidbody), typeof(UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter), typeof(Animator), typeof(StatusEffectHandler), typeof(PlayerController) })
+			ghost.AddComponent(part);
+		Play.Scenes.Add<IngameTextHandler>(ghost);
+		Play.Scenes.Add<PlayerHealthHandler>(ghost).type = HealthType.TYPE_FRIENDLY;
+		Play.Scenes.Add<OverheatHandler>(ghost);
+		var button = new GameObject("AttackButton", typeof(UnityEngine.UI.Button));
+		button.transform.SetParent(ghost.transform);
+		Inspector.Set(ghost.AddComponent<PlayerShootingHandler>(), "isOverheatSystemAvaible", true, "damageBase", 1f, "weaponSpawnTransform", ghost.transform, "attackButton", button.AddComponent<AttackButton>());
+		Play.Scenes.Add<GhostMovementHandler>(ghost);
+		return ghost;
+	}
+
+	[Fact]
+	public void AGhostAllyLandsWithItsBeaconAndShootsAtTheEnemyNearIt()
+	{
+		Item();
+		Inspector.Add<GhostController>("Ghosts", "ghostPrefab", Ghost(), "ghostSkills", new List<EquipmentIds> { EquipmentIds.GRENADE });
+		LevelController level = Level();
+		CombatJobsTests.Ground(level.player);
+		var beacon = new GameObject("Beacon");
+		new GameObject("Trail").transform.SetParent(beacon.transform);
+		Inspector.Set(beacon.AddComponent<GhostBeacon>(), "trail", beacon.transform.Find("Trail").gameObject).setGhostInfo("Ghost", 1);
+		beacon.transform.position = level.player.transform.position + new Vector3(4, 5, 0);
+		HealthHandler enemy = Enemy(level.player.transform.position + new Vector3(10, 0, 0));
+
+		FrameLoop.Run(20);
+		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
+		Assert.Equal(level.player.transform.position + new Vector3(4, 0, 0), ghost.transform.position);
+		Assert.Equal(1, GameData.Instance.numberOfGhosts);
+		Assert.Contains(ghost, level.getPlayers());
+		BulletHandler Shot() => Object.FindObjectsOfType<BulletHandler>().FirstOrDefault(b => b.gameObject.activeInHierarchy);
+		for (int i = 0; i < 120 && Shot() == null; i++) FrameLoop.Step();
+		BulletHandler shot = Shot();
+		Vector3 from = shot.transform.position;
+		FrameLoop.Run(10);
+		Assert.True(Vector3.Angle(shot.transform.position - from, enemy.transform.position - from) < 1);
+		shot.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+		Assert.Equal(90, enemy.getHealth());
 	}
 }
