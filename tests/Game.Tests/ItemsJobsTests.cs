@@ -329,4 +329,30 @@ public class ItemsJobsTests : System.IDisposable
 		shot.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
 		Assert.Equal(90, enemy.getHealth());
 	}
+
+	[Fact]
+	public void AnAimedItemSetsOffFromTheGunTowardTheClosestEnemyAndTurnsThePlayerToIt()
+	{
+		GameObject prefab = Item();
+		prefab.AddComponent<PlayerSpawned>().autoTargeting = true;
+		prefab.AddComponent<LinearMovementHandler>().speed = 6;
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 10 } });
+		LevelController level = Level();
+		level.player.AddComponent<BoxCollider>();
+		ShootingHandler gun = level.player.AddComponent<ShootingHandler>();
+		gun.bulletSpawn = level.player.transform.Find("Spine_03");
+		gun.bulletSpawn.localPosition = Vector3.up;
+		HealthHandler enemy = Enemy(level.player.transform.position + new Vector3(-6, 0, 6));
+		FrameLoop.Step();
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(3);
+		Vector3 toEnemy = (enemy.transform.position - level.player.transform.position).normalized;
+		Assert.True(Vector3.Angle(toEnemy, level.player.transform.forward) < 1);
+		Transform rocket = Object.FindObjectOfType<PlayerSpawned>().transform;
+		Assert.True(Vector3.Distance(gun.bulletSpawn.position + toEnemy, rocket.position) < 0.2f);
+		float away = Vector3.Distance(rocket.position, enemy.transform.position);
+		FrameLoop.Run(30);
+		Assert.Equal(away - 3, Vector3.Distance(rocket.position, enemy.transform.position), 1);
+	}
 }
