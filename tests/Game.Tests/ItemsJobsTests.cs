@@ -355,4 +355,25 @@ public class ItemsJobsTests : System.IDisposable
 		FrameLoop.Run(30);
 		Assert.Equal(away - 3, Vector3.Distance(rocket.position, enemy.transform.position), 1);
 	}
+
+	[Fact]
+	public void AKilledEnemyDropsCoinsWorthItsCountTimesTheEnemyMultiplierThatFlyToThePlayer()
+	{
+		Item();
+		System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, SwrveUnity.SwrveSDK.ResourcesFile), "{ \"Gameplay\": { \"CoinsMultiplierForEnemies\": \"2\" } }");
+		Inspector.Set(GameData.Instance, "coinsValueAtPlayerLevels", new List<CoinsValueAtPlayerLevel> { new CoinsValueAtPlayerLevel { MediumCoinFrequency = 1 } });
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs() });
+		LevelController level = Level();
+		level.player.AddComponent<BoxCollider>();
+		CombatJobsTests.Ground(level.player);
+		HealthHandler enemy = Enemy(level.player.transform.position + new Vector3(4, 0, 0));
+		Inspector.Set(enemy.gameObject.AddComponent<CollectibleSource>(), "coinSource", CoinsSources.SOURCE_ENEMY, "currencyType", GameCurrency.COINS, "minSpawnCount", 3, "maxSpawnCount", 3);
+		FrameLoop.Step();
+
+		enemy.getHit(Vector3.zero, 100f, DamageType.TYPE_DEFAULT, level.player);
+		Assert.Equal(new[] { 5, 5, 5, 5, 10 }, Object.FindObjectsOfType<CollectibleHandler>().Select(coin => coin.currencyAmount).OrderBy(a => a));
+		FrameLoop.Run(120);
+		Assert.Equal(30, GameData.Instance.getSessionEnemyCoins());
+		Assert.Empty(Object.FindObjectsOfType<CollectibleHandler>());
+	}
 }
