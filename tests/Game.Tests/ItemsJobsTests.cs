@@ -376,4 +376,43 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.Equal(30, GameData.Instance.getSessionEnemyCoins());
 		Assert.Empty(Object.FindObjectsOfType<CollectibleHandler>());
 	}
+
+	[Fact]
+	public void ASummonedUnitDiesWhenItsItemsTimeRunsOut()
+	{
+		GameObject prefab = Item(2);
+		prefab.AddComponent<PlayerSpawned>();
+		Inspector.Set(prefab.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
+		LevelController level = Level();
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(110);
+		HealthHandler unit = Object.FindObjectsOfType<HealthHandler>().Single(h => h.GetComponent<PlayerSpawned>());
+		Assert.False(unit.isDead());
+		FrameLoop.Run(15);
+		Assert.True(unit.isDead());
+	}
+
+	[Fact]
+	public void AnItemSlotRefusesWhileAMeleeItemSwingsOrWhenThePlayerIsDead()
+	{
+		Inspector.Set(Item().AddComponent<MaleeSkill>(), "AnimationLengthSeconds", 1f, "SpawnEndPrefabAfterSeconds", 1f);
+		GameData.Instance.setActiveSkill(1, EquipmentIds.GRENADE);
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 6 } });
+		LevelController level = Level();
+		Player(level);
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(3);
+		level.skillSlots[1].activated();
+		Assert.Equal(0, GameData.Instance.getItemUsed(1));
+		FrameLoop.Run(65);
+		level.skillSlots[1].activated();
+		Assert.Equal(1, GameData.Instance.getItemUsed(1));
+
+		FrameLoop.Run(400);
+		level.player.GetComponent<HealthHandler>().kill();
+		level.skillSlots[1].activated();
+		Assert.Equal(1, GameData.Instance.getItemUsed(1));
+	}
 }
