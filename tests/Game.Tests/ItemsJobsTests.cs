@@ -302,17 +302,25 @@ public class ItemsJobsTests : System.IDisposable
 		return ghost;
 	}
 
-	[Fact]
-	public void AGhostAllyLandsWithItsBeaconAndShootsAtTheEnemyNearIt()
+	/// <summary>A level, its ghost's beacon falling beside the player; its mission may end with a return to the beacon.</summary>
+	static LevelController GhostLevel(bool returnToBeacon = false)
 	{
 		Item();
 		Inspector.Add<GhostController>("Ghosts", "ghostPrefab", Ghost(), "ghostSkills", new List<EquipmentIds> { EquipmentIds.GRENADE });
-		LevelController level = Level();
+		LevelController level = !returnToBeacon ? Level() : MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1),
+			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = "OBJECTIVE_RETURN_TO_BEACON" }) }, (0, 1));
 		CombatJobsTests.Ground(level.player);
 		var beacon = new GameObject("Beacon");
 		new GameObject("Trail").transform.SetParent(beacon.transform);
 		Inspector.Set(beacon.AddComponent<GhostBeacon>(), "trail", beacon.transform.Find("Trail").gameObject).setGhostInfo("Ghost", 1);
 		beacon.transform.position = level.player.transform.position + new Vector3(4, 5, 0);
+		return level;
+	}
+
+	[Fact]
+	public void AGhostAllyLandsWithItsBeaconAndShootsAtTheEnemyNearIt()
+	{
+		LevelController level = GhostLevel();
 		HealthHandler enemy = Enemy(level.player.transform.position + new Vector3(10, 0, 0));
 
 		FrameLoop.Run(20);
@@ -414,5 +422,21 @@ public class ItemsJobsTests : System.IDisposable
 		level.player.GetComponent<HealthHandler>().kill();
 		level.skillSlots[1].activated();
 		Assert.Equal(1, GameData.Instance.getItemUsed(1));
+	}
+
+	[Fact]
+	public void AGhostWalksBackToItsBeaconAndLeavesWhenTheObjectiveSaysReturn()
+	{
+		GhostLevel(true);
+		FrameLoop.Run(20);
+		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
+		ghost.transform.position += new Vector3(0, 0, 6);
+		FrameLoop.Run(60);
+		Assert.True(ghost != null);
+
+		MissionJobsTests.KillEnemy();
+		for (int i = 0; i < 600 && ghost != null; i++) FrameLoop.Step();
+		Assert.True(ghost == null);
+		Assert.Equal(0, GameData.Instance.numberOfGhosts);
 	}
 }

@@ -159,7 +159,7 @@ public class MissionController : MonoBehaviour
 		{
 			if (currentMission.ObjectivesData[i].Objective.IsObjectiveActive && !currentMission.ObjectivesData[i].Objective.IsObjectiveCompleted)
 			{
-				return currentMission.ObjectivesData[i].Objective.LocalizedObjectiveName;
+				return currentMission.ObjectivesData[i].Objective.ObjectiveName;
 			}
 		}
 
