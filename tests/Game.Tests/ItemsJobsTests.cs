@@ -439,4 +439,36 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.True(ghost == null);
 		Assert.Equal(0, GameData.Instance.numberOfGhosts);
 	}
+
+	[Fact]
+	public void AMissileSalvoArcsOutToBothSidesAndComesDownOnTheTarget()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.HAND_CANNON, resourcePath = "ItemsTest/Missile", nrOfBullets = 4, projectileSpeed = 1, firerate = 0.5f, range = 20 });
+		GameObject missile = Resources.Load<GameObject>("ItemsTest/Missile");
+		Inspector.Set(missile.AddComponent<MissileLauncher>(), "maxDistance", 50f, "amplitude", 2f);
+		missile.AddComponent<BulletHandler>().maxLife = 10;
+		var launcher = new GameObject("Launcher");
+		launcher.transform.position = player.transform.position + new Vector3(0, 3, 20);
+		launcher.AddComponent<BoxCollider>();
+		Inspector.Set(launcher.AddComponent<ShootingHandler>(), "weaponId", WeaponIds.HAND_CANNON, "damageBase", 1f);
+		HealthHandler enemy = Enemy(launcher.transform.position + new Vector3(10, -3, 0));
+		FrameLoop.Step();
+		launcher.transform.forward = Vector3.right;
+		launcher.GetComponent<ShootingHandler>().setTarget(enemy.gameObject);
+
+		FrameLoop.Run(20);
+		launcher.GetComponent<ShootingHandler>().setTarget(null);
+		MissileLauncher[] salvo = Object.FindObjectsOfType<MissileLauncher>().Where(m => m.gameObject.activeInHierarchy).ToArray();
+		Assert.Equal(4, salvo.Length);
+		var sides = salvo.Select(m => Mathf.Round(Mathf.Clamp(m.transform.position.z - launcher.transform.position.z, -1, 1))).OrderBy(z => z);
+		Assert.Equal(new[] { -1f, 0f, 0f, 1f }, sides);
+		var landed = new Dictionary<MissileLauncher, Vector3>();
+		for (int i = 0; i < 240 && landed.Count < 4; i++)
+		{
+			FrameLoop.Step();
+			foreach (MissileLauncher m in salvo.Where(m => m.hasReachedTarget() && !landed.ContainsKey(m))) landed[m] = m.transform.position;
+		}
+		Assert.Equal(4, landed.Count);
+		Assert.All(landed.Values, at => Assert.True(Vector3.Scale(at - enemy.transform.position, new Vector3(1, 0, 1)).magnitude < 0.3f && at.y < 0.1f));
+	}
 }
