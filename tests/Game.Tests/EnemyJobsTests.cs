@@ -106,7 +106,9 @@ public class EnemyJobsTests : System.IDisposable
 		prefab.AddComponent<BoxCollider>();
 		prefab.AddComponent<MeshRenderer>();
 		Inspector.Set(prefab.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
-		GameData.Instance.GetCurrentMission().EasyModeWeights = new[] { new WeightedEnemy { EnemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, Weight = 1 } };
+		Mission mission = GameData.Instance.GetCurrentMission(); // none yet when the zombies are in before the level
+		if (mission != null)
+			mission.EasyModeWeights = new[] { new WeightedEnemy { EnemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, Weight = 1 } };
 		MultipliersData multipliers = GameData.Instance.getCampaign().EasyModeMultipliers;
 		multipliers.MaximumEnemyCountMultiplier = multipliers.EnemiesPerWaveCountMultiplier = multipliers.EnemiesWaveIntervalMultiplier = multipliers.EnemyHealthMultiplier = multipliers.EnemyExpMultiplier = new AnimationCurve(new Keyframe(0, 1));
 		multipliers.EliteEnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 10));

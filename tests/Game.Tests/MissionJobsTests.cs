@@ -309,4 +309,53 @@ public class MissionJobsTests : System.IDisposable
 		Assert.Equal(LevelEndState.STATE_CANCELLED, GameData.Instance.getReturningFromLevelState());
 		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void TheBackButtonPausesTheGameUnlessAPopupTakesIt(bool popupOpen)
+	{
+		StartGame(0);
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 10) });
+		level.pauseScreen.controller = level;
+		level.pauseScreen.objectsToHide = new System.Collections.Generic.List<GameObject>();
+		Scenes.Add<BackButtonHandler>();
+		FrameLoop.Step();
+		bool closed = false;
+		if (popupOpen)
+			GameData.Instance.setAndroidBackButtonAction(() => closed = true);
+
+		Input.PressKey(KeyCode.Escape);
+		FrameLoop.Step();
+
+		Assert.Equal(popupOpen, closed);
+		Assert.Equal(!popupOpen, level.pauseScreen.isPaused());
+		Assert.Equal(popupOpen ? 1f : 0f, Time.timeScale);
+	}
+
+	[Fact]
+	public void TheWaveClearedPanelShowsItsRewardThenHidesItself()
+	{
+		StartGame(0);
+		var panel = new GameObject("WaveCleared", typeof(CanvasGroup));
+		panel.SetActive(false);
+		WaveClearedPanelHandler handler = Scenes.Add<WaveClearedPanelHandler>(panel);
+		handler.RewardAmountTexts = new[] { Scenes.Add<UnityEngine.UI.Text>() };
+		handler.Particles = new[] { Scenes.Add<ParticleSystem>() };
+		handler.Particles[0].Play();
+		handler.rewardIconGems = new Sprite();
+		panel.SetActive(true);
+		handler.SetReward(RewardType.REWARD_GEMS, 5, null);
+		FrameLoop.Run(30);
+		Assert.Equal("x5", handler.RewardAmountTexts[0].text);
+		Assert.Same(handler.rewardIconGems, handler.RewardIcon.sprite);
+		Assert.True(handler.Reward.activeSelf && handler.RewardIcon.gameObject.activeSelf);
+		Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
+
+		FrameLoop.Run(60);
+		Assert.False(handler.Particles[0].isPlaying);
+		Assert.True(panel.activeSelf);
+		FrameLoop.Run(100);
+		Assert.False(panel.activeSelf);
+	}
 }

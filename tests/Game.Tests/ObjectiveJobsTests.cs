@@ -137,4 +137,90 @@ public class ObjectiveJobsTests : System.IDisposable
 		FrameLoop.Run(60);
 		Assert.True(objective.IsObjectiveCompleted);
 	}
+
+	[Fact]
+	public void KillingTheEliteThatComesWithItsPackCompletesTheObjective()
+	{
+		Objective objective = Active(() =>
+		{
+			Game.Tests.Inspector.Add<LevelInfo>("LevelInfo");
+			EnemyJobsTests.Zombies();
+			Object.FindObjectOfType<EnemyConfig>().specs = new[] { new EnemySpecs { id = EnemyIds.ENEMY_ZOMBIE_PLAIN, resourcePath = "Enemies/Zombie" },
+				new EnemySpecs { id = EnemyIds.ENEMY_JUNGLE_ELITE, resourcePath = "Enemies/Zombie" } };
+			return MissionJobsTests.Objective<KillEliteEnemy>(false, "killEliteEnemySpecificData", new KillEliteEnemySpecificData { EliteId = EnemyIds.ENEMY_JUNGLE_ELITE,
+				packEnemies = new[] { new KillEliteEnemySpecificData.PackEnemy { EnemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, Count = 2 } } });
+		});
+		FrameLoop.Run(30);
+		var spawned = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+		HealthHandler elite = Object.FindObjectOfType<EliteEnemyHandler>().GetComponent<HealthHandler>();
+		Assert.Equal(3, spawned.Length);
+		System.Array.Find(spawned, h => h != elite).kill();
+		FrameLoop.Step();
+		Assert.False(objective.IsObjectiveCompleted);
+
+		elite.kill();
+		FrameLoop.Step();
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	/// <summary>A mission of one kill with the star condition and a boss in the level, the player hurt by the share of its health, the boss fought after
+	/// the seconds by the hits (a share of its health each, from the gear or the gun), its result shown: whether the star was earned.</summary>
+	internal static bool BossStarEarned(StarCondition star, float seconds, float playerHurt, params (float share, bool gear)[] hits)
+	{
+		MissionJobsTests.StartGame(0);
+		Game.Tests.Inspector.Add<LevelInfo>("LevelInfo");
+		GalaxyCampaign campaign = GameData.Instance.getCampaign();
+		campaign.EasyModeMultipliers.EnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 1));
+		campaign.Chapters[0].Missions.Add(campaign.GetFirstMission()); // a chapter of two: its first planet is not the ultra boss's, that keeps 5% health
+		typeof(GalaxyCampaign).GetMethod("OnEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(campaign, null);
+		PioneerTrophies trophies = GameData.Instance.getTrophies(); // the kill trophies that the boss's death counts, none yet
+		trophies.KillEnemiesTrophies = trophies.KillBossesTrophies = trophies.KillConcreteBossesTrophies = new System.Collections.Generic.List<Trophy>();
+		Object.FindObjectOfType<WeaponConfig>().specs = new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE } };
+		GameData.Instance.setActiveWeapon(WeaponIds.ASSAULT_RIFLE);
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1) }, new[] { star });
+		GameObject boss = BossJobsTests.Boss(level.player, 12);
+		boss.AddComponent<MeshRenderer>();
+		boss.AddComponent<BossEnemyHandler>();
+		HealthHandler player = level.player.GetComponent<HealthHandler>();
+		player.getHit(Vector3.zero, playerHurt * player.getMaxHealth(), DamageType.TYPE_DEFAULT, null, true, "Grenade");
+		FrameLoop.Run((int)(seconds * 60));
+		HealthHandler health = boss.GetComponent<HealthHandler>();
+		foreach (var hit in hits)
+		{
+			if (!hit.gear)
+				GameData.Instance.recordShootFromGun();
+			health.getHit(Vector3.zero, hit.share * health.getMaxHealth(), DamageType.TYPE_DEFAULT, level.player, hit.gear, hit.gear ? "Grenade" : "");
+			FrameLoop.Step();
+		}
+		Assert.True(health.isDead());
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		return GameData.Instance.isMissionStarObtained(0, 0);
+	}
+
+	internal static StarCondition FinalDamage(FinalDamageStarCondition.FinalDamageConditionType kind, string value = "0")
+	{
+		StarCondition star = MissionJobsTests.Star<FinalDamageStarCondition>(value);
+		((FinalDamageStarCondition)star.StarConditionScript).finalDamageCondition = kind;
+		return star;
+	}
+
+	[Fact]
+	public void DefeatingTheBossInTimeEarnsTheStar()
+	{
+		Assert.True(BossStarEarned(MissionJobsTests.Star<DefeatBossUnderGivenTime>("10"), 5, 0, (1, false)));
+	}
+
+	[Fact]
+	public void DealingEnoughDamageToTheBossWithGearEarnsTheStar()
+	{
+		Assert.True(BossStarEarned(MissionJobsTests.Star<DealDamageWithGearStarCondition>("0.5"), 1, 0, (0.6f, true), (0.4f, false)));
+	}
+
+	[Fact]
+	public void TheFinalBlowToTheBossWithGearEarnsTheStar()
+	{
+		Assert.True(BossStarEarned(FinalDamage(FinalDamageStarCondition.FinalDamageConditionType.FINAL_DAMAGE_WITH_GEAR), 1, 0, (0.9f, false), (0.1f, true)));
+	}
 }

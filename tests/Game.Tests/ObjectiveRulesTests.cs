@@ -278,4 +278,20 @@ public class ObjectiveRulesTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.True(objective.IsObjectiveCompleted);
 	}
+
+	[Fact]
+	public void BossStarsAreLostForATooLateDefeatTooLittleGearDamageOrAFinalBlowFromTheGun()
+	{
+		Assert.False(ObjectiveJobsTests.BossStarEarned(MissionJobsTests.Star<DefeatBossUnderGivenTime>("2"), 3, 0, (1, false)));
+		Assert.False(ObjectiveJobsTests.BossStarEarned(MissionJobsTests.Star<DealDamageWithGearStarCondition>("0.5"), 1, 0, (0.4f, true), (0.6f, false)));
+		Assert.False(ObjectiveJobsTests.BossStarEarned(ObjectiveJobsTests.FinalDamage(FinalDamageStarCondition.FinalDamageConditionType.FINAL_DAMAGE_WITH_GEAR), 1, 0, (0.1f, true), (0.9f, false)));
+	}
+
+	[Theory]
+	[InlineData(FinalDamageStarCondition.FinalDamageConditionType.HAVING_LESS_THAN_X_HP, true)]
+	[InlineData(FinalDamageStarCondition.FinalDamageConditionType.HAVING_MORE_THAN_X_HP, false)]
+	public void TheBossFinalBlowStarJudgesThePlayersHealthLeft(FinalDamageStarCondition.FinalDamageConditionType kind, bool earned)
+	{
+		Assert.Equal(earned, ObjectiveJobsTests.BossStarEarned(ObjectiveJobsTests.FinalDamage(kind, "0.5"), 3, 0.7f, (1, false)));
+	}
 }
