@@ -202,7 +202,7 @@ public class MissionJobsTests : System.IDisposable
 	}
 
 	/// <summary>A person to escort: its walker, its body with health, its animator and what enemies aim at.</summary>
-	static ObjectiveData Escort()
+	internal static ObjectiveData Escort()
 	{
 		var escort = Scenes.Add<Escort>();
 		escort.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>();

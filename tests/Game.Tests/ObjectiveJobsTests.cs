@@ -223,4 +223,31 @@ public class ObjectiveJobsTests : System.IDisposable
 	{
 		Assert.True(BossStarEarned(FinalDamage(FinalDamageStarCondition.FinalDamageConditionType.FINAL_DAMAGE_WITH_GEAR), 1, 0, (0.9f, false), (0.1f, true)));
 	}
+
+	[Fact]
+	public void ThePersonEscortedByThePlayerWalksToTheAreaAndIsFlownOut()
+	{
+		Objective objective = Active(() =>
+		{
+			ObjectiveData escort = MissionJobsTests.Escort();
+			escort.ObjectiveDataAsset.MainPrefab.GetComponentInChildren<HealthHandler>().healthBarRoot = new GameObject("HealthBar");
+			return MissionJobsTests.Objective<MultipleObjective>(false, "objectivesDataAssets", new[] { escort.ObjectiveDataAsset });
+		});
+		Transform escort = System.Linq.Enumerable.First(objective.GetObjectiveGameObjects()).transform;
+		GameObject player = LevelController.Instance.player;
+		Vector3 start = escort.position;
+		FrameLoop.Run(60);
+		Assert.Equal(start, escort.position);
+
+		for (int frame = 0; frame < 1200 && !objective.IsObjectiveCompleted; frame++)
+		{
+			player.transform.position = escort.position;
+			FrameLoop.Step();
+		}
+		Assert.True(objective.IsObjectiveCompleted);
+		Assert.InRange(Vector3.Distance(escort.position, objective.transform.position), 0, 5);
+		FrameLoop.Run(60 * 15);
+		Assert.False(escort.Find("Person").gameObject.activeSelf);
+		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+	}
 }
