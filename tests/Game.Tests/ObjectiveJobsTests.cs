@@ -250,4 +250,42 @@ public class ObjectiveJobsTests : System.IDisposable
 		Assert.False(escort.Find("Person").gameObject.activeSelf);
 		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
 	}
+
+	[Fact]
+	public void TheFoodThatTheEscapingTruckDropsIsCollectedByThePlayerWhoFollowsIt()
+	{
+		Objective truck = Active(() =>
+		{
+			var food = new GameObject("Food");
+			food.SetActive(false);
+			food.AddComponent<CollectHandler>();
+			var prefab = Play.Scenes.Add<EscapingFoodTruck>();
+			prefab.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+			var back = new GameObject("Back").transform;
+			back.SetParent(prefab.transform, false);
+			back.localPosition = new Vector3(0, 0.5f, -2);
+			return MissionJobsTests.Objective(prefab, false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 }, "escapeFoodSpecificData", new EscapeFoodSpecificData {
+				FoodPrefabsToCollect = new[] { food }, FoodSpawnTransform = back, FoodToCollectCount = 2, MaxTruckSpeed = 4, TruckAcceleration = 4, FoodSpawnInterval = 2 });
+		});
+		GameObject player = LevelController.Instance.player;
+		player.AddComponent<BoxCollider>();
+		Vector3 parked = truck.transform.position;
+		FrameLoop.Run(60);
+		Assert.Equal(parked, truck.transform.position);
+		Assert.Null(Object.FindObjectOfType<CollectHandler>());
+
+		for (int frame = 0; frame < 250; frame++)
+		{
+			player.transform.position = truck.transform.position;
+			FrameLoop.Step();
+		}
+		var dropped = Object.FindObjectsOfType<CollectHandler>();
+		Assert.Equal(2, dropped.Length);
+		Assert.NotEqual(parked, truck.transform.position);
+		Assert.All(dropped, food => Assert.InRange(Vector3.Distance(food.transform.position, truck.transform.position), 0, 8));
+		foreach (CollectHandler food in dropped)
+			food.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		FrameLoop.Run(60);
+		Assert.True(truck.IsObjectiveCompleted);
+	}
 }

@@ -111,7 +111,9 @@ namespace UnityEngine
 			if (v == null) return null;
 			if (v is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
 			Type type = v.GetType();
-			if (type.IsValueType || v is string) return v;
+			bool system = (type.Namespace ?? "").StartsWith("System");
+			// a script's own serializable struct is copied field by field, so that its references inside the copy are remapped too
+			if (v is string || type.IsValueType && (system || type.IsPrimitive || type.IsEnum || type.Assembly == typeof(Object).Assembly || !type.IsDefined(typeof(SerializableAttribute), false))) return v;
 			if (v is Delegate || depth > 10) return engine ? v : Skip;
 			if (v is Array a)
 			{
@@ -125,7 +127,6 @@ namespace UnityEngine
 				foreach (object item in (IList)v) { object e = Copy(item, map, depth + 1, engine); if (e == Skip) return Skip; copy.Add(e); }
 				return copy;
 			}
-			bool system = (type.Namespace ?? "").StartsWith("System");
 			if (v is IDictionary d && engine && system)
 			{
 				var copy = (IDictionary)Activator.CreateInstance(type);
