@@ -116,17 +116,20 @@ public class ObjectiveJobsTests : System.IDisposable
 		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
 	}
 
+	/// <summary>The prefab of a thing that the player picks up.</summary>
+	internal static GameObject Collectible(string name)
+	{
+		var prefab = new GameObject(name);
+		prefab.SetActive(false);
+		prefab.AddComponent<CollectHandler>();
+		return prefab;
+	}
+
 	[Fact]
 	public void MedsThatEnemiesDropArePickedUpByThePlayer()
 	{
-		Objective objective = Active(() =>
-		{
-			var med = new GameObject("Med");
-			med.SetActive(false);
-			med.AddComponent<CollectHandler>();
-			return MissionJobsTests.Objective<PickupMedsFromEnemies>(false, "pickupMedsFromEnemiesSpecificData",
-				new PickupMedsFromEnemiesSpecificData { MedsToCollect = 1, MedDropChance = 1, MedsPrefabs = new[] { med } });
-		});
+		Objective objective = Active(() => MissionJobsTests.Objective<PickupMedsFromEnemies>(false, "pickupMedsFromEnemiesSpecificData",
+			new PickupMedsFromEnemiesSpecificData { MedsToCollect = 1, MedDropChance = 1, MedsPrefabs = new[] { Collectible("Med") } }));
 		GameObject player = LevelController.Instance.player;
 		player.AddComponent<BoxCollider>();
 		MissionJobsTests.KillEnemy();
@@ -256,16 +259,13 @@ public class ObjectiveJobsTests : System.IDisposable
 	{
 		Objective truck = Active(() =>
 		{
-			var food = new GameObject("Food");
-			food.SetActive(false);
-			food.AddComponent<CollectHandler>();
 			var prefab = Play.Scenes.Add<EscapingFoodTruck>();
 			prefab.gameObject.AddComponent<Rigidbody>().isKinematic = true;
 			var back = new GameObject("Back").transform;
 			back.SetParent(prefab.transform, false);
 			back.localPosition = new Vector3(0, 0.5f, -2);
 			return MissionJobsTests.Objective(prefab, false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 }, "escapeFoodSpecificData", new EscapeFoodSpecificData {
-				FoodPrefabsToCollect = new[] { food }, FoodSpawnTransform = back, FoodToCollectCount = 2, MaxTruckSpeed = 4, TruckAcceleration = 4, FoodSpawnInterval = 2 });
+				FoodPrefabsToCollect = new[] { Collectible("Food") }, FoodSpawnTransform = back, FoodToCollectCount = 2, MaxTruckSpeed = 4, TruckAcceleration = 4, FoodSpawnInterval = 2 });
 		});
 		GameObject player = LevelController.Instance.player;
 		player.AddComponent<BoxCollider>();

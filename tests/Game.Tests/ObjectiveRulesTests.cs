@@ -99,9 +99,7 @@ public class ObjectiveRulesTests : System.IDisposable
 	public void TheToiToiShakesOutABandageOnceThePlayerCameAndPickingItUpCompletesTheObjective()
 	{
 		MissionJobsTests.StartGame(0);
-		var bandage = new GameObject("Bandage");
-		bandage.SetActive(false);
-		bandage.AddComponent<CollectHandler>();
+		GameObject bandage = ObjectiveJobsTests.Collectible("Bandage");
 		var spawn = new GameObject("BandageSpawn");
 		spawn.transform.position = new Vector3(0, 0.5f, 10);
 		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<ToiToi>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
