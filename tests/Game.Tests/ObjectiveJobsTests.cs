@@ -116,17 +116,20 @@ public class ObjectiveJobsTests : System.IDisposable
 		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
 	}
 
+	/// <summary>The prefab of a thing that the player picks up.</summary>
+	internal static GameObject Collectible(string name)
+	{
+		var prefab = new GameObject(name);
+		prefab.SetActive(false);
+		prefab.AddComponent<CollectHandler>();
+		return prefab;
+	}
+
 	[Fact]
 	public void MedsThatEnemiesDropArePickedUpByThePlayer()
 	{
-		Objective objective = Active(() =>
-		{
-			var med = new GameObject("Med");
-			med.SetActive(false);
-			med.AddComponent<CollectHandler>();
-			return MissionJobsTests.Objective<PickupMedsFromEnemies>(false, "pickupMedsFromEnemiesSpecificData",
-				new PickupMedsFromEnemiesSpecificData { MedsToCollect = 1, MedDropChance = 1, MedsPrefabs = new[] { med } });
-		});
+		Objective objective = Active(() => MissionJobsTests.Objective<PickupMedsFromEnemies>(false, "pickupMedsFromEnemiesSpecificData",
+			new PickupMedsFromEnemiesSpecificData { MedsToCollect = 1, MedDropChance = 1, MedsPrefabs = new[] { Collectible("Med") } }));
 		GameObject player = LevelController.Instance.player;
 		player.AddComponent<BoxCollider>();
 		MissionJobsTests.KillEnemy();
@@ -136,5 +139,153 @@ public class ObjectiveJobsTests : System.IDisposable
 		dropped.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 		FrameLoop.Run(60);
 		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void KillingTheEliteThatComesWithItsPackCompletesTheObjective()
+	{
+		Objective objective = Active(() =>
+		{
+			Game.Tests.Inspector.Add<LevelInfo>("LevelInfo");
+			EnemyJobsTests.Zombies();
+			Object.FindObjectOfType<EnemyConfig>().specs = new[] { new EnemySpecs { id = EnemyIds.ENEMY_ZOMBIE_PLAIN, resourcePath = "Enemies/Zombie" },
+				new EnemySpecs { id = EnemyIds.ENEMY_JUNGLE_ELITE, resourcePath = "Enemies/Zombie" } };
+			return MissionJobsTests.Objective<KillEliteEnemy>(false, "killEliteEnemySpecificData", new KillEliteEnemySpecificData { EliteId = EnemyIds.ENEMY_JUNGLE_ELITE,
+				packEnemies = new[] { new KillEliteEnemySpecificData.PackEnemy { EnemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, Count = 2 } } });
+		});
+		FrameLoop.Run(30);
+		var spawned = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+		HealthHandler elite = Object.FindObjectOfType<EliteEnemyHandler>().GetComponent<HealthHandler>();
+		Assert.Equal(3, spawned.Length);
+		System.Array.Find(spawned, h => h != elite).kill();
+		FrameLoop.Step();
+		Assert.False(objective.IsObjectiveCompleted);
+
+		elite.kill();
+		FrameLoop.Step();
+		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	/// <summary>A mission of one kill with the star condition and a boss in the level, the player hurt by the share of its health, the boss fought after
+	/// the seconds by the hits (a share of its health each, from the gear or the gun), its result shown: whether the star was earned.</summary>
+	internal static bool BossStarEarned(StarCondition star, float seconds, float playerHurt, params (float share, bool gear)[] hits)
+	{
+		MissionJobsTests.StartGame(0);
+		Game.Tests.Inspector.Add<LevelInfo>("LevelInfo");
+		GalaxyCampaign campaign = GameData.Instance.getCampaign();
+		campaign.EasyModeMultipliers.EnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 1));
+		campaign.Chapters[0].Missions.Add(campaign.GetFirstMission()); // a chapter of two: its first planet is not the ultra boss's, that keeps 5% health
+		typeof(GalaxyCampaign).GetMethod("OnEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(campaign, null);
+		PioneerTrophies trophies = GameData.Instance.getTrophies(); // the kill trophies that the boss's death counts, none yet
+		trophies.KillEnemiesTrophies = trophies.KillBossesTrophies = trophies.KillConcreteBossesTrophies = new System.Collections.Generic.List<Trophy>();
+		Object.FindObjectOfType<WeaponConfig>().specs = new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE } };
+		GameData.Instance.setActiveWeapon(WeaponIds.ASSAULT_RIFLE);
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1) }, new[] { star });
+		GameObject boss = BossJobsTests.Boss(level.player, 12);
+		boss.AddComponent<MeshRenderer>();
+		boss.AddComponent<BossEnemyHandler>();
+		HealthHandler player = level.player.GetComponent<HealthHandler>();
+		player.getHit(Vector3.zero, playerHurt * player.getMaxHealth(), DamageType.TYPE_DEFAULT, null, true, "Grenade");
+		FrameLoop.Run((int)(seconds * 60));
+		HealthHandler health = boss.GetComponent<HealthHandler>();
+		foreach (var hit in hits)
+		{
+			if (!hit.gear)
+				GameData.Instance.recordShootFromGun();
+			health.getHit(Vector3.zero, hit.share * health.getMaxHealth(), DamageType.TYPE_DEFAULT, level.player, hit.gear, hit.gear ? "Grenade" : "");
+			FrameLoop.Step();
+		}
+		Assert.True(health.isDead());
+		MissionJobsTests.KillEnemy();
+		FrameLoop.Run(400);
+		Assert.True(level.resultsScreen.successScreen.activeSelf);
+		return GameData.Instance.isMissionStarObtained(0, 0);
+	}
+
+	internal static StarCondition FinalDamage(FinalDamageStarCondition.FinalDamageConditionType kind, string value = "0")
+	{
+		StarCondition star = MissionJobsTests.Star<FinalDamageStarCondition>(value);
+		((FinalDamageStarCondition)star.StarConditionScript).finalDamageCondition = kind;
+		return star;
+	}
+
+	[Fact]
+	public void DefeatingTheBossInTimeEarnsTheStar()
+	{
+		Assert.True(BossStarEarned(MissionJobsTests.Star<DefeatBossUnderGivenTime>("10"), 5, 0, (1, false)));
+	}
+
+	[Fact]
+	public void DealingEnoughDamageToTheBossWithGearEarnsTheStar()
+	{
+		Assert.True(BossStarEarned(MissionJobsTests.Star<DealDamageWithGearStarCondition>("0.5"), 1, 0, (0.6f, true), (0.4f, false)));
+	}
+
+	[Fact]
+	public void TheFinalBlowToTheBossWithGearEarnsTheStar()
+	{
+		Assert.True(BossStarEarned(FinalDamage(FinalDamageStarCondition.FinalDamageConditionType.FINAL_DAMAGE_WITH_GEAR), 1, 0, (0.9f, false), (0.1f, true)));
+	}
+
+	[Fact]
+	public void ThePersonEscortedByThePlayerWalksToTheAreaAndIsFlownOut()
+	{
+		Objective objective = Active(() =>
+		{
+			ObjectiveData escort = MissionJobsTests.Escort();
+			escort.ObjectiveDataAsset.MainPrefab.GetComponentInChildren<HealthHandler>().healthBarRoot = new GameObject("HealthBar");
+			return MissionJobsTests.Objective<MultipleObjective>(false, "objectivesDataAssets", new[] { escort.ObjectiveDataAsset });
+		});
+		Transform escort = System.Linq.Enumerable.First(objective.GetObjectiveGameObjects()).transform;
+		GameObject player = LevelController.Instance.player;
+		Vector3 start = escort.position;
+		FrameLoop.Run(60);
+		Assert.Equal(start, escort.position);
+
+		for (int frame = 0; frame < 1200 && !objective.IsObjectiveCompleted; frame++)
+		{
+			player.transform.position = escort.position;
+			FrameLoop.Step();
+		}
+		Assert.True(objective.IsObjectiveCompleted);
+		Assert.InRange(Vector3.Distance(escort.position, objective.transform.position), 0, 5);
+		FrameLoop.Run(60 * 15);
+		Assert.False(escort.Find("Person").gameObject.activeSelf);
+		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
+	}
+
+	[Fact]
+	public void TheFoodThatTheEscapingTruckDropsIsCollectedByThePlayerWhoFollowsIt()
+	{
+		Objective truck = Active(() =>
+		{
+			var prefab = Play.Scenes.Add<EscapingFoodTruck>();
+			prefab.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+			var back = new GameObject("Back").transform;
+			back.SetParent(prefab.transform, false);
+			back.localPosition = new Vector3(0, 0.5f, -2);
+			return MissionJobsTests.Objective(prefab, false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 }, "escapeFoodSpecificData", new EscapeFoodSpecificData {
+				FoodPrefabsToCollect = new[] { Collectible("Food") }, FoodSpawnTransform = back, FoodToCollectCount = 2, MaxTruckSpeed = 4, TruckAcceleration = 4, FoodSpawnInterval = 2 });
+		});
+		GameObject player = LevelController.Instance.player;
+		player.AddComponent<BoxCollider>();
+		Vector3 parked = truck.transform.position;
+		FrameLoop.Run(60);
+		Assert.Equal(parked, truck.transform.position);
+		Assert.Null(Object.FindObjectOfType<CollectHandler>());
+
+		for (int frame = 0; frame < 250; frame++)
+		{
+			player.transform.position = truck.transform.position;
+			FrameLoop.Step();
+		}
+		var dropped = Object.FindObjectsOfType<CollectHandler>();
+		Assert.Equal(2, dropped.Length);
+		Assert.NotEqual(parked, truck.transform.position);
+		Assert.All(dropped, food => Assert.InRange(Vector3.Distance(food.transform.position, truck.transform.position), 0, 8));
+		foreach (CollectHandler food in dropped)
+			food.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		FrameLoop.Run(60);
+		Assert.True(truck.IsObjectiveCompleted);
 	}
 }
