@@ -18,13 +18,14 @@ public class BulletKindsTests : System.IDisposable
 		return bullet;
 	}
 
-	/// <summary>Hostiles at the positions, started and registered in the level.</summary>
+	/// <summary>Hostiles at the positions, able to be stunned, started and registered in the level.</summary>
 	internal static HealthHandler[] Enemies(params Vector3[] at)
 	{
 		var enemies = System.Array.ConvertAll(at, p =>
 		{
 			var enemy = Inspector.Add<HealthHandler>("Enemy", "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
 			enemy.gameObject.AddComponent<BoxCollider>();
+			Inspector.Set(enemy.gameObject.AddComponent<StatusEffectHandler>(), "effects", new[] { new StatusEffect { id = StatusEffectIds.STATUS_STUNNED } });
 			enemy.transform.position = p;
 			return enemy;
 		});
@@ -146,5 +147,84 @@ public class BulletKindsTests : System.IDisposable
 			Assert.True(frags[i].activeSelf && Vector3.Angle(way, ways[i]) < 1 && way.magnitude > 5, "fragment " + i);
 		}
 		Assert.Equal(p + Vector3.up * 3, ListConfig<PoolSpecs, PoolIds>.instance.pool[PoolIds.POOLED_GROUND_EXPLOSION][0].transform.position);
+	}
+
+	/// <summary>An exploder of the damage and radius that hurts hostiles, standing at the position.</summary>
+	static T Exploder<T>(Vector3 at, float lifeTime) where T : SelfExploder
+	{
+		var exploder = Inspector.Add<T>(typeof(T).Name, "lifeTime", lifeTime, "damageBase", 40f, "dmgRadius", 3f, "targetTypes", new[] { HealthType.TYPE_HOSTILE });
+		exploder.transform.position = at;
+		exploder.gameObject.AddComponent<BoxCollider>();
+		return exploder;
+	}
+
+	[Fact]
+	public void ATimedExploderBlowsUpAfterItsLifeHurtingAndStunningTheHostilesInItsRadiusOnly()
+	{
+		Vector3 p = EnemyJobsTests.Level().transform.position;
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "BulletKindsBlast" } });
+		HealthHandler[] enemies = Enemies(p + Vector3.right * 2, p + Vector3.right * 6);
+		SelfExploder grenade = Exploder<SelfExploder>(p + Vector3.right, 1);
+		Inspector.Set(grenade, "explodeEffect", PoolIds.POOLED_SCALEABLE_EXPLOSION, "scaleExplodeEffect", true, "effect", StatusEffectIds.STATUS_STUNNED, "effectDuration", 2f);
+		FrameLoop.Run(50);
+		Assert.True(grenade.gameObject.activeSelf);
+		Assert.Equal(100f, enemies[0].getHealth());
+
+		FrameLoop.Run(15);
+		Assert.False(grenade.gameObject.activeSelf);
+		Assert.Equal(new[] { 60f, 100f }, System.Array.ConvertAll(enemies, e => e.getHealth()));
+		Assert.True(enemies[0].GetComponent<StatusEffectHandler>().isEffectActive(StatusEffectIds.STATUS_STUNNED));
+		Assert.Equal(1000f, LevelController.Instance.player.GetComponent<HealthHandler>().getHealth());
+		GameObject blast = ListConfig<PoolSpecs, PoolIds>.instance.pool[PoolIds.POOLED_SCALEABLE_EXPLOSION][0];
+		Assert.True(blast.activeSelf);
+		Assert.Equal(Vector3.one * 6, blast.transform.localScale);
+	}
+
+	[Fact]
+	public void AMineArmsASecondAfterLandingThenBlowsUpWhenAHostileComesNear()
+	{
+		Vector3 p = EnemyJobsTests.Level().transform.position;
+		HealthHandler enemy = Enemies(p + Vector3.right * 10)[0];
+		ProximityExploder mine = Exploder<ProximityExploder>(p + Vector3.right * 5, 100);
+		Inspector.Set(mine, "detectionRange", 2f, "detectionType", HealthType.TYPE_HOSTILE);
+		FrameLoop.Step();
+		enemy.transform.position = mine.transform.position + Vector3.forward;
+		FrameLoop.Run(10);
+		Assert.True(mine.gameObject.activeSelf);
+
+		var ground = new GameObject("Ground", typeof(BoxCollider)) { layer = 8 };
+		mine.SendMessage("OnCollisionEnter", new Collision { collider = ground.GetComponent<Collider>() });
+		FrameLoop.Run(50);
+		Assert.True(mine.gameObject.activeSelf);
+		FrameLoop.Run(15);
+		Assert.False(mine.gameObject.activeSelf);
+		Assert.Equal(60f, enemy.getHealth());
+	}
+
+	[Fact]
+	public void AnIceBulletFreezesThePlayerWhoCanNeitherMoveNorAttackUntilItThaws()
+	{
+		LevelController level = CombatJobsTests.Level();
+		level.player.AddComponent<MeleeHandler>();
+		TapToMove move = level.player.AddComponent<TapToMove>();
+		level.durationElementPrefab = new GameObject("FreezeTimer", typeof(RectTransform));
+		level.durationElementPrefab.AddComponent<DurationElement>().TimerFill = new GameObject("Fill").AddComponent<UnityEngine.UI.Image>();
+		level.elementsParent = new GameObject("Canvas", typeof(Canvas)).transform;
+		new GameObject("CameraMain").AddComponent<CameraMain>();
+		var ice = (FreezingBulletHandler)Bullet(null, level.player.transform.position + Vector3.forward, 10, typeof(BoxCollider), typeof(LinearMovementHandler), typeof(FreezingBulletHandler));
+		ice.type = HealthType.TYPE_HOSTILE;
+		ice.FreezeEffect = new GameObject("Ice");
+		ice.SetFreezeDuration(1);
+		UnityEngine.UI.Button attack = GameObject.Find("AttackButton").GetComponent<UnityEngine.UI.Button>();
+		FrameLoop.Step();
+
+		ice.SendMessage("OnTriggerEnter", level.player.GetComponent<Collider>());
+		FrameLoop.Run(30);
+		Assert.False(ice.gameObject.activeSelf || move.enabled || attack.interactable);
+		Assert.Same(level.player.transform, GameObject.Find("Ice(Clone)").transform.parent);
+		Assert.Equal(0.5f, GameObject.Find("FreezeTimer(Clone)").GetComponent<DurationElement>().TimerFill.fillAmount, 1);
+		FrameLoop.Run(35);
+		Assert.True(move.enabled && attack.interactable);
+		Assert.True(GameObject.Find("Ice(Clone)") == null && GameObject.Find("FreezeTimer(Clone)") == null);
 	}
 }

@@ -13,7 +13,7 @@ public class CombatJobsTests : System.IDisposable
 	public void Dispose() { new MissionJobsTests().Dispose(); }
 
 	/// <summary>The Game scene of a mission that lasts, its player able to walk.</summary>
-	static LevelController Level()
+	internal static LevelController Level()
 	{
 		MissionJobsTests.StartGame(0);
 		PioneerSkills skills = GameData.Instance.getSkills();
