@@ -19,11 +19,14 @@ public class BulletKindsTests : System.IDisposable
 	}
 
 	/// <summary>Hostiles at the positions, able to be stunned, started and registered in the level.</summary>
-	internal static HealthHandler[] Enemies(params Vector3[] at)
+	internal static HealthHandler[] Enemies(params Vector3[] at) { return Enemies(new System.Type[0], at); }
+
+	/// <summary>Hostiles at the positions with the parts, able to be stunned, started and registered in the level.</summary>
+	internal static HealthHandler[] Enemies(System.Type[] parts, params Vector3[] at)
 	{
 		var enemies = System.Array.ConvertAll(at, p =>
 		{
-			var enemy = Inspector.Add<HealthHandler>("Enemy", "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
+			var enemy = Inspector.Set(new GameObject("Enemy", parts).AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 100f);
 			enemy.gameObject.AddComponent<BoxCollider>();
 			Inspector.Set(enemy.gameObject.AddComponent<StatusEffectHandler>(), "effects", new[] { new StatusEffect { id = StatusEffectIds.STATUS_STUNNED } });
 			enemy.transform.position = p;

@@ -276,4 +276,138 @@ public class CombatJobsTests : System.IDisposable
 		Assert.True(turret.GetComponent<TurretShootingHandler>().enabled && bar.activeSelf);
 		Assert.False(handler.progressBase.activeSelf);
 	}
+
+	/// <summary>The player's mech as its prefab holds it: its health of the passive cards (the first card locked, the others bought), its body and blood effects.</summary>
+	static PlayerHealthHandler Mech(float regeneration, float thorns)
+	{
+		PioneerSkills skills = GameData.Instance.getSkills();
+		foreach (var (card, value) in new[] { (skills.PassiveIncreasedHealth, 200f), (skills.PassiveHealthRegeneration, regeneration), (skills.PassiveMeleeDamageReturn, thorns) })
+		{
+			var upgrade = new SkillUpgrade { UpgradeType = ScriptableObject.CreateInstance<SkillUpgradeType>(), Values = new[] { value } };
+			Inspector.Set(card, "upgrades", new System.Collections.Generic.List<SkillUpgrade> { upgrade }, "skillUpgrades", null);
+			skills.SkillsDictionary[card.Id] = card;
+			if (card != skills.PassiveIncreasedHealth) GameData.Instance.AddBoughtSkillId(card.Id);
+		}
+		var mech = new GameObject("Mech", typeof(Animator), typeof(ThirdPersonCharacter), typeof(BoxCollider));
+		new GameObject("Body", typeof(SkinnedMeshRenderer)).transform.SetParent(mech.transform, false);
+		return Inspector.Set(mech.AddComponent<PlayerHealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "autoHealTickRate", 1, "healthBarRoot", new GameObject("Bar"), "bodyPosition", mech.GetComponent<Collider>(),
+			"deathBloodEffect", new GameObject("Blood").AddComponent<ParticleSystem>(), "deathBloodPuddle", new GameObject("Puddle").AddComponent<ParticleSystem>(), "hitBloodEffect", new GameObject("Hit").AddComponent<ParticleSystem>());
+	}
+
+	[Fact]
+	public void ThePlayersMechRegeneratesHealthEachTickAndItsThornsHurtWhoHitsItInMelee()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, range = 1 }, new WeaponSpecs { id = WeaponIds.SHOTGUN, range = 9 });
+		Image vignette = new GameObject("VignetteEffect", typeof(RectTransform)).AddComponent<Image>();
+		PlayerHealthHandler mech = Mech(5, 50);
+		HealthHandler[] enemies = BulletKindsTests.Enemies(player.transform.position + Vector3.right * 20, player.transform.position + Vector3.right * 30);
+		enemies[0].gameObject.AddComponent<MeleeHandler>().weaponId = WeaponIds.ASSAULT_RIFLE;
+		enemies[1].gameObject.AddComponent<MeleeHandler>().weaponId = WeaponIds.SHOTGUN;
+		FrameLoop.Step();
+		Assert.Equal(200, mech.getMaxHealth());
+		Assert.False(vignette.gameObject.activeSelf);
+
+		mech.getHit(Vector3.zero, 160, DamageType.TYPE_DEFAULT, enemies[0].gameObject);
+		mech.getHit(Vector3.zero, 20, DamageType.TYPE_DEFAULT, enemies[1].gameObject);
+		mech.getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null);
+		Assert.Equal(new[] { 20f, 100f }, System.Array.ConvertAll(enemies, e => e.getHealth()));
+		Assert.Equal(10f, mech.getHealth());
+		FrameLoop.Run(2);
+		Assert.True(vignette.gameObject.activeSelf);
+		Assert.Equal(0.45f, vignette.color.a, 2);
+		FrameLoop.Run(60);
+		Assert.Equal(20f, mech.getHealth());
+		FrameLoop.Run(60);
+		Assert.Equal(30f, mech.getHealth());
+	}
+
+	/// <summary>An enemy that can be stunned, with its melee attack and its movement.</summary>
+	static HealthHandler Stunnable(GameObject player)
+	{
+		FrameLoop.Run(20);
+		return BulletKindsTests.Enemies(new[] { typeof(MeleeHandler), typeof(LinearMovementHandler) }, player.transform.position + Vector3.right * 5)[0];
+	}
+
+	[Fact]
+	public void AStunningBulletStopsItsTargetsMovementAndAttacksForItsTime()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true });
+		HealthHandler enemy = Stunnable(player);
+		var bullet = new GameObject("Bullet", typeof(BoxCollider), typeof(LinearMovementHandler), typeof(BulletHandler)).GetComponent<BulletHandler>();
+		Inspector.Set(bullet.gameObject.AddComponent<TargetStatusEffect>(), "status", StatusEffectIds.STATUS_STUNNED, "duration", 1f);
+		FrameLoop.Step();
+		bullet.init(12, 1, 10, DamageType.TYPE_DEFAULT, player);
+
+		bullet.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+		FrameLoop.Run(30);
+		Assert.Equal(90f, enemy.getHealth());
+		Assert.False(enemy.GetComponent<MeleeHandler>().enabled || enemy.GetComponent<LinearMovementHandler>().enabled);
+		FrameLoop.Run(35);
+		Assert.True(enemy.GetComponent<MeleeHandler>().enabled && enemy.GetComponent<LinearMovementHandler>().enabled);
+	}
+
+	[Fact]
+	public void AChargeStunsForASecondAndAStunnedEnemysHitBoneHoldsStill()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true });
+		HealthHandler enemy = Stunnable(player);
+		Inspector.Set(enemy, "hitAnimationBone", new GameObject("Bone").transform, "hitRotationAmount", 10f, "hitRotationAxis", Vector3.up);
+		enemy.getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Step();
+		Assert.NotEqual(Quaternion.identity, enemy.hitAnimationBone.rotation);
+		Assert.True(enemy.GetComponent<MeleeHandler>().enabled);
+
+		FrameLoop.Run(20);
+		enemy.hitAnimationBone.rotation = Quaternion.identity;
+		enemy.getHit(Vector3.zero, 10, DamageType.TYPE_CHARGE, player);
+		FrameLoop.Run(55);
+		Assert.Equal(Quaternion.identity, enemy.hitAnimationBone.rotation);
+		Assert.False(enemy.GetComponent<MeleeHandler>().enabled || enemy.GetComponent<LinearMovementHandler>().enabled);
+		FrameLoop.Run(10);
+		Assert.True(enemy.GetComponent<MeleeHandler>().enabled);
+	}
+
+	[Fact]
+	public void APoisonAreaHurtsTheFriendsWithinFiveMetresEveryHalfSecondForItsDuration()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		HealthHandler enemy = BulletKindsTests.Enemies(player.transform.position + Vector3.right * 4)[0];
+		var area = Inspector.Add<AreaDamage>("PoisonCloud", "Damage", 10f, "Duration", 1.25f);
+		area.transform.position = player.transform.position + Vector3.right * 3;
+		FrameLoop.Run(2);
+		Assert.Equal(995f, player.GetComponent<HealthHandler>().getHealth());
+		FrameLoop.Run(30);
+		Assert.Equal(990f, player.GetComponent<HealthHandler>().getHealth());
+		FrameLoop.Run(120);
+		Assert.Equal(985f, player.GetComponent<HealthHandler>().getHealth());
+		Assert.Equal(100f, enemy.getHealth());
+	}
+
+	[Fact]
+	public void AnEnemysHealthBarFollowsItOnScreenShowsItsHealthAndGoesWithIt()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE });
+		LevelController level = LevelController.Instance;
+		level.healthElementPrefab = Play.Scenes.Add<HealthBarElement>(new GameObject("HealthBar", typeof(RectTransform))).gameObject;
+		level.healthElementPrefab.SetActive(false);
+		level.elementsParent = new GameObject("Canvas", typeof(Canvas)).transform;
+		new GameObject("CameraMain").AddComponent<CameraMain>();
+		var enemy = Inspector.Add<HealthHandler>("Enemy", "type", HealthType.TYPE_HOSTILE, "healthBase", 100f, "useGenericDeath", true);
+		enemy.transform.position = player.transform.position + Vector3.forward * 5;
+		enemy.gameObject.AddComponent<HealthBarAssigner>();
+		FrameLoop.Run(120);
+		HealthBarElement bar = level.elementsParent.GetComponentInChildren<HealthBarElement>();
+		Assert.Same(bar.healthFill, enemy.healthbar);
+		Assert.Equal(1f, bar.healthFill.fillAmount, 2);
+		Vector2 at = bar.GetComponent<RectTransform>().anchoredPosition;
+
+		enemy.getHit(Vector3.zero, 50, DamageType.TYPE_DEFAULT, player);
+		enemy.transform.position += Vector3.right * 2;
+		FrameLoop.Run(120);
+		Assert.Equal(0.5f, bar.healthFill.fillAmount, 2);
+		Assert.True(bar.GetComponent<RectTransform>().anchoredPosition.x > at.x);
+		enemy.getHit(Vector3.zero, 50, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Step();
+		Assert.False(bar.gameObject.activeSelf || bar.healthBase.activeSelf);
+	}
 }
