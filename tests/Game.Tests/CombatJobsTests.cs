@@ -228,6 +228,34 @@ public class CombatJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void HoldingAttackAimsAtTheClosestEnemyInSightAndRangeAndShootsItThenTheNext()
+	{
+		LevelController level = Level();
+		WeaponSpecs weapon = Weapon("LinearMovementHandler");
+		PlayerShootingHandler gun = Gun(level, weapon, 10f);
+		var button = new GameObject("AttackButton", typeof(Button)).AddComponent<AttackButton>();
+		gun.attackButton = button;
+		Inspector.Add<LevelInfo>("LevelInfo");
+		Vector3 p = level.player.transform.position;
+		new GameObject("Wall", typeof(BoxCollider)).transform.position = p + Vector3.left;
+		HealthHandler[] enemies = BulletKindsTests.Enemies(p + Vector3.forward * 5, p + Vector3.right * 4, p + Vector3.left * 2, p + Vector3.back * 8);
+
+		button.OnPointerDown(null);
+		FrameLoop.Run(3);
+		Assert.Same(enemies[1].gameObject, gun.getTarget());
+		FrameLoop.Run(12);
+		BulletHandler bullet = ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].First(b => b.activeSelf).GetComponent<BulletHandler>();
+		Assert.True(bullet.transform.position.x > p.x + 1 && Mathf.Abs(bullet.transform.position.z - p.z) < 0.1f);
+
+		enemies[1].getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, level.player);
+		FrameLoop.Run(3);
+		Assert.Same(enemies[0].gameObject, gun.getTarget());
+		enemies[0].getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, level.player);
+		FrameLoop.Run(3);
+		Assert.Null(gun.getTarget());
+	}
+
+	[Fact]
 	public void AnItemSlotPlacesItsItemBesideThePlayerCountsTheUseAndWaitsForItsCooldown()
 	{
 		LevelController level = Level();
