@@ -256,6 +256,51 @@ public class CombatJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ATurretAimsAtTheClosestEnemyInRangeAndItsAnimationFiresWithAFlashUntilItsClipReloads()
+	{
+		WeaponSpecs weapon = Weapon("LinearMovementHandler");
+		weapon.clipSize = 2;
+		weapon.reloadTime = 1;
+		weapon.isWeaponWithMuzzleFlash = true;
+		weapon.muzzleFlashPath = "CombatTestFlash";
+		weapon.muzzleFlashTime = 0.1f;
+		GameObject player = EnemyJobsTests.Level(weapon);
+		((GameObject)Resources.Load(weapon.muzzleFlashPath)).AddComponent<MuzzleFlash>();
+		Vector3 p = player.transform.position;
+		HealthHandler[] enemies = BulletKindsTests.Enemies(p + Vector3.right * 15, p + Vector3.right * 9);
+		var turret = new GameObject("Turret", typeof(BoxCollider));
+		turret.transform.position = p + Vector3.right * 5;
+		var muzzle = new GameObject("Muzzle").transform;
+		muzzle.SetParent(turret.transform, false);
+		Inspector.Set(turret.AddComponent<TurretShootingHandler>(), "weaponId", weapon.id, "bulletSpawn", muzzle, "bulletSpawns", new Transform[0], "ShellEmiters", new ParticleSystem[0]);
+		turret.AddComponent<TurretAI>();
+		FrameLoop.Run(40);
+		Assert.Same(enemies[1].gameObject, turret.GetComponent<AttackHandler>().getTarget());
+		GameObject flash = muzzle.GetComponentInChildren<MuzzleFlash>(true).gameObject;
+		int Flying() => ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].Count(b => b.activeSelf);
+
+		float[] turns = new float[2];
+		for (int shot = 0; shot < 3; shot++)
+		{
+			turret.SendMessage(shot == 1 ? "SpawnRightBullet" : "SpawnLeftBullet");
+			FrameLoop.Run(2);
+			Assert.Equal(shot == 2 ? 2 : shot + 1, Flying());
+			if (shot < 2) turns[shot] = flash.transform.localEulerAngles.y;
+			Assert.Equal(shot < 2, flash.activeSelf);
+			FrameLoop.Run(8);
+			Assert.False(flash.activeSelf);
+		}
+		Assert.NotEqual(turns[0], turns[1]);
+		BulletHandler bullet = ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].First(b => b.activeSelf).GetComponent<BulletHandler>();
+		Assert.True(bullet.transform.position.x > turret.transform.position.x + 1);
+		FrameLoop.Run(60);
+		Assert.Equal(0, Flying());
+		turret.SendMessage("SpawnLeftBullet");
+		FrameLoop.Run(2);
+		Assert.Equal(1, Flying());
+	}
+
+	[Fact]
 	public void AnItemSlotPlacesItsItemBesideThePlayerCountsTheUseAndWaitsForItsCooldown()
 	{
 		LevelController level = Level();
