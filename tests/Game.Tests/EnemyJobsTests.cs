@@ -44,6 +44,51 @@ public class EnemyJobsTests : System.IDisposable
 		Assert.Equal(990, player.GetComponent<HealthHandler>().getHealth());
 	}
 
+	/// <summary>A friendly unit that the level registers, with its target priorities.</summary>
+	static GameObject Bait(Vector3 position, int priority, int attackerPriority = 0)
+	{
+		var bait = new GameObject("Bait");
+		bait.transform.position = position;
+		bait.AddComponent<BoxCollider>();
+		Inspector.Set(bait.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
+		Inspector.Set(bait.AddComponent<AttackTarget>(), "defaultPriority", priority, "attackerPriority", attackerPriority);
+		return bait;
+	}
+
+	[Fact]
+	public void AnEnemyGoesForTheTargetOfHighestPriorityOverTheNearerPlayer()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		SpiderAI spider = Enemy<SpiderAI>(player, 10);
+		GameObject bait = Bait(spider.transform.position + new Vector3(12, 0, 0), 20);
+		FrameLoop.Run(180);
+		Assert.True(Vector3.Distance(spider.transform.position, bait.transform.position) < 1);
+		Assert.True(bait.GetComponent<HealthHandler>().getHealth() < 100);
+		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
+	}
+
+	[Fact]
+	public void AnEnemyTurnsWithItsNearAlliesOnAnAttackerOfHigherPriorityAndLeavesThePlayerForABetterTarget()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		SpiderAI spider = Enemy<SpiderAI>(player, 10), near = Enemy<SpiderAI>(player, 10), far = Enemy<SpiderAI>(player, 16);
+		GameObject shooter = Bait(spider.transform.position + new Vector3(0, 0, 6), -1, 50);
+		FrameLoop.Run(40);
+		spider.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, shooter);
+		Assert.Same(shooter, spider.GetComponent<AttackHandler>().getTarget());
+		Assert.Same(shooter, near.GetComponent<AttackHandler>().getTarget());
+		Assert.Same(player, far.GetComponent<AttackHandler>().getTarget());
+		FrameLoop.Run(90);
+		Assert.True(shooter.GetComponent<HealthHandler>().getHealth() < 100);
+
+		// an enemy hitting the player (no priority) looks on for a target of priority
+		far.transform.position = player.transform.position + new Vector3(0.5f, 0, 0);
+		FrameLoop.Run(30);
+		GameObject bait = Bait(far.transform.position + new Vector3(3, 0, 0), 20);
+		FrameLoop.Run(60);
+		Assert.Same(bait, far.GetComponent<AttackHandler>().getTarget());
+	}
+
 	[Fact]
 	public void AnExploderSpiderBlowsUpOnReachingThePlayer()
 	{
@@ -77,6 +122,24 @@ public class EnemyJobsTests : System.IDisposable
 		Assert.True(enemy.GetComponent<AIAttackHandler>().IsAttacking());
 		enemy.SendMessage("AttackStartEvent");
 		Assert.Equal(950, player.GetComponent<HealthHandler>().getHealth());
+	}
+
+	[Fact]
+	public void AMechKilledOutsideTheBaseDropsItsPilotWhoCountsAsSpawned()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_MECH_PILOT, resourcePath = "Enemies/Pilot" } });
+		Zombies();
+		PilotedMechAI mech = Enemy<PilotedMechAI>(player, 10);
+		mech.enemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN;
+		mech.GetComponent<HealthHandler>().useGenericDeath = false;
+		FrameLoop.Run(30);
+		int spawned = GameData.Instance.GetSessionEnemySpawnCount();
+		mech.GetComponent<HealthHandler>().getHit(Vector3.zero, 50, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Step();
+		Assert.False(mech.gameObject.activeSelf);
+		Assert.Equal(mech.transform.position, GameObject.Find("Pilot(Clone)").transform.position);
+		Assert.Equal(spawned + 1, GameData.Instance.GetSessionEnemySpawnCount());
 	}
 
 	[Fact]

@@ -54,7 +54,12 @@ public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TI
         GameObject[] objects;
         if (!instance.pool.TryGetValue(id, out objects))
         {
-            return null;
+            // a pool that no one made before is made the first time it is asked for, when its specs exist
+            if (getSpecs(id) == null)
+            {
+                return null;
+            }
+            objects = new GameObject[0];
         }
         foreach (GameObject obj in objects)
         {
