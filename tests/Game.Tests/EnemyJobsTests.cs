@@ -143,6 +143,57 @@ public class EnemyJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ABigMechStopsToAimItsLaserAtWhereThePlayerStoodAndBlowsUpThatSpot()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 10, firerate = 1, range = 4, projectileSpeed = 10, clipSize = -1, resourcePath = "Enemies/MechBullet" });
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "Effects/LaserExplosion" } });
+		var mech = new GameObject("BigMech");
+		mech.transform.position = player.transform.position + new Vector3(12, 0, 0);
+		mech.AddComponent<BoxCollider>();
+		Inspector.Set(mech.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		Inspector.Set(mech.AddComponent<ShootingHandler>(), "weaponId", WeaponIds.SHOTGUN, "rotatedTransform", mech.transform, "bulletSpawn", mech.transform);
+		mech.AddComponent<LinearMovementHandler>().speed = 6;
+		var lines = new[] { new GameObject("Laser").AddComponent<LineRenderer>(), new GameObject("Circle").AddComponent<LineRenderer>() };
+		Inspector.Set(mech.AddComponent<BigMechAI>(), "laserAttackCooldown", 1.2f, "laserAttackDelay", 1f, "laserExplosion", PoolIds.POOLED_SCALEABLE_EXPLOSION, "primaryLineRenderer", lines[0], "secondaryLineRenderer", lines[1], "secondaryLinePoints", 8);
+		Vector3 spot = player.transform.position;
+		FrameLoop.Run(80);
+		Vector3 stopped = mech.transform.position;
+		Assert.True(lines[0].enabled);
+		player.transform.position += new Vector3(0, 0, 5);
+		FrameLoop.Run(30);
+		Assert.Equal(stopped, mech.transform.position);
+		FrameLoop.Run(30);
+		Assert.Equal(spot, GameObject.Find("LaserExplosion(Clone)").transform.position);
+		Assert.False(lines[0].enabled);
+	}
+
+	[Fact]
+	public void ASpiderShooterStopsAtItsRangeAndShootsBulletsThatHurtThePlayer()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 10, firerate = 0.5f, range = 4, projectileSpeed = 10, clipSize = -1, nrOfBullets = 1, initialPoolSize = 1, resourcePath = "Enemies/SpiderBullet" });
+		GameObject prefab = Resources.Load<GameObject>("Enemies/SpiderBullet");
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<LinearMovementHandler>();
+		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		player.AddComponent<AttackTarget>().defaultPriority = 1;
+		var spider = new GameObject("SpiderShooter");
+		spider.transform.position = player.transform.position + new Vector3(12, 0, 0);
+		spider.AddComponent<BoxCollider>();
+		Inspector.Set(spider.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		Inspector.Set(spider.AddComponent<ShootingHandler>(), "weaponId", WeaponIds.SHOTGUN, "damageBase", 1f, "rotatedTransform", spider.transform, "keepRotated", true, "maxAngleDelta", -1f);
+		spider.AddComponent<LinearMovementHandler>().speed = 6;
+		spider.AddComponent<SpiderShooterAI>();
+		FrameLoop.Run(150);
+		Assert.InRange(Vector3.Distance(spider.transform.position, player.transform.position), 3.8f, 4);
+		BulletHandler bullet = System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(Object.FindObjectsOfType<BulletHandler>(), b => Vector3.Distance(b.transform.position, spider.transform.position)));
+		float flown = Vector3.Distance(bullet.transform.position, player.transform.position);
+		FrameLoop.Step();
+		Assert.True(Vector3.Distance(bullet.transform.position, player.transform.position) < flown);
+		bullet.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(990, player.GetComponent<HealthHandler>().getHealth());
+	}
+
+	[Fact]
 	public void AScoutShotAtRaisesTheAlarmAndTurnsHostileAndTougher()
 	{
 		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
