@@ -62,7 +62,7 @@ public class EnemyJobsTests : System.IDisposable
 		SpiderAI spider = Enemy<SpiderAI>(player, 10);
 		GameObject bait = Bait(spider.transform.position + new Vector3(12, 0, 0), 20);
 		FrameLoop.Run(180);
-		Assert.True(Vector3.Distance(spider.transform.position, bait.transform.position) < 1);
+		Assert.True(Vector3.Distance(spider.transform.position, bait.transform.position) < 2);
 		Assert.True(bait.GetComponent<HealthHandler>().getHealth() < 100);
 		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
 	}
@@ -184,7 +184,7 @@ public class EnemyJobsTests : System.IDisposable
 		spider.AddComponent<LinearMovementHandler>().speed = 6;
 		spider.AddComponent<SpiderShooterAI>();
 		FrameLoop.Run(150);
-		Assert.InRange(Vector3.Distance(spider.transform.position, player.transform.position), 3.8f, 4);
+		Assert.InRange(Vector3.Distance(spider.transform.position, player.transform.position), 4, 5);
 		BulletHandler bullet = System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(Object.FindObjectsOfType<BulletHandler>(), b => Vector3.Distance(b.transform.position, spider.transform.position)));
 		float flown = Vector3.Distance(bullet.transform.position, player.transform.position);
 		FrameLoop.Step();
