@@ -1,3 +1,4 @@
+using System.Linq;
 using Game.Tests;
 using UnityEngine;
 using Xunit;
@@ -244,6 +245,76 @@ public class EnemyJobsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.Equal(1, GameData.Instance.getSessionKillCount());
 		Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_ZOMBIE_PLAIN));
+	}
+
+	/// <summary>A horde spawner of zombies on the level's ground, away from the player, started as the scene's event starts it.</summary>
+	static HordeEnemySpawner Horde(params object[] fieldValues)
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		CombatJobsTests.Ground(player);
+		Zombies();
+		GameObject prefab = Resources.Load<GameObject>("Enemies/Zombie");
+		prefab.AddComponent<MeleeHandler>();
+		prefab.AddComponent<SpiderAI>().enemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN;
+		var horde = Inspector.Add<HordeEnemySpawner>("Horde", "enemiesSpawnTable", new System.Collections.Generic.List<EnemySpawnConfig> { new EnemySpawnConfig { enemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, weight = 1 } });
+		Inspector.Set(horde, fieldValues);
+		horde.transform.position = player.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Step();
+		horde.startSpawner();
+		return horde;
+	}
+
+	static HealthHandler[] ActiveZombies()
+	{
+		return System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void AHordeSpawnerSendsItsWavesOnTheGroundAroundItWithAnEliteInTheLast()
+	{
+		HordeEnemySpawner horde = Horde("numberOfWaves", 2, "waveInterval", 2f, "healthMultiplier", 2f, "spawnElite", true);
+		FrameLoop.Run(300);
+		HealthHandler[] zombies = ActiveZombies();
+		Assert.Equal(6, zombies.Length);
+		Assert.All(zombies, z => Assert.InRange(Vector3.Distance(z.transform.position, horde.transform.position), 2.9f, 9));
+		Assert.Single(zombies, z => z.GetComponent<EliteEnemyHandler>() != null);
+		Assert.Equal(100, System.Array.Find(zombies, z => z.GetComponent<EliteEnemyHandler>() == null).getMaxHealth());
+		Assert.Equal(1f, horde.getSpawnerProgress());
+		zombies[0].kill();
+		Assert.Equal(1f / 6, horde.getKillEnemyProgress(), 3);
+	}
+
+	[Fact]
+	public void AHordeSpawnerWaitsForKillsToStayUnderItsLimitAndStopsWhenStopped()
+	{
+		HordeEnemySpawner horde = Horde("numberOfEnemiesPerWave", 3, "spawnedEnemiesLimit", 4, "waveInterval", 1f);
+		FrameLoop.Run(240);
+		HealthHandler[] zombies = ActiveZombies();
+		Assert.Equal(3, zombies.Length);
+		zombies[0].kill();
+		zombies[1].kill();
+		FrameLoop.Run(120);
+		Assert.Equal(4, ActiveZombies().Length);
+		horde.stopSpawner();
+		ActiveZombies()[0].kill();
+		ActiveZombies()[0].kill();
+		FrameLoop.Run(180);
+		Assert.Equal(2, ActiveZombies().Length);
+	}
+
+	[Fact]
+	public void TheZombieConsoleCommandSpawnsDebugZombiesOnTheGroundAroundThePlayer()
+	{
+		GameObject player = Level();
+		CombatJobsTests.Ground(player);
+		new GameObject("Debug").AddComponent<DebugZombieSpawner>();
+		Resources.Load<GameObject>("DebugZombie").AddComponent<BoxCollider>();
+		FrameLoop.Step();
+		ConsoleCommandManager.CallConsoleCommand("zombie 10");
+		GameObject[] zombies = Object.FindObjectsOfType<BoxCollider>().Where(c => c.name == "DebugZombie(Clone)").Select(c => c.gameObject).ToArray();
+		Assert.Equal(10, zombies.Length);
+		Assert.All(zombies, z => Assert.InRange(Vector3.Distance(z.transform.position, player.transform.position), 4.9f, 7.1f));
+		Assert.Equal(10, zombies.Select(z => z.transform.position).Distinct().Count());
 	}
 
 	[Fact]
