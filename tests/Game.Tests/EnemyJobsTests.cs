@@ -1,3 +1,4 @@
+using System.Linq;
 using Game.Tests;
 using UnityEngine;
 using Xunit;
@@ -44,6 +45,51 @@ public class EnemyJobsTests : System.IDisposable
 		Assert.Equal(990, player.GetComponent<HealthHandler>().getHealth());
 	}
 
+	/// <summary>A friendly unit that the level registers, with its target priorities.</summary>
+	static GameObject Bait(Vector3 position, int priority, int attackerPriority = 0)
+	{
+		var bait = new GameObject("Bait");
+		bait.transform.position = position;
+		bait.AddComponent<BoxCollider>();
+		Inspector.Set(bait.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
+		Inspector.Set(bait.AddComponent<AttackTarget>(), "defaultPriority", priority, "attackerPriority", attackerPriority);
+		return bait;
+	}
+
+	[Fact]
+	public void AnEnemyGoesForTheTargetOfHighestPriorityOverTheNearerPlayer()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		SpiderAI spider = Enemy<SpiderAI>(player, 10);
+		GameObject bait = Bait(spider.transform.position + new Vector3(12, 0, 0), 20);
+		FrameLoop.Run(180);
+		Assert.True(Vector3.Distance(spider.transform.position, bait.transform.position) < 2);
+		Assert.True(bait.GetComponent<HealthHandler>().getHealth() < 100);
+		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
+	}
+
+	[Fact]
+	public void AnEnemyTurnsWithItsNearAlliesOnAnAttackerOfHigherPriorityAndLeavesThePlayerForABetterTarget()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		SpiderAI spider = Enemy<SpiderAI>(player, 10), near = Enemy<SpiderAI>(player, 10), far = Enemy<SpiderAI>(player, 16);
+		GameObject shooter = Bait(spider.transform.position + new Vector3(0, 0, 6), -1, 50);
+		FrameLoop.Run(40);
+		spider.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, shooter);
+		Assert.Same(shooter, spider.GetComponent<AttackHandler>().getTarget());
+		Assert.Same(shooter, near.GetComponent<AttackHandler>().getTarget());
+		Assert.Same(player, far.GetComponent<AttackHandler>().getTarget());
+		FrameLoop.Run(90);
+		Assert.True(shooter.GetComponent<HealthHandler>().getHealth() < 100);
+
+		// an enemy hitting the player (no priority) looks on for a target of priority
+		far.transform.position = player.transform.position + new Vector3(0.5f, 0, 0);
+		FrameLoop.Run(30);
+		GameObject bait = Bait(far.transform.position + new Vector3(3, 0, 0), 20);
+		FrameLoop.Run(60);
+		Assert.Same(bait, far.GetComponent<AttackHandler>().getTarget());
+	}
+
 	[Fact]
 	public void AnExploderSpiderBlowsUpOnReachingThePlayer()
 	{
@@ -77,6 +123,75 @@ public class EnemyJobsTests : System.IDisposable
 		Assert.True(enemy.GetComponent<AIAttackHandler>().IsAttacking());
 		enemy.SendMessage("AttackStartEvent");
 		Assert.Equal(950, player.GetComponent<HealthHandler>().getHealth());
+	}
+
+	[Fact]
+	public void AMechKilledOutsideTheBaseDropsItsPilotWhoCountsAsSpawned()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_MECH_PILOT, resourcePath = "Enemies/Pilot" } });
+		Zombies();
+		PilotedMechAI mech = Enemy<PilotedMechAI>(player, 10);
+		mech.enemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN;
+		mech.GetComponent<HealthHandler>().useGenericDeath = false;
+		FrameLoop.Run(30);
+		int spawned = GameData.Instance.GetSessionEnemySpawnCount();
+		mech.GetComponent<HealthHandler>().getHit(Vector3.zero, 50, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Step();
+		Assert.False(mech.gameObject.activeSelf);
+		Assert.Equal(mech.transform.position, GameObject.Find("Pilot(Clone)").transform.position);
+		Assert.Equal(spawned + 1, GameData.Instance.GetSessionEnemySpawnCount());
+	}
+
+	[Fact]
+	public void ABigMechStopsToAimItsLaserAtWhereThePlayerStoodAndBlowsUpThatSpot()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 10, firerate = 1, range = 4, projectileSpeed = 10, clipSize = -1, resourcePath = "Enemies/MechBullet" });
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "Effects/LaserExplosion" } });
+		var mech = new GameObject("BigMech");
+		mech.transform.position = player.transform.position + new Vector3(12, 0, 0);
+		mech.AddComponent<BoxCollider>();
+		Inspector.Set(mech.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		Inspector.Set(mech.AddComponent<ShootingHandler>(), "weaponId", WeaponIds.SHOTGUN, "rotatedTransform", mech.transform, "bulletSpawn", mech.transform);
+		mech.AddComponent<LinearMovementHandler>().speed = 6;
+		var lines = new[] { new GameObject("Laser").AddComponent<LineRenderer>(), new GameObject("Circle").AddComponent<LineRenderer>() };
+		Inspector.Set(mech.AddComponent<BigMechAI>(), "laserAttackCooldown", 1.2f, "laserAttackDelay", 1f, "laserExplosion", PoolIds.POOLED_SCALEABLE_EXPLOSION, "primaryLineRenderer", lines[0], "secondaryLineRenderer", lines[1], "secondaryLinePoints", 8);
+		Vector3 spot = player.transform.position;
+		FrameLoop.Run(80);
+		Vector3 stopped = mech.transform.position;
+		Assert.True(lines[0].enabled);
+		player.transform.position += new Vector3(0, 0, 5);
+		FrameLoop.Run(30);
+		Assert.Equal(stopped, mech.transform.position);
+		FrameLoop.Run(30);
+		Assert.Equal(spot, GameObject.Find("LaserExplosion(Clone)").transform.position);
+		Assert.False(lines[0].enabled);
+	}
+
+	[Fact]
+	public void ASpiderShooterStopsAtItsRangeAndShootsBulletsThatHurtThePlayer()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 10, firerate = 0.5f, range = 4, projectileSpeed = 10, clipSize = -1, nrOfBullets = 1, initialPoolSize = 1, resourcePath = "Enemies/SpiderBullet" });
+		GameObject prefab = Resources.Load<GameObject>("Enemies/SpiderBullet");
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<LinearMovementHandler>();
+		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		player.AddComponent<AttackTarget>().defaultPriority = 1;
+		var spider = new GameObject("SpiderShooter");
+		spider.transform.position = player.transform.position + new Vector3(12, 0, 0);
+		spider.AddComponent<BoxCollider>();
+		Inspector.Set(spider.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		Inspector.Set(spider.AddComponent<ShootingHandler>(), "weaponId", WeaponIds.SHOTGUN, "damageBase", 1f, "rotatedTransform", spider.transform, "keepRotated", true, "maxAngleDelta", -1f);
+		spider.AddComponent<LinearMovementHandler>().speed = 6;
+		spider.AddComponent<SpiderShooterAI>();
+		FrameLoop.Run(150);
+		Assert.InRange(Vector3.Distance(spider.transform.position, player.transform.position), 4, 5);
+		BulletHandler bullet = System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(Object.FindObjectsOfType<BulletHandler>(), b => Vector3.Distance(b.transform.position, spider.transform.position)));
+		float flown = Vector3.Distance(bullet.transform.position, player.transform.position);
+		FrameLoop.Step();
+		Assert.True(Vector3.Distance(bullet.transform.position, player.transform.position) < flown);
+		bullet.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(990, player.GetComponent<HealthHandler>().getHealth());
 	}
 
 	[Fact]
@@ -132,6 +247,76 @@ public class EnemyJobsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.Equal(1, GameData.Instance.getSessionKillCount());
 		Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_ZOMBIE_PLAIN));
+	}
+
+	/// <summary>A horde spawner of zombies on the level's ground, away from the player, started as the scene's event starts it.</summary>
+	static HordeEnemySpawner Horde(params object[] fieldValues)
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		CombatJobsTests.Ground(player);
+		Zombies();
+		GameObject prefab = Resources.Load<GameObject>("Enemies/Zombie");
+		prefab.AddComponent<MeleeHandler>();
+		prefab.AddComponent<SpiderAI>().enemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN;
+		var horde = Inspector.Add<HordeEnemySpawner>("Horde", "enemiesSpawnTable", new System.Collections.Generic.List<EnemySpawnConfig> { new EnemySpawnConfig { enemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, weight = 1 } });
+		Inspector.Set(horde, fieldValues);
+		horde.transform.position = player.transform.position + new Vector3(20, 0, 0);
+		FrameLoop.Step();
+		horde.startSpawner();
+		return horde;
+	}
+
+	static HealthHandler[] ActiveZombies()
+	{
+		return System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void AHordeSpawnerSendsItsWavesOnTheGroundAroundItWithAnEliteInTheLast()
+	{
+		HordeEnemySpawner horde = Horde("numberOfWaves", 2, "waveInterval", 2f, "healthMultiplier", 2f, "spawnElite", true);
+		FrameLoop.Run(300);
+		HealthHandler[] zombies = ActiveZombies();
+		Assert.Equal(6, zombies.Length);
+		Assert.All(zombies, z => Assert.InRange(Vector3.Distance(z.transform.position, horde.transform.position), 2.9f, 9));
+		Assert.Single(zombies, z => z.GetComponent<EliteEnemyHandler>() != null);
+		Assert.Equal(100, System.Array.Find(zombies, z => z.GetComponent<EliteEnemyHandler>() == null).getMaxHealth());
+		Assert.Equal(1f, horde.getSpawnerProgress());
+		zombies[0].kill();
+		Assert.Equal(1f / 6, horde.getKillEnemyProgress(), 3);
+	}
+
+	[Fact]
+	public void AHordeSpawnerWaitsForKillsToStayUnderItsLimitAndStopsWhenStopped()
+	{
+		HordeEnemySpawner horde = Horde("numberOfEnemiesPerWave", 3, "spawnedEnemiesLimit", 4, "waveInterval", 1f);
+		FrameLoop.Run(240);
+		HealthHandler[] zombies = ActiveZombies();
+		Assert.Equal(3, zombies.Length);
+		zombies[0].kill();
+		zombies[1].kill();
+		FrameLoop.Run(120);
+		Assert.Equal(4, ActiveZombies().Length);
+		horde.stopSpawner();
+		ActiveZombies()[0].kill();
+		ActiveZombies()[0].kill();
+		FrameLoop.Run(180);
+		Assert.Equal(2, ActiveZombies().Length);
+	}
+
+	[Fact]
+	public void TheZombieConsoleCommandSpawnsDebugZombiesOnTheGroundAroundThePlayer()
+	{
+		GameObject player = Level();
+		CombatJobsTests.Ground(player);
+		new GameObject("Debug").AddComponent<DebugZombieSpawner>();
+		Resources.Load<GameObject>("DebugZombie").AddComponent<BoxCollider>();
+		FrameLoop.Step();
+		ConsoleCommandManager.CallConsoleCommand("zombie 10");
+		GameObject[] zombies = Object.FindObjectsOfType<BoxCollider>().Where(c => c.name == "DebugZombie(Clone)").Select(c => c.gameObject).ToArray();
+		Assert.Equal(10, zombies.Length);
+		Assert.All(zombies, z => Assert.InRange(Vector3.Distance(z.transform.position, player.transform.position), 4.9f, 7.1f));
+		Assert.Equal(10, zombies.Select(z => z.transform.position).Distinct().Count());
 	}
 
 	[Fact]
