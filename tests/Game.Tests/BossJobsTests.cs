@@ -8,7 +8,7 @@ public class BossJobsTests : System.IDisposable
 {
 	public void Dispose() { new MissionJobsTests().Dispose(); }
 
-	static T Asset<T>(params object[] fieldValues) where T : ScriptableObject
+	internal static T Asset<T>(params object[] fieldValues) where T : ScriptableObject
 	{
 		return Inspector.Set(ScriptableObject.CreateInstance<T>(), fieldValues);
 	}

@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using Game.Tests;
+using UnityEngine;
+using Xunit;
+
+// The boss actions that BossJobsTests and EnemyKindsTests leave: bullets, areas, frog, moves, summons.
+public class BossActionsTests : System.IDisposable
+{
+	public void Dispose() { new MissionJobsTests().Dispose(); }
+
+	static T Asset<T>(params object[] fieldValues) where T : ScriptableObject { return BossJobsTests.Asset<T>(fieldValues); }
+
+	static BossActionContainer Once(BossAction action)
+	{
+		return new BossActionContainer { BossAction = action, ActionConditions = new List<ActionCondition> { Asset<UsageCountCondition>("numberOfUses", 1) } };
+	}
+
+	/// <summary>A level under way, its player able to walk as its prefab is.</summary>
+	static GameObject Level()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = 0, isMeleeAttack = true, range = 1 });
+		player.AddComponent<Rigidbody>();
+		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
+		player.AddComponent<MeleeHandler>();
+		player.AddComponent<TapToMove>();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		return player;
+	}
+
+	/// <summary>The bullet pools as the pool config holds them: each bullet a prefab that flies and hits.</summary>
+	static void BulletPools()
+	{
+		var ids = new[] { PoolIds.POOLED_BOSS_DESERT_BULLET, PoolIds.POOLED_SMALL_BULLET, PoolIds.POOLED_SPLIT_BULLET, PoolIds.POOLED_HOMING_BULLET, PoolIds.POOLED_BOSS_FRAG_BULLET, PoolIds.POOLED_FREEZING_BULLET };
+		var specs = new List<PoolSpecs>();
+		foreach (PoolIds id in ids)
+		{
+			specs.Add(new PoolSpecs { id = id, initialPoolSize = 2, resourcePath = "Bosses/" + id });
+			GameObject prefab = Resources.Load<GameObject>("Bosses/" + id);
+			prefab.AddComponent<BoxCollider>();
+			if (id == PoolIds.POOLED_HOMING_BULLET) prefab.AddComponent<HomingMovementHandler>();
+			else prefab.AddComponent<LinearMovementHandler>();
+			if (id == PoolIds.POOLED_FREEZING_BULLET) prefab.AddComponent<FreezingBulletHandler>().type = HealthType.TYPE_HOSTILE;
+			else prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		}
+		Inspector.Add<PoolManager>("Pools", "specs", specs.ToArray());
+	}
+
+	static BossAction BulletAction(string name)
+	{
+		switch (name)
+		{
+			case "Pattern": return Asset<BulletPatternShootAction>("NumberOfShots", 1);
+			case "SpreadHoming": return Asset<BulletSpreadHomingShootAction>();
+			case "BackForth": return Asset<BulletsBackForthSpreadAction>("BulletsShootTime", 1f);
+			case "Split": return Asset<BulletsSplitShootAction>("PatternBulletsCount", new[] { 2, 3 }, "SplitInterval", 1f);
+			case "Homing": return Asset<HomingBulletsShootAction>();
+			case "Frag": return Asset<FragShotAction>("NumberOfShots", 2);
+			case "LaserShot": return Asset<LaserShotAction>();
+			case "Freezing": return Asset<FreezingProjectileAction>();
+			default: return Asset<FreezingHomingProjectileAction>();
+		}
+	}
+
+	[Theory]
+	[InlineData("Pattern", "", 9)]
+	[InlineData("SpreadHoming", "", 6)]
+	[InlineData("BackForth", "", 16)]
+	[InlineData("Split", "", 6)]
+	[InlineData("Homing", "", 3)]
+	[InlineData("Frag", "RightLaserShot", 2)]
+	[InlineData("LaserShot", "HotLaserShot", 9)]
+	[InlineData("Freezing", "", 1)]
+	[InlineData("FreezingHoming", "", 1)]
+	public void ABossBulletActionShootsItsBulletsThatFlyOff(string action, string animationEvent, int bullets)
+	{
+		GameObject player = Level();
+		BulletPools();
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(BulletAction(action)));
+		boss.transform.LookAt(player.transform);
+		foreach (string bone in new[] { "EyesLaser", "LaserEnd_R", "LaserEnd_L" })
+			new GameObject(bone).transform.SetParent(boss.transform, false);
+		FrameLoop.Run(3);
+		for (int i = 0; i < 2 && animationEvent != ""; i++)
+			boss.SendMessage("AnimationEvent", animationEvent);
+		FrameLoop.Run(100);
+		var shot = System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		Assert.Equal(bullets, shot.Length);
+		Vector3 before = shot[0].transform.position;
+		FrameLoop.Step();
+		Assert.NotEqual(before, shot[0].transform.position);
+	}
+}
