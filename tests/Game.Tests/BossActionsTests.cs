@@ -89,4 +89,39 @@ public class BossActionsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.NotEqual(before, shot[0].transform.position);
 	}
+
+	static BossAction AreaAction(string name)
+	{
+		var lineRenderer = new GameObject("Line");
+		lineRenderer.AddComponent<LineRenderer>();
+		switch (name)
+		{
+			case "Mortar": return Asset<MortarAreaAttack>("NumberOfShots", 2);
+			case "LaserAttack": return Asset<LaserAttackAction>("LineRendererPrefab", lineRenderer, "ExpandingDuration", 1f, "EndRadius", 3f, "Damage", 40f);
+			default: return Asset<RhinoRangeAttackPlayerAction>("AttackParticlePrefab", new GameObject("Stomp"), "AttackDamageAmountCurve", new AnimationCurve(new Keyframe(0, 100), new Keyframe(1, 0)));
+		}
+	}
+
+	[Theory]
+	[InlineData("Mortar", "MortarShot", 900)]
+	[InlineData("LaserAttack", "", 960)]
+	[InlineData("RhinoRange", "RhinoStomp", 978.4f)]
+	public void ABossAreaAttackHitsThePlayerInItsArea(string action, string animationEvent, float health)
+	{
+		GameObject player = Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "Bosses/Explosion" } });
+		var indicator = (GameObject)Resources.Load("Prefabs/Weapons/AreaAttackIndicator");
+		Inspector.Set(indicator.AddComponent<AreaAttackIndicator>(), "TimerImage", new GameObject("Timer").AddComponent<UnityEngine.UI.Image>(), "ExplosionTime", 1f,
+			"CirclesParticleSystem", new GameObject("Circles").AddComponent<ParticleSystem>(), "SmokeParticleSystem", new GameObject("Smoke").AddComponent<ParticleSystem>(), "Projectile", new GameObject("Projectile"));
+		var difficulty = Inspector.Set(GameData.Instance.gameObject.AddComponent<DifficultyManager>(), "damageCurve", new AnimationCurve(new Keyframe(0, 1)));
+		Inspector.Set(GameData.Instance, "_difficultyManager", difficulty);
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(AreaAction(action)));
+		boss.AddComponent<LineRenderer>();
+		new GameObject("WeaponArm3").transform.SetParent(boss.transform, false);
+		FrameLoop.Run(3);
+		for (int i = 0; i < 2 && animationEvent != ""; i++)
+			boss.SendMessage("AnimationEvent", animationEvent);
+		FrameLoop.Run(150);
+		Assert.Equal(health, player.GetComponent<HealthHandler>().getHealth(), 1);
+	}
 }

@@ -33,7 +33,7 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		List<Vector3> points = new List<Vector3>();
+		List<Vector3> points = new List<Vector3> { Vector3.zero, Vector3.zero };
 		public Color startColor { get; set; } = Color.white;
 		public Color endColor { get; set; } = Color.white;
 		public float startWidth { get; set; } = 1f;
