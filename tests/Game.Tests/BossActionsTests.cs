@@ -124,4 +124,33 @@ public class BossActionsTests : System.IDisposable
 		FrameLoop.Run(150);
 		Assert.Equal(health, player.GetComponent<HealthHandler>().getHealth(), 1);
 	}
+
+
+	[Fact]
+	public void AFrogLeapsTowardAFarPlayerLeavingPoisonCloudsBehind()
+	{
+		GameObject player = Level();
+		GameObject frog = BossJobsTests.Boss(player, 30, Once(Asset<FrogChasePlayerAction>("TargetDistance", 8f)));
+		Vector3 start = frog.transform.position;
+		frog.GetComponent<Animator>().Play("Enemy_Frog_Jump");
+		FrameLoop.Run(240);
+		Assert.InRange(Vector3.Distance(frog.transform.position, player.transform.position), 0, 8);
+		Assert.False(frog.GetComponent<Animator>().GetBool("Jump"));
+		AreaDamage cloud = Object.FindObjectOfType<AreaDamage>();
+		Assert.Equal(start, cloud.Center);
+		Assert.Equal(10, cloud.Damage);
+	}
+
+	[Fact]
+	public void AFrogTurnsToThePlayerAndSpitsAcidOnItForASecond()
+	{
+		GameObject player = Level();
+		GameObject frog = BossJobsTests.Boss(player, 5, Once(Asset<FrogPoisonAttackAction>("DamagePerSecond", 20f)));
+		frog.transform.LookAt(frog.transform.position - player.transform.position);
+		((GameObject)Resources.Load("Prefabs/Particles/AcidVenomParticles")).AddComponent<ParticleSystem>();
+		FrameLoop.Run(300);
+		Assert.True(Vector3.Angle(frog.transform.forward, player.transform.position - frog.transform.position) < 25);
+		Assert.InRange(player.GetComponent<HealthHandler>().getHealth(), 980, 998);
+		Assert.False(frog.GetComponent<Animator>().GetBool("Attack1"));
+	}
 }
