@@ -146,11 +146,46 @@ public class BossActionsTests : System.IDisposable
 	{
 		GameObject player = Level();
 		GameObject frog = BossJobsTests.Boss(player, 5, Once(Asset<FrogPoisonAttackAction>("DamagePerSecond", 20f)));
-		frog.transform.LookAt(frog.transform.position - player.transform.position);
+		frog.transform.LookAt(2 * frog.transform.position - player.transform.position);
 		((GameObject)Resources.Load("Prefabs/Particles/AcidVenomParticles")).AddComponent<ParticleSystem>();
 		FrameLoop.Run(300);
 		Assert.True(Vector3.Angle(frog.transform.forward, player.transform.position - frog.transform.position) < 25);
 		Assert.InRange(player.GetComponent<HealthHandler>().getHealth(), 980, 998);
 		Assert.False(frog.GetComponent<Animator>().GetBool("Attack1"));
+	}
+
+	[Fact]
+	public void ARhinoStaysStunnedForItsTimeThenIdlesTurningToThePlayer()
+	{
+		GameObject player = Level();
+		var sequence = Asset<SequentialAction>("BossActionsSequence", new List<BossAction> { Asset<RhinoStunAction>("StunTimeMax", 1f, "StunParticlePrefab", new GameObject("Stars")), Asset<RhinoRandomTimeIdleAction>("IdeTimeMin", 1f, "IdleTimeMax", 1f) });
+		GameObject rhino = BossJobsTests.Boss(player, 12, Once(sequence));
+		rhino.AddComponent<ChargeIndicatorArrows>();
+		rhino.transform.LookAt(2 * rhino.transform.position - player.transform.position);
+		FrameLoop.Run(30);
+		Assert.True(rhino.GetComponent<Animator>().GetBool("IsStunned"));
+		Assert.NotNull(GameObject.Find("Stars(Clone)"));
+		Assert.True(Vector3.Angle(rhino.transform.forward, player.transform.position - rhino.transform.position) > 170);
+		FrameLoop.Run(60);
+		Assert.False(rhino.GetComponent<Animator>().GetBool("IsStunned"));
+		Assert.Null(GameObject.Find("Stars(Clone)"));
+		FrameLoop.Run(90);
+		Assert.True(Vector3.Angle(rhino.transform.forward, player.transform.position - rhino.transform.position) < 5);
+	}
+
+	[Fact]
+	public void ARhinosChargePushesThePlayerWhoCannotMoveOrShootUntilItStops()
+	{
+		GameObject player = Level();
+		FrameLoop.Step();
+		Vector3 start = player.transform.position;
+		Inspector.Set(player.AddComponent<RhinoCollisionMovingPlayer>(), "MovementDirection", Vector3.right, "MovementSpeed", 4f);
+		FrameLoop.Run(15);
+		Assert.True(player.GetComponent<AttackHandler>().preventAttacks);
+		Assert.False((bool)Inspector.Get(player.GetComponent<TapToMove>(), "_enabled"));
+		FrameLoop.Run(30);
+		Assert.InRange(Vector3.Distance(start, player.transform.position), 1.8f, 2.1f);
+		Assert.False(player.GetComponent<AttackHandler>().preventAttacks);
+		Assert.True((bool)Inspector.Get(player.GetComponent<TapToMove>(), "_enabled"));
 	}
 }
