@@ -20,6 +20,7 @@ public class BossActionsTests : System.IDisposable
 	{
 		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = 0, isMeleeAttack = true, range = 1 });
 		player.AddComponent<Rigidbody>();
+		CombatJobsTests.Ground(player);
 		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
 		player.AddComponent<MeleeHandler>();
 		player.AddComponent<TapToMove>();
