@@ -189,4 +189,33 @@ public class BossActionsTests : System.IDisposable
 		Assert.False(player.GetComponent<AttackHandler>().preventAttacks);
 		Assert.True((bool)Inspector.Get(player.GetComponent<TapToMove>(), "_enabled"));
 	}
+
+	[Theory]
+	[InlineData(PoolIds.POOLED_TIMED_GRENADE)]
+	[InlineData(PoolIds.POOLED_BOSS_BOMB)]
+	public void ABossThrowsAGrenadeThatLandsNearThePlayerAndExplodesOnIt(PoolIds grenade)
+	{
+		GameObject player = Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = grenade, initialPoolSize = 1, resourcePath = "Bosses/" + grenade } });
+		GameObject prefab = Resources.Load<GameObject>("Bosses/" + grenade);
+		prefab.AddComponent<BoxCollider>().size = 0.3f * Vector3.one;
+		Inspector.Set(prefab.AddComponent<PhysicsLauncher>(), "maxDistance", 30f, "minArcHeight", 1f, "maxArcHeight", 5f);
+		Inspector.Set(prefab.AddComponent<SelfExploder>(), "explodeOnCollision", true, "lifeTime", -1f, "damageBase", 20f, "dmgRadius", 9f,
+			"targetTypes", new[] { HealthType.TYPE_FRIENDLY }, "explodeEffect", PoolIds.POOLED_UNNASSIGNED);
+		BossAction action = grenade == PoolIds.POOLED_BOSS_BOMB ? Asset<BombThrowAction>() : (BossAction)Asset<GrenadeThrowAction>("NumberOfThrows", 1);
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(action));
+		var bomb = new GameObject("Bomb");
+		bomb.transform.SetParent(boss.transform, false);
+		bomb.transform.localPosition = new Vector3(0, 3, 0);
+		boss.AddComponent<BossItemsHandler>().items = new List<BossItemsHandler.Item> { new BossItemsHandler.Item { id = "Bomb", item = bomb } };
+		FrameLoop.Run(3);
+		boss.SendMessage("AnimationEvent", "Throw");
+		FrameLoop.Run(30);
+		GameObject thrown = ListConfig<PoolSpecs, PoolIds>.instance.pool[grenade][0];
+		Assert.True(thrown.activeSelf && thrown.transform.position.y > 3);
+		FrameLoop.Run(150);
+		Assert.False(thrown.activeSelf);
+		Assert.InRange(Vector3.Distance(thrown.transform.position, player.transform.position), 0, 7);
+		Assert.True(player.GetComponent<HealthHandler>().getHealth() < 1000);
+	}
 }
