@@ -218,4 +218,42 @@ public class BossActionsTests : System.IDisposable
 		Assert.InRange(Vector3.Distance(thrown.transform.position, player.transform.position), 0, 7);
 		Assert.True(player.GetComponent<HealthHandler>().getHealth() < 1000);
 	}
+
+	/// <summary>A guard as its prefab holds it: its health and bar, its model, a chase and an exploder.</summary>
+	static GameObject Guard()
+	{
+		var guard = new GameObject("Guard");
+		guard.AddComponent<BoxCollider>();
+		Inspector.Set(guard.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 10f, "healthBarRoot", new GameObject("Bar"));
+		new GameObject("Model").AddComponent<SkinnedMeshRenderer>().transform.SetParent(guard.transform, false);
+		guard.AddComponent<TargetChaseHandler>();
+		Inspector.Set(guard.AddComponent<SelfExploder>(), "lifeTime", -1f, "damageBase", 20f, "dmgRadius", 3f, "targetTypes", new[] { HealthType.TYPE_FRIENDLY }, "explodeEffect", PoolIds.POOLED_UNNASSIGNED);
+		return guard;
+	}
+
+	[Theory]
+	[InlineData("Mobs", 3, 10)]
+	[InlineData("Kamikaze", 4, 8)]
+	[InlineData("RoyalGuards", 2, 8)]
+	public void ABossSummonsItsMobsOntoTheGroundAroundIt(string summon, int count, float distance)
+	{
+		GameObject player = Level();
+		EnemyJobsTests.Zombies();
+		Resources.Load<GameObject>("Prefabs/LevelPieces/Objectives/SwarmSkullSprite").AddComponent<SpriteRenderer>();
+		var wave = new Wave { EnemyTypes = new[] { default(EnemyType) }, MobsToSpawn = 3, SpawnDistanceFromPlayer = 10 };
+		var guardAction = Once(Asset<ScaleSizeAction>("Scale", 3f));
+		BossAction action = summon == "Mobs" ? Asset<SpawnMobsAction>("Waves", new[] { wave })
+			: summon == "Kamikaze" ? Asset<SpawnKamikazeAction>("TeleportEffect", new GameObject("Teleport"), "EnemyPrefab", Guard(), "GuardAction", guardAction, "NumberOfKamikazesInWave", 2, "NumberOfWaves", 2, "randomDelayInSpawn", 0f)
+			: (BossAction)Asset<SpawnRoyalGuardsAction>("TeleportEffect", new GameObject("Teleport"), "EnemyPrefab", Guard(), "GuardAction", guardAction);
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(action));
+		FrameLoop.Run(120);
+		Vector3 around = summon == "Mobs" ? player.transform.position : boss.transform.position;
+		var summoned = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.type == HealthType.TYPE_HOSTILE && h.name.EndsWith("(Clone)"));
+		Assert.Equal(count, summoned.Length);
+		foreach (HealthHandler mob in summoned)
+		{
+			Assert.Equal(distance, Vector3.Distance(new Vector3(mob.transform.position.x, around.y, mob.transform.position.z), around), 1);
+			if (summon != "Mobs") Assert.Equal(1.5f * 3, mob.transform.localScale.x, 1);
+		}
+	}
 }
