@@ -22,7 +22,7 @@ public class SkillJobsTests : System.IDisposable
 	}
 
 	/// <summary>The loading scene's managers that the jobs reach; a new profile past the tutorial that knows the given cards, unbought.</summary>
-	static GameData StartGame(params Skill[] cards)
+	internal static GameData StartGame(params Skill[] cards)
 	{
 		GameData gameData = ChestJobsTests.StartGame(MobileAds.Fill);
 		Scenes.Add<EquipmentConfig>();
@@ -35,7 +35,7 @@ public class SkillJobsTests : System.IDisposable
 
 	static readonly SkillCategory Passive = ScriptableObject.CreateInstance<SkillCategory>();
 
-	static Skill Card(string id, int levels, int buyCost = 0, string currency = "SC")
+	internal static Skill Card(string id, int levels, int buyCost = 0, string currency = "SC")
 	{
 		Skill card = ScriptableObject.CreateInstance<Skill>();
 		card.Id = id;
@@ -50,7 +50,7 @@ public class SkillJobsTests : System.IDisposable
 	}
 
 	/// <summary>A card panel of the menu with its cards' scroll list, shown.</summary>
-	static T Panel<T>(bool upgradePopup, params Skill[] cards) where T : SkillsPanelHandler
+	internal static T Panel<T>(bool upgradePopup, params Skill[] cards) where T : SkillsPanelHandler
 	{
 		var viewport = new GameObject("Viewport", typeof(RectTransform), typeof(ScrollRect));
 		var content = new GameObject("Content", typeof(RectTransform), typeof(HorizontalLayoutGroup));

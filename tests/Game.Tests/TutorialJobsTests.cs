@@ -73,6 +73,49 @@ public class TutorialJobsTests : System.IDisposable
 		Assert.False(gameData.tutorialGearUpgradeCompleted);
 	}
 
+	[Fact]
+	public void GearTutorialLeadsThroughTheFirstUpgradeToPlayAndSavesItsFlag()
+	{
+		Skill skill = SkillJobsTests.Card("HEALTH_PACK", 3);
+		GameData gameData = SkillJobsTests.StartGame(skill);
+		gameData.tutorialGearUpgradeCompleted = false;
+		gameData.addTokens(skill.Id, 4);
+		new GameObject("Main Camera", typeof(Camera), typeof(CameraMain)) { tag = "MainCamera" };
+		TutorialManager overlay = Overlay();
+		overlay.TutorialHint.gameObject.AddComponent<CanvasGroup>();
+		EquipmentPanelHandler gear = SkillJobsTests.Panel<EquipmentPanelHandler>(false, skill);
+		GameObject skillButton = gear.GetSkillButton(skill);
+		skillButton.AddComponent<Button>(); // the card button of the prefab
+		var planets = new System.Collections.Generic.List<PlanetUIHandler>();
+		for (int i = 0; i < 3; i++)
+			planets.Add(Set(new GameObject("Planet" + i).AddComponent<PlanetUIHandler>(), "PlanetSelectButton", new GameObject("select", typeof(RectTransform)).AddComponent<Button>()));
+		var map = new GameObject("ChapterMap");
+		map.SetActive(false);
+		GameObject Button(string name) => new GameObject(name, typeof(RectTransform), typeof(Button));
+		GameObject section = Button("gear"), upgrade = Button("upgrade"), confirm = Button("confirm"), close = Button("close"), playSection = Button("playSection"), play = Button("play");
+		section.transform.position = new Vector3(100, 50, 0);
+		Add<TutorialGearUpgrade>("TutorialGearUpgrade", "UpgradedSkill", skill, "GearSectionButton", section, "GearPanelHandler", gear, "GearUpgradeButton", upgrade, "UpgradeConfirmButton", confirm,
+			"ClosePopupButton", close, "PopupBgButton", Button("bg"), "PlaySectionButton", playSection, "ChapterMap", Set(map.AddComponent<ChapterMapUIHandler>(), "planetsUIHandlers", planets),
+			"CloseMissionPopupButton", new GameObject("closeMission"), "GalaxyMapScroll", new GameObject("galaxy").AddComponent<ScrollRect>(), "PlayButton", play);
+		FrameLoop.Run(30);
+		Assert.Equal(1, gameData.getTokenCount(skill.Id));
+		Assert.NotEqual(Vector3.zero, overlay.TutorialHandHandler.handRoot.transform.position);
+
+		GameObject[] highlighted = { section, skillButton, upgrade, gear.SkillUpgradePopup.gameObject, close, playSection, planets[2].gameObject, play };
+		GameObject[] pressed = { section, skillButton, upgrade, confirm, close, playSection, planets[2].PlanetSelectButton.gameObject, play };
+		for (int i = 0; i < pressed.Length; i++)
+		{
+			Assert.True(highlighted[i].GetComponent<Canvas>().overrideSorting);
+			Assert.False(gameData.tutorialGearUpgradeCompleted);
+			pressed[i].GetComponentInChildren<Button>().onClick.Invoke();
+			FrameLoop.Run(30);
+		}
+		FrameLoop.Reset(); // the next start reads the saved profile
+		gameData = Play.Scenes.Add<GameData>();
+		FrameLoop.Step();
+		Assert.True(gameData.tutorialGearUpgradeCompleted);
+	}
+
 	/// <summary>The mission's player: its text bubble and health with their effects.</summary>
 	static GameObject MissionPlayer()
 	{
