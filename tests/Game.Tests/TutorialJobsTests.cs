@@ -168,6 +168,83 @@ public class TutorialJobsTests : System.IDisposable
 		Assert.True(GameData.Instance.tutorialFirstGameplayCompleted);
 	}
 
+	/// <summary>The first mission's Game scene: its objectives (one to stay in, the elite's, the evacuation's), the grenade and the turret slots, the HUD and the tutorial.</summary>
+	static InGameTutorial FirstMission()
+	{
+		MissionJobsTests.StartGame(0);
+		GameData gameData = GameData.Instance;
+		gameData.tutorialFirstGameplayCompleted = false;
+		gameData.setActiveSkill(0, EquipmentIds.GRENADE);
+		gameData.setActiveSkill(1, EquipmentIds.TURRET);
+		gameData.setActiveSkill(2, EquipmentIds.NONE);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(Resources.folder, "TutorialTestItem.json"), "{ \"m_Components\": [ { \"m_Script\": \"PlayerSpawned\" } ] }");
+		PioneerSkills skills = gameData.getSkills();
+		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
+		Set(skills.PassiveIncreasedHealth, "upgrades", new System.Collections.Generic.List<SkillUpgrade> { new SkillUpgrade { UpgradeType = ScriptableObject.CreateInstance<SkillUpgradeType>(), Values = new[] { 100f } } });
+		Object.FindObjectOfType<WeaponConfig>().specs = new[] { new WeaponSpecs { isMeleeAttack = true } }; // the player's fists
+		gameData.setSessionDataForLevel(0, ScriptableObject.CreateInstance<Mission>());
+		EnemyJobsTests.Zombies();
+		Add<LevelInfo>("LevelInfo");
+		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" },
+			new EquipmentSpecs { id = EquipmentIds.TURRET, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" } };
+		var elite = new KillEliteEnemySpecificData { EliteId = EnemyIds.ENEMY_ZOMBIE_PLAIN, packEnemies = new KillEliteEnemySpecificData.PackEnemy[0] };
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1), MissionJobsTests.Objective<KillEliteEnemy>(false, "killEliteEnemySpecificData", elite),
+			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 2) }, (0, 1), (1, 2));
+		new GameObject("body", typeof(SkinnedMeshRenderer)).transform.SetParent(level.player.transform);
+		new GameObject("VignetteEffect", typeof(Image));
+		Play.Scenes.Add<PlayerHealthHandler>(level.player); // the tutorial keeps the player's health above its minimum
+		level.player.AddComponent<BoxCollider>();
+		level.player.AddComponent<MeleeHandler>();
+		Text hint = new GameObject("hint").AddComponent<Text>();
+		var portraits = Add<TalkingPortraits>("TalkingPortraits", "BottomFadeText", hint, "BottomStripe", new GameObject("bottom").AddComponent<CanvasGroup>(), "TopStripe", new GameObject("top").AddComponent<CanvasGroup>());
+		var hand = Add<TutorialHandHandler>("hand", "uiCamera", new GameObject("ui").AddComponent<Camera>(), "handCam", new GameObject("handCam").AddComponent<Camera>(), "handRoot", new GameObject("handRoot"), "handModel", new GameObject("model"));
+		var attack = new GameObject("AttackButton", typeof(RectTransform), typeof(Button), typeof(AttackButton));
+		var tutorial = Add<InGameTutorial>("InGameTutorial", "joystick", new GameObject("joystick"), "joystickTutorialArrow", new GameObject("arrow"), "objectivesTracker", new GameObject("objectives").AddComponent<RectTransform>(),
+			"talkingPortraits", portraits, "handIndicator", hand.gameObject, "attackButton", attack, "pauseButton", new GameObject("pause").AddComponent<DelayedButton>());
+		FrameLoop.Run(2);
+		return tutorial;
+	}
+
+	[Fact]
+	public void FirstMissionTutorialStopsForTheGrenadeAndLeadsToTheEliteThenTheEvacuation()
+	{
+		InGameTutorial tutorial = FirstMission();
+		LevelController level = LevelController.Instance;
+		MissionJobsTests.KillEnemy(); // the first objective is done: the elite's starts
+		FrameLoop.Run(2);
+		GameObject objective = MissionController.Instance.getCurrentObjectiveGameObject();
+		level.player.transform.position = objective.transform.position + new Vector3(40, 0, 0);
+		Set(tutorial, "_tutorialState", 13);
+		FrameLoop.Run(10);
+		Assert.Equal(1f, Time.timeScale);
+
+		level.player.transform.position = objective.transform.position + new Vector3(15, 0, 0);
+		FrameLoop.Run(90);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Localizer.text("TUTORIAL_USE_GRENADE"), tutorial.talkingPortraits.BottomFadeText.text);
+		Assert.True(level.getSlot(0).gameObject.activeSelf && tutorial.handIndicator.activeSelf);
+		Assert.False(tutorial.attackButton.GetComponent<Button>().interactable);
+
+		level.getSlot(0).activated();
+		FrameLoop.Run(2);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(tutorial.attackButton.GetComponent<Button>().interactable);
+		Assert.False(tutorial.handIndicator.activeSelf);
+
+		IngameTextHandler text = level.player.GetComponent<IngameTextHandler>();
+		EliteEnemyHandler elite = Object.FindObjectOfType<EliteEnemyHandler>();
+		elite.transform.position = level.player.transform.position + new Vector3(10, 0, 0);
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_KILL_THE_ELITE"), text.targetText.text);
+
+		elite.GetComponent<HealthHandler>().kill();
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_FOLLOW_FOOTSTEPS"), text.targetText.text);
+		MissionJobsTests.KillEnemy(); // the evacuation's progress starts
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_WAIT_FOR_RESCUE"), text.targetText.text);
+	}
+
 	[Fact]
 	public void MedkitTutorialInTheSecondMissionSavesItsFlagOnceTheMedkitIsUsed()
 	{
