@@ -195,6 +195,9 @@ public class TutorialJobsTests : System.IDisposable
 		Play.Scenes.Add<PlayerHealthHandler>(level.player); // the tutorial keeps the player's health above its minimum
 		level.player.AddComponent<BoxCollider>();
 		level.player.AddComponent<MeleeHandler>();
+		var ground = new GameObject("Ground", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("TerrainPlane") };
+		ground.transform.localScale = new Vector3(1000, 1, 1000);
+		ground.transform.position = level.player.transform.position + Vector3.down * 0.5f;
 		Text hint = new GameObject("hint").AddComponent<Text>();
 		var portraits = Add<TalkingPortraits>("TalkingPortraits", "BottomFadeText", hint, "BottomStripe", new GameObject("bottom").AddComponent<CanvasGroup>(), "TopStripe", new GameObject("top").AddComponent<CanvasGroup>());
 		var hand = Add<TutorialHandHandler>("hand", "uiCamera", new GameObject("ui").AddComponent<Camera>(), "handCam", new GameObject("handCam").AddComponent<Camera>(), "handRoot", new GameObject("handRoot"), "handModel", new GameObject("model"));
@@ -203,6 +206,50 @@ public class TutorialJobsTests : System.IDisposable
 			"talkingPortraits", portraits, "handIndicator", hand.gameObject, "attackButton", attack, "pauseButton", new GameObject("pause").AddComponent<DelayedButton>());
 		FrameLoop.Run(2);
 		return tutorial;
+	}
+
+	[Fact]
+	public void FirstMissionTutorialStopsForShootingAndTheTurretThenKeepsThePlayerInTheCircle()
+	{
+		InGameTutorial tutorial = FirstMission();
+		LevelController level = LevelController.Instance;
+		Transform player = level.player.transform;
+		Vector3 objective = MissionController.Instance.getCurrentObjectiveGameObject().transform.position;
+		player.position = objective + new Vector3(40, 0, 0);
+		FrameLoop.Run(10);
+		Assert.Equal(1f, Time.timeScale);
+
+		player.position = objective + new Vector3(25, 0, 0); // the ambush
+		FrameLoop.Run(90);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Localizer.text("TUTORIAL_HOLD_TO_SHOT"), tutorial.talkingPortraits.BottomFadeText.text);
+		var zombies = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+		Assert.Equal(3, zombies.Length);
+		Assert.All(zombies, z => Assert.Equal(player.position.y, z.transform.position.y, 1));
+		Assert.True(tutorial.attackButton.GetComponent<Button>().interactable && tutorial.handIndicator.activeSelf);
+
+		tutorial.attackButton.GetComponent<AttackButton>().OnPointerDown(null);
+		FrameLoop.Run(2);
+		tutorial.attackButton.GetComponent<AttackButton>().OnPointerUp(null);
+		Assert.Equal(1f, Time.timeScale);
+
+		player.position = objective + new Vector3(8, 0, 0); // the turret, beside the first objective
+		FrameLoop.Run(90);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Localizer.text("TUTORIAL_TAP_TO_DEPLOY_TURRET"), tutorial.talkingPortraits.BottomFadeText.text);
+		Assert.True(level.getSlot(1).gameObject.activeSelf);
+		level.getSlot(1).activated();
+		FrameLoop.Run(60);
+		Assert.Equal(1f, Time.timeScale);
+		IngameTextHandler text = level.player.GetComponent<IngameTextHandler>();
+		Assert.Equal(Localizer.text("TUTORIAL_STAY_IN_THE_CIRCLE"), text.targetText.text);
+
+		player.position = objective + new Vector3(12, 0, 0);
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_ENTER_THE_CIRCLE"), text.targetText.text);
+		MissionJobsTests.KillEnemy(); // the first objective is done
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_FOLLOW_FOOTSTEPS"), text.targetText.text);
 	}
 
 	[Fact]
