@@ -116,6 +116,26 @@ public class TutorialJobsTests : System.IDisposable
 		Assert.True(gameData.tutorialGearUpgradeCompleted);
 	}
 
+	[Fact]
+	public void TheTipTextBoxStartsHiddenLeftOfTheScreenAndDismissingSlidesItBackThere()
+	{
+		FrameLoop.Reset();
+		var box = new GameObject("box", typeof(RectTransform));
+		var rect = (RectTransform)box.transform;
+		rect.sizeDelta = new Vector2(300, 100);
+		var confirm = new GameObject("confirm").AddComponent<Button>();
+		var handler = Add<TextBoxHandler>("TextBox", "textBoxObj", box, "confirmButton", confirm, "textBoxText", new GameObject("text").AddComponent<Text>());
+		FrameLoop.Step();
+		Assert.False(box.activeSelf || confirm.gameObject.activeSelf);
+		Assert.Equal(-300f, rect.anchoredPosition.x);
+
+		box.SetActive(true); // a tip shown
+		rect.anchoredPosition = Vector2.zero;
+		handler.dismissText();
+		FrameLoop.Run(30);
+		Assert.Equal(-300f, rect.anchoredPosition.x);
+	}
+
 	/// <summary>The mission's player: its text bubble and health with their effects.</summary>
 	static GameObject MissionPlayer()
 	{
