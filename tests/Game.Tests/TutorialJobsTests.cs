@@ -73,36 +73,46 @@ public class TutorialJobsTests : System.IDisposable
 		Assert.False(gameData.tutorialGearUpgradeCompleted);
 	}
 
-	[Fact]
-	public void GearTutorialLeadsThroughTheFirstUpgradeToPlayAndSavesItsFlag()
+	/// <summary>The menu with the gear tutorial for the card, which the player holds at the level: the gear panel, the buttons it leads through, the galaxy map's planets.</summary>
+	static TutorialGearUpgrade GearTutorial(Skill skill, int level)
 	{
-		Skill skill = SkillJobsTests.Card("HEALTH_PACK", 3);
 		GameData gameData = SkillJobsTests.StartGame(skill);
 		gameData.tutorialGearUpgradeCompleted = false;
+		for (int i = 0; i < level; i++)
+			gameData.increaseSkillLevel(skill.Id);
 		gameData.addTokens(skill.Id, 4);
 		new GameObject("Main Camera", typeof(Camera), typeof(CameraMain)) { tag = "MainCamera" };
-		TutorialManager overlay = Overlay();
-		overlay.TutorialHint.gameObject.AddComponent<CanvasGroup>();
+		Overlay().TutorialHint.gameObject.AddComponent<CanvasGroup>();
 		EquipmentPanelHandler gear = SkillJobsTests.Panel<EquipmentPanelHandler>(false, skill);
-		GameObject skillButton = gear.GetSkillButton(skill);
-		skillButton.AddComponent<Button>(); // the card button of the prefab
+		gear.GetSkillButton(skill).AddComponent<Button>(); // the card button of the prefab
 		var planets = new System.Collections.Generic.List<PlanetUIHandler>();
 		for (int i = 0; i < 3; i++)
 			planets.Add(Set(new GameObject("Planet" + i).AddComponent<PlanetUIHandler>(), "PlanetSelectButton", new GameObject("select", typeof(RectTransform)).AddComponent<Button>()));
 		var map = new GameObject("ChapterMap");
 		map.SetActive(false);
 		GameObject Button(string name) => new GameObject(name, typeof(RectTransform), typeof(Button));
-		GameObject section = Button("gear"), upgrade = Button("upgrade"), confirm = Button("confirm"), close = Button("close"), playSection = Button("playSection"), play = Button("play");
+		GameObject section = Button("gear");
 		section.transform.position = new Vector3(100, 50, 0);
-		Add<TutorialGearUpgrade>("TutorialGearUpgrade", "UpgradedSkill", skill, "GearSectionButton", section, "GearPanelHandler", gear, "GearUpgradeButton", upgrade, "UpgradeConfirmButton", confirm,
-			"ClosePopupButton", close, "PopupBgButton", Button("bg"), "PlaySectionButton", playSection, "ChapterMap", Set(map.AddComponent<ChapterMapUIHandler>(), "planetsUIHandlers", planets),
-			"CloseMissionPopupButton", new GameObject("closeMission"), "GalaxyMapScroll", new GameObject("galaxy").AddComponent<ScrollRect>(), "PlayButton", play);
+		var tutorial = Add<TutorialGearUpgrade>("TutorialGearUpgrade", "UpgradedSkill", skill, "GearSectionButton", section, "GearPanelHandler", gear, "GearUpgradeButton", Button("upgrade"), "UpgradeConfirmButton", Button("confirm"),
+			"ClosePopupButton", Button("close"), "PopupBgButton", Button("bg"), "PlaySectionButton", Button("playSection"), "ChapterMap", Set(map.AddComponent<ChapterMapUIHandler>(), "planetsUIHandlers", planets),
+			"CloseMissionPopupButton", new GameObject("closeMission"), "GalaxyMapScroll", new GameObject("galaxy").AddComponent<ScrollRect>(), "PlayButton", Button("play"));
 		FrameLoop.Run(30);
-		Assert.Equal(1, gameData.getTokenCount(skill.Id));
-		Assert.NotEqual(Vector3.zero, overlay.TutorialHandHandler.handRoot.transform.position);
+		return tutorial;
+	}
 
-		GameObject[] highlighted = { section, skillButton, upgrade, gear.SkillUpgradePopup.gameObject, close, playSection, planets[2].gameObject, play };
-		GameObject[] pressed = { section, skillButton, upgrade, confirm, close, playSection, planets[2].PlanetSelectButton.gameObject, play };
+	[Fact]
+	public void GearTutorialLeadsThroughTheFirstUpgradeToPlayAndSavesItsFlag()
+	{
+		Skill skill = SkillJobsTests.Card("HEALTH_PACK", 3);
+		TutorialGearUpgrade t = GearTutorial(skill, 0);
+		GameData gameData = GameData.Instance;
+		Assert.Equal(1, gameData.getTokenCount(skill.Id));
+		Assert.NotEqual(Vector3.zero, TutorialManager.Instance.TutorialHandHandler.handRoot.transform.position);
+
+		GameObject skillButton = t.GearPanelHandler.GetSkillButton(skill);
+		PlanetUIHandler planet = t.ChapterMap.GetPlanetHandler(3);
+		GameObject[] highlighted = { t.GearSectionButton, skillButton, t.GearUpgradeButton, t.GearPanelHandler.SkillUpgradePopup.gameObject, t.ClosePopupButton, t.PlaySectionButton, planet.gameObject, t.PlayButton };
+		GameObject[] pressed = { t.GearSectionButton, skillButton, t.GearUpgradeButton, t.UpgradeConfirmButton, t.ClosePopupButton, t.PlaySectionButton, planet.PlanetSelectButton.gameObject, t.PlayButton };
 		for (int i = 0; i < pressed.Length; i++)
 		{
 			Assert.True(highlighted[i].GetComponent<Canvas>().overrideSorting);
@@ -114,6 +124,20 @@ public class TutorialJobsTests : System.IDisposable
 		gameData = Play.Scenes.Add<GameData>();
 		FrameLoop.Step();
 		Assert.True(gameData.tutorialGearUpgradeCompleted);
+	}
+
+	[Fact]
+	public void GearTutorialPaysForTheFirstUpgradeIfNeededAndResumesAtThePlanetOnceTheCardIsUpgraded()
+	{
+		Skill skill = SkillJobsTests.Card("HEALTH_PACK", 3);
+		GearTutorial(skill, 0); // a new profile holds no coins
+		Assert.Equal(ListConfig<RaritySpecs, RarityIds>.getSpecs(skill.UpgradePrices).getPriceAtLevel(0), GameData.Instance.getCoins());
+
+		TutorialGearUpgrade t = GearTutorial(skill, 1);
+		Assert.Equal(4, GameData.Instance.getTokenCount(skill.Id));
+		Assert.Null(t.GearSectionButton.GetComponent<Canvas>());
+		Assert.True(t.ChapterMap.GetPlanetHandler(3).GetComponent<Canvas>().overrideSorting);
+		Assert.False(t.CloseMissionPopupButton.activeSelf);
 	}
 
 	[Fact]
@@ -188,15 +212,17 @@ public class TutorialJobsTests : System.IDisposable
 		Assert.True(GameData.Instance.tutorialFirstGameplayCompleted);
 	}
 
-	/// <summary>The first mission's Game scene: its objectives (one to stay in, the elite's, the evacuation's), the grenade and the turret slots, the HUD and the tutorial.</summary>
-	static InGameTutorial FirstMission()
+	/// <summary>The first mission's Game scene (or, past it, the next one's with the medkit in the last slot): its objectives (one to stay in, the elite's, the evacuation's),
+	/// the grenade and the turret slots, the HUD and the tutorial.</summary>
+	static InGameTutorial FirstMission(bool pastIt = false)
 	{
 		MissionJobsTests.StartGame(0);
 		GameData gameData = GameData.Instance;
-		gameData.tutorialFirstGameplayCompleted = false;
+		gameData.tutorialFirstGameplayCompleted = pastIt;
+		gameData.tutorialMedkitGameplayCompleted = false;
 		gameData.setActiveSkill(0, EquipmentIds.GRENADE);
 		gameData.setActiveSkill(1, EquipmentIds.TURRET);
-		gameData.setActiveSkill(2, EquipmentIds.NONE);
+		gameData.setActiveSkill(2, pastIt ? EquipmentIds.HEALTH_PACK : EquipmentIds.NONE);
 		System.IO.File.WriteAllText(System.IO.Path.Combine(Resources.folder, "TutorialTestItem.json"), "{ \"m_Components\": [ { \"m_Script\": \"PlayerSpawned\" } ] }");
 		PioneerSkills skills = gameData.getSkills();
 		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
@@ -206,12 +232,14 @@ public class TutorialJobsTests : System.IDisposable
 		EnemyJobsTests.Zombies();
 		Add<LevelInfo>("LevelInfo");
 		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" },
-			new EquipmentSpecs { id = EquipmentIds.TURRET, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" } };
+			new EquipmentSpecs { id = EquipmentIds.TURRET, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" },
+			new EquipmentSpecs { id = EquipmentIds.HEALTH_PACK, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" } };
 		var elite = new KillEliteEnemySpecificData { EliteId = EnemyIds.ENEMY_ZOMBIE_PLAIN, packEnemies = new KillEliteEnemySpecificData.PackEnemy[0] };
 		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1), MissionJobsTests.Objective<KillEliteEnemy>(false, "killEliteEnemySpecificData", elite),
 			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 2) }, (0, 1), (1, 2));
 		new GameObject("body", typeof(SkinnedMeshRenderer)).transform.SetParent(level.player.transform);
 		new GameObject("VignetteEffect", typeof(Image));
+		level.player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
 		Play.Scenes.Add<PlayerHealthHandler>(level.player); // the tutorial keeps the player's health above its minimum
 		level.player.AddComponent<BoxCollider>();
 		level.player.AddComponent<MeleeHandler>();
@@ -313,18 +341,28 @@ public class TutorialJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void MedkitTutorialInTheSecondMissionSavesItsFlagOnceTheMedkitIsUsed()
+	public void MedkitTutorialStopsTheNextMissionWhenHealthRunsLowAndOnceTheMedkitIsUsedNoTutorialStartsAgain()
 	{
-		GameData gameData = MenuJobsTests.Loading(false);
-		gameData.tutorialFirstGameplayCompleted = true;
-		gameData.setActiveSkill(2, EquipmentIds.HEALTH_PACK);
-		MissionPlayer();
-		Add<InGameTutorial>("InGameTutorial", "joystick", new GameObject("joystick"), "joystickTutorialArrow", new GameObject("arrow"));
-		FrameLoop.Run(2);
-		Assert.False(gameData.tutorialMedkitGameplayCompleted);
+		InGameTutorial tutorial = FirstMission(true);
+		LevelController level = LevelController.Instance;
+		var health = level.player.GetComponent<PlayerHealthHandler>();
+		health.getHit(Vector3.zero, health.getMaxHealth() * 0.1f, DamageType.TYPE_DEFAULT, null);
+		FrameLoop.Run(90);
+		Assert.Equal(1f, Time.timeScale);
 
-		gameData.recordItemUsed(2);
+		health.getHit(Vector3.zero, health.getMaxHealth() * 2, DamageType.TYPE_DEFAULT, null);
+		Assert.Equal(0.25f, health.getHealthPercentage()); // the tutorial keeps the player alive
+		FrameLoop.Run(90);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Localizer.text("TUTORIAL_USE_MEDKIT"), tutorial.talkingPortraits.BottomFadeText.text);
+		Assert.True(level.getSlot(2).gameObject.activeSelf && tutorial.handIndicator.activeSelf);
+
+		level.getSlot(2).activated();
+		FrameLoop.Run(2);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(GameData.Instance.tutorialMedkitGameplayCompleted);
+		var next = Add<InGameTutorial>("InGameTutorial", "joystick", new GameObject("joystick"), "joystickTutorialArrow", new GameObject("arrow"));
 		FrameLoop.Step();
-		Assert.True(gameData.tutorialMedkitGameplayCompleted);
+		Assert.False(next.gameObject.activeSelf);
 	}
 }
