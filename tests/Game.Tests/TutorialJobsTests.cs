@@ -73,6 +73,93 @@ public class TutorialJobsTests : System.IDisposable
 		Assert.False(gameData.tutorialGearUpgradeCompleted);
 	}
 
+	/// <summary>The menu with the gear tutorial for the card, which the player holds at the level: the gear panel, the buttons it leads through, the galaxy map's planets.</summary>
+	static TutorialGearUpgrade GearTutorial(Skill skill, int level)
+	{
+		GameData gameData = SkillJobsTests.StartGame(skill);
+		gameData.tutorialGearUpgradeCompleted = false;
+		for (int i = 0; i < level; i++)
+			gameData.increaseSkillLevel(skill.Id);
+		gameData.addTokens(skill.Id, 4);
+		new GameObject("Main Camera", typeof(Camera), typeof(CameraMain)) { tag = "MainCamera" };
+		Overlay().TutorialHint.gameObject.AddComponent<CanvasGroup>();
+		EquipmentPanelHandler gear = SkillJobsTests.Panel<EquipmentPanelHandler>(false, skill);
+		gear.GetSkillButton(skill).AddComponent<Button>(); // the card button of the prefab
+		var planets = new System.Collections.Generic.List<PlanetUIHandler>();
+		for (int i = 0; i < 3; i++)
+			planets.Add(Set(new GameObject("Planet" + i).AddComponent<PlanetUIHandler>(), "PlanetSelectButton", new GameObject("select", typeof(RectTransform)).AddComponent<Button>()));
+		var map = new GameObject("ChapterMap");
+		map.SetActive(false);
+		GameObject Button(string name) => new GameObject(name, typeof(RectTransform), typeof(Button));
+		GameObject section = Button("gear");
+		section.transform.position = new Vector3(100, 50, 0);
+		var tutorial = Add<TutorialGearUpgrade>("TutorialGearUpgrade", "UpgradedSkill", skill, "GearSectionButton", section, "GearPanelHandler", gear, "GearUpgradeButton", Button("upgrade"), "UpgradeConfirmButton", Button("confirm"),
+			"ClosePopupButton", Button("close"), "PopupBgButton", Button("bg"), "PlaySectionButton", Button("playSection"), "ChapterMap", Set(map.AddComponent<ChapterMapUIHandler>(), "planetsUIHandlers", planets),
+			"CloseMissionPopupButton", new GameObject("closeMission"), "GalaxyMapScroll", new GameObject("galaxy").AddComponent<ScrollRect>(), "PlayButton", Button("play"));
+		FrameLoop.Run(30);
+		return tutorial;
+	}
+
+	[Fact]
+	public void GearTutorialLeadsThroughTheFirstUpgradeToPlayAndSavesItsFlag()
+	{
+		Skill skill = SkillJobsTests.Card("HEALTH_PACK", 3);
+		TutorialGearUpgrade t = GearTutorial(skill, 0);
+		GameData gameData = GameData.Instance;
+		Assert.Equal(1, gameData.getTokenCount(skill.Id));
+		Assert.NotEqual(Vector3.zero, TutorialManager.Instance.TutorialHandHandler.handRoot.transform.position);
+
+		GameObject skillButton = t.GearPanelHandler.GetSkillButton(skill);
+		PlanetUIHandler planet = t.ChapterMap.GetPlanetHandler(3);
+		GameObject[] highlighted = { t.GearSectionButton, skillButton, t.GearUpgradeButton, t.GearPanelHandler.SkillUpgradePopup.gameObject, t.ClosePopupButton, t.PlaySectionButton, planet.gameObject, t.PlayButton };
+		GameObject[] pressed = { t.GearSectionButton, skillButton, t.GearUpgradeButton, t.UpgradeConfirmButton, t.ClosePopupButton, t.PlaySectionButton, planet.PlanetSelectButton.gameObject, t.PlayButton };
+		for (int i = 0; i < pressed.Length; i++)
+		{
+			Assert.True(highlighted[i].GetComponent<Canvas>().overrideSorting);
+			Assert.False(gameData.tutorialGearUpgradeCompleted);
+			pressed[i].GetComponentInChildren<Button>().onClick.Invoke();
+			FrameLoop.Run(30);
+		}
+		FrameLoop.Reset(); // the next start reads the saved profile
+		gameData = Play.Scenes.Add<GameData>();
+		FrameLoop.Step();
+		Assert.True(gameData.tutorialGearUpgradeCompleted);
+	}
+
+	[Fact]
+	public void GearTutorialPaysForTheFirstUpgradeIfNeededAndResumesAtThePlanetOnceTheCardIsUpgraded()
+	{
+		Skill skill = SkillJobsTests.Card("HEALTH_PACK", 3);
+		GearTutorial(skill, 0); // a new profile holds no coins
+		Assert.Equal(ListConfig<RaritySpecs, RarityIds>.getSpecs(skill.UpgradePrices).getPriceAtLevel(0), GameData.Instance.getCoins());
+
+		TutorialGearUpgrade t = GearTutorial(skill, 1);
+		Assert.Equal(4, GameData.Instance.getTokenCount(skill.Id));
+		Assert.Null(t.GearSectionButton.GetComponent<Canvas>());
+		Assert.True(t.ChapterMap.GetPlanetHandler(3).GetComponent<Canvas>().overrideSorting);
+		Assert.False(t.CloseMissionPopupButton.activeSelf);
+	}
+
+	[Fact]
+	public void TheTipTextBoxStartsHiddenLeftOfTheScreenAndDismissingSlidesItBackThere()
+	{
+		FrameLoop.Reset();
+		var box = new GameObject("box", typeof(RectTransform));
+		var rect = (RectTransform)box.transform;
+		rect.sizeDelta = new Vector2(300, 100);
+		var confirm = new GameObject("confirm").AddComponent<Button>();
+		var handler = Add<TextBoxHandler>("TextBox", "textBoxObj", box, "confirmButton", confirm, "textBoxText", new GameObject("text").AddComponent<Text>());
+		FrameLoop.Step();
+		Assert.False(box.activeSelf || confirm.gameObject.activeSelf);
+		Assert.Equal(-300f, rect.anchoredPosition.x);
+
+		box.SetActive(true); // a tip shown
+		rect.anchoredPosition = Vector2.zero;
+		handler.dismissText();
+		FrameLoop.Run(30);
+		Assert.Equal(-300f, rect.anchoredPosition.x);
+	}
+
 	/// <summary>The mission's player: its text bubble and health with their effects.</summary>
 	static GameObject MissionPlayer()
 	{
@@ -125,19 +212,157 @@ public class TutorialJobsTests : System.IDisposable
 		Assert.True(GameData.Instance.tutorialFirstGameplayCompleted);
 	}
 
-	[Fact]
-	public void MedkitTutorialInTheSecondMissionSavesItsFlagOnceTheMedkitIsUsed()
+	/// <summary>The first mission's Game scene (or, past it, the next one's with the medkit in the last slot): its objectives (one to stay in, the elite's, the evacuation's),
+	/// the grenade and the turret slots, the HUD and the tutorial.</summary>
+	static InGameTutorial FirstMission(bool pastIt = false)
 	{
-		GameData gameData = MenuJobsTests.Loading(false);
-		gameData.tutorialFirstGameplayCompleted = true;
-		gameData.setActiveSkill(2, EquipmentIds.HEALTH_PACK);
-		MissionPlayer();
-		Add<InGameTutorial>("InGameTutorial", "joystick", new GameObject("joystick"), "joystickTutorialArrow", new GameObject("arrow"));
+		MissionJobsTests.StartGame(0);
+		GameData gameData = GameData.Instance;
+		gameData.tutorialFirstGameplayCompleted = pastIt;
+		gameData.tutorialMedkitGameplayCompleted = false;
+		gameData.setActiveSkill(0, EquipmentIds.GRENADE);
+		gameData.setActiveSkill(1, EquipmentIds.TURRET);
+		gameData.setActiveSkill(2, pastIt ? EquipmentIds.HEALTH_PACK : EquipmentIds.NONE);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(Resources.folder, "TutorialTestItem.json"), "{ \"m_Components\": [ { \"m_Script\": \"PlayerSpawned\" } ] }");
+		PioneerSkills skills = gameData.getSkills();
+		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
+		Set(skills.PassiveIncreasedHealth, "upgrades", new System.Collections.Generic.List<SkillUpgrade> { new SkillUpgrade { UpgradeType = ScriptableObject.CreateInstance<SkillUpgradeType>(), Values = new[] { 100f } } });
+		Object.FindObjectOfType<WeaponConfig>().specs = new[] { new WeaponSpecs { isMeleeAttack = true } }; // the player's fists
+		gameData.setSessionDataForLevel(0, ScriptableObject.CreateInstance<Mission>());
+		EnemyJobsTests.Zombies();
+		Add<LevelInfo>("LevelInfo");
+		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" },
+			new EquipmentSpecs { id = EquipmentIds.TURRET, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" },
+			new EquipmentSpecs { id = EquipmentIds.HEALTH_PACK, Skill = skills.Grenade, Cooldown = 5, resourcePath = "TutorialTestItem" } };
+		var elite = new KillEliteEnemySpecificData { EliteId = EnemyIds.ENEMY_ZOMBIE_PLAIN, packEnemies = new KillEliteEnemySpecificData.PackEnemy[0] };
+		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1), MissionJobsTests.Objective<KillEliteEnemy>(false, "killEliteEnemySpecificData", elite),
+			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 2) }, (0, 1), (1, 2));
+		new GameObject("body", typeof(SkinnedMeshRenderer)).transform.SetParent(level.player.transform);
+		new GameObject("VignetteEffect", typeof(Image));
+		level.player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
+		Play.Scenes.Add<PlayerHealthHandler>(level.player); // the tutorial keeps the player's health above its minimum
+		level.player.AddComponent<BoxCollider>();
+		level.player.AddComponent<MeleeHandler>();
+		var ground = new GameObject("Ground", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("TerrainPlane") };
+		ground.transform.localScale = new Vector3(1000, 1, 1000);
+		ground.transform.position = level.player.transform.position + Vector3.down * 0.5f;
+		Text hint = new GameObject("hint").AddComponent<Text>();
+		var portraits = Add<TalkingPortraits>("TalkingPortraits", "BottomFadeText", hint, "BottomStripe", new GameObject("bottom").AddComponent<CanvasGroup>(), "TopStripe", new GameObject("top").AddComponent<CanvasGroup>());
+		var hand = Add<TutorialHandHandler>("hand", "uiCamera", new GameObject("ui").AddComponent<Camera>(), "handCam", new GameObject("handCam").AddComponent<Camera>(), "handRoot", new GameObject("handRoot"), "handModel", new GameObject("model"));
+		var attack = new GameObject("AttackButton", typeof(RectTransform), typeof(Button), typeof(AttackButton));
+		var tutorial = Add<InGameTutorial>("InGameTutorial", "joystick", new GameObject("joystick"), "joystickTutorialArrow", new GameObject("arrow"), "objectivesTracker", new GameObject("objectives").AddComponent<RectTransform>(),
+			"talkingPortraits", portraits, "handIndicator", hand.gameObject, "attackButton", attack, "pauseButton", new GameObject("pause").AddComponent<DelayedButton>());
 		FrameLoop.Run(2);
-		Assert.False(gameData.tutorialMedkitGameplayCompleted);
+		return tutorial;
+	}
 
-		gameData.recordItemUsed(2);
+	[Fact]
+	public void FirstMissionTutorialStopsForShootingAndTheTurretThenKeepsThePlayerInTheCircle()
+	{
+		InGameTutorial tutorial = FirstMission();
+		LevelController level = LevelController.Instance;
+		Transform player = level.player.transform;
+		Vector3 objective = MissionController.Instance.getCurrentObjectiveGameObject().transform.position;
+		player.position = objective + new Vector3(40, 0, 0);
+		FrameLoop.Run(10);
+		Assert.Equal(1f, Time.timeScale);
+
+		player.position = objective + new Vector3(25, 0, 0); // the ambush
+		FrameLoop.Run(90);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Localizer.text("TUTORIAL_HOLD_TO_SHOT"), tutorial.talkingPortraits.BottomFadeText.text);
+		var zombies = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
+		Assert.Equal(3, zombies.Length);
+		Assert.All(zombies, z => Assert.Equal(player.position.y, z.transform.position.y, 1));
+		Assert.True(tutorial.attackButton.GetComponent<Button>().interactable && tutorial.handIndicator.activeSelf);
+
+		tutorial.attackButton.GetComponent<AttackButton>().OnPointerDown(null);
+		FrameLoop.Run(2);
+		tutorial.attackButton.GetComponent<AttackButton>().OnPointerUp(null);
+		Assert.Equal(1f, Time.timeScale);
+
+		player.position = objective + new Vector3(8, 0, 0); // the turret, beside the first objective
+		FrameLoop.Run(90);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Localizer.text("TUTORIAL_TAP_TO_DEPLOY_TURRET"), tutorial.talkingPortraits.BottomFadeText.text);
+		Assert.True(level.getSlot(1).gameObject.activeSelf);
+		level.getSlot(1).activated();
+		FrameLoop.Run(60);
+		Assert.Equal(1f, Time.timeScale);
+		IngameTextHandler text = level.player.GetComponent<IngameTextHandler>();
+		Assert.Equal(Localizer.text("TUTORIAL_STAY_IN_THE_CIRCLE"), text.targetText.text);
+
+		player.position = objective + new Vector3(12, 0, 0);
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_ENTER_THE_CIRCLE"), text.targetText.text);
+		MissionJobsTests.KillEnemy(); // the first objective is done
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_FOLLOW_FOOTSTEPS"), text.targetText.text);
+	}
+
+	[Fact]
+	public void FirstMissionTutorialStopsForTheGrenadeAndLeadsToTheEliteThenTheEvacuation()
+	{
+		InGameTutorial tutorial = FirstMission();
+		LevelController level = LevelController.Instance;
+		MissionJobsTests.KillEnemy(); // the first objective is done: the elite's starts
+		FrameLoop.Run(2);
+		GameObject objective = MissionController.Instance.getCurrentObjectiveGameObject();
+		level.player.transform.position = objective.transform.position + new Vector3(40, 0, 0);
+		Set(tutorial, "_tutorialState", 13);
+		FrameLoop.Run(10);
+		Assert.Equal(1f, Time.timeScale);
+
+		level.player.transform.position = objective.transform.position + new Vector3(15, 0, 0);
+		FrameLoop.Run(90);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Localizer.text("TUTORIAL_USE_GRENADE"), tutorial.talkingPortraits.BottomFadeText.text);
+		Assert.True(level.getSlot(0).gameObject.activeSelf && tutorial.handIndicator.activeSelf);
+		Assert.False(tutorial.attackButton.GetComponent<Button>().interactable);
+
+		level.getSlot(0).activated();
+		FrameLoop.Run(2);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(tutorial.attackButton.GetComponent<Button>().interactable);
+		Assert.False(tutorial.handIndicator.activeSelf);
+
+		IngameTextHandler text = level.player.GetComponent<IngameTextHandler>();
+		EliteEnemyHandler elite = Object.FindObjectOfType<EliteEnemyHandler>();
+		elite.transform.position = level.player.transform.position + new Vector3(10, 0, 0);
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_KILL_THE_ELITE"), text.targetText.text);
+
+		elite.GetComponent<HealthHandler>().kill();
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_FOLLOW_FOOTSTEPS"), text.targetText.text);
+		MissionJobsTests.KillEnemy(); // the evacuation's progress starts
+		FrameLoop.Run(60);
+		Assert.Equal(Localizer.text("TUTORIAL_WAIT_FOR_RESCUE"), text.targetText.text);
+	}
+
+	[Fact]
+	public void MedkitTutorialStopsTheNextMissionWhenHealthRunsLowAndOnceTheMedkitIsUsedNoTutorialStartsAgain()
+	{
+		InGameTutorial tutorial = FirstMission(true);
+		LevelController level = LevelController.Instance;
+		var health = level.player.GetComponent<PlayerHealthHandler>();
+		health.getHit(Vector3.zero, health.getMaxHealth() * 0.1f, DamageType.TYPE_DEFAULT, null);
+		FrameLoop.Run(90);
+		Assert.Equal(1f, Time.timeScale);
+
+		health.getHit(Vector3.zero, health.getMaxHealth() * 2, DamageType.TYPE_DEFAULT, null);
+		Assert.Equal(0.25f, health.getHealthPercentage()); // the tutorial keeps the player alive
+		FrameLoop.Run(90);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Localizer.text("TUTORIAL_USE_MEDKIT"), tutorial.talkingPortraits.BottomFadeText.text);
+		Assert.True(level.getSlot(2).gameObject.activeSelf && tutorial.handIndicator.activeSelf);
+
+		level.getSlot(2).activated();
+		FrameLoop.Run(2);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(GameData.Instance.tutorialMedkitGameplayCompleted);
+		var next = Add<InGameTutorial>("InGameTutorial", "joystick", new GameObject("joystick"), "joystickTutorialArrow", new GameObject("arrow"));
 		FrameLoop.Step();
-		Assert.True(gameData.tutorialMedkitGameplayCompleted);
+		Assert.False(next.gameObject.activeSelf);
 	}
 }
