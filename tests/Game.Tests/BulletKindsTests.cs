@@ -230,4 +230,23 @@ public class BulletKindsTests : System.IDisposable
 		Assert.True(move.enabled && attack.interactable);
 		Assert.True(GameObject.Find("Ice(Clone)") == null && GameObject.Find("FreezeTimer(Clone)") == null);
 	}
+
+	[Fact]
+	public void AnInstantHitStrikesTheFirstThingOnEachOfItsSpreadRaysWithinRangeOncePerShot()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, range = 6, WeaponUpgradeSkills = new Skill[0] });
+		Vector3 q = player.transform.position + Vector3.right * 20;
+		Vector3 Ray(float angle, float distance) => q + Quaternion.Euler(0, angle, 0) * Vector3.forward * distance;
+		new GameObject("Wall", typeof(BoxCollider)).transform.position = Ray(15, 2);
+		HealthHandler[] enemies = Enemies(Ray(0, 4), Ray(-15, 5), Ray(15, 4), Ray(0, 5.5f));
+		BulletHandler shot = Bullet(player, q, 30, typeof(InstantHitHandler));
+		Inspector.Set(shot.GetComponent<InstantHitHandler>(), "weaponId", WeaponIds.SHOTGUN, "hitSpreadAngle", 30f);
+
+		FrameLoop.Run(10);
+		Assert.Equal(new[] { 70f, 70f, 100f, 100f }, System.Array.ConvertAll(enemies, e => e.getHealth()));
+		shot.gameObject.SetActive(false);
+		shot.gameObject.SetActive(true);
+		FrameLoop.Step();
+		Assert.Equal(new[] { 40f, 40f, 100f, 100f }, System.Array.ConvertAll(enemies, e => e.getHealth()));
+	}
 }
