@@ -249,4 +249,30 @@ public class BulletKindsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.Equal(new[] { 40f, 40f, 100f, 100f }, System.Array.ConvertAll(enemies, e => e.getHealth()));
 	}
+
+	[Fact]
+	public void APiercingBulletPassesEnemiesAndFriendsButStopsAtAWallAndOneWithoutRangeEndsWithItsLife()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		Vector3 p = player.transform.position;
+		HealthHandler enemy = Enemies(p + Vector3.right * 3)[0];
+		BulletHandler piercing = Bullet(player, p, 30, typeof(BoxCollider), typeof(LinearMovementHandler));
+		piercing.removeOnHit = false;
+		BulletHandler timed = Bullet(player, p, 30, typeof(BoxCollider), typeof(LinearMovementHandler));
+		timed.maxLife = 1;
+		timed.setTarget(p + Vector3.back * 100);
+
+		piercing.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+		piercing.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.True(piercing.gameObject.activeSelf);
+		Assert.Equal(70f, enemy.getHealth());
+		Assert.Equal(1000f, player.GetComponent<HealthHandler>().getHealth());
+		piercing.SendMessage("OnTriggerEnter", new GameObject("Wall", typeof(BoxCollider)).GetComponent<Collider>());
+		Assert.False(piercing.gameObject.activeSelf);
+
+		FrameLoop.Run(55);
+		Assert.True(timed.gameObject.activeSelf);
+		FrameLoop.Run(10);
+		Assert.False(timed.gameObject.activeSelf);
+	}
 }
