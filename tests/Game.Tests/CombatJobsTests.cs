@@ -452,6 +452,27 @@ public class CombatJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AFrozenBossIsOnlySlowedToHalfSpeedUntilItThaws()
+	{
+		GameObject boss = BossJobsTests.Boss(EnemyJobsTests.Level(), 12);
+		GameData.Instance.getCampaign().EasyModeMultipliers.EnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 1));
+		boss.AddComponent<MeshRenderer>();
+		boss.AddComponent<Animation>();
+		Inspector.Set(boss.AddComponent<StatusEffectHandler>(), "effects", new[] { new StatusEffect { id = StatusEffectIds.STATUS_FROZEN } });
+		var movement = boss.AddComponent<LinearMovementHandler>();
+		movement.speed = 4;
+		boss.AddComponent<BossEnemyHandler>();
+		FrameLoop.Run(2);
+
+		boss.GetComponent<StatusEffectHandler>().applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f);
+		FrameLoop.Run(30);
+		Assert.True(movement.enabled);
+		Assert.Equal(2f, movement.speed);
+		FrameLoop.Run(35);
+		Assert.Equal(4f, movement.speed);
+	}
+
+	[Fact]
 	public void APoisonAreaHurtsTheFriendsWithinFiveMetresEveryHalfSecondForItsDuration()
 	{
 		GameObject player = EnemyJobsTests.Level();
