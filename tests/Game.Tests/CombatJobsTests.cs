@@ -403,6 +403,10 @@ public class CombatJobsTests : System.IDisposable
 		Assert.Equal(20f, mech.getHealth());
 		FrameLoop.Run(60);
 		Assert.Equal(30f, mech.getHealth());
+		mech.getHit(Vector3.zero, -500, DamageType.TYPE_HEAL, null);
+		FrameLoop.Run(2);
+		Assert.Equal(200f, mech.getHealth());
+		Assert.False(vignette.gameObject.activeSelf);
 	}
 
 	/// <summary>An enemy that can be stunned, with its melee attack and its movement.</summary>
