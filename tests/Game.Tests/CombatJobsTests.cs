@@ -228,11 +228,12 @@ public class CombatJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void HoldingAttackAimsAtTheClosestEnemyInSightAndRangeAndShootsItThenTheNext()
+	public void HoldingAttackAimsAtTheClosestEnemyInSightAndRangeMarksAndShootsItThenTheNext()
 	{
 		LevelController level = Level();
 		WeaponSpecs weapon = Weapon("LinearMovementHandler");
 		PlayerShootingHandler gun = Gun(level, weapon, 10f);
+		gun.targetingIndicatorPrefab = new GameObject("Indicator");
 		var button = new GameObject("AttackButton", typeof(Button)).AddComponent<AttackButton>();
 		gun.attackButton = button;
 		Inspector.Add<LevelInfo>("LevelInfo");
@@ -243,6 +244,8 @@ public class CombatJobsTests : System.IDisposable
 		button.OnPointerDown(null);
 		FrameLoop.Run(3);
 		Assert.Same(enemies[1].gameObject, gun.getTarget());
+		GameObject indicator = GameObject.Find("Indicator(Clone)");
+		Assert.Equal(enemies[1].transform.position + Vector3.down * 0.5f, indicator.transform.position);
 		FrameLoop.Run(12);
 		BulletHandler bullet = ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].First(b => b.activeSelf).GetComponent<BulletHandler>();
 		Assert.True(bullet.transform.position.x > p.x + 1 && Mathf.Abs(bullet.transform.position.z - p.z) < 0.1f);
@@ -250,9 +253,11 @@ public class CombatJobsTests : System.IDisposable
 		enemies[1].getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, level.player);
 		FrameLoop.Run(3);
 		Assert.Same(enemies[0].gameObject, gun.getTarget());
+		Assert.Equal(enemies[0].transform.position + Vector3.down * 0.5f, indicator.transform.position);
 		enemies[0].getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, level.player);
 		FrameLoop.Run(3);
 		Assert.Null(gun.getTarget());
+		Assert.False(indicator.activeSelf);
 	}
 
 	[Fact]
