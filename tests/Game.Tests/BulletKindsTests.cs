@@ -18,7 +18,7 @@ public class BulletKindsTests : System.IDisposable
 		return bullet;
 	}
 
-	/// <summary>Hostiles at the positions, able to be stunned, started and registered in the level.</summary>
+	/// <summary>Hostiles at the positions with no other parts.</summary>
 	internal static HealthHandler[] Enemies(params Vector3[] at) { return Enemies(new System.Type[0], at); }
 
 	/// <summary>Hostiles at the positions with the parts, able to be stunned, started and registered in the level.</summary>
