@@ -18,7 +18,7 @@ public class BulletKindsTests : System.IDisposable
 		return bullet;
 	}
 
-	/// <summary>Hostiles at the positions, able to be stunned, started and registered in the level.</summary>
+	/// <summary>Hostiles at the positions with no other parts.</summary>
 	internal static HealthHandler[] Enemies(params Vector3[] at) { return Enemies(new System.Type[0], at); }
 
 	/// <summary>Hostiles at the positions with the parts, able to be stunned, started and registered in the level.</summary>
@@ -229,5 +229,50 @@ public class BulletKindsTests : System.IDisposable
 		FrameLoop.Run(35);
 		Assert.True(move.enabled && attack.interactable);
 		Assert.True(GameObject.Find("Ice(Clone)") == null && GameObject.Find("FreezeTimer(Clone)") == null);
+	}
+
+	[Fact]
+	public void AnInstantHitStrikesTheFirstThingOnEachOfItsSpreadRaysWithinRangeOncePerShot()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, range = 6, WeaponUpgradeSkills = new Skill[0] });
+		Vector3 q = player.transform.position + Vector3.right * 20;
+		Vector3 Ray(float angle, float distance) => q + Quaternion.Euler(0, angle, 0) * Vector3.forward * distance;
+		new GameObject("Wall", typeof(BoxCollider)).transform.position = Ray(15, 2);
+		HealthHandler[] enemies = Enemies(Ray(0, 4), Ray(-15, 5), Ray(15, 4), Ray(0, 5.5f));
+		BulletHandler shot = Bullet(player, q, 30, typeof(InstantHitHandler));
+		Inspector.Set(shot.GetComponent<InstantHitHandler>(), "weaponId", WeaponIds.SHOTGUN, "hitSpreadAngle", 30f);
+
+		FrameLoop.Run(10);
+		Assert.Equal(new[] { 70f, 70f, 100f, 100f }, System.Array.ConvertAll(enemies, e => e.getHealth()));
+		shot.gameObject.SetActive(false);
+		shot.gameObject.SetActive(true);
+		FrameLoop.Step();
+		Assert.Equal(new[] { 40f, 40f, 100f, 100f }, System.Array.ConvertAll(enemies, e => e.getHealth()));
+	}
+
+	[Fact]
+	public void APiercingBulletPassesEnemiesAndFriendsButStopsAtAWallAndOneWithoutRangeEndsWithItsLife()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		Vector3 p = player.transform.position;
+		HealthHandler enemy = Enemies(p + Vector3.right * 3)[0];
+		BulletHandler piercing = Bullet(player, p, 30, typeof(BoxCollider), typeof(LinearMovementHandler));
+		piercing.removeOnHit = false;
+		BulletHandler timed = Bullet(player, p, 30, typeof(BoxCollider), typeof(LinearMovementHandler));
+		timed.maxLife = 1;
+		timed.setTarget(p + Vector3.back * 100);
+
+		piercing.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+		piercing.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.True(piercing.gameObject.activeSelf);
+		Assert.Equal(70f, enemy.getHealth());
+		Assert.Equal(1000f, player.GetComponent<HealthHandler>().getHealth());
+		piercing.SendMessage("OnTriggerEnter", new GameObject("Wall", typeof(BoxCollider)).GetComponent<Collider>());
+		Assert.False(piercing.gameObject.activeSelf);
+
+		FrameLoop.Run(55);
+		Assert.True(timed.gameObject.activeSelf);
+		FrameLoop.Run(10);
+		Assert.False(timed.gameObject.activeSelf);
 	}
 }

@@ -228,11 +228,12 @@ public class CombatJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void HoldingAttackAimsAtTheClosestEnemyInSightAndRangeAndShootsItThenTheNext()
+	public void HoldingAttackAimsAtTheClosestEnemyInSightAndRangeMarksAndShootsItThenTheNext()
 	{
 		LevelController level = Level();
 		WeaponSpecs weapon = Weapon("LinearMovementHandler");
 		PlayerShootingHandler gun = Gun(level, weapon, 10f);
+		gun.targetingIndicatorPrefab = new GameObject("Indicator");
 		var button = new GameObject("AttackButton", typeof(Button)).AddComponent<AttackButton>();
 		gun.attackButton = button;
 		Inspector.Add<LevelInfo>("LevelInfo");
@@ -243,6 +244,8 @@ public class CombatJobsTests : System.IDisposable
 		button.OnPointerDown(null);
 		FrameLoop.Run(3);
 		Assert.Same(enemies[1].gameObject, gun.getTarget());
+		GameObject indicator = GameObject.Find("Indicator(Clone)");
+		Assert.Equal(enemies[1].transform.position + Vector3.down * 0.5f, indicator.transform.position);
 		FrameLoop.Run(12);
 		BulletHandler bullet = ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].First(b => b.activeSelf).GetComponent<BulletHandler>();
 		Assert.True(bullet.transform.position.x > p.x + 1 && Mathf.Abs(bullet.transform.position.z - p.z) < 0.1f);
@@ -250,9 +253,11 @@ public class CombatJobsTests : System.IDisposable
 		enemies[1].getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, level.player);
 		FrameLoop.Run(3);
 		Assert.Same(enemies[0].gameObject, gun.getTarget());
+		Assert.Equal(enemies[0].transform.position + Vector3.down * 0.5f, indicator.transform.position);
 		enemies[0].getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, level.player);
 		FrameLoop.Run(3);
 		Assert.Null(gun.getTarget());
+		Assert.False(indicator.activeSelf);
 	}
 
 	[Fact]
@@ -403,6 +408,10 @@ public class CombatJobsTests : System.IDisposable
 		Assert.Equal(20f, mech.getHealth());
 		FrameLoop.Run(60);
 		Assert.Equal(30f, mech.getHealth());
+		mech.getHit(Vector3.zero, -500, DamageType.TYPE_HEAL, null);
+		FrameLoop.Run(2);
+		Assert.Equal(200f, mech.getHealth());
+		Assert.False(vignette.gameObject.activeSelf);
 	}
 
 	/// <summary>An enemy that can be stunned, with its melee attack and its movement.</summary>
@@ -449,6 +458,27 @@ public class CombatJobsTests : System.IDisposable
 		Assert.False(enemy.GetComponent<MeleeHandler>().enabled || enemy.GetComponent<LinearMovementHandler>().enabled);
 		FrameLoop.Run(10);
 		Assert.True(enemy.GetComponent<MeleeHandler>().enabled);
+	}
+
+	[Fact]
+	public void AFrozenBossIsOnlySlowedToHalfSpeedUntilItThaws()
+	{
+		GameObject boss = BossJobsTests.Boss(EnemyJobsTests.Level(), 12);
+		GameData.Instance.getCampaign().EasyModeMultipliers.EnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 1));
+		boss.AddComponent<MeshRenderer>();
+		boss.AddComponent<Animation>();
+		Inspector.Set(boss.AddComponent<StatusEffectHandler>(), "effects", new[] { new StatusEffect { id = StatusEffectIds.STATUS_FROZEN } });
+		var movement = boss.AddComponent<LinearMovementHandler>();
+		movement.speed = 4;
+		boss.AddComponent<BossEnemyHandler>();
+		FrameLoop.Run(2);
+
+		boss.GetComponent<StatusEffectHandler>().applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f);
+		FrameLoop.Run(30);
+		Assert.True(movement.enabled);
+		Assert.Equal(2f, movement.speed);
+		FrameLoop.Run(35);
+		Assert.Equal(4f, movement.speed);
 	}
 
 	[Fact]
