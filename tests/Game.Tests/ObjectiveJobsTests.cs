@@ -227,26 +227,38 @@ public class ObjectiveJobsTests : System.IDisposable
 		Assert.True(BossStarEarned(FinalDamage(FinalDamageStarCondition.FinalDamageConditionType.FINAL_DAMAGE_WITH_GEAR), 1, 0, (0.9f, false), (0.1f, true)));
 	}
 
-	[Fact]
-	public void ThePersonEscortedByThePlayerWalksToTheAreaAndIsFlownOut()
+	/// <summary>The level of a mission whose one objective is to escort a person (its one part) to the objective's place, with the circle's activation mode; the person's walker.</summary>
+	internal static Transform Escorting(out Objective objective, AreaSpecificData.AreaActivationMode mode = AreaSpecificData.AreaActivationMode.Multiple)
 	{
-		Objective objective = Active(() =>
+		objective = Active(() =>
 		{
 			ObjectiveData escort = MissionJobsTests.Escort();
+			Game.Tests.Inspector.Set(escort.ObjectiveDataAsset.MainPrefab.GetComponent<Escort>(), "areaSpecificData", new AreaSpecificData { AreaRadius = 5, ActivationMode = mode });
 			escort.ObjectiveDataAsset.MainPrefab.GetComponentInChildren<HealthHandler>().healthBarRoot = new GameObject("HealthBar");
 			return MissionJobsTests.Objective<MultipleObjective>(false, "objectivesDataAssets", new[] { escort.ObjectiveDataAsset });
 		});
-		Transform escort = System.Linq.Enumerable.First(objective.GetObjectiveGameObjects()).transform;
-		GameObject player = LevelController.Instance.player;
+		return System.Linq.Enumerable.First(objective.GetObjectiveGameObjects()).transform;
+	}
+
+	/// <summary>The player keeps to the target for the frames, or until the objective is completed.</summary>
+	internal static void Follow(Transform target, int frames, Objective until = null)
+	{
+		for (int frame = 0; frame < frames && !(until != null && until.IsObjectiveCompleted); frame++)
+		{
+			LevelController.Instance.player.transform.position = target.position;
+			FrameLoop.Step();
+		}
+	}
+
+	[Fact]
+	public void ThePersonEscortedByThePlayerWalksToTheAreaAndIsFlownOut()
+	{
+		Transform escort = Escorting(out Objective objective);
 		Vector3 start = escort.position;
 		FrameLoop.Run(60);
 		Assert.Equal(start, escort.position);
 
-		for (int frame = 0; frame < 1200 && !objective.IsObjectiveCompleted; frame++)
-		{
-			player.transform.position = escort.position;
-			FrameLoop.Step();
-		}
+		Follow(escort, 1200, objective);
 		Assert.True(objective.IsObjectiveCompleted);
 		Assert.InRange(Vector3.Distance(escort.position, objective.transform.position), 0, 5);
 		FrameLoop.Run(60 * 15);
@@ -274,11 +286,7 @@ public class ObjectiveJobsTests : System.IDisposable
 		Assert.Equal(parked, truck.transform.position);
 		Assert.Null(Object.FindObjectOfType<CollectHandler>());
 
-		for (int frame = 0; frame < 250; frame++)
-		{
-			player.transform.position = truck.transform.position;
-			FrameLoop.Step();
-		}
+		Follow(truck.transform, 250);
 		var dropped = Object.FindObjectsOfType<CollectHandler>();
 		Assert.Equal(2, dropped.Length);
 		Assert.NotEqual(parked, truck.transform.position);

@@ -292,4 +292,19 @@ public class ObjectiveRulesTests : System.IDisposable
 	{
 		Assert.Equal(earned, ObjectiveJobsTests.BossStarEarned(ObjectiveJobsTests.FinalDamage(kind, "0.5"), 3, 0.7f, (1, false)));
 	}
+
+	[Theory]
+	[InlineData(AreaSpecificData.AreaActivationMode.Circle_Stay, false)]
+	[InlineData(AreaSpecificData.AreaActivationMode.Single, true)]
+	public void AnEscortedPersonLeftBehindStopsOnlyWhenItsCircleNeedsThePlayerToStay(AreaSpecificData.AreaActivationMode mode, bool walksOn)
+	{
+		Transform escort = ObjectiveJobsTests.Escorting(out Objective objective, mode);
+		ObjectiveJobsTests.Follow(escort, 60);
+		LevelController.Instance.player.transform.position = escort.position + new Vector3(30, 0, 0);
+		FrameLoop.Run(60);
+		Vector3 left = escort.position;
+		FrameLoop.Run(60);
+		Assert.Equal(walksOn, left != escort.position);
+		Assert.False(objective.IsObjectiveCompleted);
+	}
 }
