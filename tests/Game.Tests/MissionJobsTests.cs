@@ -333,8 +333,10 @@ public class MissionJobsTests : System.IDisposable
 		Assert.Equal(popupOpen ? 1f : 0f, Time.timeScale);
 	}
 
-	[Fact]
-	public void TheWaveClearedPanelShowsItsRewardThenHidesItself()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void TheWaveClearedPanelShowsItsRewardUnlessAlreadyWonThenHidesItself(bool alreadyWon)
 	{
 		StartGame(0);
 		var panel = new GameObject("WaveCleared", typeof(CanvasGroup));
@@ -345,11 +347,12 @@ public class MissionJobsTests : System.IDisposable
 		handler.Particles[0].Play();
 		handler.rewardIconGems = new Sprite();
 		panel.SetActive(true);
-		handler.SetReward(RewardType.REWARD_GEMS, 5, null);
+		handler.SetReward(RewardType.REWARD_GEMS, 5, null, alreadyWon);
 		FrameLoop.Run(30);
-		Assert.Equal("x5", handler.RewardAmountTexts[0].text);
-		Assert.Same(handler.rewardIconGems, handler.RewardIcon.sprite);
-		Assert.True(handler.Reward.activeSelf && handler.RewardIcon.gameObject.activeSelf);
+		Assert.Equal(!alreadyWon, handler.Reward.activeSelf && handler.RewardIcon.gameObject.activeSelf);
+		Assert.Equal(alreadyWon ? null : handler.rewardIconGems, handler.RewardIcon.sprite);
+		if (!alreadyWon)
+			Assert.Equal("x5", handler.RewardAmountTexts[0].text);
 		Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
 
 		FrameLoop.Run(60);

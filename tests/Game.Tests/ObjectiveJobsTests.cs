@@ -176,8 +176,6 @@ public class ObjectiveJobsTests : System.IDisposable
 		campaign.EasyModeMultipliers.EnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 1));
 		campaign.Chapters[0].Missions.Add(campaign.GetFirstMission()); // a chapter of two: its first planet is not the ultra boss's, that keeps 5% health
 		typeof(GalaxyCampaign).GetMethod("OnEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(campaign, null);
-		PioneerTrophies trophies = GameData.Instance.getTrophies(); // the kill trophies that the boss's death counts, none yet
-		trophies.KillEnemiesTrophies = trophies.KillBossesTrophies = trophies.KillConcreteBossesTrophies = new System.Collections.Generic.List<Trophy>();
 		Object.FindObjectOfType<WeaponConfig>().specs = new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE } };
 		GameData.Instance.setActiveWeapon(WeaponIds.ASSAULT_RIFLE);
 		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1) }, new[] { star });
