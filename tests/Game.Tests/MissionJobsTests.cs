@@ -150,13 +150,19 @@ public class MissionJobsTests : System.IDisposable
 		StartGame(0);
 		GameData gameData = GameData.Instance;
 		int coins = gameData.getCoins(), xp = gameData.getPlayerXp();
+		XpLevelProgressHandler xpBar = null;
 		ResultsScreenHandler results = Won(() =>
 		{
 			LevelController.Instance.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null, true, "Grenade");
 			gameData.recordCollectible(GameCurrency.GEMS, 3, CoinsSources.SOURCE_ENEMY);
+			xpBar = LevelController.Instance.resultsScreen.xpLevelProgressHandler; // shown with the success screen that holds it
+			xpBar.transform.SetParent(LevelController.Instance.resultsScreen.successScreen.transform, false);
+			xpBar.gameObject.SetActive(true);
 		}, Star<FinishMissionStarCondition>(), Star<AvoidGettingHitStarCondition>());
 
 		Assert.True(results.successScreen.activeSelf);
+		Assert.Equal("+200", xpBar.XpTextToUpdate.text);
+		Assert.StartsWith(xp + 200 + " / ", xpBar.playerXpText.text);
 		int won = gameData.getSessionMandatoryObjectivesCoins();
 		Assert.True(won > 0);
 		gameData = ChestJobsTests.Reloaded(gameData);
