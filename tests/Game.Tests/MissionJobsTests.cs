@@ -163,6 +163,9 @@ public class MissionJobsTests : System.IDisposable
 		Assert.True(results.successScreen.activeSelf);
 		Assert.Equal("+200", xpBar.XpTextToUpdate.text);
 		Assert.StartsWith(xp + 200 + " / ", xpBar.playerXpText.text);
+		Assert.True(results.starContainers[0].starIconSuccess.gameObject.activeSelf);
+		Assert.True(results.starContainers[1].starIconFail.gameObject.activeSelf);
+		Assert.False(results.starContainers[1].starIconSuccess.gameObject.activeSelf);
 		int won = gameData.getSessionMandatoryObjectivesCoins();
 		Assert.True(won > 0);
 		gameData = ChestJobsTests.Reloaded(gameData);
