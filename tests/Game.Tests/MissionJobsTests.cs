@@ -163,6 +163,8 @@ public class MissionJobsTests : System.IDisposable
 		Assert.True(results.successScreen.activeSelf);
 		Assert.Equal("+200", xpBar.XpTextToUpdate.text);
 		Assert.StartsWith(xp + 200 + " / ", xpBar.playerXpText.text);
+		Assert.Equal("Finish the mission", results.starContainers[0].description.text);
+		Assert.Equal("Don't get hit", results.starContainers[1].description.text);
 		Assert.True(results.starContainers[0].starIconSuccess.gameObject.activeSelf);
 		Assert.True(results.starContainers[1].starIconFail.gameObject.activeSelf);
 		Assert.False(results.starContainers[1].starIconSuccess.gameObject.activeSelf);
