@@ -150,13 +150,24 @@ public class MissionJobsTests : System.IDisposable
 		StartGame(0);
 		GameData gameData = GameData.Instance;
 		int coins = gameData.getCoins(), xp = gameData.getPlayerXp();
+		XpLevelProgressHandler xpBar = null;
 		ResultsScreenHandler results = Won(() =>
 		{
 			LevelController.Instance.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null, true, "Grenade");
 			gameData.recordCollectible(GameCurrency.GEMS, 3, CoinsSources.SOURCE_ENEMY);
+			xpBar = LevelController.Instance.resultsScreen.xpLevelProgressHandler; // shown with the success screen that holds it
+			xpBar.transform.SetParent(LevelController.Instance.resultsScreen.successScreen.transform, false);
+			xpBar.gameObject.SetActive(true);
 		}, Star<FinishMissionStarCondition>(), Star<AvoidGettingHitStarCondition>());
 
 		Assert.True(results.successScreen.activeSelf);
+		Assert.Equal("+200", xpBar.XpTextToUpdate.text);
+		Assert.StartsWith(xp + 200 + " / ", xpBar.playerXpText.text);
+		Assert.Equal("Finish the mission", results.starContainers[0].description.text);
+		Assert.Equal("Don't get hit", results.starContainers[1].description.text);
+		Assert.True(results.starContainers[0].starIconSuccess.gameObject.activeSelf);
+		Assert.True(results.starContainers[1].starIconFail.gameObject.activeSelf);
+		Assert.False(results.starContainers[1].starIconSuccess.gameObject.activeSelf);
 		int won = gameData.getSessionMandatoryObjectivesCoins();
 		Assert.True(won > 0);
 		gameData = ChestJobsTests.Reloaded(gameData);
@@ -333,8 +344,10 @@ public class MissionJobsTests : System.IDisposable
 		Assert.Equal(popupOpen ? 1f : 0f, Time.timeScale);
 	}
 
-	[Fact]
-	public void TheWaveClearedPanelShowsItsRewardThenHidesItself()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void TheWaveClearedPanelShowsItsRewardUnlessAlreadyWonThenHidesItself(bool alreadyWon)
 	{
 		StartGame(0);
 		var panel = new GameObject("WaveCleared", typeof(CanvasGroup));
@@ -345,11 +358,12 @@ public class MissionJobsTests : System.IDisposable
 		handler.Particles[0].Play();
 		handler.rewardIconGems = new Sprite();
 		panel.SetActive(true);
-		handler.SetReward(RewardType.REWARD_GEMS, 5, null);
+		handler.SetReward(RewardType.REWARD_GEMS, 5, null, alreadyWon);
 		FrameLoop.Run(30);
-		Assert.Equal("x5", handler.RewardAmountTexts[0].text);
-		Assert.Same(handler.rewardIconGems, handler.RewardIcon.sprite);
-		Assert.True(handler.Reward.activeSelf && handler.RewardIcon.gameObject.activeSelf);
+		Assert.Equal(!alreadyWon, handler.Reward.activeSelf && handler.RewardIcon.gameObject.activeSelf);
+		Assert.Equal(alreadyWon ? null : handler.rewardIconGems, handler.RewardIcon.sprite);
+		if (!alreadyWon)
+			Assert.Equal("x5", handler.RewardAmountTexts[0].text);
 		Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
 
 		FrameLoop.Run(60);
