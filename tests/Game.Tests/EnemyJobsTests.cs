@@ -35,6 +35,15 @@ public class EnemyJobsTests : System.IDisposable
 		return enemy.AddComponent<T>();
 	}
 
+	/// <summary>An enemy's bullet prefab: it flies to its target and hurts the friendly side that it touches.</summary>
+	internal static void Bullet(string path)
+	{
+		GameObject prefab = Resources.Load<GameObject>(path);
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<LinearMovementHandler>();
+		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+	}
+
 	[Fact]
 	public void AnEnemyGoesForThePlayerAndHitsItInRange()
 	{
@@ -172,10 +181,7 @@ public class EnemyJobsTests : System.IDisposable
 	public void ASpiderShooterStopsAtItsRangeAndShootsBulletsThatHurtThePlayer()
 	{
 		GameObject player = Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 10, firerate = 0.5f, range = 4, projectileSpeed = 10, clipSize = -1, nrOfBullets = 1, initialPoolSize = 1, resourcePath = "Enemies/SpiderBullet" });
-		GameObject prefab = Resources.Load<GameObject>("Enemies/SpiderBullet");
-		prefab.AddComponent<BoxCollider>();
-		prefab.AddComponent<LinearMovementHandler>();
-		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		Bullet("Enemies/SpiderBullet");
 		player.AddComponent<AttackTarget>().defaultPriority = 1;
 		var spider = new GameObject("SpiderShooter");
 		spider.transform.position = player.transform.position + new Vector3(12, 0, 0);

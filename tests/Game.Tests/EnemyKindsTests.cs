@@ -79,6 +79,58 @@ public class EnemyKindsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ARangedActionEnemyStopsInRangeAndFiresAFanOfBulletsThatHurtThePlayer()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SMALL_BULLET, initialPoolSize = 3, resourcePath = "Enemies/SmallBullet" } });
+		EnemyJobsTests.Bullet("Enemies/SmallBullet");
+		var enemy = new GameObject("Shooter");
+		enemy.transform.position = player.transform.position + new Vector3(15, 0, 0);
+		enemy.AddComponent<BoxCollider>();
+		enemy.AddComponent<Animator>();
+		enemy.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 6;
+		Inspector.Set(enemy.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		Inspector.Set(enemy.AddComponent<AIAttackHandler>(), "attackType", AIAttackHandler.AttackType.RANGED, "rangedDamage", 8f, "bulletPoolId", PoolIds.POOLED_SMALL_BULLET,
+			"bulletSpawnPoint", enemy.transform, "numberOfBullets", 3, "bulletsSpreadAngle", 30f);
+		enemy.AddComponent<ChaseAIAction>();
+		enemy.AddComponent<AttackAIAction>();
+		enemy.AddComponent<AIController>();
+		FrameLoop.Step();
+		enemy.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Run(150);
+		Assert.True(enemy.GetComponent<AIAttackHandler>().IsAttacking());
+		Assert.InRange(Vector3.Distance(enemy.transform.position, player.transform.position), 5, 7);
+		enemy.SendMessage("AttackStartEvent");
+		FrameLoop.Run(10);
+		BulletHandler[] bullets = System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		Assert.Equal(3, bullets.Length);
+		var angles = System.Array.ConvertAll(bullets, b => Vector3.SignedAngle(player.transform.position - enemy.transform.position, b.transform.position - enemy.transform.position, Vector3.up));
+		System.Array.Sort(angles);
+		Assert.Equal(new[] { -15f, 0f, 15f }, System.Array.ConvertAll(angles, a => (float)System.Math.Round(a)));
+		bullets[0].SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(984, player.GetComponent<HealthHandler>().getHealth());
+	}
+
+	[Fact]
+	public void ARandomlyMovingEnemyRoamsAboutItsStartWithoutStraying()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		var enemy = new GameObject("Roamer");
+		Vector3 start = enemy.transform.position = player.transform.position + new Vector3(20, 0, 0);
+		enemy.AddComponent<BoxCollider>();
+		Inspector.Set(enemy.AddComponent<TargetChaseHandler>(), "speed", 4f, "maxAngleDelta", 720f);
+		enemy.AddComponent<RandomMovement>();
+		var visited = new List<Vector3>();
+		for (int i = 0; i < 10; i++)
+		{
+			FrameLoop.Run(30);
+			visited.Add(enemy.transform.position);
+		}
+		Assert.True(visited.FindAll(p => Vector3.Distance(p, start) > 0.5f).Count > 5);
+		Assert.All(visited, p => Assert.True(Vector3.Distance(p, start) < 6));
+	}
+
+	[Fact]
 	public void ABossBreathesFireOnThePlayerInItsConeForItsDuration()
 	{
 		GameObject player = EnemyJobsTests.Level();
@@ -196,10 +248,7 @@ public class EnemyKindsTests : System.IDisposable
 	{
 		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 },
 			new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 20, projectileSpeed = 10, resourcePath = "Enemies/Lava", initialPoolSize = 1 });
-		GameObject prefab = Resources.Load<GameObject>("Enemies/Lava");
-		prefab.AddComponent<BoxCollider>();
-		prefab.AddComponent<LinearMovementHandler>();
-		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		EnemyJobsTests.Bullet("Enemies/Lava");
 		LavaGolemAI golem = EnemyJobsTests.Enemy<LavaGolemAI>(player, 8);
 		var attack = new AnimationClip { name = "LavaAttack" };
 		golem.gameObject.AddComponent<Animation>().AddClip(attack, attack.name);
