@@ -91,12 +91,15 @@ public class EnemyJobsTests : System.IDisposable
 		FrameLoop.Run(90);
 		Assert.True(shooter.GetComponent<HealthHandler>().getHealth() < 100);
 
-		// an enemy hitting the player (no priority) looks on for a target of priority
+		// an enemy hitting the player (no priority) looks on for a target of priority, and goes back when that one dies
 		far.transform.position = player.transform.position + new Vector3(0.5f, 0, 0);
 		FrameLoop.Run(30);
 		GameObject bait = Bait(far.transform.position + new Vector3(3, 0, 0), 20);
 		FrameLoop.Run(60);
 		Assert.Same(bait, far.GetComponent<AttackHandler>().getTarget());
+		bait.GetComponent<HealthHandler>().kill();
+		FrameLoop.Run(60);
+		Assert.Same(player, far.GetComponent<AttackHandler>().getTarget());
 	}
 
 	[Fact]
@@ -321,6 +324,27 @@ public class EnemyJobsTests : System.IDisposable
 		Assert.Equal(10, zombies.Length);
 		Assert.All(zombies, z => Assert.InRange(Vector3.Distance(z.transform.position, player.transform.position), 4.9f, 7.1f));
 		Assert.Equal(10, zombies.Select(z => z.transform.position).Distinct().Count());
+	}
+
+	[Fact]
+	public void ASpawnersWaveKeepsToTheMissionsWeightsOfEnemyKinds()
+	{
+		GameObject player = Level();
+		Zombies();
+		GameObject tank = Resources.Load<GameObject>("Enemies/Tank");
+		tank.AddComponent<BoxCollider>().size = new Vector3(0.5f, 2f, 0.5f);
+		Inspector.Set(tank.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		var config = ListConfig<EnemySpecs, EnemyIds>.instance;
+		config.specs = config.specs.Append(new EnemySpecs { id = EnemyIds.ENEMY_JUNGLE_TANK, resourcePath = "Enemies/Tank" }).ToArray();
+		GameData.Instance.GetCurrentMission().EasyModeWeights = new[] { new WeightedEnemy { EnemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, Weight = 2 }, new WeightedEnemy { EnemyId = EnemyIds.ENEMY_JUNGLE_TANK, Weight = 1 } };
+		var spawner = Inspector.Add<ObjectiveEnemySpawner>("Spawner", "spawnerSettings", new EnemySpawnerSettings { MaxEnemiesCount = 6, EnemiesPerWaveCount = 6, WaveInterval = 1 });
+		spawner.transform.position = player.transform.position + new Vector3(5, 0, 0);
+		FrameLoop.Step();
+		spawner.SetSpawnerActive(true);
+		FrameLoop.Run(240);
+		var spawned = Object.FindObjectsOfType<HealthHandler>().Where(h => h.gameObject.activeSelf && h.name.EndsWith("(Clone)")).ToArray();
+		Assert.Equal(4, spawned.Count(h => h.name.StartsWith("Zombie")));
+		Assert.Equal(2, spawned.Count(h => h.name.StartsWith("Tank")));
 	}
 
 	[Fact]
