@@ -103,6 +103,29 @@ public class EnemyJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnEnemyShowsItsSpawnEffectAndWaitsOutItsSpawnAnimationAndOneFallenOutOfTheWorldDies()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_GROUND_EXPLOSION, initialPoolSize = 1, resourcePath = "Effects/SpawnDust" } });
+		Zombies();
+		SpiderAI spider = Enemy<SpiderAI>(player, 10);
+		spider.enemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN;
+		spider.spawn = new AnimationClip { name = "Spawn" };
+		spider.spawnEffect = PoolIds.POOLED_GROUND_EXPLOSION;
+		spider.gameObject.AddComponent<Animation>().AddClip(spider.spawn, "Spawn");
+		Vector3 start = spider.transform.position;
+		FrameLoop.Run(50);
+		Assert.Equal(start, spider.transform.position);
+		Assert.Equal(start, GameObject.Find("SpawnDust(Clone)").transform.position);
+		FrameLoop.Run(30);
+		Assert.NotEqual(start, spider.transform.position);
+		spider.transform.position = new Vector3(0, -2000, 0);
+		FrameLoop.Run(2);
+		Assert.False(spider.gameObject.activeSelf);
+		Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_ZOMBIE_PLAIN));
+	}
+
+	[Fact]
 	public void AnExploderSpiderBlowsUpOnReachingThePlayer()
 	{
 		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 100, range = 0 });
