@@ -112,6 +112,23 @@ public class EnemyKindsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AChaserKeepsBetweenItsDistancesFromItsTargetComingCloserOrBackingOff()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		var chaser = new GameObject("Chaser");
+		chaser.transform.position = player.transform.position + new Vector3(10, 0, 0);
+		chaser.AddComponent<BoxCollider>();
+		var chase = Inspector.Set(chaser.AddComponent<TargetChaseHandler>(), "speed", 4f, "maxAngleDelta", 720f, "minDistance", 3f, "maxDistance", 5f);
+		FrameLoop.Step();
+		chase.setTarget(player);
+		FrameLoop.Run(120);
+		Assert.InRange(Vector3.Distance(chaser.transform.position, player.transform.position), 4.5f, 5);
+		player.transform.position = chaser.transform.position + new Vector3(-1, 0, 0);
+		FrameLoop.Run(90);
+		Assert.InRange(Vector3.Distance(chaser.transform.position, player.transform.position), 3, 3.5f);
+	}
+
+	[Fact]
 	public void ARandomlyMovingEnemyRoamsAboutItsStartWithoutStraying()
 	{
 		GameObject player = EnemyJobsTests.Level();

@@ -55,7 +55,7 @@ public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TI
         if (!instance.pool.TryGetValue(id, out objects))
         {
             // a pool that no one made before is made the first time it is asked for, when its specs exist
-            if (getSpecs(id) == null)
+            if (instance.specs == null || getSpecs(id) == null)
             {
                 return null;
             }
