@@ -371,6 +371,28 @@ public class EnemyJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnEnemySpawnedToChaseGoesStraightForThePlayerAndOneMarkedWithASkullLosesItOnDeath()
+	{
+		GameObject player = Level();
+		Zombies();
+		GameObject prefab = Resources.Load<GameObject>("Enemies/Zombie");
+		prefab.AddComponent<Animator>();
+		prefab.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 6;
+		prefab.AddComponent<AIAttackHandler>();
+		prefab.AddComponent<ChaseAIAction>();
+		prefab.AddComponent<AIController>();
+		GameObject chaser = SpawnerUtils.SpawnEnemy(player.transform.position + new Vector3(15, 0, 0), EnemyIds.ENEMY_ZOMBIE_PLAIN, EnemyMode.Chase);
+		GameObject marked = SpawnerUtils.SpawnEnemy(player.transform.position + new Vector3(-20, 0, 0), EnemyIds.ENEMY_ZOMBIE_PLAIN, EnemyMode.Normal, true, false);
+		FrameLoop.Run(150);
+		Assert.True(Vector3.Distance(chaser.transform.position, player.transform.position) < 2);
+		Assert.Equal(player.transform.position + new Vector3(-20, 0, 0), marked.transform.position);
+		Assert.Equal(1, marked.transform.childCount);
+		marked.GetComponent<HealthHandler>().kill();
+		FrameLoop.Step();
+		Assert.Equal(0, marked.transform.childCount);
+	}
+
+	[Fact]
 	public void AnEliteIsBiggerAndStrongerAndAnEnemyFarFromThePlayerIsPutAway()
 	{
 		GameObject player = Level();
