@@ -99,9 +99,7 @@ public class ObjectiveRulesTests : System.IDisposable
 	public void TheToiToiShakesOutABandageOnceThePlayerCameAndPickingItUpCompletesTheObjective()
 	{
 		MissionJobsTests.StartGame(0);
-		var bandage = new GameObject("Bandage");
-		bandage.SetActive(false);
-		bandage.AddComponent<CollectHandler>();
+		GameObject bandage = ObjectiveJobsTests.Collectible("Bandage");
 		var spawn = new GameObject("BandageSpawn");
 		spawn.transform.position = new Vector3(0, 0.5f, 10);
 		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<ToiToi>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
@@ -277,5 +275,21 @@ public class ObjectiveRulesTests : System.IDisposable
 		zombies[1].kill();
 		FrameLoop.Step();
 		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void BossStarsAreLostForATooLateDefeatTooLittleGearDamageOrAFinalBlowFromTheGun()
+	{
+		Assert.False(ObjectiveJobsTests.BossStarEarned(MissionJobsTests.Star<DefeatBossUnderGivenTime>("2"), 3, 0, (1, false)));
+		Assert.False(ObjectiveJobsTests.BossStarEarned(MissionJobsTests.Star<DealDamageWithGearStarCondition>("0.5"), 1, 0, (0.4f, true), (0.6f, false)));
+		Assert.False(ObjectiveJobsTests.BossStarEarned(ObjectiveJobsTests.FinalDamage(FinalDamageStarCondition.FinalDamageConditionType.FINAL_DAMAGE_WITH_GEAR), 1, 0, (0.1f, true), (0.9f, false)));
+	}
+
+	[Theory]
+	[InlineData(FinalDamageStarCondition.FinalDamageConditionType.HAVING_LESS_THAN_X_HP, true)]
+	[InlineData(FinalDamageStarCondition.FinalDamageConditionType.HAVING_MORE_THAN_X_HP, false)]
+	public void TheBossFinalBlowStarJudgesThePlayersHealthLeft(FinalDamageStarCondition.FinalDamageConditionType kind, bool earned)
+	{
+		Assert.Equal(earned, ObjectiveJobsTests.BossStarEarned(ObjectiveJobsTests.FinalDamage(kind, "0.5"), 3, 0.7f, (1, false)));
 	}
 }

@@ -1,0 +1,259 @@
+using System.Collections.Generic;
+using Game.Tests;
+using UnityEngine;
+using Xunit;
+
+// The boss actions that BossJobsTests and EnemyKindsTests leave: bullets, areas, frog, moves, summons.
+public class BossActionsTests : System.IDisposable
+{
+	public void Dispose() { new MissionJobsTests().Dispose(); }
+
+	static T Asset<T>(params object[] fieldValues) where T : ScriptableObject { return BossJobsTests.Asset<T>(fieldValues); }
+
+	static BossActionContainer Once(BossAction action)
+	{
+		return new BossActionContainer { BossAction = action, ActionConditions = new List<ActionCondition> { Asset<UsageCountCondition>("numberOfUses", 1) } };
+	}
+
+	/// <summary>A level under way, its player able to walk as its prefab is.</summary>
+	static GameObject Level()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = 0, isMeleeAttack = true, range = 1 });
+		player.AddComponent<Rigidbody>();
+		CombatJobsTests.Ground(player);
+		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
+		player.AddComponent<MeleeHandler>();
+		player.AddComponent<TapToMove>();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		return player;
+	}
+
+	/// <summary>The bullet pools as the pool config holds them: each bullet a prefab that flies and hits.</summary>
+	static void BulletPools()
+	{
+		var ids = new[] { PoolIds.POOLED_BOSS_DESERT_BULLET, PoolIds.POOLED_SMALL_BULLET, PoolIds.POOLED_SPLIT_BULLET, PoolIds.POOLED_HOMING_BULLET, PoolIds.POOLED_BOSS_FRAG_BULLET, PoolIds.POOLED_FREEZING_BULLET };
+		var specs = new List<PoolSpecs>();
+		foreach (PoolIds id in ids)
+		{
+			specs.Add(new PoolSpecs { id = id, initialPoolSize = 2, resourcePath = "Bosses/" + id });
+			GameObject prefab = Resources.Load<GameObject>("Bosses/" + id);
+			prefab.AddComponent<BoxCollider>();
+			if (id == PoolIds.POOLED_HOMING_BULLET) prefab.AddComponent<HomingMovementHandler>();
+			else prefab.AddComponent<LinearMovementHandler>();
+			if (id == PoolIds.POOLED_FREEZING_BULLET) prefab.AddComponent<FreezingBulletHandler>().type = HealthType.TYPE_HOSTILE;
+			else prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		}
+		Inspector.Add<PoolManager>("Pools", "specs", specs.ToArray());
+	}
+
+	static BossAction BulletAction(string name)
+	{
+		switch (name)
+		{
+			case "Pattern": return Asset<BulletPatternShootAction>("NumberOfShots", 1);
+			case "SpreadHoming": return Asset<BulletSpreadHomingShootAction>();
+			case "BackForth": return Asset<BulletsBackForthSpreadAction>("BulletsShootTime", 1f);
+			case "Split": return Asset<BulletsSplitShootAction>("PatternBulletsCount", new[] { 2, 3 }, "SplitInterval", 1f);
+			case "Homing": return Asset<HomingBulletsShootAction>();
+			case "Frag": return Asset<FragShotAction>("NumberOfShots", 2);
+			case "LaserShot": return Asset<LaserShotAction>();
+			case "Freezing": return Asset<FreezingProjectileAction>();
+			default: return Asset<FreezingHomingProjectileAction>();
+		}
+	}
+
+	[Theory]
+	[InlineData("Pattern", "", 9)]
+	[InlineData("SpreadHoming", "", 6)]
+	[InlineData("BackForth", "", 16)]
+	[InlineData("Split", "", 6)]
+	[InlineData("Homing", "", 3)]
+	[InlineData("Frag", "RightLaserShot", 2)]
+	[InlineData("LaserShot", "HotLaserShot", 9)]
+	[InlineData("Freezing", "", 1)]
+	[InlineData("FreezingHoming", "", 1)]
+	public void ABossBulletActionShootsItsBulletsThatFlyOff(string action, string animationEvent, int bullets)
+	{
+		GameObject player = Level();
+		BulletPools();
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(BulletAction(action)));
+		boss.transform.LookAt(player.transform);
+		foreach (string bone in new[] { "EyesLaser", "LaserEnd_R", "LaserEnd_L" })
+			new GameObject(bone).transform.SetParent(boss.transform, false);
+		FrameLoop.Run(3);
+		for (int i = 0; i < 2 && animationEvent != ""; i++)
+			boss.SendMessage("AnimationEvent", animationEvent);
+		FrameLoop.Run(100);
+		var shot = System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		Assert.Equal(bullets, shot.Length);
+		Vector3 before = shot[0].transform.position;
+		FrameLoop.Step();
+		Assert.NotEqual(before, shot[0].transform.position);
+	}
+
+	static BossAction AreaAction(string name)
+	{
+		var lineRenderer = new GameObject("Line");
+		lineRenderer.AddComponent<LineRenderer>();
+		switch (name)
+		{
+			case "Mortar": return Asset<MortarAreaAttack>("NumberOfShots", 2);
+			case "LaserAttack": return Asset<LaserAttackAction>("LineRendererPrefab", lineRenderer, "ExpandingDuration", 1f, "EndRadius", 3f, "Damage", 40f);
+			default: return Asset<RhinoRangeAttackPlayerAction>("AttackParticlePrefab", new GameObject("Stomp"), "AttackDamageAmountCurve", new AnimationCurve(new Keyframe(0, 100), new Keyframe(1, 0)));
+		}
+	}
+
+	[Theory]
+	[InlineData("Mortar", "MortarShot", 900)]
+	[InlineData("LaserAttack", "", 960)]
+	[InlineData("RhinoRange", "RhinoStomp", 978.4f)]
+	public void ABossAreaAttackHitsThePlayerInItsArea(string action, string animationEvent, float health)
+	{
+		GameObject player = Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "Bosses/Explosion" } });
+		var indicator = (GameObject)Resources.Load("Prefabs/Weapons/AreaAttackIndicator");
+		Inspector.Set(indicator.AddComponent<AreaAttackIndicator>(), "TimerImage", new GameObject("Timer").AddComponent<UnityEngine.UI.Image>(), "ExplosionTime", 1f,
+			"CirclesParticleSystem", new GameObject("Circles").AddComponent<ParticleSystem>(), "SmokeParticleSystem", new GameObject("Smoke").AddComponent<ParticleSystem>(), "Projectile", new GameObject("Projectile"));
+		var difficulty = Inspector.Set(GameData.Instance.gameObject.AddComponent<DifficultyManager>(), "damageCurve", new AnimationCurve(new Keyframe(0, 1)));
+		Inspector.Set(GameData.Instance, "_difficultyManager", difficulty);
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(AreaAction(action)));
+		boss.AddComponent<LineRenderer>();
+		new GameObject("WeaponArm3").transform.SetParent(boss.transform, false);
+		FrameLoop.Run(3);
+		for (int i = 0; i < 2 && animationEvent != ""; i++)
+			boss.SendMessage("AnimationEvent", animationEvent);
+		FrameLoop.Run(150);
+		Assert.Equal(health, player.GetComponent<HealthHandler>().getHealth(), 1);
+	}
+
+
+	[Fact]
+	public void AFrogLeapsTowardAFarPlayerLeavingPoisonCloudsBehind()
+	{
+		GameObject player = Level();
+		GameObject frog = BossJobsTests.Boss(player, 30, Once(Asset<FrogChasePlayerAction>("TargetDistance", 8f)));
+		Vector3 start = frog.transform.position;
+		frog.GetComponent<Animator>().Play("Enemy_Frog_Jump");
+		FrameLoop.Run(240);
+		Assert.InRange(Vector3.Distance(frog.transform.position, player.transform.position), 0, 8);
+		Assert.False(frog.GetComponent<Animator>().GetBool("Jump"));
+		AreaDamage cloud = Object.FindObjectOfType<AreaDamage>();
+		Assert.Equal(start, cloud.Center);
+		Assert.Equal(10, cloud.Damage);
+	}
+
+	[Fact]
+	public void AFrogTurnsToThePlayerAndSpitsAcidOnItForASecond()
+	{
+		GameObject player = Level();
+		GameObject frog = BossJobsTests.Boss(player, 5, Once(Asset<FrogPoisonAttackAction>("DamagePerSecond", 20f)));
+		frog.transform.LookAt(2 * frog.transform.position - player.transform.position);
+		((GameObject)Resources.Load("Prefabs/Particles/AcidVenomParticles")).AddComponent<ParticleSystem>();
+		FrameLoop.Run(300);
+		Assert.True(Vector3.Angle(frog.transform.forward, player.transform.position - frog.transform.position) < 25);
+		Assert.InRange(player.GetComponent<HealthHandler>().getHealth(), 980, 998);
+		Assert.False(frog.GetComponent<Animator>().GetBool("Attack1"));
+	}
+
+	[Fact]
+	public void ARhinoStaysStunnedForItsTimeThenIdlesTurningToThePlayer()
+	{
+		GameObject player = Level();
+		var sequence = Asset<SequentialAction>("BossActionsSequence", new List<BossAction> { Asset<RhinoStunAction>("StunTimeMax", 1f, "StunParticlePrefab", new GameObject("Stars")), Asset<RhinoRandomTimeIdleAction>("IdeTimeMin", 1f, "IdleTimeMax", 1f) });
+		GameObject rhino = BossJobsTests.Boss(player, 12, Once(sequence));
+		rhino.AddComponent<ChargeIndicatorArrows>();
+		rhino.transform.LookAt(2 * rhino.transform.position - player.transform.position);
+		FrameLoop.Run(30);
+		Assert.True(rhino.GetComponent<Animator>().GetBool("IsStunned"));
+		Assert.NotNull(GameObject.Find("Stars(Clone)"));
+		Assert.True(Vector3.Angle(rhino.transform.forward, player.transform.position - rhino.transform.position) > 170);
+		FrameLoop.Run(60);
+		Assert.False(rhino.GetComponent<Animator>().GetBool("IsStunned"));
+		Assert.Null(GameObject.Find("Stars(Clone)"));
+		FrameLoop.Run(90);
+		Assert.True(Vector3.Angle(rhino.transform.forward, player.transform.position - rhino.transform.position) < 5);
+	}
+
+	[Fact]
+	public void ARhinosChargePushesThePlayerWhoCannotMoveOrShootUntilItStops()
+	{
+		GameObject player = Level();
+		FrameLoop.Step();
+		Vector3 start = player.transform.position;
+		Inspector.Set(player.AddComponent<RhinoCollisionMovingPlayer>(), "MovementDirection", Vector3.right, "MovementSpeed", 4f);
+		FrameLoop.Run(15);
+		Assert.True(player.GetComponent<AttackHandler>().preventAttacks);
+		Assert.False((bool)Inspector.Get(player.GetComponent<TapToMove>(), "_enabled"));
+		FrameLoop.Run(30);
+		Assert.InRange(Vector3.Distance(start, player.transform.position), 1.8f, 2.1f);
+		Assert.False(player.GetComponent<AttackHandler>().preventAttacks);
+		Assert.True((bool)Inspector.Get(player.GetComponent<TapToMove>(), "_enabled"));
+	}
+
+	[Theory]
+	[InlineData(PoolIds.POOLED_TIMED_GRENADE)]
+	[InlineData(PoolIds.POOLED_BOSS_BOMB)]
+	public void ABossThrowsAGrenadeThatLandsNearThePlayerAndExplodesOnIt(PoolIds grenade)
+	{
+		GameObject player = Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = grenade, initialPoolSize = 1, resourcePath = "Bosses/" + grenade } });
+		GameObject prefab = Resources.Load<GameObject>("Bosses/" + grenade);
+		prefab.AddComponent<BoxCollider>().size = 0.3f * Vector3.one;
+		Inspector.Set(prefab.AddComponent<PhysicsLauncher>(), "maxDistance", 30f, "minArcHeight", 1f, "maxArcHeight", 5f);
+		Inspector.Set(prefab.AddComponent<SelfExploder>(), "explodeOnCollision", true, "lifeTime", -1f, "damageBase", 20f, "dmgRadius", 9f,
+			"targetTypes", new[] { HealthType.TYPE_FRIENDLY }, "explodeEffect", PoolIds.POOLED_UNNASSIGNED);
+		BossAction action = grenade == PoolIds.POOLED_BOSS_BOMB ? Asset<BombThrowAction>() : (BossAction)Asset<GrenadeThrowAction>("NumberOfThrows", 1);
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(action));
+		var bomb = new GameObject("Bomb");
+		bomb.transform.SetParent(boss.transform, false);
+		bomb.transform.localPosition = new Vector3(0, 3, 0);
+		boss.AddComponent<BossItemsHandler>().items = new List<BossItemsHandler.Item> { new BossItemsHandler.Item { id = "Bomb", item = bomb } };
+		FrameLoop.Run(3);
+		boss.SendMessage("AnimationEvent", "Throw");
+		FrameLoop.Run(30);
+		GameObject thrown = ListConfig<PoolSpecs, PoolIds>.instance.pool[grenade][0];
+		Assert.True(thrown.activeSelf && thrown.transform.position.y > 3);
+		FrameLoop.Run(150);
+		Assert.False(thrown.activeSelf);
+		Assert.InRange(Vector3.Distance(thrown.transform.position, player.transform.position), 0, 7);
+		Assert.True(player.GetComponent<HealthHandler>().getHealth() < 1000);
+	}
+
+	/// <summary>A guard as its prefab holds it: its health and bar, its model, a chase and an exploder.</summary>
+	static GameObject Guard()
+	{
+		var guard = new GameObject("Guard");
+		guard.AddComponent<BoxCollider>();
+		Inspector.Set(guard.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 10f, "healthBarRoot", new GameObject("Bar"));
+		new GameObject("Model").AddComponent<SkinnedMeshRenderer>().transform.SetParent(guard.transform, false);
+		guard.AddComponent<TargetChaseHandler>();
+		Inspector.Set(guard.AddComponent<SelfExploder>(), "lifeTime", -1f, "damageBase", 20f, "dmgRadius", 3f, "targetTypes", new[] { HealthType.TYPE_FRIENDLY }, "explodeEffect", PoolIds.POOLED_UNNASSIGNED);
+		return guard;
+	}
+
+	[Theory]
+	[InlineData("Mobs", 3, 10)]
+	[InlineData("Kamikaze", 4, 8)]
+	[InlineData("RoyalGuards", 2, 8)]
+	public void ABossSummonsItsMobsOntoTheGroundAroundIt(string summon, int count, float distance)
+	{
+		GameObject player = Level();
+		EnemyJobsTests.Zombies();
+		Resources.Load<GameObject>("Prefabs/LevelPieces/Objectives/SwarmSkullSprite").AddComponent<SpriteRenderer>();
+		var wave = new Wave { EnemyTypes = new[] { default(EnemyType) }, MobsToSpawn = 3, SpawnDistanceFromPlayer = 10 };
+		var guardAction = Once(Asset<ScaleSizeAction>("Scale", 3f));
+		BossAction action = summon == "Mobs" ? Asset<SpawnMobsAction>("Waves", new[] { wave })
+			: summon == "Kamikaze" ? Asset<SpawnKamikazeAction>("TeleportEffect", new GameObject("Teleport"), "EnemyPrefab", Guard(), "GuardAction", guardAction, "NumberOfKamikazesInWave", 2, "NumberOfWaves", 2, "randomDelayInSpawn", 0f)
+			: (BossAction)Asset<SpawnRoyalGuardsAction>("TeleportEffect", new GameObject("Teleport"), "EnemyPrefab", Guard(), "GuardAction", guardAction);
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(action));
+		FrameLoop.Run(120);
+		Vector3 around = summon == "Mobs" ? player.transform.position : boss.transform.position;
+		var summoned = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.type == HealthType.TYPE_HOSTILE && h.name.EndsWith("(Clone)"));
+		Assert.Equal(count, summoned.Length);
+		foreach (HealthHandler mob in summoned)
+		{
+			Assert.Equal(distance, Vector3.Distance(new Vector3(mob.transform.position.x, around.y, mob.transform.position.z), around), 1);
+			if (summon != "Mobs") Assert.Equal(1.5f * 3, mob.transform.localScale.x, 1);
+		}
+	}
+}
