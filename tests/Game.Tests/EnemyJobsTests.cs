@@ -35,6 +35,15 @@ public class EnemyJobsTests : System.IDisposable
 		return enemy.AddComponent<T>();
 	}
 
+	/// <summary>An enemy's bullet prefab: it flies to its target and hurts the friendly side that it touches.</summary>
+	internal static void Bullet(string path)
+	{
+		GameObject prefab = Resources.Load<GameObject>(path);
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<LinearMovementHandler>();
+		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+	}
+
 	[Fact]
 	public void AnEnemyGoesForThePlayerAndHitsItInRange()
 	{
@@ -82,12 +91,38 @@ public class EnemyJobsTests : System.IDisposable
 		FrameLoop.Run(90);
 		Assert.True(shooter.GetComponent<HealthHandler>().getHealth() < 100);
 
-		// an enemy hitting the player (no priority) looks on for a target of priority
+		// an enemy hitting the player (no priority) looks on for a target of priority, and goes back when that one dies
 		far.transform.position = player.transform.position + new Vector3(0.5f, 0, 0);
 		FrameLoop.Run(30);
 		GameObject bait = Bait(far.transform.position + new Vector3(3, 0, 0), 20);
 		FrameLoop.Run(60);
 		Assert.Same(bait, far.GetComponent<AttackHandler>().getTarget());
+		bait.GetComponent<HealthHandler>().kill();
+		FrameLoop.Run(60);
+		Assert.Same(player, far.GetComponent<AttackHandler>().getTarget());
+	}
+
+	[Fact]
+	public void AnEnemyShowsItsSpawnEffectAndWaitsOutItsSpawnAnimationAndOneFallenOutOfTheWorldDies()
+	{
+		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_GROUND_EXPLOSION, initialPoolSize = 1, resourcePath = "Effects/SpawnDust" } });
+		Zombies();
+		SpiderAI spider = Enemy<SpiderAI>(player, 10);
+		spider.enemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN;
+		spider.spawn = new AnimationClip { name = "Spawn" };
+		spider.spawnEffect = PoolIds.POOLED_GROUND_EXPLOSION;
+		spider.gameObject.AddComponent<Animation>().AddClip(spider.spawn, "Spawn");
+		Vector3 start = spider.transform.position;
+		FrameLoop.Run(50);
+		Assert.Equal(start, spider.transform.position);
+		Assert.Equal(start, GameObject.Find("SpawnDust(Clone)").transform.position);
+		FrameLoop.Run(30);
+		Assert.NotEqual(start, spider.transform.position);
+		spider.transform.position = new Vector3(0, -2000, 0);
+		FrameLoop.Run(2);
+		Assert.False(spider.gameObject.activeSelf);
+		Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_ZOMBIE_PLAIN));
 	}
 
 	[Fact]
@@ -172,10 +207,7 @@ public class EnemyJobsTests : System.IDisposable
 	public void ASpiderShooterStopsAtItsRangeAndShootsBulletsThatHurtThePlayer()
 	{
 		GameObject player = Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, damage = 10, firerate = 0.5f, range = 4, projectileSpeed = 10, clipSize = -1, nrOfBullets = 1, initialPoolSize = 1, resourcePath = "Enemies/SpiderBullet" });
-		GameObject prefab = Resources.Load<GameObject>("Enemies/SpiderBullet");
-		prefab.AddComponent<BoxCollider>();
-		prefab.AddComponent<LinearMovementHandler>();
-		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
+		Bullet("Enemies/SpiderBullet");
 		player.AddComponent<AttackTarget>().defaultPriority = 1;
 		var spider = new GameObject("SpiderShooter");
 		spider.transform.position = player.transform.position + new Vector3(12, 0, 0);
@@ -317,6 +349,49 @@ public class EnemyJobsTests : System.IDisposable
 		Assert.Equal(10, zombies.Length);
 		Assert.All(zombies, z => Assert.InRange(Vector3.Distance(z.transform.position, player.transform.position), 4.9f, 7.1f));
 		Assert.Equal(10, zombies.Select(z => z.transform.position).Distinct().Count());
+	}
+
+	[Fact]
+	public void ASpawnersWaveKeepsToTheMissionsWeightsOfEnemyKinds()
+	{
+		GameObject player = Level();
+		Zombies();
+		GameObject tank = Resources.Load<GameObject>("Enemies/Tank");
+		tank.AddComponent<BoxCollider>().size = new Vector3(0.5f, 2f, 0.5f);
+		Inspector.Set(tank.AddComponent<HealthHandler>(), "type", HealthType.TYPE_HOSTILE, "healthBase", 50f);
+		var config = ListConfig<EnemySpecs, EnemyIds>.instance;
+		config.specs = config.specs.Append(new EnemySpecs { id = EnemyIds.ENEMY_JUNGLE_TANK, resourcePath = "Enemies/Tank" }).ToArray();
+		GameData.Instance.GetCurrentMission().EasyModeWeights = new[] { new WeightedEnemy { EnemyId = EnemyIds.ENEMY_ZOMBIE_PLAIN, Weight = 2 }, new WeightedEnemy { EnemyId = EnemyIds.ENEMY_JUNGLE_TANK, Weight = 1 } };
+		var spawner = Inspector.Add<ObjectiveEnemySpawner>("Spawner", "spawnerSettings", new EnemySpawnerSettings { MaxEnemiesCount = 6, EnemiesPerWaveCount = 6, WaveInterval = 1 });
+		spawner.transform.position = player.transform.position + new Vector3(5, 0, 0);
+		FrameLoop.Step();
+		spawner.SetSpawnerActive(true);
+		FrameLoop.Run(240);
+		var spawned = Object.FindObjectsOfType<HealthHandler>().Where(h => h.gameObject.activeSelf && h.name.EndsWith("(Clone)")).ToArray();
+		Assert.Equal(4, spawned.Count(h => h.name.StartsWith("Zombie")));
+		Assert.Equal(2, spawned.Count(h => h.name.StartsWith("Tank")));
+	}
+
+	[Fact]
+	public void AnEnemySpawnedToChaseGoesStraightForThePlayerAndOneMarkedWithASkullLosesItOnDeath()
+	{
+		GameObject player = Level();
+		Zombies();
+		GameObject prefab = Resources.Load<GameObject>("Enemies/Zombie");
+		prefab.AddComponent<Animator>();
+		prefab.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 6;
+		prefab.AddComponent<AIAttackHandler>();
+		prefab.AddComponent<ChaseAIAction>();
+		prefab.AddComponent<AIController>();
+		GameObject chaser = SpawnerUtils.SpawnEnemy(player.transform.position + new Vector3(15, 0, 0), EnemyIds.ENEMY_ZOMBIE_PLAIN, EnemyMode.Chase);
+		GameObject marked = SpawnerUtils.SpawnEnemy(player.transform.position + new Vector3(-20, 0, 0), EnemyIds.ENEMY_ZOMBIE_PLAIN, EnemyMode.Normal, true, false);
+		FrameLoop.Run(150);
+		Assert.True(Vector3.Distance(chaser.transform.position, player.transform.position) < 2);
+		Assert.Equal(player.transform.position + new Vector3(-20, 0, 0), marked.transform.position);
+		Assert.Equal(1, marked.transform.childCount);
+		marked.GetComponent<HealthHandler>().kill();
+		FrameLoop.Step();
+		Assert.Equal(0, marked.transform.childCount);
 	}
 
 	[Fact]
