@@ -13,12 +13,6 @@ public class AssistantDroneAI : MonoBehaviour
   {
     damage = DroneSkill.GetSkillValue(GameData.Instance.getSkills().DamageIncreaseUpgrade);
     targetChaseHandler = GetComponent<TargetChaseHandler>();
-    PoolSpecs boltSpecs = ListConfig<PoolSpecs, PoolIds>.getSpecs(PoolIds.POOLED_ELECTRIC_BULLET);
-    if (!ListConfig<PoolSpecs, PoolIds>.PoolExists(boltSpecs))
-    {
-      boltSpecs.poolSize = boltSpecs.initialPoolSize;
-      ListConfig<PoolSpecs, PoolIds>.AddNewElementsToPool(boltSpecs);
-    }
   }
 
   private void Update()
