@@ -403,6 +403,7 @@ public class EnemyJobsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.Equal(1.25f, elite.transform.localScale.x);
 		Assert.Equal(500, elite.GetComponent<HealthHandler>().getMaxHealth());
+		Assert.NotNull(elite.transform.Find("EliteSkullSprite(Clone)"));
 		Assert.True(elite.activeSelf);
 		elite.transform.position = player.transform.position + new Vector3(40, 0, 0);
 		FrameLoop.Run(61);

@@ -47,6 +47,7 @@ namespace UnityEngine
 					made = ScriptType(asset["m_Script"]?.ToString()) ?? typeof(TextAsset);
 				}
 				if (made == typeof(TextAsset)) return type.IsAssignableFrom(made) ? new TextAsset(json) : null;
+				if (made.Assembly == typeof(Object).Assembly && !made.IsAbstract) return Blank(made); // a placeholder for art that is loaded without its type
 				if (!typeof(ScriptableObject).IsAssignableFrom(made) || made.IsAbstract) return null;
 				var so = (ScriptableObject)Activator.CreateInstance(made, true);
 				Cloner.InitSerialized(so);
@@ -57,11 +58,14 @@ namespace UnityEngine
 			}
 			if (type == typeof(Object) || type == typeof(GameObject)) return GameObject.Asset(Path.GetFileName(path));
 			if (type.Assembly == typeof(Object).Assembly && !typeof(Component).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(TextAsset) && !type.IsAbstract)
-			{
-				try { return (Object)Activator.CreateInstance(type, true); }
-				catch (MissingMethodException) { return (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
-			}
+				return Blank(type);
 			return null;
+		}
+
+		static Object Blank(Type type)
+		{
+			try { return (Object)Activator.CreateInstance(type, true); }
+			catch (MissingMethodException) { return (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
 		}
 
 		/// <summary>The folder under Resources, its names matched without case as Unity's lookup does.</summary>
