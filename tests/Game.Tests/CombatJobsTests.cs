@@ -13,7 +13,7 @@ public class CombatJobsTests : System.IDisposable
 	public void Dispose() { new MissionJobsTests().Dispose(); }
 
 	/// <summary>The Game scene of a mission that lasts, its player able to walk.</summary>
-	static LevelController Level()
+	internal static LevelController Level()
 	{
 		MissionJobsTests.StartGame(0);
 		PioneerSkills skills = GameData.Instance.getSkills();
@@ -228,6 +228,84 @@ public class CombatJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void HoldingAttackAimsAtTheClosestEnemyInSightAndRangeMarksAndShootsItThenTheNext()
+	{
+		LevelController level = Level();
+		WeaponSpecs weapon = Weapon("LinearMovementHandler");
+		PlayerShootingHandler gun = Gun(level, weapon, 10f);
+		gun.targetingIndicatorPrefab = new GameObject("Indicator");
+		var button = new GameObject("AttackButton", typeof(Button)).AddComponent<AttackButton>();
+		gun.attackButton = button;
+		Inspector.Add<LevelInfo>("LevelInfo");
+		Vector3 p = level.player.transform.position;
+		new GameObject("Wall", typeof(BoxCollider)).transform.position = p + Vector3.left;
+		HealthHandler[] enemies = BulletKindsTests.Enemies(p + Vector3.forward * 5, p + Vector3.right * 4, p + Vector3.left * 2, p + Vector3.back * 8);
+
+		button.OnPointerDown(null);
+		FrameLoop.Run(3);
+		Assert.Same(enemies[1].gameObject, gun.getTarget());
+		GameObject indicator = GameObject.Find("Indicator(Clone)");
+		Assert.Equal(enemies[1].transform.position + Vector3.down * 0.5f, indicator.transform.position);
+		FrameLoop.Run(12);
+		BulletHandler bullet = ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].First(b => b.activeSelf).GetComponent<BulletHandler>();
+		Assert.True(bullet.transform.position.x > p.x + 1 && Mathf.Abs(bullet.transform.position.z - p.z) < 0.1f);
+
+		enemies[1].getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, level.player);
+		FrameLoop.Run(3);
+		Assert.Same(enemies[0].gameObject, gun.getTarget());
+		Assert.Equal(enemies[0].transform.position + Vector3.down * 0.5f, indicator.transform.position);
+		enemies[0].getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, level.player);
+		FrameLoop.Run(3);
+		Assert.Null(gun.getTarget());
+		Assert.False(indicator.activeSelf);
+	}
+
+	[Fact]
+	public void ATurretAimsAtTheClosestEnemyInRangeAndItsAnimationFiresWithAFlashUntilItsClipReloads()
+	{
+		WeaponSpecs weapon = Weapon("LinearMovementHandler");
+		weapon.clipSize = 2;
+		weapon.reloadTime = 1;
+		weapon.isWeaponWithMuzzleFlash = true;
+		weapon.muzzleFlashPath = "CombatTestFlash";
+		weapon.muzzleFlashTime = 0.1f;
+		GameObject player = EnemyJobsTests.Level(weapon);
+		((GameObject)Resources.Load(weapon.muzzleFlashPath)).AddComponent<MuzzleFlash>();
+		Vector3 p = player.transform.position;
+		HealthHandler[] enemies = BulletKindsTests.Enemies(p + Vector3.right * 15, p + Vector3.right * 9);
+		var turret = new GameObject("Turret", typeof(BoxCollider));
+		turret.transform.position = p + Vector3.right * 5;
+		var muzzle = new GameObject("Muzzle").transform;
+		muzzle.SetParent(turret.transform, false);
+		Inspector.Set(turret.AddComponent<TurretShootingHandler>(), "weaponId", weapon.id, "bulletSpawn", muzzle, "bulletSpawns", new Transform[0], "ShellEmiters", new ParticleSystem[0]);
+		turret.AddComponent<TurretAI>();
+		FrameLoop.Run(40);
+		Assert.Same(enemies[1].gameObject, turret.GetComponent<AttackHandler>().getTarget());
+		GameObject flash = muzzle.GetComponentInChildren<MuzzleFlash>(true).gameObject;
+		int Flying() => ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].Count(b => b.activeSelf);
+
+		float[] turns = new float[2];
+		for (int shot = 0; shot < 3; shot++)
+		{
+			turret.SendMessage(shot == 1 ? "SpawnRightBullet" : "SpawnLeftBullet");
+			FrameLoop.Run(2);
+			Assert.Equal(shot == 2 ? 2 : shot + 1, Flying());
+			if (shot < 2) turns[shot] = flash.transform.localEulerAngles.y;
+			Assert.Equal(shot < 2, flash.activeSelf);
+			FrameLoop.Run(8);
+			Assert.False(flash.activeSelf);
+		}
+		Assert.NotEqual(turns[0], turns[1]);
+		BulletHandler bullet = ListConfig<WeaponSpecs, WeaponIds>.instance.pool[weapon.id].First(b => b.activeSelf).GetComponent<BulletHandler>();
+		Assert.True(bullet.transform.position.x > turret.transform.position.x + 1);
+		FrameLoop.Run(60);
+		Assert.Equal(0, Flying());
+		turret.SendMessage("SpawnLeftBullet");
+		FrameLoop.Run(2);
+		Assert.Equal(1, Flying());
+	}
+
+	[Fact]
 	public void AnItemSlotPlacesItsItemBesideThePlayerCountsTheUseAndWaitsForItsCooldown()
 	{
 		LevelController level = Level();
@@ -286,5 +364,164 @@ public class CombatJobsTests : System.IDisposable
 		Assert.Equal(health.getMaxHealth(), health.getHealth());
 		Assert.True(turret.GetComponent<TurretShootingHandler>().enabled && bar.activeSelf);
 		Assert.False(handler.progressBase.activeSelf);
+	}
+
+	/// <summary>The player's mech as its prefab holds it: its health of the passive cards (the first card locked, the others bought), its body and blood effects.</summary>
+	static PlayerHealthHandler Mech(float regeneration, float thorns)
+	{
+		PioneerSkills skills = GameData.Instance.getSkills();
+		foreach (var (card, value) in new[] { (skills.PassiveIncreasedHealth, 200f), (skills.PassiveHealthRegeneration, regeneration), (skills.PassiveMeleeDamageReturn, thorns) })
+		{
+			var upgrade = new SkillUpgrade { UpgradeType = ScriptableObject.CreateInstance<SkillUpgradeType>(), Values = new[] { value } };
+			Inspector.Set(card, "upgrades", new System.Collections.Generic.List<SkillUpgrade> { upgrade }, "skillUpgrades", null);
+			skills.SkillsDictionary[card.Id] = card;
+			if (card != skills.PassiveIncreasedHealth) GameData.Instance.AddBoughtSkillId(card.Id);
+		}
+		var mech = new GameObject("Mech", typeof(Animator), typeof(ThirdPersonCharacter), typeof(BoxCollider));
+		new GameObject("Body", typeof(SkinnedMeshRenderer)).transform.SetParent(mech.transform, false);
+		return Inspector.Set(mech.AddComponent<PlayerHealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "autoHealTickRate", 1, "healthBarRoot", new GameObject("Bar"), "bodyPosition", mech.GetComponent<Collider>(),
+			"deathBloodEffect", new GameObject("Blood").AddComponent<ParticleSystem>(), "deathBloodPuddle", new GameObject("Puddle").AddComponent<ParticleSystem>(), "hitBloodEffect", new GameObject("Hit").AddComponent<ParticleSystem>());
+	}
+
+	[Fact]
+	public void ThePlayersMechRegeneratesHealthEachTickAndItsThornsHurtWhoHitsItInMelee()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, range = 1 }, new WeaponSpecs { id = WeaponIds.SHOTGUN, range = 9 });
+		Image vignette = new GameObject("VignetteEffect", typeof(RectTransform)).AddComponent<Image>();
+		PlayerHealthHandler mech = Mech(5, 50);
+		HealthHandler[] enemies = BulletKindsTests.Enemies(player.transform.position + Vector3.right * 20, player.transform.position + Vector3.right * 30);
+		enemies[0].gameObject.AddComponent<MeleeHandler>().weaponId = WeaponIds.ASSAULT_RIFLE;
+		enemies[1].gameObject.AddComponent<MeleeHandler>().weaponId = WeaponIds.SHOTGUN;
+		FrameLoop.Step();
+		Assert.Equal(200, mech.getMaxHealth());
+		Assert.False(vignette.gameObject.activeSelf);
+
+		mech.getHit(Vector3.zero, 160, DamageType.TYPE_DEFAULT, enemies[0].gameObject);
+		mech.getHit(Vector3.zero, 20, DamageType.TYPE_DEFAULT, enemies[1].gameObject);
+		mech.getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null);
+		Assert.Equal(new[] { 20f, 100f }, System.Array.ConvertAll(enemies, e => e.getHealth()));
+		Assert.Equal(10f, mech.getHealth());
+		FrameLoop.Run(2);
+		Assert.True(vignette.gameObject.activeSelf);
+		Assert.Equal(0.45f, vignette.color.a, 2);
+		FrameLoop.Run(60);
+		Assert.Equal(20f, mech.getHealth());
+		FrameLoop.Run(60);
+		Assert.Equal(30f, mech.getHealth());
+		mech.getHit(Vector3.zero, -500, DamageType.TYPE_HEAL, null);
+		FrameLoop.Run(2);
+		Assert.Equal(200f, mech.getHealth());
+		Assert.False(vignette.gameObject.activeSelf);
+	}
+
+	/// <summary>An enemy that can be stunned, with its melee attack and its movement.</summary>
+	static HealthHandler Stunnable(GameObject player)
+	{
+		FrameLoop.Run(20);
+		return BulletKindsTests.Enemies(new[] { typeof(MeleeHandler), typeof(LinearMovementHandler) }, player.transform.position + Vector3.right * 5)[0];
+	}
+
+	[Fact]
+	public void AStunningBulletStopsItsTargetsMovementAndAttacksForItsTime()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true });
+		HealthHandler enemy = Stunnable(player);
+		var bullet = new GameObject("Bullet", typeof(BoxCollider), typeof(LinearMovementHandler), typeof(BulletHandler)).GetComponent<BulletHandler>();
+		Inspector.Set(bullet.gameObject.AddComponent<TargetStatusEffect>(), "status", StatusEffectIds.STATUS_STUNNED, "duration", 1f);
+		FrameLoop.Step();
+		bullet.init(12, 1, 10, DamageType.TYPE_DEFAULT, player);
+
+		bullet.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+		FrameLoop.Run(30);
+		Assert.Equal(90f, enemy.getHealth());
+		Assert.False(enemy.GetComponent<MeleeHandler>().enabled || enemy.GetComponent<LinearMovementHandler>().enabled);
+		FrameLoop.Run(35);
+		Assert.True(enemy.GetComponent<MeleeHandler>().enabled && enemy.GetComponent<LinearMovementHandler>().enabled);
+	}
+
+	[Fact]
+	public void AChargeStunsForASecondAndAStunnedEnemysHitBoneHoldsStill()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true });
+		HealthHandler enemy = Stunnable(player);
+		Inspector.Set(enemy, "hitAnimationBone", new GameObject("Bone").transform, "hitRotationAmount", 10f, "hitRotationAxis", Vector3.up);
+		enemy.getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Step();
+		Assert.NotEqual(Quaternion.identity, enemy.hitAnimationBone.rotation);
+		Assert.True(enemy.GetComponent<MeleeHandler>().enabled);
+
+		FrameLoop.Run(20);
+		enemy.hitAnimationBone.rotation = Quaternion.identity;
+		enemy.getHit(Vector3.zero, 10, DamageType.TYPE_CHARGE, player);
+		FrameLoop.Run(55);
+		Assert.Equal(Quaternion.identity, enemy.hitAnimationBone.rotation);
+		Assert.False(enemy.GetComponent<MeleeHandler>().enabled || enemy.GetComponent<LinearMovementHandler>().enabled);
+		FrameLoop.Run(10);
+		Assert.True(enemy.GetComponent<MeleeHandler>().enabled);
+	}
+
+	[Fact]
+	public void AFrozenBossIsOnlySlowedToHalfSpeedUntilItThaws()
+	{
+		GameObject boss = BossJobsTests.Boss(EnemyJobsTests.Level(), 12);
+		GameData.Instance.getCampaign().EasyModeMultipliers.EnemyHealthMultiplier = new AnimationCurve(new Keyframe(0, 1));
+		boss.AddComponent<MeshRenderer>();
+		boss.AddComponent<Animation>();
+		Inspector.Set(boss.AddComponent<StatusEffectHandler>(), "effects", new[] { new StatusEffect { id = StatusEffectIds.STATUS_FROZEN } });
+		var movement = boss.AddComponent<LinearMovementHandler>();
+		movement.speed = 4;
+		boss.AddComponent<BossEnemyHandler>();
+		FrameLoop.Run(2);
+
+		boss.GetComponent<StatusEffectHandler>().applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f);
+		FrameLoop.Run(30);
+		Assert.True(movement.enabled);
+		Assert.Equal(2f, movement.speed);
+		FrameLoop.Run(35);
+		Assert.Equal(4f, movement.speed);
+	}
+
+	[Fact]
+	public void APoisonAreaHurtsTheFriendsWithinFiveMetresEveryHalfSecondForItsDuration()
+	{
+		GameObject player = EnemyJobsTests.Level();
+		HealthHandler enemy = BulletKindsTests.Enemies(player.transform.position + Vector3.right * 4)[0];
+		var area = Inspector.Add<AreaDamage>("PoisonCloud", "Damage", 10f, "Duration", 1.25f);
+		area.transform.position = player.transform.position + Vector3.right * 3;
+		FrameLoop.Run(2);
+		Assert.Equal(995f, player.GetComponent<HealthHandler>().getHealth());
+		FrameLoop.Run(30);
+		Assert.Equal(990f, player.GetComponent<HealthHandler>().getHealth());
+		FrameLoop.Run(120);
+		Assert.Equal(985f, player.GetComponent<HealthHandler>().getHealth());
+		Assert.Equal(100f, enemy.getHealth());
+	}
+
+	[Fact]
+	public void AnEnemysHealthBarFollowsItOnScreenShowsItsHealthAndGoesWithIt()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE });
+		LevelController level = LevelController.Instance;
+		level.healthElementPrefab = Play.Scenes.Add<HealthBarElement>(new GameObject("HealthBar", typeof(RectTransform))).gameObject;
+		level.healthElementPrefab.SetActive(false);
+		level.elementsParent = new GameObject("Canvas", typeof(Canvas)).transform;
+		new GameObject("CameraMain").AddComponent<CameraMain>();
+		var enemy = Inspector.Add<HealthHandler>("Enemy", "type", HealthType.TYPE_HOSTILE, "healthBase", 100f, "useGenericDeath", true);
+		enemy.transform.position = player.transform.position + Vector3.forward * 5;
+		enemy.gameObject.AddComponent<HealthBarAssigner>();
+		FrameLoop.Run(120);
+		HealthBarElement bar = level.elementsParent.GetComponentInChildren<HealthBarElement>();
+		Assert.Same(bar.healthFill, enemy.healthbar);
+		Assert.Equal(1f, bar.healthFill.fillAmount, 2);
+		Vector2 at = bar.GetComponent<RectTransform>().anchoredPosition;
+
+		enemy.getHit(Vector3.zero, 50, DamageType.TYPE_DEFAULT, player);
+		enemy.transform.position += Vector3.right * 2;
+		FrameLoop.Run(120);
+		Assert.Equal(0.5f, bar.healthFill.fillAmount, 2);
+		Assert.True(bar.GetComponent<RectTransform>().anchoredPosition.x > at.x);
+		enemy.getHit(Vector3.zero, 50, DamageType.TYPE_DEFAULT, player);
+		FrameLoop.Step();
+		Assert.False(bar.gameObject.activeSelf || bar.healthBase.activeSelf);
 	}
 }

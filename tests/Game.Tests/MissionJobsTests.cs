@@ -150,13 +150,24 @@ public class MissionJobsTests : System.IDisposable
 		StartGame(0);
 		GameData gameData = GameData.Instance;
 		int coins = gameData.getCoins(), xp = gameData.getPlayerXp();
+		XpLevelProgressHandler xpBar = null;
 		ResultsScreenHandler results = Won(() =>
 		{
 			LevelController.Instance.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null, true, "Grenade");
 			gameData.recordCollectible(GameCurrency.GEMS, 3, CoinsSources.SOURCE_ENEMY);
+			xpBar = LevelController.Instance.resultsScreen.xpLevelProgressHandler; // shown with the success screen that holds it
+			xpBar.transform.SetParent(LevelController.Instance.resultsScreen.successScreen.transform, false);
+			xpBar.gameObject.SetActive(true);
 		}, Star<FinishMissionStarCondition>(), Star<AvoidGettingHitStarCondition>());
 
 		Assert.True(results.successScreen.activeSelf);
+		Assert.Equal("+200", xpBar.XpTextToUpdate.text);
+		Assert.StartsWith(xp + 200 + " / ", xpBar.playerXpText.text);
+		Assert.Equal("Finish the mission", results.starContainers[0].description.text);
+		Assert.Equal("Don't get hit", results.starContainers[1].description.text);
+		Assert.True(results.starContainers[0].starIconSuccess.gameObject.activeSelf);
+		Assert.True(results.starContainers[1].starIconFail.gameObject.activeSelf);
+		Assert.False(results.starContainers[1].starIconSuccess.gameObject.activeSelf);
 		int won = gameData.getSessionMandatoryObjectivesCoins();
 		Assert.True(won > 0);
 		gameData = ChestJobsTests.Reloaded(gameData);
@@ -202,7 +213,7 @@ public class MissionJobsTests : System.IDisposable
 	}
 
 	/// <summary>A person to escort: its walker, its body with health, its animator and what enemies aim at.</summary>
-	static ObjectiveData Escort()
+	internal static ObjectiveData Escort()
 	{
 		var escort = Scenes.Add<Escort>();
 		escort.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>();
@@ -308,5 +319,57 @@ public class MissionJobsTests : System.IDisposable
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(LevelEndState.STATE_CANCELLED, GameData.Instance.getReturningFromLevelState());
 		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void TheBackButtonPausesTheGameUnlessAPopupTakesIt(bool popupOpen)
+	{
+		StartGame(0);
+		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 10) });
+		level.pauseScreen.controller = level;
+		level.pauseScreen.objectsToHide = new System.Collections.Generic.List<GameObject>();
+		Scenes.Add<BackButtonHandler>();
+		FrameLoop.Step();
+		bool closed = false;
+		if (popupOpen)
+			GameData.Instance.setAndroidBackButtonAction(() => closed = true);
+
+		Input.PressKey(KeyCode.Escape);
+		FrameLoop.Step();
+
+		Assert.Equal(popupOpen, closed);
+		Assert.Equal(!popupOpen, level.pauseScreen.isPaused());
+		Assert.Equal(popupOpen ? 1f : 0f, Time.timeScale);
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void TheWaveClearedPanelShowsItsRewardUnlessAlreadyWonThenHidesItself(bool alreadyWon)
+	{
+		StartGame(0);
+		var panel = new GameObject("WaveCleared", typeof(CanvasGroup));
+		panel.SetActive(false);
+		WaveClearedPanelHandler handler = Scenes.Add<WaveClearedPanelHandler>(panel);
+		handler.RewardAmountTexts = new[] { Scenes.Add<UnityEngine.UI.Text>() };
+		handler.Particles = new[] { Scenes.Add<ParticleSystem>() };
+		handler.Particles[0].Play();
+		handler.rewardIconGems = new Sprite();
+		panel.SetActive(true);
+		handler.SetReward(RewardType.REWARD_GEMS, 5, null, alreadyWon);
+		FrameLoop.Run(30);
+		Assert.Equal(!alreadyWon, handler.Reward.activeSelf && handler.RewardIcon.gameObject.activeSelf);
+		Assert.Equal(alreadyWon ? null : handler.rewardIconGems, handler.RewardIcon.sprite);
+		if (!alreadyWon)
+			Assert.Equal("x5", handler.RewardAmountTexts[0].text);
+		Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
+
+		FrameLoop.Run(60);
+		Assert.False(handler.Particles[0].isPlaying);
+		Assert.True(panel.activeSelf);
+		FrameLoop.Run(100);
+		Assert.False(panel.activeSelf);
 	}
 }

@@ -99,9 +99,7 @@ public class ObjectiveRulesTests : System.IDisposable
 	public void TheToiToiShakesOutABandageOnceThePlayerCameAndPickingItUpCompletesTheObjective()
 	{
 		MissionJobsTests.StartGame(0);
-		var bandage = new GameObject("Bandage");
-		bandage.SetActive(false);
-		bandage.AddComponent<CollectHandler>();
+		GameObject bandage = ObjectiveJobsTests.Collectible("Bandage");
 		var spawn = new GameObject("BandageSpawn");
 		spawn.transform.position = new Vector3(0, 0.5f, 10);
 		MissionJobsTests.Level(new[] { MissionJobsTests.Objective<ToiToi>(false, "areaSpecificData", new AreaSpecificData { AreaRadius = 5 },
@@ -277,5 +275,36 @@ public class ObjectiveRulesTests : System.IDisposable
 		zombies[1].kill();
 		FrameLoop.Step();
 		Assert.True(objective.IsObjectiveCompleted);
+	}
+
+	[Fact]
+	public void BossStarsAreLostForATooLateDefeatTooLittleGearDamageOrAFinalBlowFromTheGun()
+	{
+		Assert.False(ObjectiveJobsTests.BossStarEarned(MissionJobsTests.Star<DefeatBossUnderGivenTime>("2"), 3, 0, (1, false)));
+		Assert.False(ObjectiveJobsTests.BossStarEarned(MissionJobsTests.Star<DealDamageWithGearStarCondition>("0.5"), 1, 0, (0.4f, true), (0.6f, false)));
+		Assert.False(ObjectiveJobsTests.BossStarEarned(ObjectiveJobsTests.FinalDamage(FinalDamageStarCondition.FinalDamageConditionType.FINAL_DAMAGE_WITH_GEAR), 1, 0, (0.1f, true), (0.9f, false)));
+	}
+
+	[Theory]
+	[InlineData(FinalDamageStarCondition.FinalDamageConditionType.HAVING_LESS_THAN_X_HP, true)]
+	[InlineData(FinalDamageStarCondition.FinalDamageConditionType.HAVING_MORE_THAN_X_HP, false)]
+	public void TheBossFinalBlowStarJudgesThePlayersHealthLeft(FinalDamageStarCondition.FinalDamageConditionType kind, bool earned)
+	{
+		Assert.Equal(earned, ObjectiveJobsTests.BossStarEarned(ObjectiveJobsTests.FinalDamage(kind, "0.5"), 3, 0.7f, (1, false)));
+	}
+
+	[Theory]
+	[InlineData(AreaSpecificData.AreaActivationMode.Circle_Stay, false)]
+	[InlineData(AreaSpecificData.AreaActivationMode.Single, true)]
+	public void AnEscortedPersonLeftBehindStopsOnlyWhenItsCircleNeedsThePlayerToStay(AreaSpecificData.AreaActivationMode mode, bool walksOn)
+	{
+		Transform escort = ObjectiveJobsTests.Escorting(out Objective objective, mode);
+		ObjectiveJobsTests.Follow(escort, 60);
+		LevelController.Instance.player.transform.position = escort.position + new Vector3(30, 0, 0);
+		FrameLoop.Run(60);
+		Vector3 left = escort.position;
+		FrameLoop.Run(60);
+		Assert.Equal(walksOn, left != escort.position);
+		Assert.False(objective.IsObjectiveCompleted);
 	}
 }

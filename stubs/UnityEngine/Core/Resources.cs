@@ -20,10 +20,13 @@ namespace UnityEngine
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			string key = path + "|" + systemTypeInstance.FullName;
+			string key = path + "|" + systemTypeInstance.FullName, prefabKey = path + "|" + typeof(GameObject).FullName;
 			if (loaded.TryGetValue(key, out Object cached) && cached != null) return cached;
+			// A prefab is one asset whether asked for as an Object or as a GameObject.
+			if (systemTypeInstance == typeof(Object) && loaded.TryGetValue(prefabKey, out cached) && cached != null) return cached;
 			Object asset = Read(path, systemTypeInstance);
 			if (asset != null) { asset.name = Path.GetFileName(path); loaded[key] = asset; }
+			if (asset is GameObject) loaded[prefabKey] = asset;
 			return asset;
 		}
 
@@ -44,6 +47,7 @@ namespace UnityEngine
 					made = ScriptType(asset["m_Script"]?.ToString()) ?? typeof(TextAsset);
 				}
 				if (made == typeof(TextAsset)) return type.IsAssignableFrom(made) ? new TextAsset(json) : null;
+				if (made.Assembly == typeof(Object).Assembly && !made.IsAbstract) return Blank(made); // a placeholder for art that is loaded without its type
 				if (!typeof(ScriptableObject).IsAssignableFrom(made) || made.IsAbstract) return null;
 				var so = (ScriptableObject)Activator.CreateInstance(made, true);
 				Cloner.InitSerialized(so);
@@ -54,11 +58,14 @@ namespace UnityEngine
 			}
 			if (type == typeof(Object) || type == typeof(GameObject)) return GameObject.Asset(Path.GetFileName(path));
 			if (type.Assembly == typeof(Object).Assembly && !typeof(Component).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(TextAsset) && !type.IsAbstract)
-			{
-				try { return (Object)Activator.CreateInstance(type, true); }
-				catch (MissingMethodException) { return (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
-			}
+				return Blank(type);
 			return null;
+		}
+
+		static Object Blank(Type type)
+		{
+			try { return (Object)Activator.CreateInstance(type, true); }
+			catch (MissingMethodException) { return (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
 		}
 
 		/// <summary>The folder under Resources, its names matched without case as Unity's lookup does.</summary>
