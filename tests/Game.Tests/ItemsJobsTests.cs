@@ -471,4 +471,27 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.Equal(4, landed.Count);
 		Assert.All(landed.Values, at => Assert.True(Vector3.Scale(at - enemy.transform.position, new Vector3(1, 0, 1)).magnitude < 0.3f && at.y < 0.1f));
 	}
+
+	[Fact]
+	public void TheConsoleAddsGhostsBesideThePlayerKillsOneAndWithdrawsThemAll()
+	{
+		LevelController level = GhostLevel();
+		FrameLoop.Run(20);
+		ConsoleCommandManager.CallConsoleCommand("addGhost 2");
+		FrameLoop.Step();
+		List<GameObject> ghosts = GhostController.Instance.getSpawnedGhosts();
+		Assert.Equal(3, GameData.Instance.numberOfGhosts);
+		Assert.All(ghosts.Skip(1), ghost => Assert.InRange(Vector3.Distance(ghost.transform.position, level.player.transform.position), 0, 4.3f));
+
+		ConsoleCommandManager.CallConsoleCommand("killGhost");
+		ConsoleCommandManager.CallConsoleCommand("killGhost");
+		Assert.Equal(new[] { true, true, false }, ghosts.Select(ghost => ghost.GetComponent<HealthHandler>().isDead()));
+		ConsoleCommandManager.CallConsoleCommand("removeGhost");
+		FrameLoop.Step();
+		Assert.Equal(new[] { false, false, true }, ghosts.Select(ghost => ghost == null));
+		ConsoleCommandManager.CallConsoleCommand("removeGhosts");
+		FrameLoop.Step();
+		Assert.All(ghosts, ghost => Assert.True(ghost == null));
+		Assert.Equal(0, GameData.Instance.numberOfGhosts);
+	}
 }

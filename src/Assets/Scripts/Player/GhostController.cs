@@ -136,6 +136,7 @@ public class GhostController : MonoBehaviour
             HealthHandler health = ghost.GetComponent<HealthHandler>();
             if (!health.isDead())
             {
+                health.setHealth(0);
                 health.kill();
                 return;
             }
