@@ -38,8 +38,8 @@ public class ItemsJobsTests : System.IDisposable
 		return prefab;
 	}
 
-	[Fact]
-	public void TheAssistantDronePullsInGemsNearItAndZapsTheClosestEnemy()
+	/// <summary>A level with the drone twenty steps from the player, its bolts pooled, a gem and an enemy at the given distances from it.</summary>
+	static (GameObject drone, CollectibleHandler gem, HealthHandler enemy) Drone(float speed, float gemAway, float enemyAway)
 	{
 		GameObject player = EnemyJobsTests.Level();
 		Pooled(PoolIds.POOLED_ELECTRIC_BULLET, typeof(BoxCollider), typeof(LinearMovementHandler), typeof(BulletHandler));
@@ -47,18 +47,26 @@ public class ItemsJobsTests : System.IDisposable
 		drone.SetActive(false);
 		drone.transform.position = player.transform.position + new Vector3(20, 0, 0);
 		drone.AddComponent<BoxCollider>();
-		drone.AddComponent<TargetChaseHandler>().speed = 2;
+		drone.AddComponent<TargetChaseHandler>().speed = speed;
 		Inspector.Set(drone.AddComponent<AssistantDroneAI>(), "ModelTransform", drone.transform, "DroneSkill", Card((GameData.Instance.getSkills().DamageIncreaseUpgrade, 7)));
 		var gem = Inspector.Add<CollectibleHandler>("Gem", "currencyType", GameCurrency.GEMS);
-		gem.transform.position = drone.transform.position + new Vector3(0, 0, 2);
-		HealthHandler enemy = Enemy(drone.transform.position + new Vector3(6, 0, 0));
+		gem.transform.position = drone.transform.position + new Vector3(0, 0, gemAway);
+		HealthHandler enemy = Enemy(drone.transform.position + new Vector3(enemyAway, 0, 0));
 		FrameLoop.Step();
 		drone.SetActive(true);
+		return (drone, gem, enemy);
+	}
 
+	static BulletHandler[] Bolts() { return System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy); }
+
+	[Fact]
+	public void TheAssistantDronePullsInGemsNearItAndZapsTheClosestEnemy()
+	{
+		var (drone, gem, enemy) = Drone(2, 2, 6);
 		FrameLoop.Run(30);
 		Assert.Equal(1, GameData.Instance.getSessionGemCount());
 		Assert.True(Vector3.Distance(gem.transform.position, drone.transform.position) < 2);
-		var bolts = System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		BulletHandler[] bolts = Bolts();
 		Assert.Equal(3, bolts.Length);
 		bolts[0].SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
 		Assert.Equal(93, enemy.getHealth());
@@ -493,5 +501,14 @@ public class ItemsJobsTests : System.IDisposable
 		FrameLoop.Step();
 		Assert.All(ghosts, ghost => Assert.True(ghost == null));
 		Assert.Equal(0, GameData.Instance.numberOfGhosts);
+	}
+
+	[Fact]
+	public void TheDroneLeavesGemsAndEnemiesBeyondItsReachAlone()
+	{
+		Drone(0, 4, 10);
+		FrameLoop.Run(30);
+		Assert.Equal(0, GameData.Instance.getSessionGemCount());
+		Assert.Empty(Bolts());
 	}
 }
