@@ -511,4 +511,26 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.Equal(0, GameData.Instance.getSessionGemCount());
 		Assert.Empty(Bolts());
 	}
+
+	[Fact]
+	public void AnAnimatedItemWhoseTimeRunsOutStopsAttackingPlaysItsGoingAndLeavesAfterItsDelay()
+	{
+		GameObject prefab = Item(1);
+		Inspector.Set(prefab.AddComponent<PlayerSpawned>(), "AnimationControlledDeactivation", true, "DeactivationAnimatorTriggerName", "Fold", "ObjectDeactivationDelayTime", 0.5f);
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<MeleeHandler>();
+		new GameObject("Model", typeof(Animator)).transform.SetParent(prefab.transform);
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 6 } });
+		LevelController level = Level();
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(50);
+		PlayerSpawned item = Object.FindObjectOfType<PlayerSpawned>();
+		Assert.False(item.GetComponent<MeleeHandler>().preventAttacks);
+		FrameLoop.Run(15);
+		Assert.True(item.GetComponent<MeleeHandler>().preventAttacks && item.GetComponentInChildren<Animator>().GetBool("Fold"));
+		Assert.True(item.gameObject.activeSelf);
+		FrameLoop.Run(30);
+		Assert.False(item.gameObject.activeSelf);
+	}
 }
