@@ -313,7 +313,7 @@ public class ItemsJobsTests : System.IDisposable
 	/// <summary>A level, its ghost's beacon falling beside the player; its mission may end with a return to the beacon.</summary>
 	static LevelController GhostLevel(bool returnToBeacon = false)
 	{
-		Item();
+		Item().AddComponent<PlayerSpawned>();
 		Inspector.Add<GhostController>("Ghosts", "ghostPrefab", Ghost(), "ghostSkills", new List<EquipmentIds> { EquipmentIds.GRENADE });
 		LevelController level = !returnToBeacon ? Level() : MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1),
 			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = "OBJECTIVE_RETURN_TO_BEACON" }) }, (0, 1));
@@ -532,5 +532,19 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.True(item.gameObject.activeSelf);
 		FrameLoop.Run(30);
 		Assert.False(item.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void AGhostThrowsItsGrenadeBesideItWhenEnemiesCrowdItsTarget()
+	{
+		LevelController level = GhostLevel();
+		Vector3 crowd = level.player.transform.position + new Vector3(12, 0, 0);
+		foreach (Vector3 at in new[] { Vector3.zero, Vector3.forward, Vector3.back }) Enemy(crowd + at);
+		FrameLoop.Run(20);
+		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
+
+		GameObject Grenade() => ListConfig<EquipmentSpecs, EquipmentIds>.instance.pool[EquipmentIds.GRENADE].FirstOrDefault(item => item.activeSelf);
+		for (int i = 0; i < 240 && Grenade() == null; i++) FrameLoop.Step();
+		Assert.InRange(Vector3.Distance(Grenade().transform.position, ghost.transform.position), 1, 2);
 	}
 }
