@@ -254,22 +254,29 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.Null(near.getTarget());
 	}
 
+	/// <summary>The robot ally at the distance from the player: its body, health, melee gun (the shotgun's specs) and the chase after the player.</summary>
+	static GameObject Robot(GameObject player, float distance)
+	{
+		var robot = new GameObject("Robot");
+		robot.transform.position = player.transform.position + new Vector3(distance, 0, 0);
+		robot.AddComponent<BoxCollider>();
+		robot.AddComponent<Rigidbody>();
+		Inspector.Set(robot.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
+		Inspector.Set(robot.AddComponent<MeleeHandler>(), "weaponId", WeaponIds.SHOTGUN, "damageBase", 1f);
+		Inspector.Set(robot.AddComponent<TargetChaseHandler>(), "speed", 6f, "maxDistance", 3f, "maxAngleDelta", 720f);
+		robot.AddComponent<RobotFriendController>().recordKillFlag = false;
+		CombatJobsTests.Ground(player);
+		return robot;
+	}
+
 	[Fact]
 	public void TheRobotAllyFollowsThePlayerHitsThePlayersTargetAndItsDeathIsRecorded()
 	{
 		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, range = 1 }, new WeaponSpecs { id = WeaponIds.SHOTGUN, isMeleeAttack = true, damage = 10, firerate = 0.5f, range = 6 });
 		player.AddComponent<MeleeHandler>();
 		GameData.Instance.robotHPBoost = 0.5f;
-		var robot = new GameObject("Robot");
-		robot.transform.position = player.transform.position + new Vector3(15, 0, 0);
-		robot.AddComponent<BoxCollider>();
-		robot.AddComponent<Rigidbody>();
-		HealthHandler health = Inspector.Set(robot.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
-		Inspector.Set(robot.AddComponent<MeleeHandler>(), "weaponId", WeaponIds.SHOTGUN, "damageBase", 1f);
-		robot.AddComponent<TargetChaseHandler>().speed = 6;
-		Inspector.Set(robot.GetComponent<TargetChaseHandler>(), "maxDistance", 3f, "maxAngleDelta", 720f);
-		CombatJobsTests.Ground(player);
-		robot.AddComponent<RobotFriendController>().recordKillFlag = false;
+		GameObject robot = Robot(player, 15);
+		HealthHandler health = robot.GetComponent<HealthHandler>();
 		HealthHandler enemy = Enemy(player.transform.position + new Vector3(5, 0, 5));
 		FrameLoop.Step();
 		player.GetComponent<MeleeHandler>().setTarget(enemy.gameObject);
@@ -546,5 +553,23 @@ public class ItemsJobsTests : System.IDisposable
 		GameObject Grenade() => ListConfig<EquipmentSpecs, EquipmentIds>.instance.pool[EquipmentIds.GRENADE].FirstOrDefault(item => item.activeSelf);
 		for (int i = 0; i < 240 && Grenade() == null; i++) FrameLoop.Step();
 		Assert.InRange(Vector3.Distance(Grenade().transform.position, ghost.transform.position), 1, 2);
+	}
+
+	[Fact]
+	public void ARobotFarFromThePlayerDropsItsTargetAndHurriesBackAtTripleSpeed()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, range = 1 }, new WeaponSpecs { id = WeaponIds.SHOTGUN, isMeleeAttack = true, damage = 10, firerate = 0.5f, range = 6 });
+		player.AddComponent<MeleeHandler>();
+		GameObject robot = Robot(player, 30);
+		HealthHandler enemy = Enemy(robot.transform.position + new Vector3(2, 0, 0));
+		FrameLoop.Step();
+		player.GetComponent<MeleeHandler>().setTarget(enemy.gameObject);
+
+		FrameLoop.Run(2);
+		Assert.Null(robot.GetComponent<MeleeHandler>().getTarget());
+		Assert.Equal(18, robot.GetComponent<TargetChaseHandler>().speed);
+		FrameLoop.Run(240);
+		Assert.InRange(Vector3.Distance(robot.transform.position, player.transform.position), 2, 3.5f);
+		Assert.Equal(6, robot.GetComponent<TargetChaseHandler>().speed);
 	}
 }
