@@ -572,4 +572,23 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.InRange(Vector3.Distance(robot.transform.position, player.transform.position), 2, 3.5f);
 		Assert.Equal(6, robot.GetComponent<TargetChaseHandler>().speed);
 	}
+
+	[Fact]
+	public void NoCoinsDropAtNoDropChanceNorInALiveEventsLevel()
+	{
+		Item();
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs() });
+		LevelController level = Level();
+		HealthHandler unlucky = Enemy(level.player.transform.position + new Vector3(4, 0, 0));
+		Inspector.Set(unlucky.gameObject.AddComponent<CollectibleSource>(), "currencyType", GameCurrency.COINS, "dropChance", 0f);
+		FrameLoop.Step();
+		Inspector.Set(Inspector.Get(GameData.Instance, "_sessionData"), "liveEvent", new LiveEvent());
+		HealthHandler eventEnemy = Enemy(level.player.transform.position + new Vector3(-4, 0, 0));
+		eventEnemy.gameObject.AddComponent<CollectibleSource>().currencyType = GameCurrency.COINS;
+		FrameLoop.Step();
+
+		unlucky.kill();
+		eventEnemy.kill();
+		Assert.Empty(Object.FindObjectsOfType<CollectibleHandler>());
+	}
 }
