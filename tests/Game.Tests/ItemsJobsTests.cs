@@ -140,7 +140,7 @@ public class ItemsJobsTests : System.IDisposable
 		LevelController level = Level();
 		GameObject player = Player(level);
 		Vector3 front = player.transform.position + player.transform.forward * 3;
-		HealthHandler near = Enemy(front + Vector3.right * 2), far = Enemy(front + Vector3.right * 4);
+		HealthHandler near = Enemy(front + Vector3.right * 2), far = Enemy(front + Vector3.right * 4), friend = Inspector.Set(Enemy(front + Vector3.left), "type", HealthType.TYPE_FRIENDLY);
 		GameObject weapon = player.transform.Find("Spine_03/weapon").gameObject;
 		HealthHandler health = player.GetComponent<HealthHandler>();
 
@@ -155,7 +155,7 @@ public class ItemsJobsTests : System.IDisposable
 		GameObject smash = GameObject.Find("Smash(Clone)");
 		Assert.Equal(front, smash.transform.position);
 		Assert.Equal(60, near.getHealth());
-		Assert.Equal(100, far.getHealth());
+		Assert.Equal(new[] { 100f, 100f }, new[] { far.getHealth(), friend.getHealth() });
 
 		FrameLoop.Run(32);
 		Assert.True(swing == null && weapon.activeSelf);
@@ -317,8 +317,8 @@ public class ItemsJobsTests : System.IDisposable
 		return ghost;
 	}
 
-	/// <summary>A level, its ghost's beacon falling beside the player; its mission may end with a return to the beacon.</summary>
-	static LevelController GhostLevel(bool returnToBeacon = false)
+	/// <summary>A level, its ghost's beacon falling the distance away from the player; its mission may end with a return to the beacon.</summary>
+	static LevelController GhostLevel(bool returnToBeacon = false, float away = 4)
 	{
 		Item().AddComponent<PlayerSpawned>();
 		Inspector.Add<GhostController>("Ghosts", "ghostPrefab", Ghost(), "ghostSkills", new List<EquipmentIds> { EquipmentIds.GRENADE });
@@ -328,7 +328,7 @@ public class ItemsJobsTests : System.IDisposable
 		var beacon = new GameObject("Beacon");
 		new GameObject("Trail").transform.SetParent(beacon.transform);
 		Inspector.Set(beacon.AddComponent<GhostBeacon>(), "trail", beacon.transform.Find("Trail").gameObject).setGhostInfo("Ghost", 1);
-		beacon.transform.position = level.player.transform.position + new Vector3(4, 5, 0);
+		beacon.transform.position = level.player.transform.position + new Vector3(away, 5, 0);
 		return level;
 	}
 
@@ -590,5 +590,15 @@ public class ItemsJobsTests : System.IDisposable
 		unlucky.kill();
 		eventEnemy.kill();
 		Assert.Empty(Object.FindObjectsOfType<CollectibleHandler>());
+	}
+
+	[Fact]
+	public void AGhostThatLandsFarFromThePlayerComesToItsSide()
+	{
+		LevelController level = GhostLevel(false, 30);
+		FrameLoop.Run(20);
+		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
+		FrameLoop.Run(360);
+		Assert.True(Vector3.Distance(ghost.transform.position, level.player.transform.position) < 11);
 	}
 }
