@@ -38,6 +38,43 @@ public class ItemsJobsTests : System.IDisposable
 		return prefab;
 	}
 
+	/// <summary>A mission whose first item slot holds the item (the grenade's slot, its prefab blank but for what the test adds), set up before the level starts.</summary>
+	static GameObject Item(float duration = 0)
+	{
+		MissionJobsTests.StartGame(0);
+		PioneerSkills skills = GameData.Instance.getSkills();
+		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
+		GameData.Instance.setActiveSkill(0, EquipmentIds.GRENADE);
+		GameData.Instance.setActiveSkill(1, EquipmentIds.NONE);
+		GameData.Instance.setActiveSkill(2, EquipmentIds.NONE);
+		Inspector.Add<LevelInfo>("LevelInfo");
+		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, Duration = duration, resourcePath = "ItemsTest/Item" } };
+		return Resources.Load<GameObject>("ItemsTest/Item");
+	}
+
+	/// <summary>The Game scene of a mission that lasts.</summary>
+	static LevelController Level()
+	{
+		return MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 99) });
+	}
+
+	/// <summary>The level's player, armed and able to walk: its collider, gun, hands and movement.</summary>
+	static GameObject Player(LevelController level)
+	{
+		GameObject player = level.player;
+		player.AddComponent<BoxCollider>();
+		player.AddComponent<Rigidbody>();
+		CombatJobsTests.Ground(player);
+		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
+		player.AddComponent<TapToMove>();
+		player.AddComponent<ShootingHandler>();
+		foreach (string part in new[] { "Biped_Shadow:LMiddle1", "Biped_Shadow:RMiddle1", "weapon" })
+			new GameObject(part).transform.SetParent(player.transform.Find("Spine_03"), false);
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		FrameLoop.Step();
+		return player;
+	}
+
 	/// <summary>A level with the drone twenty steps from the player, its bolts pooled, a gem and an enemy at the given distances from it.</summary>
 	static (GameObject drone, CollectibleHandler gem, HealthHandler enemy) Drone(float speed, float gemAway, float enemyAway)
 	{
@@ -57,7 +94,65 @@ public class ItemsJobsTests : System.IDisposable
 		return (drone, gem, enemy);
 	}
 
+	/// <summary>The bullets flying.</summary>
 	static BulletHandler[] Bolts() { return System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy); }
+
+	/// <summary>The robot ally at the distance from the player: its body, health, melee gun (the shotgun's specs) and the chase after the player.</summary>
+	static GameObject Robot(GameObject player, float distance)
+	{
+		var robot = new GameObject("Robot");
+		robot.transform.position = player.transform.position + new Vector3(distance, 0, 0);
+		robot.AddComponent<BoxCollider>();
+		robot.AddComponent<Rigidbody>();
+		Inspector.Set(robot.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
+		Inspector.Set(robot.AddComponent<MeleeHandler>(), "weaponId", WeaponIds.SHOTGUN, "damageBase", 1f);
+		Inspector.Set(robot.AddComponent<TargetChaseHandler>(), "speed", 6f, "maxDistance", 3f, "maxAngleDelta", 720f);
+		robot.AddComponent<RobotFriendController>().recordKillFlag = false;
+		CombatJobsTests.Ground(player);
+		return robot;
+	}
+
+	/// <summary>The ghost's prefab: a pioneer as the player is, its gun the rifle, its AI the ghost's.</summary>
+	static GameObject Ghost()
+	{
+		PioneerSkills skills = GameData.Instance.getSkills();
+		var rifle = new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, resourcePath = "ItemsTest/Bullet", weaponPrefabPath = "ItemsTest/Gun", initialPoolSize = 4, firerate = 0.25f, projectileSpeed = 12, nrOfBullets = 1, coolingTime = 0.5f,
+			WeaponUpgradeSkills = new[] { Card((skills.WeaponOverheat, 10), (skills.WeaponDamage, 10), (skills.WeaponRange, 12)) } };
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { rifle });
+		foreach (System.Type part in new[] { typeof(BoxCollider), typeof(LinearMovementHandler), typeof(BulletHandler) }) Resources.Load<GameObject>(rifle.resourcePath).AddComponent(part);
+		new GameObject("BulletSpawnPoint").transform.SetParent(((GameObject)Resources.Load(rifle.weaponPrefabPath)).transform);
+		Inspector.Set(skills.PassiveIncreasedHealth, "upgrades", new List<SkillUpgrade> { new SkillUpgrade { UpgradeType = skills.ArmourIncreaseUpgrade, Values = new[] { 200f } } });
+		Play.Scenes.Add<ConsoleManager>();
+		new GameObject("VignetteEffect", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+		GameObject ghost = Resources.Load<GameObject>("ItemsTest/Ghost");
+		foreach (string part in new[] { "ObjectiveIndicators", "Body" }) new GameObject(part).transform.SetParent(ghost.transform, false);
+		ghost.transform.Find("Body").gameObject.AddComponent<SkinnedMeshRenderer>();
+		foreach (System.Type part in new[] { typeof(BoxCollider), typeof(Rigidbody), typeof(UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter), typeof(Animator), typeof(StatusEffectHandler), typeof(PlayerController) })
+			ghost.AddComponent(part);
+		Play.Scenes.Add<IngameTextHandler>(ghost);
+		Play.Scenes.Add<PlayerHealthHandler>(ghost).type = HealthType.TYPE_FRIENDLY;
+		Play.Scenes.Add<OverheatHandler>(ghost);
+		var button = new GameObject("AttackButton", typeof(UnityEngine.UI.Button));
+		button.transform.SetParent(ghost.transform);
+		Inspector.Set(ghost.AddComponent<PlayerShootingHandler>(), "isOverheatSystemAvaible", true, "damageBase", 1f, "weaponSpawnTransform", ghost.transform, "attackButton", button.AddComponent<AttackButton>());
+		Play.Scenes.Add<GhostMovementHandler>(ghost);
+		return ghost;
+	}
+
+	/// <summary>A level, its ghost's beacon falling the distance away from the player; its mission may end with a return to the beacon.</summary>
+	static LevelController GhostLevel(bool returnToBeacon = false, float away = 4)
+	{
+		Item().AddComponent<PlayerSpawned>();
+		Inspector.Add<GhostController>("Ghosts", "ghostPrefab", Ghost(), "ghostSkills", new List<EquipmentIds> { EquipmentIds.GRENADE });
+		LevelController level = !returnToBeacon ? Level() : MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1),
+			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = "OBJECTIVE_RETURN_TO_BEACON" }) }, (0, 1));
+		CombatJobsTests.Ground(level.player);
+		var beacon = new GameObject("Beacon");
+		new GameObject("Trail").transform.SetParent(beacon.transform);
+		Inspector.Set(beacon.AddComponent<GhostBeacon>(), "trail", beacon.transform.Find("Trail").gameObject).setGhostInfo("Ghost", 1);
+		beacon.transform.position = level.player.transform.position + new Vector3(away, 5, 0);
+		return level;
+	}
 
 	[Fact]
 	public void TheAssistantDronePullsInGemsNearItAndZapsTheClosestEnemy()
@@ -72,23 +167,25 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.Equal(93, enemy.getHealth());
 	}
 
-	/// <summary>A mission whose first item slot holds the item (the grenade's slot, its prefab blank but for what the test adds), set up before the level starts.</summary>
-	static GameObject Item(float duration = 0)
+	[Fact]
+	public void AKilledEnemyDropsCoinsWorthItsCountTimesTheEnemyMultiplierThatFlyToThePlayer()
 	{
-		MissionJobsTests.StartGame(0);
-		PioneerSkills skills = GameData.Instance.getSkills();
-		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
-		GameData.Instance.setActiveSkill(0, EquipmentIds.GRENADE);
-		GameData.Instance.setActiveSkill(1, EquipmentIds.NONE);
-		GameData.Instance.setActiveSkill(2, EquipmentIds.NONE);
-		Inspector.Add<LevelInfo>("LevelInfo");
-		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, Duration = duration, resourcePath = "ItemsTest/Item" } };
-		return Resources.Load<GameObject>("ItemsTest/Item");
-	}
+		Item();
+		System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, SwrveUnity.SwrveSDK.ResourcesFile), "{ \"Gameplay\": { \"CoinsMultiplierForEnemies\": \"2\" } }");
+		Inspector.Set(GameData.Instance, "coinsValueAtPlayerLevels", new List<CoinsValueAtPlayerLevel> { new CoinsValueAtPlayerLevel { MediumCoinFrequency = 1 } });
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs() });
+		LevelController level = Level();
+		level.player.AddComponent<BoxCollider>();
+		CombatJobsTests.Ground(level.player);
+		HealthHandler enemy = Enemy(level.player.transform.position + new Vector3(4, 0, 0));
+		Inspector.Set(enemy.gameObject.AddComponent<CollectibleSource>(), "coinSource", CoinsSources.SOURCE_ENEMY, "currencyType", GameCurrency.COINS, "minSpawnCount", 3, "maxSpawnCount", 3);
+		FrameLoop.Step();
 
-	static LevelController Level()
-	{
-		return MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 99) });
+		enemy.getHit(Vector3.zero, 100f, DamageType.TYPE_DEFAULT, level.player);
+		Assert.Equal(new[] { 5, 5, 5, 5, 10 }, Object.FindObjectsOfType<CollectibleHandler>().Select(coin => coin.currencyAmount).OrderBy(a => a));
+		FrameLoop.Run(120);
+		Assert.Equal(30, GameData.Instance.getSessionEnemyCoins());
+		Assert.Empty(Object.FindObjectsOfType<CollectibleHandler>());
 	}
 
 	[Fact]
@@ -109,23 +206,6 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.Equal(WeaponIds.SHOTGUN, gun.getSpecs().id);
 		FrameLoop.Run(20);
 		Assert.Equal(WeaponIds.ASSAULT_RIFLE, gun.getSpecs().id);
-	}
-
-	/// <summary>The level's player, armed and able to walk: its collider, gun, hands and movement.</summary>
-	static GameObject Player(LevelController level)
-	{
-		GameObject player = level.player;
-		player.AddComponent<BoxCollider>();
-		player.AddComponent<Rigidbody>();
-		CombatJobsTests.Ground(player);
-		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
-		player.AddComponent<TapToMove>();
-		player.AddComponent<ShootingHandler>();
-		foreach (string part in new[] { "Biped_Shadow:LMiddle1", "Biped_Shadow:RMiddle1", "weapon" })
-			new GameObject(part).transform.SetParent(player.transform.Find("Spine_03"), false);
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		FrameLoop.Step();
-		return player;
 	}
 
 	[Fact]
@@ -212,6 +292,64 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnAimedItemSetsOffFromTheGunTowardTheClosestEnemyAndTurnsThePlayerToIt()
+	{
+		GameObject prefab = Item();
+		prefab.AddComponent<PlayerSpawned>().autoTargeting = true;
+		prefab.AddComponent<LinearMovementHandler>().speed = 6;
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 10 } });
+		LevelController level = Level();
+		level.player.AddComponent<BoxCollider>();
+		ShootingHandler gun = level.player.AddComponent<ShootingHandler>();
+		gun.bulletSpawn = level.player.transform.Find("Spine_03");
+		gun.bulletSpawn.localPosition = Vector3.up;
+		HealthHandler enemy = Enemy(level.player.transform.position + new Vector3(-6, 0, 6));
+		FrameLoop.Step();
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(3);
+		Vector3 toEnemy = (enemy.transform.position - level.player.transform.position).normalized;
+		Assert.True(Vector3.Angle(toEnemy, level.player.transform.forward) < 1);
+		Transform rocket = Object.FindObjectOfType<PlayerSpawned>().transform;
+		Assert.True(Vector3.Distance(gun.bulletSpawn.position + toEnemy, rocket.position) < 0.2f);
+		float away = Vector3.Distance(rocket.position, enemy.transform.position);
+		FrameLoop.Run(30);
+		Assert.Equal(away - 3, Vector3.Distance(rocket.position, enemy.transform.position), 1);
+	}
+
+	[Fact]
+	public void AMissileSalvoArcsOutToBothSidesAndComesDownOnTheTarget()
+	{
+		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.HAND_CANNON, resourcePath = "ItemsTest/Missile", nrOfBullets = 4, projectileSpeed = 1, firerate = 0.5f, range = 20 });
+		GameObject missile = Resources.Load<GameObject>("ItemsTest/Missile");
+		Inspector.Set(missile.AddComponent<MissileLauncher>(), "maxDistance", 50f, "amplitude", 2f);
+		missile.AddComponent<BulletHandler>().maxLife = 10;
+		var launcher = new GameObject("Launcher");
+		launcher.transform.position = player.transform.position + new Vector3(0, 3, 20);
+		launcher.AddComponent<BoxCollider>();
+		Inspector.Set(launcher.AddComponent<ShootingHandler>(), "weaponId", WeaponIds.HAND_CANNON, "damageBase", 1f);
+		HealthHandler enemy = Enemy(launcher.transform.position + new Vector3(10, -3, 0));
+		FrameLoop.Step();
+		launcher.transform.forward = Vector3.right;
+		launcher.GetComponent<ShootingHandler>().setTarget(enemy.gameObject);
+
+		FrameLoop.Run(20);
+		launcher.GetComponent<ShootingHandler>().setTarget(null);
+		MissileLauncher[] salvo = Object.FindObjectsOfType<MissileLauncher>().Where(m => m.gameObject.activeInHierarchy).ToArray();
+		Assert.Equal(4, salvo.Length);
+		var sides = salvo.Select(m => Mathf.Round(Mathf.Clamp(m.transform.position.z - launcher.transform.position.z, -1, 1))).OrderBy(z => z);
+		Assert.Equal(new[] { -1f, 0f, 0f, 1f }, sides);
+		var landed = new Dictionary<MissileLauncher, Vector3>();
+		for (int i = 0; i < 240 && landed.Count < 4; i++)
+		{
+			FrameLoop.Step();
+			foreach (MissileLauncher m in salvo.Where(m => m.hasReachedTarget() && !landed.ContainsKey(m))) landed[m] = m.transform.position;
+		}
+		Assert.Equal(4, landed.Count);
+		Assert.All(landed.Values, at => Assert.True(Vector3.Scale(at - enemy.transform.position, new Vector3(1, 0, 1)).magnitude < 0.3f && at.y < 0.1f));
+	}
+
+	[Fact]
 	public void AHomingNeedleSeeksOutAnEnemyNearThePlayerAndTurnsBackToHitItAgain()
 	{
 		GameObject player = EnemyJobsTests.Level();
@@ -254,21 +392,6 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.Null(near.getTarget());
 	}
 
-	/// <summary>The robot ally at the distance from the player: its body, health, melee gun (the shotgun's specs) and the chase after the player.</summary>
-	static GameObject Robot(GameObject player, float distance)
-	{
-		var robot = new GameObject("Robot");
-		robot.transform.position = player.transform.position + new Vector3(distance, 0, 0);
-		robot.AddComponent<BoxCollider>();
-		robot.AddComponent<Rigidbody>();
-		Inspector.Set(robot.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
-		Inspector.Set(robot.AddComponent<MeleeHandler>(), "weaponId", WeaponIds.SHOTGUN, "damageBase", 1f);
-		Inspector.Set(robot.AddComponent<TargetChaseHandler>(), "speed", 6f, "maxDistance", 3f, "maxAngleDelta", 720f);
-		robot.AddComponent<RobotFriendController>().recordKillFlag = false;
-		CombatJobsTests.Ground(player);
-		return robot;
-	}
-
 	[Fact]
 	public void TheRobotAllyFollowsThePlayerHitsThePlayersTargetAndItsDeathIsRecorded()
 	{
@@ -288,48 +411,6 @@ public class ItemsJobsTests : System.IDisposable
 		Assert.True(GameData.Instance.isWithoutRobotDeath());
 		health.kill();
 		Assert.False(GameData.Instance.isWithoutRobotDeath());
-	}
-
-	/// <summary>The ghost's prefab: a pioneer as the player is, its gun the rifle, its AI the ghost's.</summary>
-	static GameObject Ghost()
-	{
-		PioneerSkills skills = GameData.Instance.getSkills();
-		var rifle = new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, resourcePath = "ItemsTest/Bullet", weaponPrefabPath = "ItemsTest/Gun", initialPoolSize = 4, firerate = 0.25f, projectileSpeed = 12, nrOfBullets = 1, coolingTime = 0.5f,
-			WeaponUpgradeSkills = new[] { Card((skills.WeaponOverheat, 10), (skills.WeaponDamage, 10), (skills.WeaponRange, 12)) } };
-		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { rifle });
-		foreach (System.Type part in new[] { typeof(BoxCollider), typeof(LinearMovementHandler), typeof(BulletHandler) }) Resources.Load<GameObject>(rifle.resourcePath).AddComponent(part);
-		new GameObject("BulletSpawnPoint").transform.SetParent(((GameObject)Resources.Load(rifle.weaponPrefabPath)).transform);
-		Inspector.Set(skills.PassiveIncreasedHealth, "upgrades", new List<SkillUpgrade> { new SkillUpgrade { UpgradeType = skills.ArmourIncreaseUpgrade, Values = new[] { 200f } } });
-		Play.Scenes.Add<ConsoleManager>();
-		new GameObject("VignetteEffect", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
-		GameObject ghost = Resources.Load<GameObject>("ItemsTest/Ghost");
-		foreach (string part in new[] { "ObjectiveIndicators", "Body" }) new GameObject(part).transform.SetParent(ghost.transform, false);
-		ghost.transform.Find("Body").gameObject.AddComponent<SkinnedMeshRenderer>();
-		foreach (System.Type part in new[] { typeof(BoxCollider), typeof(Rigidbody), typeof(UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter), typeof(Animator), typeof(StatusEffectHandler), typeof(PlayerController) })
-			ghost.AddComponent(part);
-		Play.Scenes.Add<IngameTextHandler>(ghost);
-		Play.Scenes.Add<PlayerHealthHandler>(ghost).type = HealthType.TYPE_FRIENDLY;
-		Play.Scenes.Add<OverheatHandler>(ghost);
-		var button = new GameObject("AttackButton", typeof(UnityEngine.UI.Button));
-		button.transform.SetParent(ghost.transform);
-		Inspector.Set(ghost.AddComponent<PlayerShootingHandler>(), "isOverheatSystemAvaible", true, "damageBase", 1f, "weaponSpawnTransform", ghost.transform, "attackButton", button.AddComponent<AttackButton>());
-		Play.Scenes.Add<GhostMovementHandler>(ghost);
-		return ghost;
-	}
-
-	/// <summary>A level, its ghost's beacon falling the distance away from the player; its mission may end with a return to the beacon.</summary>
-	static LevelController GhostLevel(bool returnToBeacon = false, float away = 4)
-	{
-		Item().AddComponent<PlayerSpawned>();
-		Inspector.Add<GhostController>("Ghosts", "ghostPrefab", Ghost(), "ghostSkills", new List<EquipmentIds> { EquipmentIds.GRENADE });
-		LevelController level = !returnToBeacon ? Level() : MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1),
-			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = "OBJECTIVE_RETURN_TO_BEACON" }) }, (0, 1));
-		CombatJobsTests.Ground(level.player);
-		var beacon = new GameObject("Beacon");
-		new GameObject("Trail").transform.SetParent(beacon.transform);
-		Inspector.Set(beacon.AddComponent<GhostBeacon>(), "trail", beacon.transform.Find("Trail").gameObject).setGhostInfo("Ghost", 1);
-		beacon.transform.position = level.player.transform.position + new Vector3(away, 5, 0);
-		return level;
 	}
 
 	[Fact]
@@ -354,66 +435,63 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void AnAimedItemSetsOffFromTheGunTowardTheClosestEnemyAndTurnsThePlayerToIt()
+	public void AGhostThrowsItsGrenadeBesideItWhenEnemiesCrowdItsTarget()
 	{
-		GameObject prefab = Item();
-		prefab.AddComponent<PlayerSpawned>().autoTargeting = true;
-		prefab.AddComponent<LinearMovementHandler>().speed = 6;
-		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 10 } });
-		LevelController level = Level();
-		level.player.AddComponent<BoxCollider>();
-		ShootingHandler gun = level.player.AddComponent<ShootingHandler>();
-		gun.bulletSpawn = level.player.transform.Find("Spine_03");
-		gun.bulletSpawn.localPosition = Vector3.up;
-		HealthHandler enemy = Enemy(level.player.transform.position + new Vector3(-6, 0, 6));
-		FrameLoop.Step();
+		LevelController level = GhostLevel();
+		Vector3 crowd = level.player.transform.position + new Vector3(12, 0, 0);
+		foreach (Vector3 at in new[] { Vector3.zero, Vector3.forward, Vector3.back }) Enemy(crowd + at);
+		FrameLoop.Run(20);
+		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
 
-		level.skillSlots[0].activated();
-		FrameLoop.Run(3);
-		Vector3 toEnemy = (enemy.transform.position - level.player.transform.position).normalized;
-		Assert.True(Vector3.Angle(toEnemy, level.player.transform.forward) < 1);
-		Transform rocket = Object.FindObjectOfType<PlayerSpawned>().transform;
-		Assert.True(Vector3.Distance(gun.bulletSpawn.position + toEnemy, rocket.position) < 0.2f);
-		float away = Vector3.Distance(rocket.position, enemy.transform.position);
-		FrameLoop.Run(30);
-		Assert.Equal(away - 3, Vector3.Distance(rocket.position, enemy.transform.position), 1);
+		GameObject Grenade() => ListConfig<EquipmentSpecs, EquipmentIds>.instance.pool[EquipmentIds.GRENADE].FirstOrDefault(item => item.activeSelf);
+		for (int i = 0; i < 240 && Grenade() == null; i++) FrameLoop.Step();
+		Assert.InRange(Vector3.Distance(Grenade().transform.position, ghost.transform.position), 1, 2);
 	}
 
 	[Fact]
-	public void AKilledEnemyDropsCoinsWorthItsCountTimesTheEnemyMultiplierThatFlyToThePlayer()
+	public void AGhostWalksBackToItsBeaconAndLeavesWhenTheObjectiveSaysReturn()
+	{
+		GhostLevel(true);
+		FrameLoop.Run(20);
+		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
+		ghost.transform.position += new Vector3(0, 0, 6);
+		FrameLoop.Run(60);
+		Assert.True(ghost != null);
+
+		MissionJobsTests.KillEnemy();
+		for (int i = 0; i < 600 && ghost != null; i++) FrameLoop.Step();
+		Assert.True(ghost == null);
+		Assert.Equal(0, GameData.Instance.numberOfGhosts);
+	}
+
+	// The rules and error paths that the jobs rest on.
+
+	[Fact]
+	public void TheDroneLeavesGemsAndEnemiesBeyondItsReachAlone()
+	{
+		Drone(0, 4, 10);
+		FrameLoop.Run(30);
+		Assert.Equal(0, GameData.Instance.getSessionGemCount());
+		Assert.Empty(Bolts());
+	}
+
+	[Fact]
+	public void NoCoinsDropAtNoDropChanceNorInALiveEventsLevel()
 	{
 		Item();
-		System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, SwrveUnity.SwrveSDK.ResourcesFile), "{ \"Gameplay\": { \"CoinsMultiplierForEnemies\": \"2\" } }");
-		Inspector.Set(GameData.Instance, "coinsValueAtPlayerLevels", new List<CoinsValueAtPlayerLevel> { new CoinsValueAtPlayerLevel { MediumCoinFrequency = 1 } });
 		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs() });
 		LevelController level = Level();
-		level.player.AddComponent<BoxCollider>();
-		CombatJobsTests.Ground(level.player);
-		HealthHandler enemy = Enemy(level.player.transform.position + new Vector3(4, 0, 0));
-		Inspector.Set(enemy.gameObject.AddComponent<CollectibleSource>(), "coinSource", CoinsSources.SOURCE_ENEMY, "currencyType", GameCurrency.COINS, "minSpawnCount", 3, "maxSpawnCount", 3);
+		HealthHandler unlucky = Enemy(level.player.transform.position + new Vector3(4, 0, 0));
+		Inspector.Set(unlucky.gameObject.AddComponent<CollectibleSource>(), "currencyType", GameCurrency.COINS, "dropChance", 0f);
+		FrameLoop.Step();
+		Inspector.Set(Inspector.Get(GameData.Instance, "_sessionData"), "liveEvent", new LiveEvent());
+		HealthHandler eventEnemy = Enemy(level.player.transform.position + new Vector3(-4, 0, 0));
+		eventEnemy.gameObject.AddComponent<CollectibleSource>().currencyType = GameCurrency.COINS;
 		FrameLoop.Step();
 
-		enemy.getHit(Vector3.zero, 100f, DamageType.TYPE_DEFAULT, level.player);
-		Assert.Equal(new[] { 5, 5, 5, 5, 10 }, Object.FindObjectsOfType<CollectibleHandler>().Select(coin => coin.currencyAmount).OrderBy(a => a));
-		FrameLoop.Run(120);
-		Assert.Equal(30, GameData.Instance.getSessionEnemyCoins());
+		unlucky.kill();
+		eventEnemy.kill();
 		Assert.Empty(Object.FindObjectsOfType<CollectibleHandler>());
-	}
-
-	[Fact]
-	public void ASummonedUnitDiesWhenItsItemsTimeRunsOut()
-	{
-		GameObject prefab = Item(2);
-		prefab.AddComponent<PlayerSpawned>();
-		Inspector.Set(prefab.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
-		LevelController level = Level();
-
-		level.skillSlots[0].activated();
-		FrameLoop.Run(110);
-		HealthHandler unit = Object.FindObjectsOfType<HealthHandler>().Single(h => h.GetComponent<PlayerSpawned>());
-		Assert.False(unit.isDead());
-		FrameLoop.Run(15);
-		Assert.True(unit.isDead());
 	}
 
 	[Fact]
@@ -440,83 +518,19 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void AGhostWalksBackToItsBeaconAndLeavesWhenTheObjectiveSaysReturn()
+	public void ASummonedUnitDiesWhenItsItemsTimeRunsOut()
 	{
-		GhostLevel(true);
-		FrameLoop.Run(20);
-		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
-		ghost.transform.position += new Vector3(0, 0, 6);
-		FrameLoop.Run(60);
-		Assert.True(ghost != null);
+		GameObject prefab = Item(2);
+		prefab.AddComponent<PlayerSpawned>();
+		Inspector.Set(prefab.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 100f);
+		LevelController level = Level();
 
-		MissionJobsTests.KillEnemy();
-		for (int i = 0; i < 600 && ghost != null; i++) FrameLoop.Step();
-		Assert.True(ghost == null);
-		Assert.Equal(0, GameData.Instance.numberOfGhosts);
-	}
-
-	[Fact]
-	public void AMissileSalvoArcsOutToBothSidesAndComesDownOnTheTarget()
-	{
-		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.HAND_CANNON, resourcePath = "ItemsTest/Missile", nrOfBullets = 4, projectileSpeed = 1, firerate = 0.5f, range = 20 });
-		GameObject missile = Resources.Load<GameObject>("ItemsTest/Missile");
-		Inspector.Set(missile.AddComponent<MissileLauncher>(), "maxDistance", 50f, "amplitude", 2f);
-		missile.AddComponent<BulletHandler>().maxLife = 10;
-		var launcher = new GameObject("Launcher");
-		launcher.transform.position = player.transform.position + new Vector3(0, 3, 20);
-		launcher.AddComponent<BoxCollider>();
-		Inspector.Set(launcher.AddComponent<ShootingHandler>(), "weaponId", WeaponIds.HAND_CANNON, "damageBase", 1f);
-		HealthHandler enemy = Enemy(launcher.transform.position + new Vector3(10, -3, 0));
-		FrameLoop.Step();
-		launcher.transform.forward = Vector3.right;
-		launcher.GetComponent<ShootingHandler>().setTarget(enemy.gameObject);
-
-		FrameLoop.Run(20);
-		launcher.GetComponent<ShootingHandler>().setTarget(null);
-		MissileLauncher[] salvo = Object.FindObjectsOfType<MissileLauncher>().Where(m => m.gameObject.activeInHierarchy).ToArray();
-		Assert.Equal(4, salvo.Length);
-		var sides = salvo.Select(m => Mathf.Round(Mathf.Clamp(m.transform.position.z - launcher.transform.position.z, -1, 1))).OrderBy(z => z);
-		Assert.Equal(new[] { -1f, 0f, 0f, 1f }, sides);
-		var landed = new Dictionary<MissileLauncher, Vector3>();
-		for (int i = 0; i < 240 && landed.Count < 4; i++)
-		{
-			FrameLoop.Step();
-			foreach (MissileLauncher m in salvo.Where(m => m.hasReachedTarget() && !landed.ContainsKey(m))) landed[m] = m.transform.position;
-		}
-		Assert.Equal(4, landed.Count);
-		Assert.All(landed.Values, at => Assert.True(Vector3.Scale(at - enemy.transform.position, new Vector3(1, 0, 1)).magnitude < 0.3f && at.y < 0.1f));
-	}
-
-	[Fact]
-	public void TheConsoleAddsGhostsBesideThePlayerKillsOneAndWithdrawsThemAll()
-	{
-		LevelController level = GhostLevel();
-		FrameLoop.Run(20);
-		ConsoleCommandManager.CallConsoleCommand("addGhost 2");
-		FrameLoop.Step();
-		List<GameObject> ghosts = GhostController.Instance.getSpawnedGhosts();
-		Assert.Equal(3, GameData.Instance.numberOfGhosts);
-		Assert.All(ghosts.Skip(1), ghost => Assert.InRange(Vector3.Distance(ghost.transform.position, level.player.transform.position), 0, 4.3f));
-
-		ConsoleCommandManager.CallConsoleCommand("killGhost");
-		ConsoleCommandManager.CallConsoleCommand("killGhost");
-		Assert.Equal(new[] { true, true, false }, ghosts.Select(ghost => ghost.GetComponent<HealthHandler>().isDead()));
-		ConsoleCommandManager.CallConsoleCommand("removeGhost");
-		FrameLoop.Step();
-		Assert.Equal(new[] { false, false, true }, ghosts.Select(ghost => ghost == null));
-		ConsoleCommandManager.CallConsoleCommand("removeGhosts");
-		FrameLoop.Step();
-		Assert.All(ghosts, ghost => Assert.True(ghost == null));
-		Assert.Equal(0, GameData.Instance.numberOfGhosts);
-	}
-
-	[Fact]
-	public void TheDroneLeavesGemsAndEnemiesBeyondItsReachAlone()
-	{
-		Drone(0, 4, 10);
-		FrameLoop.Run(30);
-		Assert.Equal(0, GameData.Instance.getSessionGemCount());
-		Assert.Empty(Bolts());
+		level.skillSlots[0].activated();
+		FrameLoop.Run(110);
+		HealthHandler unit = Object.FindObjectsOfType<HealthHandler>().Single(h => h.GetComponent<PlayerSpawned>());
+		Assert.False(unit.isDead());
+		FrameLoop.Run(15);
+		Assert.True(unit.isDead());
 	}
 
 	[Fact]
@@ -542,20 +556,6 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void AGhostThrowsItsGrenadeBesideItWhenEnemiesCrowdItsTarget()
-	{
-		LevelController level = GhostLevel();
-		Vector3 crowd = level.player.transform.position + new Vector3(12, 0, 0);
-		foreach (Vector3 at in new[] { Vector3.zero, Vector3.forward, Vector3.back }) Enemy(crowd + at);
-		FrameLoop.Run(20);
-		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
-
-		GameObject Grenade() => ListConfig<EquipmentSpecs, EquipmentIds>.instance.pool[EquipmentIds.GRENADE].FirstOrDefault(item => item.activeSelf);
-		for (int i = 0; i < 240 && Grenade() == null; i++) FrameLoop.Step();
-		Assert.InRange(Vector3.Distance(Grenade().transform.position, ghost.transform.position), 1, 2);
-	}
-
-	[Fact]
 	public void ARobotFarFromThePlayerDropsItsTargetAndHurriesBackAtTripleSpeed()
 	{
 		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, range = 1 }, new WeaponSpecs { id = WeaponIds.SHOTGUN, isMeleeAttack = true, damage = 10, firerate = 0.5f, range = 6 });
@@ -574,25 +574,6 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void NoCoinsDropAtNoDropChanceNorInALiveEventsLevel()
-	{
-		Item();
-		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs() });
-		LevelController level = Level();
-		HealthHandler unlucky = Enemy(level.player.transform.position + new Vector3(4, 0, 0));
-		Inspector.Set(unlucky.gameObject.AddComponent<CollectibleSource>(), "currencyType", GameCurrency.COINS, "dropChance", 0f);
-		FrameLoop.Step();
-		Inspector.Set(Inspector.Get(GameData.Instance, "_sessionData"), "liveEvent", new LiveEvent());
-		HealthHandler eventEnemy = Enemy(level.player.transform.position + new Vector3(-4, 0, 0));
-		eventEnemy.gameObject.AddComponent<CollectibleSource>().currencyType = GameCurrency.COINS;
-		FrameLoop.Step();
-
-		unlucky.kill();
-		eventEnemy.kill();
-		Assert.Empty(Object.FindObjectsOfType<CollectibleHandler>());
-	}
-
-	[Fact]
 	public void AGhostThatLandsFarFromThePlayerComesToItsSide()
 	{
 		LevelController level = GhostLevel(false, 30);
@@ -600,5 +581,28 @@ public class ItemsJobsTests : System.IDisposable
 		GameObject ghost = GhostController.Instance.getSpawnedGhosts("Ghost").Single();
 		FrameLoop.Run(360);
 		Assert.True(Vector3.Distance(ghost.transform.position, level.player.transform.position) < 11);
+	}
+
+	[Fact]
+	public void TheConsoleAddsGhostsBesideThePlayerKillsOneAndWithdrawsThemAll()
+	{
+		LevelController level = GhostLevel();
+		FrameLoop.Run(20);
+		ConsoleCommandManager.CallConsoleCommand("addGhost 2");
+		FrameLoop.Step();
+		List<GameObject> ghosts = GhostController.Instance.getSpawnedGhosts();
+		Assert.Equal(3, GameData.Instance.numberOfGhosts);
+		Assert.All(ghosts.Skip(1), ghost => Assert.InRange(Vector3.Distance(ghost.transform.position, level.player.transform.position), 0, 4.3f));
+
+		ConsoleCommandManager.CallConsoleCommand("killGhost");
+		ConsoleCommandManager.CallConsoleCommand("killGhost");
+		Assert.Equal(new[] { true, true, false }, ghosts.Select(ghost => ghost.GetComponent<HealthHandler>().isDead()));
+		ConsoleCommandManager.CallConsoleCommand("removeGhost");
+		FrameLoop.Step();
+		Assert.Equal(new[] { false, false, true }, ghosts.Select(ghost => ghost == null));
+		ConsoleCommandManager.CallConsoleCommand("removeGhosts");
+		FrameLoop.Step();
+		Assert.All(ghosts, ghost => Assert.True(ghost == null));
+		Assert.Equal(0, GameData.Instance.numberOfGhosts);
 	}
 }
