@@ -44,9 +44,7 @@ public class ItemsJobsTests : System.IDisposable
 		MissionJobsTests.StartGame(0);
 		PioneerSkills skills = GameData.Instance.getSkills();
 		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
-		GameData.Instance.setActiveSkill(0, EquipmentIds.GRENADE);
-		GameData.Instance.setActiveSkill(1, EquipmentIds.NONE);
-		GameData.Instance.setActiveSkill(2, EquipmentIds.NONE);
+		for (int slot = 0; slot < 3; slot++) GameData.Instance.setActiveSkill(slot, slot == 0 ? EquipmentIds.GRENADE : EquipmentIds.NONE);
 		Inspector.Add<LevelInfo>("LevelInfo");
 		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, Duration = duration, resourcePath = "ItemsTest/Item" } };
 		return Resources.Load<GameObject>("ItemsTest/Item");
