@@ -516,6 +516,25 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnItemOfTwoUsesIsPlacedAgainAfterAPauseThenWaitsForItsFirstUsesCooldown()
+	{
+		Item(4).AddComponent<PlayerSpawned>();
+		Object.FindObjectOfType<EquipmentConfig>().specs[0].NumberOfUses = 2;
+		SkillSlot slot = Level().skillSlots[0];
+		int Press(int frames) { FrameLoop.Run(frames); slot.activated(); return GameData.Instance.getItemUsed(0); }
+
+		Assert.Equal(1, Press(1));
+		Assert.Equal("1", slot.instanceCountText.text);
+		Assert.Equal(1, Press(60));
+		Assert.Equal(2, Press(130));
+		Assert.Equal("0", slot.instanceCountText.text);
+		Assert.Equal(2, Press(60));
+		Assert.Equal(2, Press(60));
+		Assert.Equal("1", slot.instanceCountText.text);
+		Assert.Equal(3, Press(70));
+	}
+
+	[Fact]
 	public void ASummonedUnitDiesWhenItsItemsTimeRunsOut()
 	{
 		GameObject prefab = Item(2);
