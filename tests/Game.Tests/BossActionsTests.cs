@@ -256,4 +256,40 @@ public class BossActionsTests : System.IDisposable
 			if (summon != "Mobs") Assert.Equal(1.5f * 3, mob.transform.localScale.x, 1);
 		}
 	}
+
+	[Fact]
+	public void ABossTeleportsNearThePlayerOntoFreeFloorFacingIt()
+	{
+		GameObject player = Level();
+		GameObject.Find("Terrain").tag = "Floor";
+		var wall = new GameObject("Wall");
+		wall.transform.position = player.transform.position + new Vector3(0, 0, 5);
+		wall.AddComponent<BoxCollider>();
+		var effect = new GameObject("Teleport", typeof(ParticleSystem));
+		var colliderEffect = new GameObject("TeleportCollider", typeof(ParticleSystem), typeof(BoxCollider));
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<TeleportAction>("TeleportEffect", effect, "ColliderTeleportEffect", colliderEffect, "MinDistanceFromPlayer", 5, "MaxDistanceFromPlayer", 6, "TeleportDelay", 0.5f)));
+		FrameLoop.Run(60);
+		Vector3 landed = player.transform.position + Quaternion.AngleAxis(45, Vector3.up) * Vector3.forward * 5;
+		Assert.Equal(0, Vector3.Distance(landed, boss.transform.position), 2);
+		Assert.True(Vector3.Angle(boss.transform.forward, player.transform.position - boss.transform.position) < 1);
+		Assert.False(GameObject.Find("TeleportCollider(Clone)").GetComponent<Collider>().enabled);
+	}
+
+	[Fact]
+	public void AKamikazeRunsAtThePlayerAndBlowsUpBesideIt()
+	{
+		GameObject player = Level();
+		GameObject kamikaze = BossJobsTests.Boss(player, 10, Once(Asset<KamikazeAction>("DelayBeforeExplode", 0.5f)));
+		new GameObject("DistanceLineIndicator", typeof(LineRenderer)).transform.SetParent(kamikaze.transform, false);
+		Inspector.Set(kamikaze.AddComponent<SelfExploder>(), "lifeTime", -1f, "damageBase", 20f, "dmgRadius", 4f, "targetTypes", new[] { HealthType.TYPE_FRIENDLY }, "explodeEffect", PoolIds.POOLED_UNNASSIGNED);
+		Inspector.Set(kamikaze.AddComponent<TargetChaseHandler>(), "speed", 3.5f, "minDistance", 1f, "maxDistance", 3f, "maxAngleDelta", 360f);
+		kamikaze.AddComponent<MeleeHandler>();
+		kamikaze.AddComponent<SpiderAI>();
+		FrameLoop.Run(60);
+		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
+		Assert.InRange(kamikaze.GetComponentInChildren<LineRenderer>().GetPosition(0).x, kamikaze.transform.position.x, kamikaze.transform.position.x + 3);
+		FrameLoop.Run(180);
+		Assert.True(player.GetComponent<HealthHandler>().getHealth() < 1000);
+		Assert.False(kamikaze.activeSelf);
+	}
 }
