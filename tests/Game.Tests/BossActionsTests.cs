@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Game.Tests;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The boss actions that BossJobsTests and EnemyKindsTests leave: bullets, areas, frog, moves, summons.
@@ -291,5 +292,50 @@ public class BossActionsTests : System.IDisposable
 		FrameLoop.Run(180);
 		Assert.True(player.GetComponent<HealthHandler>().getHealth() < 1000);
 		Assert.False(kamikaze.activeSelf);
+	}
+
+	[Fact]
+	public void ABossHookGrabsThePlayerAndPullsItInWhileItCannotShoot()
+	{
+		GameObject player = Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_HOOK, initialPoolSize = 1, resourcePath = "Bosses/Hook" } });
+		Resources.Load<GameObject>("Bosses/Hook").AddComponent<HookMovement>();
+		new GameObject("ActionButtons");
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<HookAction>("HooksCount", 1, "SpreadDistance", 20f, "SpreadDuration", 1f, "ShrinkDuration", 1f)));
+		FrameLoop.Run(40);
+		HookMovement hook = Object.FindObjectOfType<HookMovement>();
+		hook.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Button attack = GameObject.Find("AttackButton").GetComponent<Button>();
+		FrameLoop.Run(20);
+		Assert.False(attack.interactable);
+		FrameLoop.Run(60);
+		Assert.False(hook.gameObject.activeSelf);
+		Assert.True(attack.interactable);
+		Assert.InRange(Vector3.Distance(player.transform.position, boss.transform.position), 0, 6);
+	}
+
+	[Fact]
+	public void ABossRunsOffThroughAPortalAndIsGoneWhileThePlayerCannotDie()
+	{
+		GameObject player = Level();
+		Inspector.Set(Resources.Load<GameObject>("Prefabs/Particles/PortalPlanet").AddComponent<PortalScript>(), "spawnEffect", new GameObject("Spawn").AddComponent<ParticleSystem>(),
+			"portalEffect", new GameObject("Portal").AddComponent<ParticleSystem>(), "ExplosionParticles", new GameObject("Explosion").AddComponent<ParticleSystem>());
+		new GameObject("CameraMain").AddComponent<CameraMain>();
+		GameObject panel = Inspector.Add<IngameActionPanel>("IngameActionPanel", "attackButton", new GameObject("Attack")).gameObject;
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<RunOffToPortalAction>()));
+		boss.AddComponent<Rigidbody>();
+		boss.AddComponent<ShakeCameraFX>().shakeOnDisable = true;
+		Vector3 portal = boss.transform.position + new Vector3(0, 0, 7);
+		FrameLoop.Run(60);
+		Assert.False(panel.activeSelf);
+		Assert.Equal(boss.transform, Camera.main.GetComponent<CameraFollow>().player);
+		player.GetComponent<HealthHandler>().getHit(Vector3.zero, 5000, DamageType.TYPE_DEFAULT, boss);
+		Assert.False(player.GetComponent<HealthHandler>().isDead());
+		FrameLoop.Run(360);
+		Assert.False(boss.activeSelf);
+		Assert.Equal(portal + Vector3.up * 3, boss.transform.position);
+		Assert.Equal(Vector3.zero, boss.transform.localScale);
+		Assert.True(panel.activeSelf);
+		Assert.Equal(player.transform, Camera.main.GetComponent<CameraFollow>().player);
 	}
 }
