@@ -338,4 +338,52 @@ public class BossActionsTests : System.IDisposable
 		Assert.True(panel.activeSelf);
 		Assert.Equal(player.transform, Camera.main.GetComponent<CameraFollow>().player);
 	}
+
+	[Fact]
+	public void AFreezingBulletThatHitsFreezesThePlayerForItsTime()
+	{
+		GameObject player = Level();
+		BulletPools();
+		Resources.Load<GameObject>("Bosses/" + PoolIds.POOLED_FREEZING_BULLET).GetComponent<FreezingBulletHandler>().FreezeEffect = new GameObject("Ice");
+		LevelController level = LevelController.Instance;
+		level.elementsParent.gameObject.AddComponent<Canvas>();
+		level.durationElementPrefab.AddComponent<DurationElement>().TimerFill = level.durationElementPrefab.AddComponent<Image>();
+		new GameObject("CameraMain").AddComponent<CameraMain>();
+		BossJobsTests.Boss(player, 12, Once(Asset<FreezingProjectileAction>("FreezeDuration", 1f)));
+		FrameLoop.Run(3);
+		Object.FindObjectOfType<FreezingBulletHandler>().SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		FrameLoop.Step();
+		Assert.False(player.GetComponent<TapToMove>().enabled);
+		Assert.False(GameObject.Find("AttackButton").GetComponent<Button>().interactable);
+		Assert.NotNull(GameObject.Find("Ice(Clone)"));
+		Assert.InRange(player.GetComponent<HealthHandler>().getHealth(), 980, 995);
+		FrameLoop.Run(60);
+		Assert.True(player.GetComponent<TapToMove>().enabled);
+		Assert.True(GameObject.Find("AttackButton").GetComponent<Button>().interactable);
+		Assert.Null(GameObject.Find("Ice(Clone)"));
+	}
+
+	[Fact]
+	public void ABossLaserBurnsThePlayerStandingInItAndStopsWhenThePlayerGetsAside()
+	{
+		GameObject player = Level();
+		BulletPools();
+		Resources.Load<GameObject>("Prefabs/Weapons/LaserEffect").AddComponent<LaserHeatDamage>().DamagePerSecond = 30;
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<LaserShotAction>()));
+		boss.transform.LookAt(player.transform);
+		new GameObject("LaserEnd_L").transform.SetParent(boss.transform, false);
+		FrameLoop.Run(3);
+		boss.SendMessage("AnimationEvent", "HotLaserShot");
+		LaserHeatDamage laser = Object.FindObjectOfType<LaserHeatDamage>();
+		for (int i = 0; i < 60; i++)
+		{
+			FrameLoop.Step();
+			laser.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
+		}
+		Assert.Equal(940, player.GetComponent<HealthHandler>().getHealth(), 0);
+		player.transform.position = boss.transform.position + new Vector3(0, 0, 10);
+		FrameLoop.Run(60);
+		Assert.False(laser.gameObject.activeSelf);
+		Assert.True(boss.GetComponent<Animator>().GetBool("LeftLaserOff"));
+	}
 }
