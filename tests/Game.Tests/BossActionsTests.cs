@@ -386,4 +386,39 @@ public class BossActionsTests : System.IDisposable
 		Assert.False(laser.gameObject.activeSelf);
 		Assert.True(boss.GetComponent<Animator>().GetBool("LeftLaserOff"));
 	}
+
+	[Fact]
+	public void ADyingBossPlaysItsDeathAnimationAndParticlesAndStopsActing()
+	{
+		GameObject player = Level();
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<MoveToPlayerAction>("TargetDistance", 3f)));
+		var corpse = new GameObject("Corpse").AddComponent<BoxCollider>();
+		corpse.enabled = false;
+		Inspector.Set(boss.AddComponent<BossFightDeathAnimationHandler>(), "AnimatorTriggerToSetOnDeath", "Die", "DeathParticlePrefab", new GameObject("Smoke"),
+			"DeathParticlePrefabPosition", Vector3.up, "DeathParticlePrefabStartDelay", 0.5f, "DeathCollider", corpse);
+		FrameLoop.Run(30);
+		boss.GetComponent<HealthHandler>().getHit(Vector3.zero, 500, DamageType.TYPE_DEFAULT, player);
+		Assert.True(boss.GetComponent<Animator>().GetBool("Die"));
+		Assert.True(corpse.enabled);
+		FrameLoop.Step();
+		Vector3 fallen = boss.transform.position;
+		FrameLoop.Run(40);
+		Assert.Equal(fallen, boss.transform.position);
+		Assert.Equal(boss.transform.position + Vector3.up, boss.transform.Find("Smoke(Clone)").position);
+	}
+
+	[Fact]
+	public void SpreadBulletsTurnToHomeInOnThePlayerAfterTheirTime()
+	{
+		GameObject player = Level();
+		BulletPools();
+		BossJobsTests.Boss(player, 12, Once(Asset<BulletSpreadHomingShootAction>("BulletsCount", 2, "AngularSpread", 90f, "PreHomingTimeMin", 1f, "PreHomingTimeMax", 1f)));
+		FrameLoop.Run(30);
+		var bullets = System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		foreach (BulletHandler bullet in bullets)
+			Assert.InRange(Vector3.Angle(bullet.transform.forward, player.transform.position - bullet.transform.position), 40, 90);
+		FrameLoop.Run(40);
+		foreach (BulletHandler bullet in bullets)
+			Assert.InRange(Vector3.Angle(bullet.transform.forward, player.transform.position - bullet.transform.position), 0, 5);
+	}
 }
