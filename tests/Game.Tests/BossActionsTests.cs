@@ -105,10 +105,11 @@ public class BossActionsTests : System.IDisposable
 	}
 
 	[Theory]
-	[InlineData("Mortar", "MortarShot", 900)]
-	[InlineData("LaserAttack", "", 960)]
-	[InlineData("RhinoRange", "RhinoStomp", 978.4f)]
-	public void ABossAreaAttackHitsThePlayerInItsArea(string action, string animationEvent, float health)
+	[InlineData("Mortar", "MortarShot", 12, 900)]
+	[InlineData("LaserAttack", "", 12, 960)]
+	[InlineData("RhinoRange", "RhinoStomp", 12, 978.4f)]
+	[InlineData("RhinoRange", "RhinoStomp", 16, 1000)]
+	public void ABossAreaAttackHitsThePlayerInItsArea(string action, string animationEvent, float distance, float health)
 	{
 		GameObject player = Level();
 		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "Bosses/Explosion" } });
@@ -117,7 +118,7 @@ public class BossActionsTests : System.IDisposable
 			"CirclesParticleSystem", new GameObject("Circles").AddComponent<ParticleSystem>(), "SmokeParticleSystem", new GameObject("Smoke").AddComponent<ParticleSystem>(), "Projectile", new GameObject("Projectile"));
 		var difficulty = Inspector.Set(GameData.Instance.gameObject.AddComponent<DifficultyManager>(), "damageCurve", new AnimationCurve(new Keyframe(0, 1)));
 		Inspector.Set(GameData.Instance, "_difficultyManager", difficulty);
-		GameObject boss = BossJobsTests.Boss(player, 12, Once(AreaAction(action)));
+		GameObject boss = BossJobsTests.Boss(player, distance, Once(AreaAction(action)));
 		boss.AddComponent<LineRenderer>();
 		new GameObject("WeaponArm3").transform.SetParent(boss.transform, false);
 		FrameLoop.Run(3);
