@@ -22,7 +22,7 @@ namespace UnityEngine
 
 		internal static void Added(Component c)
 		{
-			if (!(c is MonoBehaviour mb) || !c.gameObject.activeInHierarchy || c.transform.root.gameObject.asset) return;
+			if (!(c is MonoBehaviour mb) || !c.gameObject.activeInHierarchy || c.transform.root.gameObject.isAsset) return; // a prefab asset gets no messages
 			if (FrameLoop.WakeNow()) mb.Awaken(); else FrameLoop.pendingAwake.Add(mb);
 		}
 

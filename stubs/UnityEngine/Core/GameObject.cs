@@ -26,8 +26,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>A GameObject that is an asset (a prefab), outside every scene.</summary>
-		internal static GameObject Asset(string name) { var go = new GameObject(name) { asset = true }; all.Remove(go); return go; }
-		internal bool asset;
+		internal static GameObject Asset(string name) { var go = new GameObject(name) { isAsset = true }; all.Remove(go); return go; }
+		internal bool isAsset;
 
 		public Transform transform { get { return transformValue; } }
 		public GameObject gameObject { get { return this; } }
