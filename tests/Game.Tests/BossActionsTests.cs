@@ -422,4 +422,22 @@ public class BossActionsTests : System.IDisposable
 		foreach (BulletHandler bullet in bullets)
 			Assert.InRange(Vector3.Angle(bullet.transform.forward, player.transform.position - bullet.transform.position), 0, 5);
 	}
+
+	[Fact]
+	public void AFrozenBossDropsItsActionAndTakesUpAnotherWhenItThaws()
+	{
+		GameObject player = Level();
+		var move = new BossActionContainer { BossAction = Asset<MoveToPlayerAction>("TargetDistance", 3f), ActionConditions = new List<ActionCondition>() };
+		GameObject boss = BossJobsTests.Boss(player, 12, move);
+		Inspector.Set(boss.AddComponent<StatusEffectHandler>(), "effects", new[] { new StatusEffect { id = StatusEffectIds.STATUS_FROZEN } });
+		FrameLoop.Run(60);
+		boss.GetComponent<StatusEffectHandler>().applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f, 0f, player);
+		FrameLoop.Run(6);
+		Vector3 frozen = boss.transform.position;
+		Assert.True(Vector3.Distance(frozen, player.transform.position) > 5);
+		FrameLoop.Run(50);
+		Assert.Equal(frozen, boss.transform.position);
+		FrameLoop.Run(330);
+		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 0, 3.5f);
+	}
 }
