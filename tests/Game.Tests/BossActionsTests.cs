@@ -440,4 +440,20 @@ public class BossActionsTests : System.IDisposable
 		FrameLoop.Run(330);
 		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 0, 3.5f);
 	}
+
+	[Theory]
+	[InlineData("WalkFrontBack")]
+	[InlineData("Moving")]
+	public void ABossWalksUpToThePlayerAndStopsAtItsDistance(string walkAnimation)
+	{
+		GameObject player = Level();
+		BossAction move = walkAnimation == "Moving" ? Asset<MoveForwardToPlayerAction>("TargetDistance", 4f, "speed", 4f) : (BossAction)Asset<MoveToPlayerAction>("TargetDistance", 4f);
+		GameObject boss = BossJobsTests.Boss(player, 10, Once(move));
+		FrameLoop.Run(60);
+		Assert.Equal(1, boss.GetComponent<Animator>().GetFloat(walkAnimation));
+		FrameLoop.Run(300);
+		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 2.5f, 4);
+		Assert.Equal(0, boss.GetComponent<Animator>().GetFloat(walkAnimation));
+		Assert.Null(boss.GetComponent<TargetChaseHandler>());
+	}
 }
