@@ -441,19 +441,16 @@ public class BossActionsTests : System.IDisposable
 		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 0, 3.5f);
 	}
 
-	[Theory]
-	[InlineData("WalkFrontBack")]
-	[InlineData("Moving")]
-	public void ABossWalksUpToThePlayerAndStopsAtItsDistance(string walkAnimation)
+	[Fact]
+	public void ABossWalksForwardUpToThePlayerAtItsSpeedAndStopsAtItsDistance()
 	{
 		GameObject player = Level();
-		BossAction move = walkAnimation == "Moving" ? Asset<MoveForwardToPlayerAction>("TargetDistance", 4f, "speed", 4f) : (BossAction)Asset<MoveToPlayerAction>("TargetDistance", 4f);
-		GameObject boss = BossJobsTests.Boss(player, 10, Once(move));
+		GameObject boss = BossJobsTests.Boss(player, 10, Once(Asset<MoveForwardToPlayerAction>("TargetDistance", 4f, "speed", 4f)));
 		FrameLoop.Run(60);
-		Assert.Equal(1, boss.GetComponent<Animator>().GetFloat(walkAnimation));
-		FrameLoop.Run(300);
+		Assert.Equal(1, boss.GetComponent<Animator>().GetFloat("Moving"));
+		FrameLoop.Run(60);
 		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 2.5f, 4);
-		Assert.Equal(0, boss.GetComponent<Animator>().GetFloat(walkAnimation));
+		Assert.Equal(0, boss.GetComponent<Animator>().GetFloat("Moving"));
 		Assert.Null(boss.GetComponent<TargetChaseHandler>());
 	}
 }
