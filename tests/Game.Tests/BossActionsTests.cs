@@ -114,7 +114,7 @@ public class BossActionsTests : System.IDisposable
 		GameObject player = Level();
 		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "Bosses/Explosion" } });
 		var indicator = (GameObject)Resources.Load("Prefabs/Weapons/AreaAttackIndicator");
-		Inspector.Set(indicator.AddComponent<AreaAttackIndicator>(), "TimerImage", new GameObject("Timer").AddComponent<UnityEngine.UI.Image>(), "ExplosionTime", 1f,
+		Inspector.Set(indicator.AddComponent<AreaAttackIndicator>(), "TimerImage", new GameObject("Timer").AddComponent<Image>(), "ExplosionTime", 1f,
 			"CirclesParticleSystem", new GameObject("Circles").AddComponent<ParticleSystem>(), "SmokeParticleSystem", new GameObject("Smoke").AddComponent<ParticleSystem>(), "Projectile", new GameObject("Projectile"));
 		var difficulty = Inspector.Set(GameData.Instance.gameObject.AddComponent<DifficultyManager>(), "damageCurve", new AnimationCurve(new Keyframe(0, 1)));
 		Inspector.Set(GameData.Instance, "_difficultyManager", difficulty);
@@ -127,7 +127,6 @@ public class BossActionsTests : System.IDisposable
 		FrameLoop.Run(150);
 		Assert.Equal(health, player.GetComponent<HealthHandler>().getHealth(), 1);
 	}
-
 
 	[Fact]
 	public void AFrogLeapsTowardAFarPlayerLeavingPoisonCloudsBehind()
