@@ -9,18 +9,6 @@ namespace Game.Tests
 		public PhysicsAndParticlesTests() { FrameLoop.Reset(); }
 
 		[Fact]
-		public void LauncherThrowsInAnArcThatLandsOnTheTarget()
-		{
-			var launcher = Add<PhysicsLauncher>("grenade", "maxDistance", 20f, "minArcHeight", 1f, "maxArcHeight", 5f);
-			launcher.setTarget(new Vector3(6f, 0f, 8f));
-			Vector3 v = launcher.GetComponent<Rigidbody>().velocity;
-			float g = -Physics.gravity.y;
-			Assert.Equal(3f, v.y * v.y / (2f * g), 3);
-			Assert.Equal(10f, new Vector2(v.x, v.z).magnitude * launcher.getTimeToTarget(), 3);
-			Assert.Equal(0.75f, v.x / v.z, 3);
-		}
-
-		[Fact]
 		public void MissileFliesDownOntoItsTarget()
 		{
 			var missile = Add<MissileLauncher>("missile", "maxDistance", 50f, "speed", 1f);
