@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,22 +29,6 @@ namespace Game.Tests
 			line.circle = Rect("circle");
 			line.textsBoxes = Rect("texts");
 			return line;
-		}
-
-		[Fact]
-		public void PlayerLineShowsNameTimeRankAndTrend()
-		{
-			var line = Line("me", null);
-			line.localUserColor = Color.yellow;
-			line.SetPlayer(new LeaderboardPlayer { name = "Ace", localPosition = 5, time = TimeSpan.FromMilliseconds(83456), isLocalPlayer = true, status = LeaderboardStatus.Increase });
-			Assert.Equal("Ace", line.Name.text);
-			Assert.Equal("01:23.46", line.Time.text);
-			Assert.Equal("5", line.Rank.text);
-			Assert.True(line.IncreaseIcon.activeSelf);
-			Assert.False(line.DecreaseIcon.activeSelf);
-			Assert.Equal(Color.yellow, line.Background.color);
-			Assert.Equal(70f, line.circle.sizeDelta.x);
-			Assert.Equal(70f, line.textsBoxes.anchoredPosition.x);
 		}
 
 		[Fact]

@@ -218,24 +218,17 @@ public class MenuJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void LabelsShowTheirTextFromTheLanguageFileWithTheirPlaceholdersReplaced()
+	public void LabelsShowTheirTextFromTheLanguageFileWithTheirPlaceholdersReplacedAndAMissingKeyShowsNotFound()
 	{
 		Loading();
 		Text title = Label<LocalizeThis>("SYS_QUIT_TITLE"), line = Label<LocalizeMultiple>("{BUY_BUTTON} / {SHOP_CLAIM}");
+		Text missing = Label<LocalizeThis>("NO_SUCH_TEXT"), missingInLine = Label<LocalizeMultiple>("{BUY_BUTTON} {NO_SUCH_TEXT}");
 		FrameLoop.Step();
 		Assert.Equal("QUIT", title.text);
 		Assert.Equal("SYS_QUIT_TITLE", title.GetComponent<LocalizeThis>().StringId);
 		Assert.Equal("BUY / CLAIM", line.text);
-	}
-
-	[Fact]
-	public void AMissingKeyShowsNotFoundWithTheKey()
-	{
-		Loading();
-		Text title = Label<LocalizeThis>("NO_SUCH_TEXT"), line = Label<LocalizeMultiple>("{BUY_BUTTON} {NO_SUCH_TEXT}");
-		FrameLoop.Step();
-		Assert.Equal("#NOTFOUND#NO_SUCH_TEXT", title.text);
-		Assert.Equal("BUY #NOTFOUND#NO_SUCH_TEXT", line.text);
+		Assert.Equal("#NOTFOUND#NO_SUCH_TEXT", missing.text);
+		Assert.Equal("BUY #NOTFOUND#NO_SUCH_TEXT", missingInLine.text);
 	}
 
 	[Fact]

@@ -208,20 +208,10 @@ public class ObjectiveJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void DefeatingTheBossInTimeEarnsTheStar()
+	public void BossStarsAreEarnedForADefeatInTimeEnoughGearDamageOrAFinalBlowWithGear()
 	{
 		Assert.True(BossStarEarned(MissionJobsTests.Star<DefeatBossUnderGivenTime>("10"), 5, 0, (1, false)));
-	}
-
-	[Fact]
-	public void DealingEnoughDamageToTheBossWithGearEarnsTheStar()
-	{
 		Assert.True(BossStarEarned(MissionJobsTests.Star<DealDamageWithGearStarCondition>("0.5"), 1, 0, (0.6f, true), (0.4f, false)));
-	}
-
-	[Fact]
-	public void TheFinalBlowToTheBossWithGearEarnsTheStar()
-	{
 		Assert.True(BossStarEarned(FinalDamage(FinalDamageStarCondition.FinalDamageConditionType.FINAL_DAMAGE_WITH_GEAR), 1, 0, (0.9f, false), (0.1f, true)));
 	}
 

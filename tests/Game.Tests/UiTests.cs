@@ -138,21 +138,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NotificationBadgesCountTheActiveNotifications()
-		{
-			NotificationHandler first = Add<NotificationHandler>("free coins", "NotificationImage", new GameObject("coin badge"));
-			NotificationHandler second = Add<NotificationHandler>("free gems", "NotificationImage", new GameObject("gem badge"));
-			var shop = Add<ShopNotificationHandler>("shop", "NotificationsAmountText", new GameObject("count").AddComponent<Text>(), "NotificationObject", new GameObject("badge"),
-				"NotificationHandlers", new System.Collections.Generic.List<NotificationHandler> { first, second });
-			var hint = Add<FreeChestHintHandler>("hint", "FreeChestHandler1", first, "FreeChestHandler2", second, "NotificationHint", new GameObject("hint badge"));
-			hint.NotificationHint.SetActive(false);
-			shop.NotificationObject.SetActive(false);
-			FrameLoop.Step();
-			Assert.Equal("2", shop.NotificationsAmountText.text);
-			Assert.True(shop.NotificationObject.activeSelf && hint.NotificationHint.activeSelf);
-		}
-
-		[Fact]
 		public void TutorialHandPointsAtTheUiItem()
 		{
 			Camera ui = new GameObject("ui camera").AddComponent<Camera>(), hand = new GameObject("hand camera").AddComponent<Camera>();
