@@ -173,9 +173,11 @@ public class ObjectiveRulesTests : System.IDisposable
 		evacuate.AddPersistentListener(prefab, "EvacuateEndCallback");
 		Inspector.Set(prefab, "objectiveCompletedCallback", evacuate);
 		LevelController level = MissionJobsTests.Level(new[] { data });
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_HELICOPTER_EVACUATE, initialPoolSize = 1, resourcePath = "Helicopter" } });
 		level.player.transform.position = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective.transform.position;
 		FrameLoop.Run(240);
 		Assert.True(level.player.GetComponent<HealthHandler>().getGodMode());
+		Assert.Equal(level.player.transform.position, GameObject.Find("Helicopter(Clone)").transform.position);
 		Assert.NotEqual(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
 
 		FrameLoop.Run(60 * 15);
