@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Game.Tests;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The boss actions that BossJobsTests and EnemyKindsTests leave: bullets, areas, frog, moves, summons.
@@ -104,19 +105,20 @@ public class BossActionsTests : System.IDisposable
 	}
 
 	[Theory]
-	[InlineData("Mortar", "MortarShot", 900)]
-	[InlineData("LaserAttack", "", 960)]
-	[InlineData("RhinoRange", "RhinoStomp", 978.4f)]
-	public void ABossAreaAttackHitsThePlayerInItsArea(string action, string animationEvent, float health)
+	[InlineData("Mortar", "MortarShot", 12, 900)]
+	[InlineData("LaserAttack", "", 12, 960)]
+	[InlineData("RhinoRange", "RhinoStomp", 12, 978.4f)]
+	[InlineData("RhinoRange", "RhinoStomp", 16, 1000)]
+	public void ABossAreaAttackHitsThePlayerInItsArea(string action, string animationEvent, float distance, float health)
 	{
 		GameObject player = Level();
 		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "Bosses/Explosion" } });
 		var indicator = (GameObject)Resources.Load("Prefabs/Weapons/AreaAttackIndicator");
-		Inspector.Set(indicator.AddComponent<AreaAttackIndicator>(), "TimerImage", new GameObject("Timer").AddComponent<UnityEngine.UI.Image>(), "ExplosionTime", 1f,
+		Inspector.Set(indicator.AddComponent<AreaAttackIndicator>(), "TimerImage", new GameObject("Timer").AddComponent<Image>(), "ExplosionTime", 1f,
 			"CirclesParticleSystem", new GameObject("Circles").AddComponent<ParticleSystem>(), "SmokeParticleSystem", new GameObject("Smoke").AddComponent<ParticleSystem>(), "Projectile", new GameObject("Projectile"));
 		var difficulty = Inspector.Set(GameData.Instance.gameObject.AddComponent<DifficultyManager>(), "damageCurve", new AnimationCurve(new Keyframe(0, 1)));
 		Inspector.Set(GameData.Instance, "_difficultyManager", difficulty);
-		GameObject boss = BossJobsTests.Boss(player, 12, Once(AreaAction(action)));
+		GameObject boss = BossJobsTests.Boss(player, distance, Once(AreaAction(action)));
 		boss.AddComponent<LineRenderer>();
 		new GameObject("WeaponArm3").transform.SetParent(boss.transform, false);
 		FrameLoop.Run(3);
@@ -125,7 +127,6 @@ public class BossActionsTests : System.IDisposable
 		FrameLoop.Run(150);
 		Assert.Equal(health, player.GetComponent<HealthHandler>().getHealth(), 1);
 	}
-
 
 	[Fact]
 	public void AFrogLeapsTowardAFarPlayerLeavingPoisonCloudsBehind()
@@ -255,5 +256,200 @@ public class BossActionsTests : System.IDisposable
 			Assert.Equal(distance, Vector3.Distance(new Vector3(mob.transform.position.x, around.y, mob.transform.position.z), around), 1);
 			if (summon != "Mobs") Assert.Equal(1.5f * 3, mob.transform.localScale.x, 1);
 		}
+	}
+
+	[Fact]
+	public void ABossTeleportsNearThePlayerOntoFreeFloorFacingIt()
+	{
+		GameObject player = Level();
+		GameObject.Find("Terrain").tag = "Floor";
+		var wall = new GameObject("Wall");
+		wall.transform.position = player.transform.position + new Vector3(0, 0, 5);
+		wall.AddComponent<BoxCollider>();
+		var effect = new GameObject("Teleport", typeof(ParticleSystem));
+		var colliderEffect = new GameObject("TeleportCollider", typeof(ParticleSystem), typeof(BoxCollider));
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<TeleportAction>("TeleportEffect", effect, "ColliderTeleportEffect", colliderEffect, "MinDistanceFromPlayer", 5, "MaxDistanceFromPlayer", 6, "TeleportDelay", 0.5f)));
+		FrameLoop.Run(60);
+		Vector3 landed = player.transform.position + Quaternion.AngleAxis(45, Vector3.up) * Vector3.forward * 5;
+		Assert.Equal(0, Vector3.Distance(landed, boss.transform.position), 2);
+		Assert.True(Vector3.Angle(boss.transform.forward, player.transform.position - boss.transform.position) < 1);
+		Assert.False(GameObject.Find("TeleportCollider(Clone)").GetComponent<Collider>().enabled);
+	}
+
+	[Fact]
+	public void AKamikazeRunsAtThePlayerAndBlowsUpBesideIt()
+	{
+		GameObject player = Level();
+		GameObject kamikaze = BossJobsTests.Boss(player, 10, Once(Asset<KamikazeAction>("DelayBeforeExplode", 0.5f)));
+		new GameObject("DistanceLineIndicator", typeof(LineRenderer)).transform.SetParent(kamikaze.transform, false);
+		Inspector.Set(kamikaze.AddComponent<SelfExploder>(), "lifeTime", -1f, "damageBase", 20f, "dmgRadius", 4f, "targetTypes", new[] { HealthType.TYPE_FRIENDLY }, "explodeEffect", PoolIds.POOLED_UNNASSIGNED);
+		Inspector.Set(kamikaze.AddComponent<TargetChaseHandler>(), "speed", 3.5f, "minDistance", 1f, "maxDistance", 3f, "maxAngleDelta", 360f);
+		kamikaze.AddComponent<MeleeHandler>();
+		kamikaze.AddComponent<SpiderAI>();
+		FrameLoop.Run(60);
+		Assert.Equal(1000, player.GetComponent<HealthHandler>().getHealth());
+		Assert.InRange(kamikaze.GetComponentInChildren<LineRenderer>().GetPosition(0).x, kamikaze.transform.position.x, kamikaze.transform.position.x + 3);
+		FrameLoop.Run(180);
+		Assert.True(player.GetComponent<HealthHandler>().getHealth() < 1000);
+		Assert.False(kamikaze.activeSelf);
+	}
+
+	[Fact]
+	public void ABossHookGrabsThePlayerAndPullsItInWhileItCannotShoot()
+	{
+		GameObject player = Level();
+		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_HOOK, initialPoolSize = 1, resourcePath = "Bosses/Hook" } });
+		Resources.Load<GameObject>("Bosses/Hook").AddComponent<HookMovement>();
+		new GameObject("ActionButtons");
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<HookAction>("HooksCount", 1, "SpreadDistance", 20f, "SpreadDuration", 1f, "ShrinkDuration", 1f)));
+		FrameLoop.Run(40);
+		HookMovement hook = Object.FindObjectOfType<HookMovement>();
+		hook.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Button attack = GameObject.Find("AttackButton").GetComponent<Button>();
+		FrameLoop.Run(20);
+		Assert.False(attack.interactable);
+		FrameLoop.Run(60);
+		Assert.False(hook.gameObject.activeSelf);
+		Assert.True(attack.interactable);
+		Assert.InRange(Vector3.Distance(player.transform.position, boss.transform.position), 0, 6);
+	}
+
+	[Fact]
+	public void ABossRunsOffThroughAPortalAndIsGoneWhileThePlayerCannotDie()
+	{
+		GameObject player = Level();
+		Inspector.Set(Resources.Load<GameObject>("Prefabs/Particles/PortalPlanet").AddComponent<PortalScript>(), "spawnEffect", new GameObject("Spawn").AddComponent<ParticleSystem>(),
+			"portalEffect", new GameObject("Portal").AddComponent<ParticleSystem>(), "ExplosionParticles", new GameObject("Explosion").AddComponent<ParticleSystem>());
+		new GameObject("CameraMain").AddComponent<CameraMain>();
+		GameObject panel = Inspector.Add<IngameActionPanel>("IngameActionPanel", "attackButton", new GameObject("Attack")).gameObject;
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<RunOffToPortalAction>()));
+		boss.AddComponent<Rigidbody>();
+		boss.AddComponent<ShakeCameraFX>().shakeOnDisable = true;
+		Vector3 portal = boss.transform.position + new Vector3(0, 0, 7);
+		FrameLoop.Run(60);
+		Assert.False(panel.activeSelf);
+		Assert.Equal(boss.transform, Camera.main.GetComponent<CameraFollow>().player);
+		player.GetComponent<HealthHandler>().getHit(Vector3.zero, 5000, DamageType.TYPE_DEFAULT, boss);
+		Assert.False(player.GetComponent<HealthHandler>().isDead());
+		FrameLoop.Run(360);
+		Assert.False(boss.activeSelf);
+		Assert.Equal(portal + Vector3.up * 3, boss.transform.position);
+		Assert.Equal(Vector3.zero, boss.transform.localScale);
+		Assert.True(panel.activeSelf);
+		Assert.Equal(player.transform, Camera.main.GetComponent<CameraFollow>().player);
+	}
+
+	[Fact]
+	public void AFreezingBulletThatHitsFreezesThePlayerForItsTime()
+	{
+		GameObject player = Level();
+		BulletPools();
+		Resources.Load<GameObject>("Bosses/" + PoolIds.POOLED_FREEZING_BULLET).GetComponent<FreezingBulletHandler>().FreezeEffect = new GameObject("Ice");
+		LevelController level = LevelController.Instance;
+		level.elementsParent.gameObject.AddComponent<Canvas>();
+		level.durationElementPrefab.AddComponent<DurationElement>().TimerFill = level.durationElementPrefab.AddComponent<Image>();
+		new GameObject("CameraMain").AddComponent<CameraMain>();
+		BossJobsTests.Boss(player, 12, Once(Asset<FreezingProjectileAction>("FreezeDuration", 1f)));
+		FrameLoop.Run(3);
+		Object.FindObjectOfType<FreezingBulletHandler>().SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		FrameLoop.Step();
+		Assert.False(player.GetComponent<TapToMove>().enabled);
+		Assert.False(GameObject.Find("AttackButton").GetComponent<Button>().interactable);
+		Assert.NotNull(GameObject.Find("Ice(Clone)"));
+		Assert.InRange(player.GetComponent<HealthHandler>().getHealth(), 980, 995);
+		FrameLoop.Run(60);
+		Assert.True(player.GetComponent<TapToMove>().enabled);
+		Assert.True(GameObject.Find("AttackButton").GetComponent<Button>().interactable);
+		Assert.Null(GameObject.Find("Ice(Clone)"));
+	}
+
+	[Fact]
+	public void ABossLaserBurnsThePlayerStandingInItAndStopsWhenThePlayerGetsAside()
+	{
+		GameObject player = Level();
+		BulletPools();
+		Resources.Load<GameObject>("Prefabs/Weapons/LaserEffect").AddComponent<LaserHeatDamage>().DamagePerSecond = 30;
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<LaserShotAction>()));
+		boss.transform.LookAt(player.transform);
+		new GameObject("LaserEnd_L").transform.SetParent(boss.transform, false);
+		FrameLoop.Run(3);
+		boss.SendMessage("AnimationEvent", "HotLaserShot");
+		LaserHeatDamage laser = Object.FindObjectOfType<LaserHeatDamage>();
+		for (int i = 0; i < 60; i++)
+		{
+			FrameLoop.Step();
+			laser.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
+		}
+		Assert.Equal(940, player.GetComponent<HealthHandler>().getHealth(), 0);
+		player.transform.position = boss.transform.position + new Vector3(0, 0, 10);
+		FrameLoop.Run(60);
+		Assert.False(laser.gameObject.activeSelf);
+		Assert.True(boss.GetComponent<Animator>().GetBool("LeftLaserOff"));
+	}
+
+	[Fact]
+	public void ADyingBossPlaysItsDeathAnimationAndParticlesAndStopsActing()
+	{
+		GameObject player = Level();
+		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<MoveToPlayerAction>("TargetDistance", 3f)));
+		var corpse = new GameObject("Corpse").AddComponent<BoxCollider>();
+		corpse.enabled = false;
+		Inspector.Set(boss.AddComponent<BossFightDeathAnimationHandler>(), "AnimatorTriggerToSetOnDeath", "Die", "DeathParticlePrefab", new GameObject("Smoke"),
+			"DeathParticlePrefabPosition", Vector3.up, "DeathParticlePrefabStartDelay", 0.5f, "DeathCollider", corpse);
+		FrameLoop.Run(30);
+		boss.GetComponent<HealthHandler>().getHit(Vector3.zero, 500, DamageType.TYPE_DEFAULT, player);
+		Assert.True(boss.GetComponent<Animator>().GetBool("Die"));
+		Assert.True(corpse.enabled);
+		FrameLoop.Step();
+		Vector3 fallen = boss.transform.position;
+		FrameLoop.Run(40);
+		Assert.Equal(fallen, boss.transform.position);
+		Assert.Equal(boss.transform.position + Vector3.up, boss.transform.Find("Smoke(Clone)").position);
+	}
+
+	[Fact]
+	public void SpreadBulletsTurnToHomeInOnThePlayerAfterTheirTime()
+	{
+		GameObject player = Level();
+		BulletPools();
+		BossJobsTests.Boss(player, 12, Once(Asset<BulletSpreadHomingShootAction>("BulletsCount", 2, "AngularSpread", 90f, "PreHomingTimeMin", 1f, "PreHomingTimeMax", 1f)));
+		FrameLoop.Run(30);
+		var bullets = System.Array.FindAll(Object.FindObjectsOfType<BulletHandler>(), b => b.gameObject.activeInHierarchy);
+		foreach (BulletHandler bullet in bullets)
+			Assert.InRange(Vector3.Angle(bullet.transform.forward, player.transform.position - bullet.transform.position), 40, 90);
+		FrameLoop.Run(40);
+		foreach (BulletHandler bullet in bullets)
+			Assert.InRange(Vector3.Angle(bullet.transform.forward, player.transform.position - bullet.transform.position), 0, 5);
+	}
+
+	[Fact]
+	public void AFrozenBossDropsItsActionAndTakesUpAnotherWhenItThaws()
+	{
+		GameObject player = Level();
+		var move = new BossActionContainer { BossAction = Asset<MoveToPlayerAction>("TargetDistance", 3f), ActionConditions = new List<ActionCondition>() };
+		GameObject boss = BossJobsTests.Boss(player, 12, move);
+		Inspector.Set(boss.AddComponent<StatusEffectHandler>(), "effects", new[] { new StatusEffect { id = StatusEffectIds.STATUS_FROZEN } });
+		FrameLoop.Run(60);
+		boss.GetComponent<StatusEffectHandler>().applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f, 0f, player);
+		FrameLoop.Run(6);
+		Vector3 frozen = boss.transform.position;
+		Assert.True(Vector3.Distance(frozen, player.transform.position) > 5);
+		FrameLoop.Run(50);
+		Assert.Equal(frozen, boss.transform.position);
+		FrameLoop.Run(330);
+		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 0, 3.5f);
+	}
+
+	[Fact]
+	public void ABossWalksForwardUpToThePlayerAtItsSpeedAndStopsAtItsDistance()
+	{
+		GameObject player = Level();
+		GameObject boss = BossJobsTests.Boss(player, 10, Once(Asset<MoveForwardToPlayerAction>("TargetDistance", 4f, "speed", 4f)));
+		FrameLoop.Run(60);
+		Assert.Equal(1, boss.GetComponent<Animator>().GetFloat("Moving"));
+		FrameLoop.Run(60);
+		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 2.5f, 4);
+		Assert.Equal(0, boss.GetComponent<Animator>().GetFloat("Moving"));
+		Assert.Null(boss.GetComponent<TargetChaseHandler>());
 	}
 }
