@@ -535,6 +535,28 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnItemThatScattersOnItsDeathWaitsUntilItIsDestroyed()
+	{
+		GameObject prefab = Item();
+		prefab.AddComponent<PlayerSpawned>();
+		Inspector.Set(prefab.AddComponent<HealthHandler>(), "type", HealthType.TYPE_FRIENDLY, "healthBase", 50f);
+		Inspector.Set(prefab.AddComponent<SpawnItems>(), "spawnIds", new[] { PoolIds.POOLED_TIMED_GRENADE }, "count", 3, "chance", 1f, "onDeath", true);
+		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs() });
+		LevelController level = Level();
+		Pooled(PoolIds.POOLED_TIMED_GRENADE);
+		GameObject[] Mines() => ListConfig<PoolSpecs, PoolIds>.instance.pool[PoolIds.POOLED_TIMED_GRENADE].Where(m => m.activeSelf).ToArray();
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(60);
+		SpawnItems item = Object.FindObjectOfType<SpawnItems>();
+		Assert.Empty(Mines());
+		item.GetComponent<HealthHandler>().getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, null);
+		FrameLoop.Step();
+		Assert.Equal(3, Mines().Length);
+		Assert.False(item.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void ASummonedUnitDiesWhenItsItemsTimeRunsOut()
 	{
 		GameObject prefab = Item(2);

@@ -47,7 +47,7 @@ public class SpawnItems : MonoBehaviour, IResetable {
             _healthHandler.kill();
         }
 
-        if (Time.time - _startTimeStamp > onTimer) {
+        if (onTimer > 0 && Time.time - _startTimeStamp > onTimer) {
             spawnItems();
             gameObject.SetActive(false);
         }
