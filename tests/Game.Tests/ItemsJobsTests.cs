@@ -557,6 +557,23 @@ public class ItemsJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnItemComesAfterItsActivationDelayCutByThePassiveCard()
+	{
+		Item().AddComponent<PlayerSpawned>();
+		Object.FindObjectOfType<EquipmentConfig>().specs[0].ActivationDelay = 2;
+		PioneerSkills skills = GameData.Instance.getSkills();
+		Inspector.Set(skills.PassiveDecreaseItemsCooldown, "upgrades", new List<SkillUpgrade> { new SkillUpgrade { UpgradeType = skills.CooldownUpgrade, Values = new[] { 50f } } }, "skillUpgrades", null);
+		LevelController level = Level();
+		GameObject Placed() => ListConfig<EquipmentSpecs, EquipmentIds>.instance.pool[EquipmentIds.GRENADE].FirstOrDefault(item => item.activeSelf);
+
+		level.skillSlots[0].activated();
+		FrameLoop.Run(55);
+		Assert.Null(Placed());
+		FrameLoop.Run(10);
+		Assert.NotNull(Placed());
+	}
+
+	[Fact]
 	public void ASummonedUnitDiesWhenItsItemsTimeRunsOut()
 	{
 		GameObject prefab = Item(2);
