@@ -37,5 +37,27 @@ namespace Game.Tests
 			usage.Init(self);
 			Assert.True(usage.IsConditionMet(self));
 		}
+
+		[Fact]
+		public void ABossSeesThePlayerUntilSomethingStandsBetweenAndJudgesThePlayersHealthByItsShare()
+		{
+			GameObject player = CombatJobsTests.Level().player;
+			var boss = new GameObject("boss");
+			boss.transform.position = player.transform.position + new Vector3(10, 0, 0);
+			var sight = ScriptableObject.CreateInstance<InLineOfSightCondition>();
+			Assert.True(sight.IsConditionMet(boss));
+			var wall = new GameObject("wall");
+			wall.AddComponent<BoxCollider>().size = new Vector3(1, 10, 10);
+			wall.transform.position = player.transform.position + new Vector3(5, 0, 0);
+			Assert.False(sight.IsConditionMet(boss));
+
+			var low = ScriptableObject.CreateInstance<PlayerHealthPercentageCondition>();
+			low.ComparisonOperator = EComparisonOperator.Less;
+			low.Init(boss);
+			Assert.False(low.IsConditionMet(boss));
+			HealthHandler health = player.GetComponent<HealthHandler>();
+			health.setHealth(health.maxHealth * 0.4f);
+			Assert.True(low.IsConditionMet(boss));
+		}
 	}
 }
