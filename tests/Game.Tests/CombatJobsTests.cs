@@ -76,6 +76,35 @@ public class CombatJobsTests : System.IDisposable
 		Assert.Equal(still, level.mainCamera.transform.position);
 	}
 
+	[Fact]
+	public void ATouchOnTheLowerLeftPlacesTheJoystickUnderItAndItsDragWalksThePlayerUntilLifted()
+	{
+		LevelController level = Level();
+		var joystick = new GameObject("Joystick", typeof(RectTransform), typeof(Image));
+		new GameObject("Inner", typeof(RectTransform), typeof(Image)).transform.SetParent(joystick.transform, false);
+		joystick.AddComponent<JoystickHandler>();
+		level.player.AddComponent<MeleeHandler>();
+		Inspector.Set(level.player.AddComponent<TapToMove>(), "joystick", joystick);
+		new GameObject("Controls", typeof(RectTransform)).AddComponent<JoystickPlacer>();
+		FrameLoop.Run(120);
+		Vector3 start = level.player.transform.position, placed = joystick.transform.localPosition;
+
+		Input.touches = new[] { new Touch { fingerId = 3, position = new Vector2(1500, 200), phase = TouchPhase.Began } };
+		FrameLoop.Step();
+		Assert.Equal(placed, joystick.transform.localPosition);
+		Input.touches = new[] { new Touch { fingerId = 4, position = new Vector2(300, 200), phase = TouchPhase.Began } };
+		FrameLoop.Step();
+		Assert.NotEqual(placed, joystick.transform.localPosition);
+		Input.touches = new[] { new Touch { fingerId = 4, position = new Vector2(500, 200), phase = TouchPhase.Moved } };
+		FrameLoop.Run(60);
+		Assert.True(Vector3.Distance(start, level.player.transform.position) > 1f);
+		Input.touches = new Touch[0];
+		FrameLoop.Run(2);
+		Vector3 walked = level.player.transform.position;
+		FrameLoop.Run(10);
+		Assert.Equal(walked, level.player.transform.position);
+	}
+
 	/// <summary>A weapon whose bullet prefab (a collider, a movement and the BulletHandler) the pool loads from Resources.</summary>
 	static WeaponSpecs Weapon(string movement)
 	{
