@@ -43,11 +43,11 @@ namespace UnityEngine
 
 		/// <summary>Sweeps a box of half size `grow` (zero: a ray) from origin; hits sorted by distance. Colliders that the cast starts in are left out,
 		/// or, for the sphere and box *All casts (withStarting), reported at distance 0 with the normal against the sweep, as Unity does.</summary>
-		internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, Vector3 grow, float maxDistance, int layerMask, bool withStarting = false, IEnumerable<Collider> colliders = null)
+		internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, Vector3 grow, float maxDistance, int layerMask, bool withStarting = false)
 		{
 			Vector3 dir = direction.normalized;
 			var hits = new List<RaycastHit>();
-			foreach (Collider c in colliders ?? Colliders(layerMask))
+			foreach (Collider c in Colliders(layerMask))
 			{
 				Bounds b = c.bounds;
 				float t = Enter(origin, dir, new Bounds(b.center, b.size + 2f * grow), out Vector3 normal);
@@ -175,7 +175,8 @@ namespace UnityEngine
 					Collider hit = null;
 					foreach (Collider c in Physics.Colliders(~0).Where(c => !c.isTrigger && c.GetComponentInParent<Rigidbody>() != this))
 					{
-						float t = Physics.Enter(b.center, dir, new Bounds(c.bounds.center, c.bounds.size + b.size), out _);
+						Bounds other = c.bounds;
+						float t = Physics.Enter(b.center, dir, new Bounds(other.center, other.size + b.size), out _);
 						if (t < -1e-4f || t > distance) continue;
 						distance = Mathf.Max(t, 0f);
 						hit = c;
