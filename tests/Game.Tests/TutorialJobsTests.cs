@@ -243,9 +243,7 @@ public class TutorialJobsTests : System.IDisposable
 		Play.Scenes.Add<PlayerHealthHandler>(level.player); // the tutorial keeps the player's health above its minimum
 		level.player.AddComponent<BoxCollider>();
 		level.player.AddComponent<MeleeHandler>();
-		var ground = new GameObject("Ground", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("TerrainPlane") };
-		ground.transform.localScale = new Vector3(1000, 1, 1000);
-		ground.transform.position = level.player.transform.position + Vector3.down * 0.5f;
+		CombatJobsTests.Ground(level.player);
 		Text hint = new GameObject("hint").AddComponent<Text>();
 		var portraits = Add<TalkingPortraits>("TalkingPortraits", "BottomFadeText", hint, "BottomStripe", new GameObject("bottom").AddComponent<CanvasGroup>(), "TopStripe", new GameObject("top").AddComponent<CanvasGroup>());
 		var hand = Add<TutorialHandHandler>("hand", "uiCamera", new GameObject("ui").AddComponent<Camera>(), "handCam", new GameObject("handCam").AddComponent<Camera>(), "handRoot", new GameObject("handRoot"), "handModel", new GameObject("model"));
