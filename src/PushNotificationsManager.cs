@@ -67,6 +67,7 @@ public class PushNotificationsManager : MonoBehaviour
         HashSet<string> events = new HashSet<string>();
         events.Add("custom_event");
         SwrveComponent.Instance.Config.PushNotificationEvents = events;
+        SwrveComponent.Instance.Config.PushNotificationListener = new CustomPushNotificationListener();
     }
 
     private void TestNot()

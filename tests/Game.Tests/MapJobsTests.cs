@@ -28,7 +28,7 @@ public class MapJobsTests : System.IDisposable
 		mission.ObjectivesData.Add(MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1));
 		mission.ObjectivesData.Add(MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1));
 		GameData.Instance.setSessionDataForLevel(seed, mission);
-		typeof(Scenes).GetMethod("Game", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		Scenes.Build("Game");
 		FrameLoop.Run(2);
 		return Object.FindObjectOfType<MapGenerator>();
 	}

@@ -71,7 +71,7 @@ public class MissionJobsTests : System.IDisposable
 		foreach (var d in dependencies)
 			mission.ObjectivesDependencies.Add(new ObjectiveDependency { ParentIndex = d.parent, ChildIndex = d.child });
 		gameData.setSessionDataForLevel(0, mission);
-		typeof(Scenes).GetMethod("Game", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		Scenes.Build("Game");
 		ResultsScreenHandler results = Object.FindObjectOfType<ResultsScreenHandler>();
 		for (int i = 0; i < results.starContainers.Length; i++) results.starContainers[i] = Scenes.Add<StarContainer>();
 		FrameLoop.Run(2);

@@ -1,18 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
+using Play;
+using Swim.Social;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
+	/// <summary>The start (example/Play) as a user meets it.</summary>
 	public class PlayTests
 	{
-		/// <summary>Each start loads its own copy of the game and the engine, as Unity reloads the scripts (and their static state) when the game starts again.</summary>
+		/// <summary>Each start loads its own copy of the game, the engine and these tests, as Unity reloads the scripts (and their static state) when the game starts again.</summary>
 		class Start : AssemblyLoadContext
 		{
-			static readonly string[] own = { "Play", "Game", "UnityEngine", "Plugins" };
+			static readonly string[] own = { "Play", "Game", "UnityEngine", "Plugins", "Game.Tests" };
 			public Start() : base(true) { }
 			protected override Assembly Load(AssemblyName name)
 			{
@@ -20,24 +26,56 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>Runs the start (example/Play) for the frames; its log is what it printed.</summary>
-		static (int level, int coins, int gems, string scene) Run(int frames, out string log)
+		/// <summary>Runs the test's body (a lambda that captures nothing) in a start of its own, its saved data in the folder (a new one by default); its log is what it printed.</summary>
+		internal static string Fresh(Action body, string folder = null)
 		{
+			string tests = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder ?? Folder());
 			var start = new Start();
 			TextWriter console = Console.Out;
 			var output = new StringWriter();
 			Console.SetOut(output);
 			try
 			{
-				MethodInfo run = start.LoadFromAssemblyName(new AssemblyName("Play")).GetType("Play.Scenes").GetMethod("Run");
-				return ((int, int, int, string))run.Invoke(null, new object[] { frames });
+				Type type = start.LoadFromAssemblyName(typeof(PlayTests).Assembly.GetName()).GetType(body.Method.DeclaringType.FullName);
+				MethodInfo method = type.GetMethod(body.Method.Name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+				method.Invoke(method.IsStatic ? null : Activator.CreateInstance(type, true), null);
+			}
+			catch (TargetInvocationException e)
+			{
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 			}
 			finally
 			{
 				Console.SetOut(console);
-				log = output.ToString();
 				start.Unload();
+				Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", tests);
 			}
+			return output.ToString();
+		}
+
+		static string Folder()
+		{
+			string folder = Path.Combine(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"), Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			return folder;
+		}
+
+		/// <summary>Steps frames until it is done.</summary>
+		internal static void Until(Func<bool> done, int frames = 600)
+		{
+			for (int i = 0; i < frames && !done(); i++) FrameLoop.Step();
+			Assert.True(done());
+		}
+
+		/// <summary>The game started with the tutorial skipped (the console's `skiptut`), in the menu once its scene has started.</summary>
+		internal static MenuStateManager Menu()
+		{
+			Scenes.Type("skiptut");
+			Scenes.Start();
+			Until(() => SceneManager.GetActiveScene().name == "MainMenu" && Deeplink.Instance != null);
+			FrameLoop.Run(60);
+			return UnityEngine.Object.FindObjectOfType<MenuStateManager>();
 		}
 
 		/// <summary>The one exception that a run logs: GameData's signature check finds no Java VM, catches it and logs it, as on a device without one.</summary>
@@ -49,24 +87,72 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NewPlayerStartsTheFirstMissionAndComesBackToTheMenu()
+		public void NewPlayerStartsTheFirstMissionAndTheNextStartReachesTheMenu()
 		{
-			string folder = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(folder, "play"));
-			try
-			{
-				var first = Run(300, out string log);
-				Assert.Equal(SignatureCheck, Exceptions(log));
-				Assert.Equal("Game", first.scene);
+			string folder = Folder();
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() => Assert.Equal("Game", Scenes.Run(300).scene), folder)));
 
-				var second = Run(300, out log);
-				Assert.Equal(SignatureCheck, Exceptions(log));
-				Assert.Equal("MainMenu", second.scene);
-			}
-			finally
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
 			{
-				Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-			}
+				Assert.Equal("MainMenu", Scenes.Run(300).scene);
+				MenuStateManager menu = UnityEngine.Object.FindObjectOfType<MenuStateManager>();
+				MenuPanelsManager panels = menu.GetComponent<MenuPanelsManager>();
+				Assert.Equal(new[] { "PlayButton", "SkillsButton", "GearButton", "ShopButton", "LiveEventsButton" }, menu.navigationBar.NavigationButtons.Select(b => b.name));
+				Assert.Equal(new[] { "GalaxyMapPanel" }, panels.MenuPanels.Where(p => p.gameObject.activeSelf).Select(p => p.name));
+				Assert.Same(panels, Deeplink.Instance.panelsManager);
+			}, folder)));
+		}
+
+		[Fact]
+		public void SkiptutTypedIntoTheConsoleBringsANewPlayerToTheMenu()
+		{
+			Fresh(() =>
+			{
+				Menu();
+				Assert.True(GameData.Instance.isTutorialCompleted());
+				Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+			});
+		}
+
+		[Fact]
+		public void TheNavigationBarsButtonShowsItsPanelAlone()
+		{
+			Fresh(() =>
+			{
+				MenuStateManager menu = Menu();
+				menu.ShopButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+				FrameLoop.Run(30);
+				MenuPanelsManager panels = menu.GetComponent<MenuPanelsManager>();
+				Assert.Same(menu.ShopPanelHandler.GetComponent<MenuPanel>(), panels.currentActivePanel);
+				Assert.Equal(new[] { "ShopPanel" }, panels.MenuPanels.Where(p => p.gameObject.activeSelf).Select(p => p.name));
+			});
+		}
+
+		[Fact]
+		public void AGiftOnTheServerReachesTheProfileWhileTheMenuRuns()
+		{
+			Fresh(() =>
+			{
+				Scenes.Type("skiptut");
+				Scenes.Start();
+				Until(() => SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn);
+				SwimServer.SendMessage(SocialSDK.Instance.AccountID, "gift", "{\"op\":\"add-gold\",\"prms\":{\"v\":500}}");
+				int coins = GameData.Instance.getCoins();
+				Until(() => GameData.Instance.getCoins() == coins + 500);
+				Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+			});
+		}
+
+		[Fact]
+		public void APushWithADeeplinkRunsIt()
+		{
+			Fresh(() =>
+			{
+				Menu();
+				int gems = GameData.Instance.getGems();
+				SwrveComponent.Instance.OpenedFromPush(new Dictionary<string, object> { { "_sd", "addgems 7" } });
+				Assert.Equal(gems + 7, GameData.Instance.getGems());
+			});
 		}
 	}
 }

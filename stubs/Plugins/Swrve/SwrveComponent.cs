@@ -1,4 +1,4 @@
-// Stand-in for Swrve's scene component (SwrveComponent): holds the SDK and its config, and starts the SDK when it wakes.
+// Stand-in for Swrve's scene component (SwrveComponent): holds the SDK and its config, starts the SDK when it wakes, and hands a push that the host opens to the game's listener.
 using SwrveUnity;
 using UnityEngine;
 
@@ -15,6 +15,12 @@ public class SwrveComponent : MonoBehaviour
 		Instance = this;
 		DontDestroyOnLoad(gameObject);
 		SDK.Init(AppId);
+	}
+
+	/// <summary>The host's hook: the player opens the game from a push with this payload, which goes to the listener that the game registered.</summary>
+	public void OpenedFromPush(System.Collections.Generic.Dictionary<string, object> notification)
+	{
+		if (Config.PushNotificationListener != null) Config.PushNotificationListener.OnOpenedFromPushNotification(notification);
 	}
 
 	void OnDestroy()

@@ -16,6 +16,7 @@ namespace SwrveUnity
 	public class SwrveConfig
 	{
 		public HashSet<string> PushNotificationEvents = new HashSet<string>();
+		public ISwrvePushNotificationListener PushNotificationListener;
 	}
 
 	public class SwrveEvent

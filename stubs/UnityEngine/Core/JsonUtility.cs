@@ -1,4 +1,4 @@
-// Stand-in for Unity's JsonUtility, on Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, no dictionaries, no generic types but List<T>; object references by Resources path.
+// Stand-in for Unity's JsonUtility, on Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, no dictionaries, no generic types but List<T>; object references by Resources path (or by name inside the asset being built).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -73,11 +73,16 @@ namespace UnityEngine
 			{
 				if (reader.TokenType != JsonToken.String) { reader.Skip(); return existingValue; }
 				string path = (string)reader.Value;
+				Object named = names?.Invoke(path, objectType);
+				if ((object)named != null) return named;
 				if (!typeof(Component).IsAssignableFrom(objectType)) return Resources.Load(path, objectType);
 				GameObject prefab = Resources.Load<GameObject>(path);
 				return prefab != null ? prefab.GetComponent(objectType) : null;
 			}
 		}
+
+		/// <summary>While an asset is built: the object of the asset that a reference names, if any.</summary>
+		internal static Func<string, Type, Object> names;
 
 		static readonly JsonSerializerSettings settings = new JsonSerializerSettings
 		{

@@ -43,7 +43,7 @@ namespace UnityEngine
 				if (!typeof(ScriptableObject).IsAssignableFrom(type) && json.TrimStart().StartsWith("{"))
 				{
 					JObject asset = JObject.Parse(json);
-					if (type.IsAssignableFrom(typeof(GameObject)) && asset["m_Components"] is JArray parts) return Prefab(path, parts);
+					if (type.IsAssignableFrom(typeof(GameObject)) && (asset["m_Components"] ?? asset["m_Children"]) != null) return Prefabs.Build(path, asset);
 					made = ScriptType(asset["m_Script"]?.ToString()) ?? typeof(TextAsset);
 				}
 				if (made == typeof(TextAsset)) return type.IsAssignableFrom(made) ? new TextAsset(json) : null;
@@ -78,19 +78,23 @@ namespace UnityEngine
 			return dir;
 		}
 
-		/// <summary>A prefab's stand-in: a .json whose "m_Components" lists its components, each its class ("m_Script") with its inspector values.</summary>
-		static GameObject Prefab(string path, JArray parts)
-		{
-			GameObject prefab = GameObject.Asset(Path.GetFileName(path));
-			foreach (JToken part in parts) JsonUtility.FromJsonOverwrite(part.ToString(), prefab.AddComponentRaw(ScriptType(part["m_Script"]?.ToString())));
-			return prefab;
-		}
-
 		/// <summary>The class that a JSON asset names in "m_Script", among the assemblies loaded beside the engine's.</summary>
-		static Type ScriptType(string name)
+		static readonly Dictionary<string, Type> scripts = new Dictionary<string, Type>();
+		internal static Type ScriptType(string name)
 		{
 			if (string.IsNullOrEmpty(name)) return null;
-			return AssemblyLoadContext.GetLoadContext(typeof(Object).Assembly).Assemblies.Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+			if (scripts.TryGetValue(name, out Type found)) return found;
+			AssemblyLoadContext context = AssemblyLoadContext.GetLoadContext(typeof(Object).Assembly);
+			found = context.Assemblies.Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+			if (found == null)
+			{
+				// the game's assemblies load as they are first used: those that the loaded ones reference are looked in too
+				foreach (var reference in context.Assemblies.SelectMany(a => a.GetReferencedAssemblies()).ToArray())
+					if (!context.Assemblies.Any(a => a.GetName().Name == reference.Name)) try { context.LoadFromAssemblyName(reference); } catch (System.IO.IOException) { }
+				found = context.Assemblies.Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+			}
+			if (found != null) scripts[name] = found;
+			return found;
 		}
 
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }

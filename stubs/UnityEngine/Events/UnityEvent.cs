@@ -12,9 +12,10 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		// A persistent call: the method gets the inspector's argument if it has one, else the event's arguments (none if it takes none).
+		// A persistent call: the method gets the inspector's argument if it has one (in a JSON asset an object's name, its component if the method takes one, or a value as a string), else the
+		// event's arguments (none if it takes none). A GameObject target's method is its own or that of the first component that has it.
 		[Serializable]
-		class PersistentCall { public Object target; public string methodName; public object argument; }
+		class PersistentCall { public Object target; public string methodName; public Object objectArgument; public string stringArgument; public object argument; }
 
 		// Persistent listeners are serialized (Instantiate copies them); runtime ones are not.
 		[SerializeField] List<PersistentCall> persistent = new List<PersistentCall>();
@@ -29,20 +30,38 @@ namespace UnityEngine.Events
 		public string GetPersistentMethodName(int index) { return persistent[index].methodName; }
 		public void RemoveAllListeners() { listeners.Clear(); }
 
+		/// <summary>The target's method of that name that takes the arguments (a string stands for a number, a flag or an enum), or none.</summary>
+		static MethodInfo Method(Object target, string name, object[] a)
+		{
+			foreach (MethodInfo m in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				ParameterInfo[] ps = m.GetParameters();
+				if (m.Name != name || ps.Length != a.Length && ps.Length != 0) continue;
+				if (ps.Length == 0 || a[0] == null || ps[0].ParameterType.IsInstanceOfType(a[0]) || a[0] is GameObject go && go.GetComponent(ps[0].ParameterType) != null
+					|| a[0] is string && (ps[0].ParameterType.IsEnum || ps[0].ParameterType.IsPrimitive)) return m;
+			}
+			return null;
+		}
+
 		// Persistent listeners first, then a copy of the runtime ones (a listener may remove itself).
 		protected List<Delegate> Raise(object[] args)
 		{
 			foreach (PersistentCall p in persistent.ToArray())
 			{
 				if (p.target == null) continue;
-				object[] a = p.argument != null ? new[] { p.argument } : args;
-				foreach (MethodInfo m in p.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-					if (m.Name == p.methodName && (m.GetParameters().Length == a.Length || m.GetParameters().Length == 0))
-					{
-						try { m.Invoke(p.target, m.GetParameters().Length == 0 ? new object[0] : a); }
-						catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-						break;
-					}
+				object given = p.argument ?? (p.objectArgument != null ? p.objectArgument : (object)p.stringArgument);
+				object[] a = given != null ? new[] { given } : args;
+				Object target = p.target;
+				if (target is GameObject go && Method(go, p.methodName, a) == null)
+					foreach (Component c in go.GetComponents<Component>()) if (Method(c, p.methodName, a) != null) { target = c; break; }
+				MethodInfo m = Method(target, p.methodName, a);
+				if (m == null) continue;
+				ParameterInfo[] ps = m.GetParameters();
+				if (ps.Length == 1 && given is GameObject holder && !ps[0].ParameterType.IsInstanceOfType(holder)) a = new object[] { holder.GetComponent(ps[0].ParameterType) };
+				if (ps.Length == 1 && given is string text && ps[0].ParameterType != typeof(string))
+					a = new[] { ps[0].ParameterType.IsEnum ? Enum.Parse(ps[0].ParameterType, text) : Convert.ChangeType(text, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+				try { m.Invoke(target, ps.Length == 0 ? new object[0] : a); }
+				catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
 			}
 			return new List<Delegate>(listeners);
 		}

@@ -15,7 +15,8 @@ namespace UnityEngine.UI
 	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
@@ -27,7 +28,8 @@ namespace UnityEngine.UI
 	public class Slider : Selectable
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
-		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		float current;
 		public float value
 		{
