@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 
@@ -13,7 +14,7 @@ namespace UnityEngine
 		const int Depth = 2;
 
 		/// <summary>An asset's object: "m_Name", "m_IsActive", "m_TagString", "m_Layer", "m_Components" (each its class in "m_Script" with its values
-		/// over the class's preset) and "m_Children" (objects, or the Resources path of a .json whose object is placed there). A reference names
+		/// over the class's preset) and "m_Children" (objects, or the Resources path of a .json whose object, or array of objects, is placed there). A reference names
 		/// an object of the asset (its component of the field's type, added if it has none), else it is a Resources path. Where "m_BlankParts"
 		/// is true (for the object and those under it), the references that the asset leaves empty get blank parts.</summary>
 		internal static GameObject Build(string path, JObject json)
@@ -52,8 +53,11 @@ namespace UnityEngine
 				if (type != null) parts.Add(new KeyValuePair<Component, string>(Preset(type == typeof(Transform) ? go.transform : go.AddComponent(type)), c.ToString()));
 			}
 			foreach (JToken child in json["m_Children"] ?? new JArray())
-				Tree(child.Type == JTokenType.String ? JObject.Parse(Resources.Load<TextAsset>((string)child).text) : (JObject)child,
-					Path.GetFileName(child.Type == JTokenType.String ? (string)child : "GameObject"), go.transform, blankParts, parts, named, blank);
+			{
+				JToken placed = child.Type == JTokenType.String ? JToken.Parse(Resources.Load<TextAsset>((string)child).text) : child;
+				foreach (JObject o in placed is JArray many ? many.Children<JObject>().ToArray() : new[] { (JObject)placed })
+					Tree(o, Path.GetFileName(child.Type == JTokenType.String ? (string)child : "GameObject"), go.transform, blankParts, parts, named, blank);
+			}
 			return go;
 		}
 
