@@ -16,16 +16,11 @@ public class BossActionsTests : System.IDisposable
 		return new BossActionContainer { BossAction = action, ActionConditions = new List<ActionCondition> { Asset<UsageCountCondition>("numberOfUses", 1) } };
 	}
 
-	/// <summary>A level under way, its player able to walk as its prefab is.</summary>
+	/// <summary>A level under way, its player able to walk as its prefab is, on the ground.</summary>
 	static GameObject Level()
 	{
 		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = 0, isMeleeAttack = true, range = 1 });
-		player.AddComponent<Rigidbody>();
 		CombatJobsTests.Ground(player);
-		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
-		player.AddComponent<MeleeHandler>();
-		player.AddComponent<TapToMove>();
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		return player;
 	}
 

@@ -205,33 +205,6 @@ public class BulletKindsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void AnIceBulletFreezesThePlayerWhoCanNeitherMoveNorAttackUntilItThaws()
-	{
-		LevelController level = CombatJobsTests.Level();
-		level.player.AddComponent<MeleeHandler>();
-		TapToMove move = level.player.AddComponent<TapToMove>();
-		level.durationElementPrefab = new GameObject("FreezeTimer", typeof(RectTransform));
-		level.durationElementPrefab.AddComponent<DurationElement>().TimerFill = new GameObject("Fill").AddComponent<UnityEngine.UI.Image>();
-		level.elementsParent = new GameObject("Canvas", typeof(Canvas)).transform;
-		new GameObject("CameraMain").AddComponent<CameraMain>();
-		var ice = (FreezingBulletHandler)Bullet(null, level.player.transform.position + Vector3.forward, 10, typeof(BoxCollider), typeof(LinearMovementHandler), typeof(FreezingBulletHandler));
-		ice.type = HealthType.TYPE_HOSTILE;
-		ice.FreezeEffect = new GameObject("Ice");
-		ice.SetFreezeDuration(1);
-		UnityEngine.UI.Button attack = GameObject.Find("AttackButton").GetComponent<UnityEngine.UI.Button>();
-		FrameLoop.Step();
-
-		ice.SendMessage("OnTriggerEnter", level.player.GetComponent<Collider>());
-		FrameLoop.Run(30);
-		Assert.False(ice.gameObject.activeSelf || move.enabled || attack.interactable);
-		Assert.Same(level.player.transform, GameObject.Find("Ice(Clone)").transform.parent);
-		Assert.Equal(0.5f, GameObject.Find("FreezeTimer(Clone)").GetComponent<DurationElement>().TimerFill.fillAmount, 1);
-		FrameLoop.Run(35);
-		Assert.True(move.enabled && attack.interactable);
-		Assert.True(GameObject.Find("Ice(Clone)") == null && GameObject.Find("FreezeTimer(Clone)") == null);
-	}
-
-	[Fact]
 	public void AnInstantHitStrikesTheFirstThingOnEachOfItsSpreadRaysWithinRangeOncePerShot()
 	{
 		GameObject player = EnemyJobsTests.Level(new WeaponSpecs { id = WeaponIds.SHOTGUN, range = 6, WeaponUpgradeSkills = new Skill[0] });

@@ -12,7 +12,7 @@ public class CombatJobsTests : System.IDisposable
 	/// <summary>The next tests start with no saved profile.</summary>
 	public void Dispose() { new MissionJobsTests().Dispose(); }
 
-	/// <summary>The Game scene of a mission that lasts, its player able to walk.</summary>
+	/// <summary>The Game scene of a mission that lasts, its player (able to walk) on the ground.</summary>
 	internal static LevelController Level()
 	{
 		MissionJobsTests.StartGame(0);
@@ -25,10 +25,6 @@ public class CombatJobsTests : System.IDisposable
 		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 2, resourcePath = "CombatTestItem" } };
 		Inspector.Add<ListConfig<WeaponSpecs, WeaponIds>>("WeaponConfig", "specs", new[] { new WeaponSpecs() });
 		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 99) });
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		level.player.AddComponent<BoxCollider>();
-		level.player.AddComponent<Rigidbody>();
-		level.player.AddComponent<ThirdPersonCharacter>();
 		Ground(level.player);
 		return level;
 	}
@@ -74,35 +70,6 @@ public class CombatJobsTests : System.IDisposable
 		Assert.NotEqual(still, level.mainCamera.transform.position);
 		FrameLoop.Run(40);
 		Assert.Equal(still, level.mainCamera.transform.position);
-	}
-
-	[Fact]
-	public void ATouchOnTheLowerLeftPlacesTheJoystickUnderItAndItsDragWalksThePlayerUntilLifted()
-	{
-		LevelController level = Level();
-		var joystick = new GameObject("Joystick", typeof(RectTransform), typeof(Image));
-		new GameObject("Inner", typeof(RectTransform), typeof(Image)).transform.SetParent(joystick.transform, false);
-		joystick.AddComponent<JoystickHandler>();
-		level.player.AddComponent<MeleeHandler>();
-		Inspector.Set(level.player.AddComponent<TapToMove>(), "joystick", joystick);
-		new GameObject("Controls", typeof(RectTransform)).AddComponent<JoystickPlacer>();
-		FrameLoop.Run(120);
-		Vector3 start = level.player.transform.position, placed = joystick.transform.localPosition;
-
-		Input.touches = new[] { new Touch { fingerId = 3, position = new Vector2(1500, 200), phase = TouchPhase.Began } };
-		FrameLoop.Step();
-		Assert.Equal(placed, joystick.transform.localPosition);
-		Input.touches = new[] { new Touch { fingerId = 4, position = new Vector2(300, 200), phase = TouchPhase.Began } };
-		FrameLoop.Step();
-		Assert.NotEqual(placed, joystick.transform.localPosition);
-		Input.touches = new[] { new Touch { fingerId = 4, position = new Vector2(500, 200), phase = TouchPhase.Moved } };
-		FrameLoop.Run(60);
-		Assert.True(Vector3.Distance(start, level.player.transform.position) > 1f);
-		Input.touches = new Touch[0];
-		FrameLoop.Run(2);
-		Vector3 walked = level.player.transform.position;
-		FrameLoop.Run(10);
-		Assert.Equal(walked, level.player.transform.position);
 	}
 
 	/// <summary>A weapon whose bullet prefab (a collider, a movement and the BulletHandler) the pool loads from Resources.</summary>
@@ -220,6 +187,7 @@ public class CombatJobsTests : System.IDisposable
 		new GameObject("BulletSpawnPoint").transform.SetParent(((GameObject)Resources.Load(weapon.weaponPrefabPath)).transform);
 		Play.Scenes.Add<ConsoleManager>();
 		Play.Scenes.Add<IngameTextHandler>(level.player);
+		Object.DestroyImmediate(level.player.GetComponent<PlayerShootingHandler>()); // the scene's gun, which this one replaces
 		var gun = level.player.AddComponent<PlayerShootingHandler>();
 		gun.isOverheatSystemAvaible = true;
 		gun.weaponSpawnTransform = level.player.transform;
@@ -332,32 +300,6 @@ public class CombatJobsTests : System.IDisposable
 		turret.SendMessage("SpawnLeftBullet");
 		FrameLoop.Run(2);
 		Assert.Equal(1, Flying());
-	}
-
-	[Fact]
-	public void AnItemSlotPlacesItsItemBesideThePlayerCountsTheUseAndWaitsForItsCooldown()
-	{
-		LevelController level = Level();
-		SkillSlot slot = level.skillSlots[0];
-		FrameLoop.Step();
-		GameObject[] Items() => ListConfig<EquipmentSpecs, EquipmentIds>.instance.pool[EquipmentIds.GRENADE].Where(i => i.activeSelf).ToArray();
-
-		slot.activated();
-		FrameLoop.Run(3);
-		Assert.Single(Items());
-		Assert.Equal(1.5f, Vector3.Distance(level.player.transform.position, Items()[0].transform.position), 2);
-		Assert.Equal(1, GameData.Instance.getItemUsed(0));
-		Assert.True(slot.cooldownBase.activeSelf);
-		slot.activated();
-		FrameLoop.Run(3);
-		Assert.Single(Items());
-
-		FrameLoop.Run(120);
-		Assert.False(slot.cooldownBase.activeSelf);
-		slot.activated();
-		FrameLoop.Run(3);
-		Assert.Equal(2, Items().Length);
-		Assert.Equal(2, GameData.Instance.getItemUsed(0));
 	}
 
 	[Fact]

@@ -16,7 +16,9 @@ public class EnemyJobsTests : System.IDisposable
 		Inspector.Add<LevelInfo>("LevelInfo");
 		Inspector.Add<WeaponConfig>("Weapons", "specs", weapons);
 		GameObject player = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 100) }).player;
-		player.AddComponent<BoxCollider>();
+		BoxCollider box = player.GetComponent<BoxCollider>(); // these tests' player: a unit box at its feet
+		box.center = Vector3.zero;
+		box.size = Vector3.one;
 		player.GetComponent<HealthHandler>().type = HealthType.TYPE_FRIENDLY;
 		player.GetComponent<HealthHandler>().setMaxHealth(1000);
 		LevelInfo.Instance.register(player);
@@ -42,16 +44,6 @@ public class EnemyJobsTests : System.IDisposable
 		prefab.AddComponent<BoxCollider>();
 		prefab.AddComponent<LinearMovementHandler>();
 		prefab.AddComponent<BulletHandler>().type = HealthType.TYPE_HOSTILE;
-	}
-
-	[Fact]
-	public void AnEnemyGoesForThePlayerAndHitsItInRange()
-	{
-		GameObject player = Level(new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, isMeleeAttack = true, damage = 10, firerate = 1, range = 1 });
-		SpiderAI spider = Enemy<SpiderAI>(player, 10);
-		FrameLoop.Run(150);
-		Assert.True(Vector3.Distance(spider.transform.position, player.transform.position) < 1);
-		Assert.Equal(990, player.GetComponent<HealthHandler>().getHealth());
 	}
 
 	/// <summary>A friendly unit that the level registers, with its target priorities.</summary>

@@ -46,7 +46,8 @@ public class ItemsJobsTests : System.IDisposable
 		skills.SkillsDictionary[skills.PassiveDecreaseItemsCooldown.Id] = skills.PassiveDecreaseItemsCooldown;
 		for (int slot = 0; slot < 3; slot++) GameData.Instance.setActiveSkill(slot, slot == 0 ? EquipmentIds.GRENADE : EquipmentIds.NONE);
 		Inspector.Add<LevelInfo>("LevelInfo");
-		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = skills.Grenade, Cooldown = 5, Duration = duration, resourcePath = "ItemsTest/Item" } };
+		Skill card = ScriptableObject.CreateInstance<Skill>(); // a card of no upgrades: the item's cooldown and duration are its spec's
+		Play.Scenes.Add<EquipmentConfig>().specs = new[] { new EquipmentSpecs { id = EquipmentIds.GRENADE, Skill = card, Cooldown = 5, Duration = duration, resourcePath = "ItemsTest/Item" } };
 		return Resources.Load<GameObject>("ItemsTest/Item");
 	}
 
@@ -56,21 +57,12 @@ public class ItemsJobsTests : System.IDisposable
 		return MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 99) });
 	}
 
-	/// <summary>The level's player, armed and able to walk: its collider, gun, hands and movement.</summary>
+	/// <summary>The level's player (armed and able to walk: its collider, gun, hands and movement, as the scene holds it) on the ground.</summary>
 	static GameObject Player(LevelController level)
 	{
-		GameObject player = level.player;
-		player.AddComponent<BoxCollider>();
-		player.AddComponent<Rigidbody>();
-		CombatJobsTests.Ground(player);
-		player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
-		player.AddComponent<TapToMove>();
-		player.AddComponent<ShootingHandler>();
-		foreach (string part in new[] { "Biped_Shadow:LMiddle1", "Biped_Shadow:RMiddle1", "weapon" })
-			new GameObject(part).transform.SetParent(player.transform.Find("Spine_03"), false);
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		CombatJobsTests.Ground(level.player);
 		FrameLoop.Step();
-		return player;
+		return level.player;
 	}
 
 	/// <summary>A level with the drone twenty steps from the player, its bolts pooled, a gem and an enemy at the given distances from it.</summary>
@@ -141,9 +133,10 @@ public class ItemsJobsTests : System.IDisposable
 	static LevelController GhostLevel(bool returnToBeacon = false, float away = 4)
 	{
 		Item().AddComponent<PlayerSpawned>();
-		Inspector.Add<GhostController>("Ghosts", "ghostPrefab", Ghost(), "ghostSkills", new List<EquipmentIds> { EquipmentIds.GRENADE });
+		GameObject ghost = Ghost();
 		LevelController level = !returnToBeacon ? Level() : MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1),
 			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1, "objectiveGeneralData", new ObjectiveGeneralData { ObjectiveName = "OBJECTIVE_RETURN_TO_BEACON" }) }, (0, 1));
+		Inspector.Set(level.player.GetComponent<GhostController>(), "ghostPrefab", ghost, "ghostSkills", new List<EquipmentIds> { EquipmentIds.GRENADE });
 		CombatJobsTests.Ground(level.player);
 		var beacon = new GameObject("Beacon");
 		new GameObject("Trail").transform.SetParent(beacon.transform);
@@ -193,6 +186,7 @@ public class ItemsJobsTests : System.IDisposable
 		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 6 }, new WeaponSpecs { id = WeaponIds.SHOTGUN, range = 3 } });
 		LevelController level = Level();
 		level.player.AddComponent<BoxCollider>();
+		Object.DestroyImmediate(level.player.GetComponent<PlayerShootingHandler>()); // the scene's gun, which this one replaces
 		ShootingHandler gun = level.player.AddComponent<ShootingHandler>();
 		FrameLoop.Step();
 
@@ -298,6 +292,7 @@ public class ItemsJobsTests : System.IDisposable
 		Inspector.Add<WeaponConfig>("Weapons", "specs", new[] { new WeaponSpecs { id = WeaponIds.ASSAULT_RIFLE, range = 10 } });
 		LevelController level = Level();
 		level.player.AddComponent<BoxCollider>();
+		Object.DestroyImmediate(level.player.GetComponent<PlayerShootingHandler>()); // the scene's gun, which this one replaces
 		ShootingHandler gun = level.player.AddComponent<ShootingHandler>();
 		gun.bulletSpawn = level.player.transform.Find("Spine_03");
 		gun.bulletSpawn.localPosition = Vector3.up;

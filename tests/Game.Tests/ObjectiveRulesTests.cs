@@ -266,7 +266,7 @@ public class ObjectiveRulesTests : System.IDisposable
 		EnemyJobsTests.Zombies();
 		Objective objective = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
 		objective.GetComponentInChildren<ObjectiveEnemySpawner>().enabled = true;
-		objective.transform.position = level.player.transform.position;
+		objective.transform.position = level.player.transform.position + new Vector3(6, 0, 0); // its wave spawns clear of the player's body
 		FrameLoop.Run(120);
 		var zombies = System.Array.FindAll(Object.FindObjectsOfType<HealthHandler>(), h => h.name.StartsWith("Zombie") && h.gameObject.activeSelf);
 		Assert.Equal(2, zombies.Length);

@@ -78,31 +78,6 @@ namespace Game.Tests
 			return UnityEngine.Object.FindObjectOfType<MenuStateManager>();
 		}
 
-		/// <summary>The one exception that a run logs: GameData's signature check finds no Java VM, catches it and logs it, as on a device without one.</summary>
-		static readonly string[] SignatureCheck = { "Exception: UnityEngine.AndroidJavaException: No Java VM: cannot create com.unity3d.player.UnityPlayer" };
-
-		static string[] Exceptions(string log)
-		{
-			return log.Split(Environment.NewLine).Where(line => line.StartsWith("Exception:")).ToArray();
-		}
-
-		[Fact]
-		public void NewPlayerStartsTheFirstMissionAndTheNextStartReachesTheMenu()
-		{
-			string folder = Folder();
-			Assert.Equal(SignatureCheck, Exceptions(Fresh(() => Assert.Equal("Game", Scenes.Run(300).scene), folder)));
-
-			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
-			{
-				Assert.Equal("MainMenu", Scenes.Run(300).scene);
-				MenuStateManager menu = UnityEngine.Object.FindObjectOfType<MenuStateManager>();
-				MenuPanelsManager panels = menu.GetComponent<MenuPanelsManager>();
-				Assert.Equal(new[] { "PlayButton", "SkillsButton", "GearButton", "ShopButton", "LiveEventsButton" }, menu.navigationBar.NavigationButtons.Select(b => b.name));
-				Assert.Equal(new[] { "GalaxyMapPanel" }, panels.MenuPanels.Where(p => p.gameObject.activeSelf).Select(p => p.name));
-				Assert.Same(panels, Deeplink.Instance.panelsManager);
-			}, folder)));
-		}
-
 		[Fact]
 		public void SkiptutTypedIntoTheConsoleBringsANewPlayerToTheMenu()
 		{

@@ -50,7 +50,7 @@ public class SpawnerUtils {
 			if (nm) nm.enabled = true;
 
 			HealthHandler enemyHealth = enemy.GetComponent<HealthHandler>();
-			if (enemyHealth)
+			if (enemyHealth && !enemy.GetComponent<AIHandler>()) // an AIHandler records its own kill, as its recordKillFlag says
 			{
 				enemyHealth.addOnDeathCallback(() => {
 					GameData.Instance.recordKill(enemyId, enemy);

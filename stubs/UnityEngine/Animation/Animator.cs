@@ -1,4 +1,5 @@
-// Stand-in for Unity's Animator: keeps its parameters, layer weights and the state last played (no animation is evaluated).
+// Stand-in for Unity's Animator: keeps its parameters, layer weights and the state last played (no animation is evaluated). The events of the clip that a
+// trigger plays (its controller's data, which the prefab lists in m_TriggerEvents) are sent to the object's scripts at their times after the trigger.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -29,7 +30,25 @@ namespace UnityEngine
 		public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
 		public void SetInteger(string name, int value) { parameters[StringToHash(name)] = value; }
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-		public void SetTrigger(int id) { parameters[id] = true; }
+		public void SetTrigger(int id)
+		{
+			parameters[id] = true;
+			foreach (TriggerEvent e in m_TriggerEvents) if (StringToHash(e.trigger) == id) due.Add((this, Time.time + e.time, e));
+		}
+
+		/// <summary>An event of the clip that the trigger plays: the method called on the object's scripts, its time after the trigger, its string argument.</summary>
+		[System.Serializable]
+		public class TriggerEvent { public string trigger, functionName, stringParameter; public float time; }
+		[SerializeField] TriggerEvent[] m_TriggerEvents = new TriggerEvent[0];
+		static readonly List<(Animator animator, float time, TriggerEvent e)> due = new List<(Animator, float, TriggerEvent)>();
+		static readonly bool hooked = HostState.OnReset(() => due.Clear()) && Hook();
+		static bool Hook() { FrameLoop.Updated += Fire; return true; }
+		static void Fire()
+		{
+			foreach (var d in due.ToArray())
+				if (d.time <= Time.time && due.Remove(d) && d.animator != null && d.animator.enabled && d.animator.gameObject.activeInHierarchy)
+					d.animator.gameObject.SendMessage(d.e.functionName, string.IsNullOrEmpty(d.e.stringParameter) ? null : d.e.stringParameter, SendMessageOptions.DontRequireReceiver);
+		}
 		public void ResetTrigger(string name) { parameters[StringToHash(name)] = false; }
 
 		public int GetLayerIndex(string layerName) { if (!layers.Contains(layerName)) layers.Add(layerName); return layers.IndexOf(layerName); }

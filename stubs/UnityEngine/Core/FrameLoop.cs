@@ -71,6 +71,7 @@ namespace UnityEngine
 					Time.fixedTime += Time.fixedDeltaTime;
 					Send("FixedUpdate");
 					Rigidbody.Simulate();
+					Physics.Triggers();
 					RunCoroutines(Phase.Fixed);
 					Time.inFixedStep = false;
 				}

@@ -34,6 +34,11 @@ namespace UnityEngine
 				}
 				return p;
 			}
+			// a Unity object is read by its fields, also one that is enumerable (Transform, Animation)
+			protected override JsonContract CreateContract(Type objectType)
+			{
+				return typeof(Object).IsAssignableFrom(objectType) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
+			}
 			protected override JsonObjectContract CreateObjectContract(Type objectType)
 			{
 				JsonObjectContract c = base.CreateObjectContract(objectType);

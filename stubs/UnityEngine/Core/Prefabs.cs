@@ -14,7 +14,7 @@ namespace UnityEngine
 		const int Depth = 2;
 
 		/// <summary>An asset's object: "m_Name", "m_IsActive", "m_TagString", "m_Layer", "m_Components" (each its class in "m_Script" with its values
-		/// over the class's preset) and "m_Children" (objects, or the Resources path of a .json whose object, or array of objects, is placed there). A reference names
+		/// over the class's preset; a Transform its "m_LocalPosition") and "m_Children" (objects, or the Resources path of a .json whose object, or array of objects, is placed there). A reference names
 		/// an object of the asset (its component of the field's type, added if it has none), else it is a Resources path. Where "m_BlankParts"
 		/// is true (for the object and those under it), the references that the asset leaves empty get blank parts.</summary>
 		internal static GameObject Build(string path, JObject json)
@@ -32,7 +32,12 @@ namespace UnityEngine
 				if (c == null && !type.IsAbstract) parts.Add(new KeyValuePair<Component, string>(c = Preset(go.AddComponent(type)), null));
 				return c;
 			};
-			try { for (int i = 0; i < parts.Count; i++) if (parts[i].Value != null && !(parts[i].Key is Transform)) JsonUtility.FromJsonOverwrite(parts[i].Value, parts[i].Key); }
+			try
+			{
+				for (int i = 0; i < parts.Count; i++)
+					if (parts[i].Key is Transform t) { if (parts[i].Value != null && JObject.Parse(parts[i].Value)["m_LocalPosition"] is JToken at) t.localPosition = JsonUtility.FromJson<Vector3>(at.ToString()); }
+					else if (parts[i].Value != null) JsonUtility.FromJsonOverwrite(parts[i].Value, parts[i].Key);
+			}
 			finally { JsonUtility.names = previous; }
 			foreach (var part in parts.ToArray()) if (blank.Contains(part.Key.gameObject)) Fill(part.Key, 0);
 			return root;

@@ -1,7 +1,8 @@
 // Stand-in for Unity's physics, not a physics engine: casts and overlaps test the colliders' world bounds (axis-aligned boxes: a rotated
 // BoxCollider counts as the box that holds it, as its bounds say; a cast sphere or box counts as its bounding box); a non-kinematic Rigidbody
 // moves in the fixed step by its velocity (gravity, the prefab's m_Drag, frozen axes), axis by axis, its collider stopping at the first solid
-// collider in its way (that axis' speed is lost; OnCollisionEnter to both sides when the contact begins). Trigger messages stay the host's to send.
+// collider in its way (that axis' speed is lost; OnCollisionEnter to both sides when the contact begins). In the fixed step, a trigger collider and a
+// collider whose bounds meet it, one of them with a Rigidbody, send OnTriggerEnter, then OnTriggerStay each step, and OnTriggerExit when they part, to both sides.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -39,9 +40,42 @@ namespace UnityEngine
 				.SelectMany(go => go.components.OfType<Collider>()).Where(c => c.enabled && !c.destroyed);
 		}
 
+		/// <summary>The trigger pairs that touched at the last fixed step.</summary>
+		static HashSet<(Collider, Collider)> triggering = new HashSet<(Collider, Collider)>();
+		static readonly bool resets = HostState.OnReset(() => triggering.Clear());
+
+		/// <summary>The fixed step's trigger messages: each trigger collider and collider whose bounds meet, one of them with a Rigidbody (not the same one),
+		/// send OnTriggerEnter when they begin to touch, OnTriggerStay while they touch, OnTriggerExit when they part, to both sides.</summary>
+		internal static void Triggers()
+		{
+			Collider[] all = Colliders(~0).ToArray();
+			var touching = new HashSet<(Collider, Collider)>();
+			foreach (Collider a in all)
+			{
+				Rigidbody body = a.GetComponentInParent<Rigidbody>();
+				if (body == null) continue;
+				Bounds bounds = a.bounds;
+				foreach (Collider b in all)
+					if ((a.isTrigger || b.isTrigger) && b.GetComponentInParent<Rigidbody>() != body && !touching.Contains((b, a)) && b.bounds.Intersects(bounds)) touching.Add((a, b));
+			}
+			foreach (var pair in touching)
+				Trigger(pair, triggering.Contains(pair) || triggering.Contains((pair.Item2, pair.Item1)) ? "OnTriggerStay" : "OnTriggerEnter");
+			foreach (var pair in triggering)
+				if (!touching.Contains(pair) && !touching.Contains((pair.Item2, pair.Item1))) Trigger(pair, "OnTriggerExit");
+			triggering = touching;
+		}
+
+		static void Trigger((Collider a, Collider b) pair, string message)
+		{
+			if (Touchable(pair.a) && Touchable(pair.b)) pair.a.gameObject.SendMessage(message, pair.b, SendMessageOptions.DontRequireReceiver);
+			if (Touchable(pair.a) && Touchable(pair.b)) pair.b.gameObject.SendMessage(message, pair.a, SendMessageOptions.DontRequireReceiver);
+		}
+
+		static bool Touchable(Collider c) { return !c.destroyed && c.enabled && c.gameObject.activeInHierarchy; }
+
 		static bool Nearest(List<RaycastHit> hits, out RaycastHit hit) { hit = hits.FirstOrDefault(); return hits.Count > 0; }
 
-		/// <summary>Sweeps a box of half size `grow` (zero: a ray) from origin; hits sorted by distance. Colliders that the cast starts in are left out,
+		/// <summary>Sweeps a box of half size `grow` (zero: a ray) from origin; hits sorted by distance. Colliders that the cast starts in (or on) are left out,
 		/// or, for the sphere and box *All casts (withStarting), reported at distance 0 with the normal against the sweep, as Unity does.</summary>
 		internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, Vector3 grow, float maxDistance, int layerMask, bool withStarting = false)
 		{
@@ -51,8 +85,8 @@ namespace UnityEngine
 			{
 				Bounds b = c.bounds;
 				float t = Enter(origin, dir, new Bounds(b.center, b.size + 2f * grow), out Vector3 normal);
-				if (t < 0f && !float.IsNegativeInfinity(t) && withStarting) hits.Add(new RaycastHit { collider = c, normal = -dir });
-				else if (t >= 0f && t <= maxDistance)
+				if (t <= 0f && !float.IsNegativeInfinity(t) && withStarting) hits.Add(new RaycastHit { collider = c, normal = -dir });
+				else if (t > 0f && t <= maxDistance)
 					hits.Add(new RaycastHit { collider = c, distance = t, normal = normal, point = grow == Vector3.zero ? origin + dir * t : b.ClosestPoint(origin + dir * t) });
 			}
 			return hits.OrderBy(h => h.distance).ToList();
@@ -98,15 +132,17 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
+		[SerializeField] bool m_Enabled = true, m_IsTrigger;
+		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
-		public Vector3 size { get; set; } = Vector3.one;
+		[SerializeField] Vector3 m_Center, m_Size = Vector3.one;
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
 		/// <summary>The world box that holds the collider's box, placed, scaled and turned by its transform.</summary>
 		public override Bounds bounds
@@ -137,8 +173,9 @@ namespace UnityEngine
 	{
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
-		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
+		[SerializeField] bool m_IsKinematic, m_UseGravity = true;
+		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
+		public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
 		public RigidbodyConstraints constraints { get; set; }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		[SerializeField] float m_Drag;

@@ -3,11 +3,11 @@ using UnityEngine;
 
 public class EnemyConfig : ListConfig<EnemySpecs, EnemyIds>
 {
-    // An enemy from its pool; the pool is made the first time the level asks for that enemy.
+    // An enemy from its pool; the pool is made the first time the level asks for that enemy. None for an enemy with no specs.
     public static new GameObject getFromPool(EnemyIds id)
     {
         EnemySpecs specs = getSpecs(id);
-        if (!PoolExists(specs))
+        if (specs != null && !PoolExists(specs))
         {
             AddNewElementsToPool(specs);
         }

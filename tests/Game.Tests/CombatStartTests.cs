@@ -1,0 +1,214 @@
+using System.Linq;
+using Game.Tests;
+using Play;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The player in combat from the start: the first mission started from the menu with the shipped player, enemies, items, boss and ally.
+public class CombatStartTests
+{
+	/// <summary>A new player past the tutorial, its item slots holding the items, starts the first mission from the menu (the console's
+	/// `loadscene Game`) and has landed.</summary>
+	static GameObject Mission(EquipmentIds[] items = null)
+	{
+		PlayTests.Menu();
+		for (int slot = 0; items != null && slot < items.Length; slot++) GameData.Instance.setActiveSkill(slot, items[slot]);
+		Scenes.Type("loadscene Game");
+		PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null);
+		return LevelController.Instance.player;
+	}
+
+	/// <summary>An enemy that the game spawns beside the player.</summary>
+	static HealthHandler Spawn(EnemyIds id, GameObject player, Vector3 offset)
+	{
+		return SpawnerUtils.SpawnEnemy(player.transform.position + offset, id).GetComponent<HealthHandler>();
+	}
+
+	/// <summary>A finger on the lower left of the screen that drags to the right for the frames, then lifts.</summary>
+	static void Drag(int frames)
+	{
+		Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(300, 200), phase = TouchPhase.Began } };
+		FrameLoop.Step();
+		Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(500, 200), phase = TouchPhase.Moved } };
+		FrameLoop.Run(frames);
+		Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(500, 200), phase = TouchPhase.Ended } };
+		FrameLoop.Step();
+		Input.touches = new Touch[0];
+		FrameLoop.Step();
+	}
+
+	static AttackButton Attack() { return GameObject.Find("AttackButton").GetComponent<AttackButton>(); }
+
+	static void Use(int slot) { LevelController.Instance.skillSlots[slot].GetComponent<Button>().onClick.Invoke(); }
+
+	[Fact]
+	public void TheJoystickWalksThePlayerWhereItPointsAndAttackFiresAtTheNearestEnemy()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission();
+			Vector3 start = player.transform.position;
+			Drag(60);
+			Vector3 way = player.transform.position - start;
+			Assert.True(way.x > 2 && way.z < -2 && Mathf.Abs(way.x + way.z) < 0.1f); // right on the screen, as the camera looks at the level
+			Vector3 walked = player.transform.position;
+			FrameLoop.Run(10);
+			Assert.Equal(walked, player.transform.position);
+
+			HealthHandler near = Spawn(EnemyIds.ENEMY_JUNGLE_INFANTRY, player, new Vector3(0, 0, 6)), far = Spawn(EnemyIds.ENEMY_JUNGLE_INFANTRY, player, new Vector3(-8, 0, 8));
+			Attack().OnPointerDown(null);
+			PlayTests.Until(() => near.getHealth() < near.getMaxHealth(), 60);
+			Assert.Equal(far.getMaxHealth(), far.getHealth());
+		});
+	}
+
+	[Fact]
+	public void BulletsKillAnEnemyOnceAndThePlayerPicksUpTheCoinsItDrops()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission();
+			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 6));
+			int kills = GameData.Instance.getSessionKillCount(), coins = GameData.Instance.getSessionEnemyCoins();
+			Attack().OnPointerDown(null);
+			PlayTests.Until(() => !tank.gameObject.activeSelf, 240);
+			Attack().OnPointerUp(null);
+			Assert.Equal(kills + 1, GameData.Instance.getSessionKillCount());
+			Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_TANK));
+			Assert.NotEmpty(Object.FindObjectsOfType<CollectibleHandler>());
+			PlayTests.Until(() => Object.FindObjectsOfType<CollectibleHandler>().Length == 0, 180);
+			Assert.True(GameData.Instance.getSessionEnemyCoins() > coins);
+		});
+	}
+
+	[Fact]
+	public void AScoutSeesThePlayerRaisesTheAlarmChasesItAndShootsItsHealthDown()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission();
+			HealthHandler scout = Spawn(EnemyIds.ENEMY_JUNGLE_SCOUT, player, new Vector3(0, 0, -12)); // facing the player
+			HealthHandler health = player.GetComponent<HealthHandler>();
+			Assert.Equal(HealthType.TYPE_NEUTRAL, scout.type);
+			PlayTests.Until(() => scout.type == HealthType.TYPE_HOSTILE, 120);
+			PlayTests.Until(() => Vector3.Distance(scout.transform.position, player.transform.position) < 8, 180);
+			PlayTests.Until(() => health.getHealth() < health.getMaxHealth(), 180);
+		});
+	}
+
+	[Fact]
+	public void ItemSlotsThrowAGrenadePlaceATurretAndHealThenCoolDown()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission(new[] { EquipmentIds.GRENADE, EquipmentIds.TURRET, EquipmentIds.HEALTH_PACK });
+			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, -7)), health = player.GetComponent<HealthHandler>();
+			PlayTests.Until(() => health.getHealth() < health.getMaxHealth(), 180);
+
+			Use(0);
+			PlayTests.Until(() => tank.getHealth() < tank.getMaxHealth(), 120);
+			Assert.Equal(1, GameData.Instance.getItemUsed(0));
+			Use(0);
+			Assert.Equal(1, GameData.Instance.getItemUsed(0));
+
+			Use(1);
+			PlayTests.Until(() => Object.FindObjectOfType<TurretAI>() != null, 10);
+			Assert.True(Vector3.Distance(Object.FindObjectOfType<TurretAI>().transform.position, player.transform.position) < 2);
+			PlayTests.Until(() => tank.isDead(), 240);
+
+			float hurt = health.getHealth();
+			Use(2);
+			PlayTests.Until(() => health.getHealth() > hurt, 60);
+			Assert.Equal(new[] { 1, 1, 1 }, new[] { 0, 1, 2 }.Select(GameData.Instance.getItemUsed));
+			Assert.True(LevelController.Instance.skillSlots.All(slot => slot.isInCooldown()));
+		});
+	}
+
+	[Fact]
+	public void ABossComesShootsAndFreezesWithItsActionsAndDies()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission();
+			Scenes.Type("dmg 250"); // the console's damage of the player's gun
+			HealthHandler boss = Spawn(EnemyIds.ENEMY_JUNGLE_BOSS, player, new Vector3(0, 0, -16)), health = player.GetComponent<HealthHandler>();
+			PlayTests.Until(() => Vector3.Distance(boss.transform.position, player.transform.position) < 10, 360);
+			PlayTests.Until(() => health.getHealth() < health.getMaxHealth(), 300);
+			PlayTests.Until(() => !player.GetComponent<TapToMove>().enabled, 600);
+			PlayTests.Until(() => player.GetComponent<TapToMove>().enabled, 150);
+
+			Attack().OnPointerDown(null);
+			PlayTests.Until(() => !boss.gameObject.activeSelf, 120);
+			Assert.True(boss.isDead());
+			Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_BOSS));
+		});
+	}
+
+	[Fact]
+	public void AFrozenPlayerCannotWalkForTheFreezesTime()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission();
+			Spawn(EnemyIds.ENEMY_JUNGLE_BOSS, player, new Vector3(0, 0, -8));
+			PlayTests.Until(() => !player.GetComponent<TapToMove>().enabled, 600);
+			Vector3 frozen = player.transform.position;
+			Drag(90);
+			Assert.Equal(frozen, player.transform.position);
+			Assert.False(GameObject.Find("AttackButton").GetComponent<Button>().interactable);
+			FrameLoop.Run(30);
+			Drag(30);
+			Assert.True(Vector3.Distance(frozen, player.transform.position) > 1);
+		});
+	}
+
+	[Fact]
+	public void AGhostAllyTypedInTheConsoleLandsBesideThePlayerAndShootsTheEnemy()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission();
+			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(8, 0, 0));
+			Scenes.Type("addGhost");
+			FrameLoop.Run(2);
+			GameObject ghost = GhostController.Instance.getSpawnedGhosts().Single();
+			Assert.True(Vector3.Distance(ghost.transform.position, player.transform.position) < 4.3f);
+			PlayTests.Until(() => tank.getHealth() < tank.getMaxHealth(), 120);
+		});
+	}
+
+	// The rules that the jobs rest on.
+
+	[Fact]
+	public void AnInfantryChasesThePlayerInItsSightAndItsAttackClipHitsIt()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission();
+			HealthHandler infantry = Spawn(EnemyIds.ENEMY_JUNGLE_INFANTRY, player, new Vector3(0, 0, -10)), health = player.GetComponent<HealthHandler>();
+			PlayTests.Until(() => Vector3.Distance(infantry.transform.position, player.transform.position) < 2, 240);
+			AIAttackHandler attack = infantry.GetComponent<AIAttackHandler>();
+			PlayTests.Until(() => attack.IsAttacking(), 60);
+			PlayTests.Until(() => health.getHealth() < health.getMaxHealth(), 30);
+			PlayTests.Until(() => !attack.IsAttacking(), 30);
+		});
+	}
+
+	[Fact]
+	public void ATankKilledDropsItsPilotAndAnEnemyWithNoSpecsIsNotSpawned()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission();
+			Assert.Null(SpawnerUtils.SpawnEnemy(player.transform.position, EnemyIds.ENEMY_ICE_BOSS));
+			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 30));
+			FrameLoop.Step();
+			tank.getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, player);
+			FrameLoop.Step();
+			Assert.False(tank.gameObject.activeSelf);
+			Assert.Contains(Object.FindObjectsOfType<AIController>(), pilot => pilot.transform.position == tank.transform.position);
+			Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_TANK));
+		});
+	}
+}
