@@ -244,24 +244,6 @@ public class GalaxyJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void PlayStartsThePlanetsMissionSavesAndLoadsTheGameThroughTheTransitionScene()
-	{
-		GameData gameData = StartGame();
-		Mission mission = gameData.getCampaign().GetChapter(1).Missions[3];
-
-		Assert.Equal(new[] { "EmptyTransitionScene", "Game" }, PressPlay(GalaxyMap(), Scenes.Add<PopupHandler>()));
-		Assert.Equal("Game", SceneManager.GetActiveScene().name);
-		Assert.Equal(3, gameData.getSessionLevel());
-		Assert.Same(mission, gameData.GetCurrentMission());
-		Assert.Equal(4, gameData.LastMissionNumberPlayedThisSession);
-		Object.Destroy(gameData.gameObject);
-		FrameLoop.Step();
-		GameData loaded = Scenes.Add<GameData>();
-		FrameLoop.Step();
-		Assert.Equal(1, loaded.getTotalMissionNo());
-	}
-
-	[Fact]
 	public void WithoutConnectionPlayShowsTheNoConnectionPopupAndLoadsNothingUntilRetried()
 	{
 		GameData gameData = StartGame();

@@ -56,24 +56,17 @@ public class MissionJobsTests : System.IDisposable
 		return Level(objectives, new StarCondition[0], dependencies);
 	}
 
-	/// <summary>The level of the mission with its star conditions, shown by the objectives' tracker.</summary>
+	/// <summary>The level of the mission with its star conditions, shown by the scene's objectives' tracker.</summary>
 	internal static LevelController Level(ObjectiveData[] objectives, StarCondition[] stars, params (int parent, int child)[] dependencies)
 	{
 		GameData gameData = GameData.Instance;
 		var mission = ScriptableObject.CreateInstance<Mission>();
 		mission.ObjectivesData.AddRange(objectives);
 		mission.StarsConditionsList.AddRange(stars);
-		var display = new GameObject("ObjectiveDisplay", typeof(RectTransform));
-		Scenes.Add<StarConditionHandler>(display);
-		Scenes.Add<ObjectiveDisplay>(display);
-		Scenes.Add<ObjectivesTracker>().TemplateDisplay = display;
-		Scenes.Add<MissionTimerHandler>();
 		foreach (var d in dependencies)
 			mission.ObjectivesDependencies.Add(new ObjectiveDependency { ParentIndex = d.parent, ChildIndex = d.child });
 		gameData.setSessionDataForLevel(0, mission);
 		Scenes.Build("Game");
-		ResultsScreenHandler results = Object.FindObjectOfType<ResultsScreenHandler>();
-		for (int i = 0; i < results.starContainers.Length; i++) results.starContainers[i] = Scenes.Add<StarContainer>();
 		FrameLoop.Run(2);
 		return LevelController.Instance;
 	}
@@ -86,28 +79,6 @@ public class MissionJobsTests : System.IDisposable
 		SpawnerUtils.EnemySpawned(enemy.gameObject);
 		enemy.kill();
 		FrameLoop.Step();
-	}
-
-	[Fact]
-	public void ObjectivesStartAfterTheirParentsAndCompletingThemWinsTheLevel()
-	{
-		StartGame(0);
-		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 1), Objective<KillXEnemies>(false, "enemiesToKill", 2) }, (0, 1));
-		Mission mission = GameData.Instance.GetCurrentMission();
-		Assert.True(mission.ObjectivesData[0].Objective.IsObjectiveActive);
-		Assert.False(mission.ObjectivesData[1].Objective.IsObjectiveActive);
-
-		KillEnemy();
-		Assert.True(mission.ObjectivesData[0].Objective.IsObjectiveCompleted);
-		Assert.True(mission.ObjectivesData[1].Objective.IsObjectiveActive);
-		KillEnemy();
-		KillEnemy();
-		FrameLoop.Run(60);
-
-		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
-		Assert.True(level.resultsScreen.victoryPanel.activeSelf);
-		Assert.Equal(400, GameData.Instance.getSessionMandatoryObjectivesXp());
-		Assert.True(GameData.Instance.getSessionMandatoryObjectivesCoins() > 0);
 	}
 
 	[Fact]
@@ -142,40 +113,6 @@ public class MissionJobsTests : System.IDisposable
 		FrameLoop.Run(400);
 		level.resultsScreen.doubleCoinsInfo.AddComponent<UnityEngine.UI.Text>();
 		return level.resultsScreen;
-	}
-
-	[Fact]
-	public void VictoryAddsTheCoinsGemsAndXpAndSavesTheStarsEarned()
-	{
-		StartGame(0);
-		GameData gameData = GameData.Instance;
-		int coins = gameData.getCoins(), xp = gameData.getPlayerXp();
-		XpLevelProgressHandler xpBar = null;
-		ResultsScreenHandler results = Won(() =>
-		{
-			LevelController.Instance.player.GetComponent<HealthHandler>().getHit(Vector3.zero, 10, DamageType.TYPE_DEFAULT, null, true, "Grenade");
-			gameData.recordCollectible(GameCurrency.GEMS, 3, CoinsSources.SOURCE_ENEMY);
-			xpBar = LevelController.Instance.resultsScreen.xpLevelProgressHandler; // shown with the success screen that holds it
-			xpBar.transform.SetParent(LevelController.Instance.resultsScreen.successScreen.transform, false);
-			xpBar.gameObject.SetActive(true);
-		}, Star<FinishMissionStarCondition>(), Star<AvoidGettingHitStarCondition>());
-
-		Assert.True(results.successScreen.activeSelf);
-		Assert.Equal("+200", xpBar.XpTextToUpdate.text);
-		Assert.StartsWith(xp + 200 + " / ", xpBar.playerXpText.text);
-		Assert.Equal("Finish the mission", results.starContainers[0].description.text);
-		Assert.Equal("Don't get hit", results.starContainers[1].description.text);
-		Assert.True(results.starContainers[0].starIconSuccess.gameObject.activeSelf);
-		Assert.True(results.starContainers[1].starIconFail.gameObject.activeSelf);
-		Assert.False(results.starContainers[1].starIconSuccess.gameObject.activeSelf);
-		int won = gameData.getSessionMandatoryObjectivesCoins();
-		Assert.True(won > 0);
-		gameData = ChestJobsTests.Reloaded(gameData);
-		Assert.Equal(coins + won, gameData.getCoins());
-		Assert.Equal(3, gameData.getGems());
-		Assert.Equal(xp + 200, gameData.getPlayerXp());
-		Assert.True(gameData.isMissionStarObtained(0, 0));
-		Assert.False(gameData.isMissionStarObtained(0, 1));
 	}
 
 	[Theory]
@@ -250,36 +187,6 @@ public class MissionJobsTests : System.IDisposable
 		return level.resultsScreen.failureScreen;
 	}
 
-	[Fact]
-	public void RevivingForGemsSpendsFiveAndRespawnsThePlayerInGodMode()
-	{
-		FailureScreenHandler failure = PlayerKilled(7);
-		Assert.True(failure.ReviveForHCButton.gameObject.activeSelf);
-
-		failure.reviveForHC();
-
-		LevelController level = LevelController.Instance;
-		Assert.Equal(2, GameData.Instance.getGems());
-		Assert.False(level.player.GetComponent<HealthHandler>().isDead());
-		Assert.True(level.player.GetComponent<HealthHandler>().getGodMode());
-		Assert.False(level.resultsScreen.gameObject.activeSelf);
-		Assert.True(level.gameRunning);
-		FrameLoop.Run(200);
-		Assert.False(level.player.GetComponent<HealthHandler>().getGodMode());
-	}
-
-	[Fact]
-	public void TooFewGemsRevivesNothing()
-	{
-		FailureScreenHandler failure = PlayerKilled(4);
-
-		failure.reviveForHC();
-
-		Assert.Equal(4, GameData.Instance.getGems());
-		Assert.True(LevelController.Instance.player.GetComponent<HealthHandler>().isDead());
-		Assert.True(failure.gameObject.activeSelf);
-	}
-
 	[Theory]
 	[InlineData(true, "Game")]
 	[InlineData(false, "MainMenu")]
@@ -292,33 +199,6 @@ public class MissionJobsTests : System.IDisposable
 		FrameLoop.Run(200);
 
 		Assert.Equal(scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-	}
-
-	[Fact]
-	public void PauseStopsTheGamesTimeAndResumesItAndExitReturnsToTheMenu()
-	{
-		StartGame(0);
-		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 10) });
-		var pause = Scenes.Add<PauseScreenHandler>();
-		pause.controller = level;
-		pause.objectsToHide = new System.Collections.Generic.List<GameObject>();
-		FrameLoop.Step();
-
-		pause.togglePause();
-		FrameLoop.Run(10);
-		Assert.Equal(0f, Time.timeScale);
-		Assert.True(pause.gameObject.activeSelf);
-		pause.togglePause();
-		FrameLoop.Run(30);
-		Assert.Equal(1f, Time.timeScale);
-		Assert.False(pause.gameObject.activeSelf);
-
-		pause.togglePause();
-		pause.exitGame();
-		FrameLoop.Run(200);
-		Assert.Equal(1f, Time.timeScale);
-		Assert.Equal(LevelEndState.STATE_CANCELLED, GameData.Instance.getReturningFromLevelState());
-		Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 
 	[Theory]

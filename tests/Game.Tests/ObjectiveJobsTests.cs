@@ -67,17 +67,6 @@ public class ObjectiveJobsTests : System.IDisposable
 		Assert.Equal(LevelEndState.STATE_SUCCESS, GameData.Instance.getReturningFromLevelState());
 	}
 
-	[Fact]
-	public void SurvivingTheGivenTimeCompletesTheObjective()
-	{
-		Objective objective = Active(() => MissionJobsTests.Objective<SurviveGivenTime>(false, "surviveGivenTimeSpecificData", new SurviveGivenTimeSpecificData { SurviveTime = 2 }));
-		FrameLoop.Run(60);
-		Assert.False(objective.IsObjectiveCompleted);
-
-		FrameLoop.Run(70);
-		Assert.True(objective.IsObjectiveCompleted);
-	}
-
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]

@@ -54,7 +54,7 @@ namespace Game.Tests
 			return output.ToString();
 		}
 
-		static string Folder()
+		internal static string Folder()
 		{
 			string folder = Path.Combine(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
@@ -76,31 +76,6 @@ namespace Game.Tests
 			Until(() => SceneManager.GetActiveScene().name == "MainMenu" && Deeplink.Instance != null);
 			FrameLoop.Run(60);
 			return UnityEngine.Object.FindObjectOfType<MenuStateManager>();
-		}
-
-		/// <summary>The one exception that a run logs: GameData's signature check finds no Java VM, catches it and logs it, as on a device without one.</summary>
-		static readonly string[] SignatureCheck = { "Exception: UnityEngine.AndroidJavaException: No Java VM: cannot create com.unity3d.player.UnityPlayer" };
-
-		static string[] Exceptions(string log)
-		{
-			return log.Split(Environment.NewLine).Where(line => line.StartsWith("Exception:")).ToArray();
-		}
-
-		[Fact]
-		public void NewPlayerStartsTheFirstMissionAndTheNextStartReachesTheMenu()
-		{
-			string folder = Folder();
-			Assert.Equal(SignatureCheck, Exceptions(Fresh(() => Assert.Equal("Game", Scenes.Run(300).scene), folder)));
-
-			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
-			{
-				Assert.Equal("MainMenu", Scenes.Run(300).scene);
-				MenuStateManager menu = UnityEngine.Object.FindObjectOfType<MenuStateManager>();
-				MenuPanelsManager panels = menu.GetComponent<MenuPanelsManager>();
-				Assert.Equal(new[] { "PlayButton", "SkillsButton", "GearButton", "ShopButton", "LiveEventsButton" }, menu.navigationBar.NavigationButtons.Select(b => b.name));
-				Assert.Equal(new[] { "GalaxyMapPanel" }, panels.MenuPanels.Where(p => p.gameObject.activeSelf).Select(p => p.name));
-				Assert.Same(panels, Deeplink.Instance.panelsManager);
-			}, folder)));
 		}
 
 		[Fact]

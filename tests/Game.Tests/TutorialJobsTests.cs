@@ -237,6 +237,7 @@ public class TutorialJobsTests : System.IDisposable
 		var elite = new KillEliteEnemySpecificData { EliteId = EnemyIds.ENEMY_ZOMBIE_PLAIN, packEnemies = new KillEliteEnemySpecificData.PackEnemy[0] };
 		LevelController level = MissionJobsTests.Level(new[] { MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 1), MissionJobsTests.Objective<KillEliteEnemy>(false, "killEliteEnemySpecificData", elite),
 			MissionJobsTests.Objective<KillXEnemies>(false, "enemiesToKill", 2) }, (0, 1), (1, 2));
+		Object.Destroy(Object.FindObjectOfType<InGameTutorial>().gameObject); // the scene's own makes way for this one's parts
 		new GameObject("body", typeof(SkinnedMeshRenderer)).transform.SetParent(level.player.transform);
 		new GameObject("VignetteEffect", typeof(Image));
 		level.player.AddComponent<UnityStandardAssets.Characters.ThirdPerson.ThirdPersonCharacter>();
