@@ -24,12 +24,6 @@ namespace Game.Tests
 			return map.ChaptersScrollView.ChapterContainerCenter.GetComponentInChildren<ChapterMapUIHandler>().GetPlanetHandler(number);
 		}
 
-		/// <summary>The line that leads to the planet: full once it is unlocked, else dotted.</summary>
-		static string LineTo(GalaxyMapPanel map, int number)
-		{
-			return Planet(map, number).transform.parent.Find("PlanetLink " + (number - 1)).GetComponent<PlanetLinkUIHandler>().LineImage.sprite.name;
-		}
-
 		/// <summary>A player past the tutorial who won the first mission (the console's `unLvl 1`), on the galaxy map.</summary>
 		static GalaxyMapPanel MapAfterTheFirstMission()
 		{
@@ -91,6 +85,7 @@ namespace Game.Tests
 				Until(() => defend.IsObjectiveCompleted, 600);
 				Until(() => survive.IsObjectiveActive, 300);
 				Assert.False(survive.IsObjectiveCompleted);
+				Assert.Equal("Defend the area", GameObject.FindGameObjectWithTag("ObjectivePopup").GetComponent<ObjectivePopup>().objectiveName.text);
 				Until(() => survive.IsObjectiveCompleted, 900);
 				ResultsScreenHandler results = level.resultsScreen;
 				Until(() => results.victoryPanel.activeInHierarchy, 1200);
@@ -176,7 +171,7 @@ namespace Game.Tests
 			{
 				Menu();
 				GalaxyMapPanel map = Map();
-				Assert.Equal("DottedLine", LineTo(map, 2));
+				Assert.Equal("SpritesGrayedOut", Planet(map, 2).HexBase.material.name);
 				Planet(map, 2).PlanetSelectButton.onClick.Invoke();
 				Assert.Equal("Your current mission is on planet 1", map.NextPlanetToPlayHint.HintText.text);
 				Assert.False(map.PlanetDetailsPopup.gameObject.activeSelf);
@@ -184,7 +179,7 @@ namespace Game.Tests
 				Scenes.Type("unLvl 1");
 				map = Map(map);
 				Assert.False(Planet(map, 1).MissionNumberInfestedCircle.gameObject.activeSelf);
-				Assert.Equal("FullLine", LineTo(map, 2));
+				Assert.Equal("SpritesDefault", Planet(map, 2).HexBase.material.name);
 				Planet(map, 2).PlanetSelectButton.onClick.Invoke();
 				Assert.Equal("MISSION 2", map.PlanetDetailsPopup.HeaderText.text);
 				Assert.Equal("A turret holds an area while you fight elsewhere", map.PlanetDetailsPopup.HintDescriptionText.text);
