@@ -75,6 +75,7 @@ namespace Game.Tests
 			Fresh(() =>
 			{
 				LevelController level = Play(MapAfterTheFirstMission(), 2);
+				Scenes.Type("god"); // the enemies of the level may not end it first
 				GameData profile = GameData.Instance;
 				int coins = profile.getCoins();
 				Objective[] objectives = profile.GetCurrentMission().ObjectivesData.Select(o => o.Objective).ToArray();
