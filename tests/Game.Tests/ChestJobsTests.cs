@@ -95,28 +95,6 @@ public class ChestJobsTests : System.IDisposable
 		return panel;
 	}
 
-	[Fact]
-	public void OpeningAChestAddsDrawnTokensAndCoinsAndSavesThem()
-	{
-		GameData gameData = StartGame(false, Card("A", 3), Card("B", 3));
-		int coins = gameData.getCoins();
-		ChestOpeningPanelHandler panel = ChestPanel(Chest(2, 5, 100, 10));
-
-		panel.gameObject.SetActive(true);
-		FrameLoop.Step();
-		panel.TapToOpenClicked();
-		FrameLoop.Run(300);
-		Assert.True(panel.ContinueButton.activeSelf);
-		panel.OnContinueClicked();
-		FrameLoop.Step();
-
-		Assert.False(panel.gameObject.activeSelf);
-		gameData = Reloaded(gameData);
-		Assert.Equal(5, gameData.getTokenCount("A") + gameData.getTokenCount("B"));
-		Assert.True(gameData.getTokenCount("A") >= 1 && gameData.getTokenCount("B") >= 1);
-		Assert.Equal(coins + 100, gameData.getCoins());
-	}
-
 	/// <summary>Opens the chest through its panel up to the continue button.</summary>
 	static ChestOpeningPanelHandler Open(TokenCurrencyChest chest)
 	{
@@ -184,32 +162,6 @@ public class ChestJobsTests : System.IDisposable
 		foreach (FreeChest chest in handler.FreeChests) chest.gameObject.SetActive(true);
 		FrameLoop.Run(70);
 		return handler.FreeChests;
-	}
-
-	[Fact]
-	public void FreeChestsCountDownOpenWhenReadyAndNotifyTheNextOne()
-	{
-		GameData gameData = StartGame(false, Card("A", 9));
-		ChestOpeningPanelHandler panel = ChestPanel(Chest(1, 3, 0, 0));
-		FreeChest[] slots = FreeChests(panel);
-		Assert.Equal("READY!", slots[1].TopText.text);
-
-		slots[0].OnClick();
-		Assert.True(panel.gameObject.activeSelf);
-		FrameLoop.Step();
-		Assert.Equal(3, gameData.getTokenCount("A"));
-		panel.ClosePanel();
-		slots[1].OnClick();
-		FrameLoop.Run(61);
-		Assert.Equal(6, gameData.getTokenCount("A"));
-		Assert.Contains(slots[1].BottomText.text, new[] { "00:05:00", "00:04:59" });
-		Assert.InRange(NotificationManager.Scheduled.Single(n => n.Id == (int)LocalPushNotificationIds.NOTIFY_CHEST).Delay.TotalSeconds, 299, 300);
-
-		panel.ClosePanel();
-		slots[1].OnClick();
-		FrameLoop.Step();
-		Assert.False(panel.gameObject.activeSelf);
-		Assert.Equal(6, gameData.getTokenCount("A"));
 	}
 
 	[Theory]

@@ -54,7 +54,7 @@ namespace Game.Tests
 			return output.ToString();
 		}
 
-		static string Folder()
+		internal static string Folder()
 		{
 			string folder = Path.Combine(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);

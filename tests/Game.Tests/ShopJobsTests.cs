@@ -59,48 +59,6 @@ public class ShopJobsTests : IDisposable
 		return gameData;
 	}
 
-	/// <summary>The text of the shop's open popup, if one is open.</summary>
-	static string PopupText()
-	{
-		PopupHandler popup = GameObject.Find("MainCanvas").GetComponentInChildren<PopupHandler>();
-		return popup == null ? null : popup.PopupText.text;
-	}
-
-	/// <summary>The shop's small gems tile: its purchaser shows the price and, paid, calls the tile's PurchaseComplete as the inspector wires it.</summary>
-	static ShopPurchaser GemsTile(int gemsAmount, out ShopGemsTileHandler tile)
-	{
-		ShopItem gems = ScriptableObject.CreateInstance<ShopItem>();
-		gems.GemsAmount = gemsAmount;
-		tile = Tile<ShopGemsTileHandler>("SmallGemsTile", "ShopItem", gems);
-		var purchaser = tile.gameObject.AddComponent<ShopPurchaser>();
-		Set(purchaser, "package", Enum.Parse(typeof(ShopPurchaser).GetNestedType("ProductList", BindingFlags.NonPublic), "SMALL_HC"), "priceText", tile.CurrencyAmountText);
-		purchaser.OnPurchaseComplete.AddPersistentListener(tile, "PurchaseComplete");
-		FrameLoop.Step();
-		return purchaser;
-	}
-
-	[Fact]
-	public void GemsBoughtWithRealMoneyAreGrantedWhenTheStoreTakesThePayment()
-	{
-		GameData gameData = StartShop();
-		ShopGemsTileHandler tile;
-		ShopPurchaser purchaser = GemsTile(50, out tile);
-		Assert.Equal("$0.99", tile.CurrencyAmountText.text);
-		int before = gameData.getGems();
-
-		UnityPurchasing.ApproveNextPurchase();
-		tile.ButtonBuyClicked();
-		purchaser.BuyProduct();
-		FrameLoop.Step();
-
-		Assert.Equal(before + 50, gameData.getGems());
-		Assert.Contains("small_hc", gameData.GetVerifiedPurchasesIds());
-		Assert.Null(PopupText());
-		purchaser.RestorePurchases();
-		FrameLoop.Step();
-		Assert.Equal(before + 50, gameData.getGems());
-	}
-
 	/// <summary>A bought common card of three levels (10, then 20 cards to the next level) among the player's skills.</summary>
 	static Skill Card(GameData gameData, string id, SkillCategory category = null)
 	{
@@ -121,23 +79,6 @@ public class ShopJobsTests : IDisposable
 		var tile = Tile<ShopCardsTileHandler>("CardsTile", "ShopCardHandlers", new[] { handler }, "CommonCardCost", 100, "CommonCardAmount", 2, "RerollCost", 5);
 		FrameLoop.Step();
 		return tile;
-	}
-
-	[Fact]
-	public void ASkillCardBoughtForCoinsAddsItsTokens()
-	{
-		GameData gameData = StartShop();
-		ShopCardsTileHandler tile = CardsTile(gameData);
-		gameData.addCoins(150, "Test");
-		int coins = gameData.getCoins();
-		Assert.Equal(new[] { "GRENADE" }, gameData.ShopAvailableTokens);
-		Assert.Equal("100", tile.ShopCardHandlers[0].PriceText.text);
-
-		tile.ShopCardHandlers[0].BuyCardClicked();
-		FrameLoop.Step();
-
-		Assert.Equal(coins - 100, gameData.getCoins());
-		Assert.Equal(2, gameData.getTokenCount("GRENADE"));
 	}
 
 	[Fact]

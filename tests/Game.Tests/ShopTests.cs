@@ -22,36 +22,6 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void BuyingAPackIsDeclinedAndTheShopSaysThePurchaseFailed()
-	{
-		FrameLoop.Reset();
-		SignInTests.StartGameData().tutorialFirstGameplayCompleted = true;
-		Add<InternetConnectionManager>("InternetConnectionManager");
-		Add<AndroidBackButtonManager>("AndroidBackButtonManager");
-		new GameObject("MainCanvas").AddComponent<Canvas>();
-		var shop = Add<ShopManager>("ShopManager", "sceneAssignedToTheShop", new string[0], "popupHandlerRef", PopupPrefab());
-		FrameLoop.Run(70); // the connection check
-
-		var purchaser = shop.GetComponent<ShopPurchaser>();
-		purchaser.OnPurchaseStarted = new UnityEvent();
-		purchaser.OnPurchaseFailed = new ShopPurchaser.OnPurchaseFailedEvent();
-		var failures = new List<PurchaseFailureReason>();
-		purchaser.OnPurchaseFailed.AddListener((product, reason) => failures.Add(reason));
-		purchaser.ChangeProductID(ShopManager.GetProductIdPrefix() + "medium_hc");
-		int gems = GameData.Instance.getGems();
-
-		purchaser.BuyProduct();
-		FrameLoop.Step();
-
-		Assert.Equal(new List<PurchaseFailureReason> { PurchaseFailureReason.PaymentDeclined }, failures);
-		Assert.Equal(gems, GameData.Instance.getGems());
-		Assert.False(shop.IsPurchase);
-		var shown = Object.FindObjectOfType<PopupHandler>();
-		Assert.True(shown.IsOpened());
-		Assert.Equal(Localizer.text("PURCHASE_FAILED_MESSAGE").ToUpper(), shown.PopupText.text);
-	}
-
-	[Fact]
 	public void LocalVerificationRefusesAReceiptThatNoStoreKeySigned()
 	{
 		FrameLoop.Reset();

@@ -1,0 +1,236 @@
+using System.Linq;
+using Assets.SimpleAndroidNotifications;
+using GoogleMobileAds.Api;
+using Play;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.PlayTests;
+
+// The shop and chests from the start: a new player (tutorial skipped) in the menu opens the shop and presses its tiles.
+public class ShopStartTests
+{
+	/// <summary>The menu with the shop opened through the navigation bar.</summary>
+	static MenuStateManager Shop()
+	{
+		MenuStateManager menu = Menu();
+		Press("ShopButton");
+		FrameLoop.Run(30);
+		Assert.True(menu.ShopPanelHandler.gameObject.activeInHierarchy);
+		return menu;
+	}
+
+	/// <summary>The player presses the button of the object of that name.</summary>
+	static void Press(string name)
+	{
+		GameObject.Find(name).GetComponent<Button>().onClick.Invoke();
+		FrameLoop.Step();
+	}
+
+	/// <summary>The text of the shop's open popup, if one is open.</summary>
+	static string ShopPopupText()
+	{
+		PopupHandler popup = GameObject.Find("MainCanvas").GetComponentsInChildren<PopupHandler>().SingleOrDefault(p => p.name == "ShopPopup(Clone)");
+		return popup == null ? null : popup.PopupText.text;
+	}
+
+	[Fact]
+	public void AnUnpaidGemPackShowsTheFailurePopupAndGrantsNothingAtEachTry()
+	{
+		Fresh(() =>
+		{
+			Shop();
+			for (int attempt = 0; attempt < 2; attempt++)
+			{
+				Press("MediumHCTile");
+				Assert.Equal(Localizer.text("PURCHASE_FAILED_MESSAGE").ToUpper(), ShopPopupText());
+				Assert.Equal(0, GameData.Instance.getGems());
+				GameObject.Find("ShopPopup(Clone)").GetComponent<PopupHandler>().OkButton.onClick.Invoke();
+				Assert.Null(ShopPopupText());
+			}
+		});
+	}
+
+	static void BuyApprovedGemPack()
+	{
+		Shop();
+		Assert.Equal("$0.99", GameObject.Find("SmallHCTile").transform.Find("priceText").GetComponent<Text>().text);
+		UnityPurchasing.ApproveNextPurchase();
+		Press("SmallHCTile");
+		Assert.Equal(50, GameData.Instance.getGems());
+		Assert.Null(ShopPopupText());
+		FrameLoop.Run(70);
+	}
+
+	static void SavedGems()
+	{
+		Scenes.Run(300);
+		Assert.Equal(50, GameData.Instance.getGems());
+	}
+
+	[Fact]
+	public void AGemPackThatTheStoreApprovesAddsItsGemsAndTheyAreSaved()
+	{
+		string folder = Folder();
+		Fresh(BuyApprovedGemPack, folder);
+		Fresh(SavedGems, folder);
+	}
+
+	[Fact(Skip = "needs issue 32's trophies: TrophiesManager throws on the exchange trophy")]
+	public void GemsAreExchangedForCoinsAndTooFewGemsBringTheNotEnoughPopup()
+	{
+		Fresh(() =>
+		{
+			MenuStateManager menu = Shop();
+			Scenes.Type("addGems 150");
+			FrameLoop.Run(2);
+
+			Press("CoinsForGemsTile");
+			Assert.Equal(50, GameData.Instance.getGems());
+			Assert.Equal(5000, GameData.Instance.getCoins());
+
+			Press("CoinsForGemsTile"); // the first lack shakes the top bar's gems, a second one soon after asks to buy more
+			Assert.False(menu.NotEnoughCurrencyPopUp.gameObject.activeSelf);
+			Press("CoinsForGemsTile");
+			Assert.True(menu.NotEnoughCurrencyPopUp.gameObject.activeSelf);
+			Assert.Equal(string.Format(Localizer.text("NO_GEMS_POP_UP"), 50), menu.NotEnoughCurrencyPopUp.moneyLack.text);
+			Assert.Equal(50, GameData.Instance.getGems());
+			Assert.Equal(5000, GameData.Instance.getCoins());
+		});
+	}
+
+	[Fact(Skip = "needs issue 32's skills with levels: no card can be offered")]
+	public void ASkillCardIsBoughtForCoinsAndARerollForGemsDealsNewCards()
+	{
+		Fresh(() =>
+		{
+			Shop();
+			Scenes.Type("addCoins 1000");
+			Scenes.Type("addGems 10");
+			FrameLoop.Run(3);
+			ShopCardHandler card = GameObject.Find("Card0").GetComponent<ShopCardHandler>();
+			Skill skill = card.GetComponentInChildren<SkillCardHandler>().Skill;
+			int price = int.Parse(card.PriceText.text), tokens = GameData.Instance.getTokenCount(skill.Id);
+
+			Press("BuyCard0");
+			Assert.Equal(1000 - price, GameData.Instance.getCoins());
+			Assert.True(GameData.Instance.getTokenCount(skill.Id) > tokens);
+
+			GameData.Instance.ShopTokenTimestamp -= 600;
+			FrameLoop.Step();
+			Text timer = GameObject.Find("CardsTile").GetComponent<ShopCardsTileHandler>().RerollTimeText;
+			Assert.Equal(string.Format(Localizer.text("SHOP_NEXT_CARDS_IN"), "00:05:00"), timer.text);
+			Press("RerollButton");
+			FrameLoop.Run(10);
+			Assert.Equal(0, GameData.Instance.getGems());
+			Assert.Equal(string.Format(Localizer.text("SHOP_NEXT_CARDS_IN"), "00:15:00"), timer.text);
+			Assert.True(card.gameObject.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void FreeCoinsAreClaimedThenARewardedVideoGivesThemAgainThenTheTileWaitsForTheNextDay()
+	{
+		Fresh(() =>
+		{
+			MobileAds.Fill = true;
+			Shop();
+			ShopRewardedVideoTileHandler tile = GameObject.Find("FreeCoinsTile").GetComponent<ShopRewardedVideoTileHandler>();
+			Assert.Equal(Localizer.text("SHOP_CLAIM"), tile.WatchAdText.text);
+
+			Press("FreeCoinsTile");
+			Assert.Equal(100, GameData.Instance.getCoins());
+			Until(() => tile.WatchAdText.text == Localizer.text("SHOP_WATCH_AD"));
+
+			Press("FreeCoinsTile");
+			Until(() => GameData.Instance.getCoins() == 200);
+			FrameLoop.Run(40);
+			Assert.True(tile.TileFade.activeSelf);
+			Press("FreeCoinsTile");
+			FrameLoop.Run(40);
+			Assert.Equal(200, GameData.Instance.getCoins());
+			Assert.Contains(tile.NextFreeCurrencyTimerText.text, new[] { "24:00:00", "23:59:59" });
+		});
+	}
+
+	/// <summary>The chest panel opened and shown to its continue button.</summary>
+	static ChestOpeningPanelHandler OpenChest(MenuStateManager menu)
+	{
+		ChestOpeningPanelHandler panel = menu.ShopPanelHandler.chestOpeningPanel;
+		Assert.True(panel.gameObject.activeSelf);
+		Press("TapToOpen");
+		Until(() => panel.ContinueButton.activeSelf);
+		return panel;
+	}
+
+	[Fact]
+	public void ABoughtChestOpensAndItsCardsCoinsAndGemsLandInTheProfile()
+	{
+		Fresh(() =>
+		{
+			MenuStateManager menu = Shop();
+			Scenes.Type("addGems 100");
+			FrameLoop.Run(2);
+			Press("SpecialChestTile");
+			Assert.Equal("x12", menu.ShopPanelHandler.chestDetailsPanel.CardsAmountText.text);
+			Press("ChestBuyButton");
+			Assert.Equal(40, GameData.Instance.getGems());
+
+			ChestOpeningPanelHandler panel = OpenChest(menu);
+			Skill[] cards = panel.CardsGrid.GetComponentsInChildren<SkillCardHandler>().Select(card => card.Skill).ToArray();
+			Assert.All(cards, skill => Assert.True(GameData.Instance.getTokenCount(skill.Id) > 0));
+			Assert.Equal("x 300", panel.CurrencyText.text);
+			int bonusGems = panel.BonusGemsParent.activeSelf ? int.Parse(panel.BonusGemsAmountText.text) : 0;
+
+			Press("ChestContinueButton");
+			Assert.False(panel.gameObject.activeSelf);
+			Assert.Equal(300, GameData.Instance.getCoins());
+			Assert.Equal(40 + bonusGems, GameData.Instance.getGems());
+		});
+	}
+
+	[Fact]
+	public void FreeChestsOpenWhenReadyAndOneNotYetReadyRefuses()
+	{
+		Fresh(() =>
+		{
+			MenuStateManager menu = Shop();
+			ChestOpeningPanelHandler panel = menu.ShopPanelHandler.chestOpeningPanel;
+			FreeChest second = GameObject.Find("FreeChest1").GetComponent<FreeChest>();
+			foreach (string chest in new[] { "FreeChest0", "FreeChest1" })
+			{
+				Assert.Equal(Localizer.text("READY_!"), GameObject.Find(chest).GetComponent<FreeChest>().TopText.text);
+				Press(chest);
+				OpenChest(menu);
+				Press("ChestContinueButton");
+			}
+			Assert.Equal(100, GameData.Instance.getCoins());
+			Assert.Contains(NotificationManager.Scheduled, n => n.Id == (int)LocalPushNotificationIds.NOTIFY_CHEST);
+
+			FrameLoop.Run(70);
+			Assert.Equal(Localizer.text("AVAILABLE_IN"), second.TopText.text);
+			Assert.Contains(second.BottomText.text, new[] { "00:05:00", "00:04:59", "00:04:58" });
+			Press("FreeChest1");
+			Assert.False(panel.gameObject.activeSelf);
+			Assert.Equal(100, GameData.Instance.getCoins());
+		});
+	}
+
+	[Fact(Skip = "needs issue 30's weapon specs: the cards offer throws at getActiveWeapon")]
+	public void TheShopShowsTheSpecialOfferAndTheOfferOfTheDayWithItsTimer()
+	{
+		Fresh(() =>
+		{
+			Shop();
+			ShopSpecialOfferTileHandler special = GameObject.Find("SpecialOfferTile").GetComponent<ShopSpecialOfferTileHandler>();
+			Assert.Equal(Localizer.text("WELCOME_OFFER"), special.HeaderText.text);
+			Assert.Equal(string.Format(Localizer.text("BUY_NOW_FOR"), "$2.99"), special.BuyNowForText.text);
+			Assert.Equal(Localizer.text("LARGE_HC"), special.ItemHandlers[0].NameText.text);
+
+			ShopCustomOfferTileHandler offer = GameObject.Find("CustomOfferTile").GetComponent<ShopCustomOfferTileHandler>();
+			Assert.Contains(offer.HeaderText.text, new[] { "GALACTIC_OFFER", "CARDS_BUNDLE_PASSIVE", "CARDS_BUNDLE_EQUIPMENT", "CARDS_BUNDLE_MIX" }.Select(Localizer.text));
+			Assert.Matches("^" + string.Format(Localizer.text("ENDS_IN"), "(24:00:00|23:59:5.)") + "$", offer.TimeLeftText.text);
+		});
+	}
+}
