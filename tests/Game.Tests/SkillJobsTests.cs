@@ -212,31 +212,6 @@ public class SkillJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void EquippingGearPutsItIntoTheChosenSlotAndKeepsIt()
-	{
-		Skill card = Card("MINEFIELD", 3);
-		GameData gameData = StartGame(card);
-		gameData.AddBoughtSkillId(card.Id);
-		EquipmentConfig.instance.specs = new List<EquipmentSpecs>(EquipmentConfig.instance.specs) { new EquipmentSpecs { id = EquipmentIds.MINEFIELD, Skill = card } }.ToArray();
-		gameData.setActiveSkill(0, EquipmentIds.GRENADE);
-		gameData.setActiveSkill(1, EquipmentIds.TURRET);
-		gameData.setActiveSkill(2, EquipmentIds.HEALTH_PACK);
-		var panel = Panel<EquipmentPanelHandler>(false, card);
-		Assert.True(panel.EquipButton.GetState());
-
-		panel.EquipButtonClicked();
-		panel.PopupSelectEquipSlot.EquipSlotButtons[2].GetComponent<Button>().onClick.Invoke();
-
-		Assert.False(panel.PopupSelectEquipSlot.gameObject.activeSelf);
-		Assert.True(panel.EqippedIndicator.gameObject.activeSelf);
-		panel.EquipButtonClicked();
-		FrameLoop.Step();
-		Assert.Equal(card.GetName(), panel.PopupSelectEquipSlot.EquipSlotButtons[2].NameText.text);
-		gameData = ChestJobsTests.Reloaded(gameData);
-		Assert.Equal(new[] { EquipmentIds.GRENADE, EquipmentIds.TURRET, EquipmentIds.MINEFIELD }, gameData.getActiveSkills());
-	}
-
-	[Fact]
 	public void TheCardViewsShowTheCardsLevelTokensAndValues()
 	{
 		Skill card = Card("PASSIVE_A", 3);

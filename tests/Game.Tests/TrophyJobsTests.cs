@@ -225,26 +225,6 @@ public class TrophyJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void ATrophyNotReadyOffersNoClaimUntilItCompletes()
-	{
-		PioneerTrophies trophies = Config();
-		StartGame(trophies);
-		Trophy bosses = trophies.KillBossesTrophies[0];
-		TrophiesManager.AddTrophyProgress(bosses, 2);
-		TrophyRoomPanelHandler room = Room(trophies);
-		FrameLoop.Step();
-		TrophyTileHandler tile = Tile(room, bosses);
-
-		Assert.False(tile.ClaimParent.activeSelf);
-		Assert.True(tile.ProgressParent.activeSelf);
-		Assert.False(Tile(room, trophies.FinishTutorial).ClaimParent.activeSelf);
-
-		TrophiesManager.AddTrophyProgress(bosses, 1);
-		Assert.True(tile.ClaimParent.activeSelf);
-		Assert.False(tile.ProgressParent.activeSelf);
-	}
-
-	[Fact]
 	public void ACompletedCollectionGivesItsSkillThenTheTrophysCards()
 	{
 		PioneerTrophies trophies = Config();
@@ -305,7 +285,7 @@ public class TrophyJobsTests : System.IDisposable
 		Assert.True(banner.TileBackground.gameObject.activeSelf);
 		Assert.Equal(510, banner.TileBackground.localPosition.y, 1);
 		Assert.Equal("Trophy earned", banner.HeaderText.text);
-		Assert.Equal(Localizer.text(bosses.DescriptionId), banner.TrophyDescriptionText.text);
+		Assert.Equal(string.Format(Localizer.text(bosses.DescriptionId), bosses.TargetValueProgress), banner.TrophyDescriptionText.text);
 		Assert.Equal(new List<string> { bosses.Id }, gameData.GetTrophiesNotificationsQueue());
 		FrameLoop.Run(60 * 6);
 		Assert.False(banner.TileBackground.gameObject.activeSelf);

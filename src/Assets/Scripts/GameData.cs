@@ -4212,7 +4212,7 @@ public class GameData : MonoBehaviour
     public void CollectDailyReward()
     {
         _playerData.lastDailyReward++;
-        _playerData.lastDailyRewardTimestap = Utils.getSystemTimestamp();
+        _playerData.lastDailyRewardTimestap = Utils.getPlayerTimestamp();
         SWRVE.EventBuilder builder = new SWRVE.EventBuilder();
         builder.AddParam("day", (_playerData.lastDailyReward + 1));
         builder.AddParam("count", (_playerData.lastDailyReward + 1) + dailyRewardsDatabase.dailyRewardsList.Count * _playerData.dailyRewardsEndedTimes);

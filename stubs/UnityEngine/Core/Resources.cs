@@ -46,10 +46,13 @@ namespace UnityEngine
 					if (type.IsAssignableFrom(typeof(GameObject)) && (asset["m_Components"] ?? asset["m_Children"]) != null) return Prefabs.Build(path, asset);
 					made = ScriptType(asset["m_Script"]?.ToString()) ?? typeof(TextAsset);
 				}
+				else if (typeof(ScriptableObject).IsAssignableFrom(type) && ScriptType(JObject.Parse(json)["m_Script"]?.ToString()) is Type script && type.IsAssignableFrom(script))
+					made = script; // an asset of a subclass, as its file names it
 				if (made == typeof(TextAsset)) return type.IsAssignableFrom(made) ? new TextAsset(json) : null;
 				if (made.Assembly == typeof(Object).Assembly && !made.IsAbstract) return Blank(made); // a placeholder for art that is loaded without its type
 				if (!typeof(ScriptableObject).IsAssignableFrom(made) || made.IsAbstract) return null;
 				var so = (ScriptableObject)Activator.CreateInstance(made, true);
+				so.name = Path.GetFileName(path); // a loaded asset has its name when it wakes
 				Cloner.InitSerialized(so);
 				JsonUtility.FromJsonOverwrite(json, so);
 				so.Call("Awake");

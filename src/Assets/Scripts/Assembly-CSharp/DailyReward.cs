@@ -97,14 +97,13 @@ public class DailyReward
         }
 
         long lastTimestamp = GameData.Instance.GetLastDailyRewardTimestap();
-        bool collectedToday = lastTimestamp > 0 && GetPlayerDate(lastTimestamp) == GetPlayerDate(Utils.getSystemTimestamp());
+        bool collectedToday = lastTimestamp > 0 && GetPlayerDate(lastTimestamp) == GetPlayerDate(Utils.getPlayerTimestamp());
         return collectedToday ? DailyRewardState.TO_COLLECT : DailyRewardState.ACTIVE;
     }
 
-    // The player's calendar day of a system timestamp
-    internal static DateTime GetPlayerDate(long systemTimestamp)
+    // The calendar day of a timestamp of the player's clock (the device's, shifted by the profile's offset)
+    internal static DateTime GetPlayerDate(long playerTimestamp)
     {
-        long playerOffset = Utils.getPlayerTimestamp() - Utils.getSystemTimestamp();
-        return Utils.getDateTimeFromTimestamp(systemTimestamp + playerOffset).Date;
+        return Utils.getDateTimeFromTimestamp(playerTimestamp).Date;
     }
 }

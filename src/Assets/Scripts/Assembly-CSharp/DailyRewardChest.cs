@@ -34,7 +34,7 @@ public class DailyRewardChest
             return;
         }
 
-        TimeSpan sinceLastReward = DailyReward.GetPlayerDate(Utils.getSystemTimestamp()) - DailyReward.GetPlayerDate(lastTimestamp);
+        TimeSpan sinceLastReward = DailyReward.GetPlayerDate(Utils.getPlayerTimestamp()) - DailyReward.GetPlayerDate(lastTimestamp);
         if (sinceLastReward.TotalDays > 1)
         {
             GameData.Instance.ResetDailyChest();

@@ -50,7 +50,7 @@ public static class TrophiesManager
             GameData.Instance.GetTrophiesNotificationsQueue().Add(trophy.Id);
             if (!trophy.isDailyTask)
                 saveTrophyCompletionRedis(trophy.Id);
-            SendEventGained(trophy.Id, trophy.Tier.NameId);
+            SendEventGained(trophy.Id, trophy.Tier != null ? trophy.Tier.NameId : string.Empty);
             TrophyCompleted?.Invoke(trophy);
         }
     }

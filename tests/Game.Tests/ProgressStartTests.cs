@@ -1,0 +1,179 @@
+using System;
+using System.Linq;
+using Game.Tests;
+using Play;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The progression jobs from the start, on the shipped data: daily rewards and tasks, skills and gear, trophies.
+public class ProgressStartTests
+{
+	/// <summary>Taps the named button that the menu shows, as a finger does: only an enabled, interactable button answers.</summary>
+	static void Press(string name)
+	{
+		Resources.FindObjectsOfTypeAll<Button>().First(b => b.name == name && b.gameObject.activeInHierarchy).OnPointerClick(null);
+		FrameLoop.Run(10);
+	}
+
+	/// <summary>A console command, run at the next frame.</summary>
+	static void Type(string line)
+	{
+		Scenes.Type(line);
+		FrameLoop.Run(2);
+	}
+
+	[Fact]
+	public void TodaysLoginRewardIsClaimedOnceAndTomorrowsWhenTheDayTurns()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			int coins = GameData.Instance.getCoins(), gems = GameData.Instance.getGems();
+			Press("DailyButton");
+			Press("DailyCollectButton");
+			Press("DailyCollectButton");
+			Assert.Equal(coins + 100, GameData.Instance.getCoins());
+
+			Type("changediftime 86400");
+			Press("LoginDay1");
+			Press("DailyCollectButton");
+			Press("DailyCollectButton");
+			Assert.Equal(gems + 5, GameData.Instance.getGems());
+			Assert.Equal(1, GameData.Instance.GetLastDailyReward());
+		});
+	}
+
+	[Fact]
+	public void TheSpringCalendarsDayIsClaimedOnItsDay()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			DateTime now = DateTime.UtcNow;
+			Type("changediftime " + (long)(new DateTime(now.Year, 4, 2, 12, 0, 0, DateTimeKind.Utc) - now).TotalSeconds);
+			int gems = GameData.Instance.getGems();
+			Press("DailyButton");
+			Press("DailyCalendarTabButton");
+			Press("CalendarCollectButton");
+			Press("CalendarCollectButton");
+
+			Assert.Equal(gems + 5, GameData.Instance.getGems());
+			Assert.True(GameData.Instance.IsCalendarCollected("1"));
+		});
+	}
+
+	[Fact]
+	public void DailyTasksProgressFromCoinsCollectedAndGemsSpentAndTheirPointsFillTheChest()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Press("DailyButton");
+			Press("DailyTasksTabButton");
+			Type("addCoins 100");
+			Type("addGems 20");
+			Press("SkillsButton");
+			Press("SkillsUnlockButton");
+			Assert.False(GameData.Instance.getSkills().PassiveIncreasedHealth.IsLocked());
+			int coins = GameData.Instance.getCoins(), gems = GameData.Instance.getGems();
+
+			Press("DailyButton");
+			Press("DailyTasksTabButton");
+			Press("DailyTaskClaim_0");
+			Press("DailyTaskClaim_1");
+
+			Assert.Equal(coins + 50, GameData.Instance.getCoins());
+			Assert.Equal(gems + 10, GameData.Instance.getGems());
+			DailyTaskChestTile chest = Object.FindObjectOfType<DailyTaskChestTile>();
+			Assert.Equal("4/4", chest.progressText.text);
+			Assert.True(chest.claimPanel.activeInHierarchy);
+		});
+	}
+
+	[Fact]
+	public void AGearCardIsUpgradedWithCardsAndCoinsOnlyWhenTheCoinsSuffice()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Type("tokens 2");
+			Press("GearButton");
+			Press("GearUpgradeButton");
+			Press("SkillUpgradeButton");
+			Assert.Equal(0, GameData.Instance.getSkillLevel("GRENADE"));
+
+			Type("addCoins 100");
+			int xp = GameData.Instance.getPlayerXp();
+			Press("SkillUpgradeButton");
+
+			Assert.Equal(1, GameData.Instance.getSkillLevel("GRENADE"));
+			Assert.Equal(0, GameData.Instance.getTokenCount("GRENADE"));
+			Assert.Equal(0, GameData.Instance.getCoins());
+			Assert.True(GameData.Instance.getPlayerXp() > xp);
+		});
+	}
+
+	[Fact]
+	public void ABoughtGearCardIsEquippedIntoTheChosenSlot()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Type("addCoins 300");
+			Press("GearButton");
+			Press("MINEFIELD");
+			Press("GearUnlockButton");
+			Press("GearEquipButton");
+			Press("EquipSlot2");
+
+			Assert.Equal(new[] { EquipmentIds.GRENADE, EquipmentIds.TURRET, EquipmentIds.MINEFIELD }, GameData.Instance.getActiveSkills());
+			Assert.Equal(0, GameData.Instance.getCoins());
+		});
+	}
+
+	[Fact]
+	public void ATrophyProgressesFromCoinsCollectedAndOnlyAFinishedOneIsClaimed()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Type("addCoins 200");
+			Press("TrophyRoomButton");
+			TrophyTileHandler[] tiles = Object.FindObjectsOfType<TrophyTileHandler>();
+			TrophyTileHandler coinsTile = tiles.Single(t => t.Trophy.Id == "COLLECT_COINS"), gemsTile = tiles.Single(t => t.Trophy.Id == "COLLECT_GEMS");
+			Assert.Equal("200/500", coinsTile.ProgressText.text);
+			Type("addCoins 300");
+			int gems = GameData.Instance.getGems();
+
+			gemsTile.ClaimParent.GetComponentInChildren<Button>(true).OnPointerClick(null);
+			coinsTile.ClaimParent.GetComponentInChildren<Button>(true).OnPointerClick(null);
+			FrameLoop.Run(10);
+
+			Assert.Equal(gems + 5, GameData.Instance.getGems());
+			Assert.True(coinsTile.FinishParent.activeSelf);
+			Assert.Equal(0, GameData.Instance.FinishedTrophiesAmount[GameData.Instance.getTrophies().SilverTier]);
+			Assert.Equal(1, GameData.Instance.FinishedTrophiesAmount[GameData.Instance.getTrophies().BronzeTier]);
+		});
+	}
+
+	[Fact]
+	public void ATrophyWithoutATierCompletesAsAnyOther()
+	{
+		PlayTests.Fresh(() =>
+		{
+			Scenes.Start();
+			FrameLoop.Step();
+			Trophy trophy = ScriptableObject.CreateInstance<Trophy>();
+			trophy.Id = "UNTIERED";
+			trophy.TargetValueProgress = 2;
+			GameData.Instance.GetTrophiesData()[trophy.Id] = new SavedTrophyData();
+
+			TrophiesManager.AddTrophyProgress(trophy, 2);
+
+			Assert.True(trophy.IsReadyToClaim());
+			Assert.Contains(trophy.Id, GameData.Instance.GetTrophiesNotificationsQueue());
+		});
+	}
+}
