@@ -81,6 +81,7 @@ public class ProgressStartTests
 
 			Press("DailyButton");
 			Press("DailyTasksTabButton");
+			Assert.Equal(new[] { "100/100", "20/20" }, Object.FindObjectsOfType<DailyTaskTile>().OrderBy(t => t.slot).Select(t => t.progressText.text));
 			Press("DailyTaskClaim_0");
 			Press("DailyTaskClaim_1");
 
