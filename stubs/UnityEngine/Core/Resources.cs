@@ -52,6 +52,7 @@ namespace UnityEngine
 				if (made.Assembly == typeof(Object).Assembly && !made.IsAbstract) return Blank(made); // a placeholder for art that is loaded without its type
 				if (!typeof(ScriptableObject).IsAssignableFrom(made) || made.IsAbstract) return null;
 				var so = (ScriptableObject)Activator.CreateInstance(made, true);
+				so.name = Path.GetFileName(path); // a loaded asset has its name when it wakes
 				Cloner.InitSerialized(so);
 				JsonUtility.FromJsonOverwrite(json, so);
 				so.Call("Awake");
