@@ -1,6 +1,5 @@
 using System.Linq;
 using Game.Tests;
-using Play;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,7 +13,7 @@ public class CombatStartTests
 	{
 		PlayTests.Menu();
 		for (int slot = 0; items != null && slot < items.Length; slot++) GameData.Instance.setActiveSkill(slot, items[slot]);
-		Scenes.Type("loadscene Game");
+		Play.Scenes.Type("loadscene Game");
 		PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null);
 		return LevelController.Instance.player;
 	}
@@ -131,7 +130,7 @@ public class CombatStartTests
 		PlayTests.Fresh(() =>
 		{
 			GameObject player = Mission();
-			Scenes.Type("dmg 250"); // the console's damage of the player's gun
+			Play.Scenes.Type("dmg 250"); // the console's damage of the player's gun
 			HealthHandler boss = Spawn(EnemyIds.ENEMY_JUNGLE_BOSS, player, new Vector3(0, 0, -16)), health = player.GetComponent<HealthHandler>();
 			PlayTests.Until(() => Vector3.Distance(boss.transform.position, player.transform.position) < 10, 360);
 			PlayTests.Until(() => health.getHealth() < health.getMaxHealth(), 300);
@@ -170,7 +169,7 @@ public class CombatStartTests
 		{
 			GameObject player = Mission();
 			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(8, 0, 0));
-			Scenes.Type("addGhost");
+			Play.Scenes.Type("addGhost");
 			FrameLoop.Run(2);
 			GameObject ghost = GhostController.Instance.getSpawnedGhosts().Single();
 			Assert.True(Vector3.Distance(ghost.transform.position, player.transform.position) < 4.3f);
