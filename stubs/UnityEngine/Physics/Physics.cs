@@ -132,8 +132,8 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		[SerializeField] bool m_Enabled = true, m_IsTrigger;
-		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+		[SerializeField] bool m_IsTrigger;
+		public bool enabled { get; set; } = true;
 		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
