@@ -77,7 +77,7 @@ public class ShopStartTests
 		Fresh(SavedGems, folder);
 	}
 
-	[Fact(Skip = "needs issue 32's trophies: TrophiesManager throws on the exchange trophy")]
+	[Fact]
 	public void GemsAreExchangedForCoinsAndTooFewGemsBringTheNotEnoughPopup()
 	{
 		Fresh(() =>
@@ -100,7 +100,7 @@ public class ShopStartTests
 		});
 	}
 
-	[Fact(Skip = "needs issue 32's skills with levels: no card can be offered")]
+	[Fact]
 	public void ASkillCardIsBoughtForCoinsAndARerollForGemsDealsNewCards()
 	{
 		Fresh(() =>
@@ -120,11 +120,11 @@ public class ShopStartTests
 			GameData.Instance.ShopTokenTimestamp -= 600;
 			FrameLoop.Step();
 			Text timer = GameObject.Find("CardsTile").GetComponent<ShopCardsTileHandler>().RerollTimeText;
-			Assert.Equal(string.Format(Localizer.text("SHOP_NEXT_CARDS_IN"), "00:05:00"), timer.text);
+			Assert.Contains(timer.text, new[] { "00:05:00", "00:04:59" }.Select(t => string.Format(Localizer.text("SHOP_NEXT_CARDS_IN"), t))); // the game's clock is the real one
 			Press("RerollButton");
 			FrameLoop.Run(10);
 			Assert.Equal(0, GameData.Instance.getGems());
-			Assert.Equal(string.Format(Localizer.text("SHOP_NEXT_CARDS_IN"), "00:15:00"), timer.text);
+			Assert.Contains(timer.text, new[] { "00:15:00", "00:14:59" }.Select(t => string.Format(Localizer.text("SHOP_NEXT_CARDS_IN"), t)));
 			Assert.True(card.gameObject.activeSelf);
 		});
 	}
