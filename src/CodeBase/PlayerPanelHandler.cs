@@ -165,9 +165,9 @@ public class PlayerPanelHandler : MonoBehaviour
 
     public void ShowLanguagesPopup()
     {
-        LanguageSelectPopupHandlerRef.GenerateLanguages();
-
         LanguageSelectPopupHandlerRef.gameObject.SetActive(true);
+
+        LanguageSelectPopupHandlerRef.GenerateLanguages();
         AndroidBackButtonManager.Instance.SetAndroidBackButton(HideLanguagesPopup);
     }
 

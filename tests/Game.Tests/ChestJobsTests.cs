@@ -31,7 +31,7 @@ public class ChestJobsTests : System.IDisposable
 		GameData gameData = Scenes.Add<GameData>();
 		Scenes.Add<AudioManager>();
 		Scenes.Add<SoundConfig>();
-		Scenes.Add<RarityConfig>();
+		Scenes.Add<RarityConfig>().specs[0].CardsRequiredForLevel = new[] { 2, 4, 8 }; // the cards these tests count on
 		Scenes.Add<AdvertisementManager>();
 		Scenes.Add<TransitionManager>();
 		FrameLoop.Step();

@@ -99,7 +99,7 @@ public class ProgressStartTests
 		PlayTests.Fresh(() =>
 		{
 			PlayTests.Menu();
-			Type("tokens 2");
+			Type("tokens 1");
 			Press("GearButton");
 			Press("GearUpgradeButton");
 			Press("SkillUpgradeButton");
