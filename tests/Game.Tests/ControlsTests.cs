@@ -22,25 +22,6 @@ namespace Game.Tests
 		static PointerEventData Pointer() { return new PointerEventData(EventSystem.current); }
 
 		[Fact]
-		public void VolumeSlidersSetTheSavedVolumeAndTheMixer()
-		{
-			GameData gameData = StartGameData();
-			gameData.SetMsxVolume(0.25f);
-			var mixer = new AudioMixer();
-			Add<AudioManager>("AudioManager", "AudioMixerRef", mixer);
-			Slider music = new GameObject("music").AddComponent<Slider>(), sound = new GameObject("sound").AddComponent<Slider>();
-			var options = Add<OptionsPanelAudioSlidersHandler>("options", "MsxSlider", music, "SfxSlider", sound, "AudioMixer", mixer,
-				"MsxMuteImage", new GameObject("msx mute").AddComponent<Image>(), "SfxMuteImage", new GameObject("sfx mute").AddComponent<Image>());
-			music.onValueChanged.AddPersistentListener(options, "MsxSliderValueChanged");
-			FrameLoop.Step();
-			Assert.Equal(0.25f, music.value);
-			music.value = 0.5f;
-			Assert.Equal(0.5f, gameData.GetMsxVolume());
-			Assert.True(mixer.GetFloat("MsxVolume", out float db));
-			Assert.Equal(-15f, db);
-		}
-
-		[Fact]
 		public void DelayedButtonClicksOnceAfterItsDelay()
 		{
 			var button = new GameObject("play").AddComponent<DelayedButton>();

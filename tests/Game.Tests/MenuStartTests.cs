@@ -44,6 +44,8 @@ public class MenuStartTests
 			Press("MusicButton");
 			Find<Slider>("MusicSlider").value = 0.25f;
 			Find<Slider>("SoundSlider").value = 0.5f;
+			AudioManager.Instance.AudioMixerRef.GetFloat("MsxVolume", out float music);
+			Assert.Equal(AudioManager.Instance.FloatToDb(0.25f, 30f), music);
 			FrameLoop.Step();
 		}, folder);
 		PlayTests.Fresh(() =>
@@ -86,6 +88,13 @@ public class MenuStartTests
 		return InTheMenu();
 	}
 
+	/// <summary>The hint that the tutorial writes, once written out.</summary>
+	static string Hint()
+	{
+		FrameLoop.Run(60);
+		return TutorialManager.Instance.TextHint.text;
+	}
+
 	static MenuStateManager InTheMenu()
 	{
 		PlayTests.Until(() => SceneManager.GetActiveScene().name == "MainMenu" && !TransitionManager.Instance.isTransitioning(), 900);
@@ -98,8 +107,7 @@ public class MenuStartTests
 	static MenuStateManager UpgradeAndPlay(string hint, string planet)
 	{
 		Press("GearUpgradeButton");
-		FrameLoop.Run(60);
-		Assert.Equal(Localizer.text(hint), TutorialManager.Instance.TextHint.text);
+		Assert.Equal(Localizer.text(hint), Hint());
 		Press("SkillUpgradeButton");
 		Press("SkillUpgradeCloseButton");
 		Press("PlayButton");
@@ -143,6 +151,128 @@ public class MenuStartTests
 			Assert.Equal(1, GameData.Instance.getSkillLevel("HEALTH_PACK"));
 			Assert.False(menu.TutorialUpgradeGear.gameObject.activeSelf);
 			Assert.True(menu.TutorialDailyReward.gameObject.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void TheDailyRewardTutorialLeadsThroughTheFreeChestToThePlayButtonAndIsNotShownAgain()
+	{
+		PlayTests.Fresh(() =>
+		{
+			MenuStateManager menu = AfterTheFirstMission(2);
+			Assert.True(menu.TutorialDailyReward.gameObject.activeSelf);
+			Assert.Equal(Localizer.text("CLAIM_YOUR_REWARD"), Hint());
+			Press("ShopButton");
+			Press("FreeChest0");
+			Press("TapToOpen");
+			FrameLoop.Run(300);
+			Press("ChestContinueButton");
+			Press("OkButton", "TutorialPopup");
+			Press("PlayButton");
+			Assert.True(GameData.Instance.isTutorialCompleted());
+			Assert.False(TutorialManager.Instance.BackgroundFade.gameObject.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void TheTrophyRoomTutorialLeadsThroughTheFirstClaimAndIsNotShownAgain()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Scenes.Type("resettroptut");
+			FrameLoop.Run(2);
+			TrophiesManager.SetTrophyProgressToCompleted(GameData.Instance.getTrophies().FinishTutorial); // as the daily reward tutorial ends
+			Press("TrophyRoomButton");
+			Assert.Equal(Localizer.text("TROPHY_TUTORIAL_1"), Hint());
+			Press("TutorialFade");
+			Assert.Equal(Localizer.text("TROPHY_TUTORIAL_2"), Hint());
+			Press("ClaimButton");
+			FrameLoop.Run(300);
+			Press("TrophyCardsCloseButton");
+			FrameLoop.Run(300);
+			Press("TrophyTutorialFade");
+			Assert.True(GameData.Instance.tutorialTrophyRoomCompleted);
+		});
+	}
+
+	[Fact]
+	public void ARewardedVideoIsRefusedWhileNoAdFillsAndRewardsOnceOneDoes()
+	{
+		PlayTests.Fresh(() =>
+		{
+			Press(PlayTests.Menu().ShopButton.name);
+			Press("FreeCoinsTile"); // today's free coins, claimed
+			int coins = GameData.Instance.getCoins();
+			FrameLoop.Run(60);
+			Press("FreeCoinsTile");
+			Assert.Equal(coins, GameData.Instance.getCoins());
+
+			GoogleMobileAds.Api.MobileAds.Fill = true;
+			PlayTests.Until(() => AdvertisementManager.Instance.HasRewardedVideo(), 900);
+			FrameLoop.Run(60);
+			Press("FreeCoinsTile");
+			PlayTests.Until(() => GameData.Instance.getCoins() > coins);
+			Assert.False(AdFadeManager.Instance.Fade.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void AnInterstitialIsShownInTheMenuAfterAMissionWhenOneFills()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GoogleMobileAds.Api.MobileAds.Fill = true;
+			PlayTests.Menu();
+			Press("PlanetSelectButton", "Planet 1");
+			Press("MissionPlayButton");
+			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && !TransitionManager.Instance.isTransitioning(), 900);
+			Assert.Equal(0, AdvertisementManager.NumberOfInterstitialsShownThisSession);
+			Scenes.Type("unLvl 1");
+			InTheMenu();
+			Assert.Equal(1, AdvertisementManager.NumberOfInterstitialsShownThisSession);
+		});
+	}
+
+	[Fact]
+	public void TheSignInButtonsEndInThePoliteFailureAndThePlayerStaysSignedOut()
+	{
+		PlayTests.Fresh(() =>
+		{
+			MenuStateManager menu = PlayTests.Menu();
+			Press("SettingsButton");
+			Press("LoginToFacebookButton");
+			Assert.False(FBManager.IsLoggedIn);
+			Assert.Equal(Localizer.text("LOGIN_TO_FACEBOOK"), Find<Text>("LoginToFacebookButtonText").text);
+
+			Press("GooglePlayButton");
+			FrameLoop.Run(700);
+			Assert.Equal(Localizer.text("GOOGLE_PLAY_FAIL_CAPTION"), menu.PopupScreen.TitleText.text);
+			Assert.True(GameData.Instance.GetDoNotAutomaticallyAuthGooglePlay());
+			menu.PopupScreen.OkButton.OnPointerClick(null);
+			FrameLoop.Run(10);
+			Assert.False(FadeManager.Instance.Fade.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void SupportAndTermsOpenTheirPagesAndOfflineTheTermsShowTheNoConnectionPopup()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Press("SettingsButton");
+			Press("SupportButton");
+			Assert.StartsWith("http://localhost:7000/support?appid=", Application.lastOpenedURL);
+			Press("TermsButton");
+			Assert.Equal("http://support.fennoren.com/policies", Application.lastOpenedURL);
+
+			Application.internetReachability = NetworkReachability.NotReachable;
+			FrameLoop.Run(360); // the connection is checked every five seconds
+			Press("TermsButton");
+			PopupHandler popup = Find<PopupHandler>("NoConnectionPopup");
+			Assert.True(popup.gameObject.activeSelf);
+			Assert.Equal(Localizer.text("SYS_NO_CONNECTION_TITLE").ToUpper(), popup.TitleText.text);
 		});
 	}
 }

@@ -1,10 +1,8 @@
-using Fabric.Crashlytics;
 using UnityEngine;
 using UnityEngine.Audio;
-using Xunit;
 using static Game.Tests.Inspector;
 
-// Sign-in through the Facebook and Google Play Games stand-ins: nobody is signed in and a login fails.
+// The loading scene's GameData for the tests that build their own scene (sign-in is tried from the start in MenuStartTests).
 public class SignInTests
 {
 	// GameData as the loading scene holds it.
@@ -16,36 +14,5 @@ public class SignInTests
 			"AudioMixerRef", new AudioMixer());
 		FrameLoop.Step();
 		return gameData;
-	}
-
-	[Fact]
-	public void FacebookLoginFailsAndLeavesThePlayerLoggedOut()
-	{
-		FrameLoop.Reset();
-		StartGameData();
-		Add<InternetConnectionManager>("InternetConnectionManager");
-		FrameLoop.Run(70);
-
-		FBManager.InitFaceBookManager();
-		FBManager.FBlogin();
-
-		Assert.True(FBManager.IsInitialized);
-		Assert.False(FBManager.IsLoggedIn);
-		Assert.False(FBManager.IsInLoginState);
-		Assert.Equal("False", Crashlytics.Keys["Logged_To_Facebook"]);
-		Assert.True(string.IsNullOrEmpty(GameData.Instance.GetPlayerFaceBookID()));
-	}
-
-	[Fact]
-	public void FailedGooglePlaySignInTurnsOffTheAutomaticSignIn()
-	{
-		FrameLoop.Reset();
-		GameData gameData = StartGameData();
-		gameData.SetDoNotAutomaticallyAuthGooglePlay(false);
-
-		SocialManager.Instance.LogInGooglePlayGames();
-
-		Assert.True(gameData.GetDoNotAutomaticallyAuthGooglePlay());
-		Assert.Equal("False", Crashlytics.Keys["GPGS_Logged_In"]);
 	}
 }

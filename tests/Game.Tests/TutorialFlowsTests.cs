@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The menu tutorials that lead to the daily reward and through the trophy room.
+// A completed menu tutorial that does not start again, the data privacy link offline, the memory checker (the tutorials are led from the start in MenuStartTests).
 public class TutorialFlowsTests : System.IDisposable
 {
 	public void Dispose()
@@ -11,83 +11,6 @@ public class TutorialFlowsTests : System.IDisposable
 		FrameLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.Save();
-	}
-
-	[Fact]
-	public void DailyRewardTutorialLeadsFromTheStoreToPlayAndSavesTheTutorialDone()
-	{
-		GameData gameData = MenuJobsTests.Loading(false, "{}");
-		Game.Tests.Inspector.Set(gameData, "_pioneerTrophies", TrophyJobsTests.Config());
-		gameData.IncreaseTotalFreeChests();
-		new GameObject("Main Camera", typeof(Camera), typeof(CameraMain)) { tag = "MainCamera" };
-		Scenes.Add<PushNotificationsManager>();
-		Scenes.Add<CheckInternetConnection>().enabled = false;
-		TutorialManager overlay = TutorialJobsTests.Overlay();
-		overlay.TutorialHint.gameObject.AddComponent<CanvasGroup>();
-		TutorialDailyReward tutorial = Scenes.Add<TutorialDailyReward>();
-		tutorial.ScrollHandler.gameObject.AddComponent<ScrollRect>();
-		Transform hand = overlay.TutorialHandHandler.handRoot.transform;
-		tutorial.StoreNavigationButton.transform.position = new Vector3(100, 50, 0);
-		FrameLoop.Run(30);
-		Assert.True(tutorial.StoreNavigationButton.GetComponent<Canvas>().overrideSorting);
-		Assert.NotEqual(Vector3.zero, hand.position);
-
-		tutorial.StoreNavigationButton.GetComponent<Button>().onClick.Invoke();
-		FrameLoop.Step();
-		Assert.True(tutorial.PopupHandler.gameObject.activeSelf);
-		tutorial.PopupHandler.OkButton.onClick.Invoke();
-		FrameLoop.Run(10);
-		Assert.NotNull(tutorial.PlayNavigationButton.GetComponent<Canvas>());
-		Assert.False(gameData.tutorialDailyRewardsCompleted);
-
-		tutorial.PlayNavigationButton.GetComponent<Button>().onClick.Invoke();
-		Assert.False(overlay.BackgroundFade.gameObject.activeSelf);
-		FrameLoop.Step();
-		FrameLoop.Reset(); // the next start reads the saved profile
-		gameData = Scenes.Add<GameData>();
-		FrameLoop.Step();
-		Assert.True(gameData.tutorialDailyRewardsCompleted);
-	}
-
-	[Fact]
-	public void TrophyRoomTutorialLeadsThroughTheFirstClaimAndSavesItsFlag()
-	{
-		PioneerTrophies trophies = TrophyJobsTests.Config();
-		GameData gameData = TrophyJobsTests.StartGame(trophies);
-		gameData.tutorialFirstGameplayCompleted = gameData.tutorialAbilityUpgradeCompleted = gameData.tutorialSecondGameplayCompleted = true;
-		gameData.tutorialGearUpgradeCompleted = gameData.tutorialMedkitGameplayCompleted = gameData.tutorialDailyRewardsCompleted = true;
-		TrophiesManager.SetTrophyProgressToCompleted(trophies.FinishTutorial); // as the daily-reward tutorial ends
-		Scenes.Add<AndroidBackButtonManager>();
-		new GameObject("Main Camera", typeof(Camera), typeof(CameraMain)) { tag = "MainCamera" };
-		TutorialManager overlay = TutorialJobsTests.Overlay();
-		overlay.TutorialHint.gameObject.AddComponent<CanvasGroup>();
-		Button fade = overlay.BackgroundFade.gameObject.AddComponent<Button>();
-		TrophyRoomPanelHandler room = TrophyJobsTests.Room(trophies);
-		new GameObject("claim", typeof(RectTransform), typeof(Button)).transform.SetParent(room.TrophyTileTemplate.ClaimParent.transform);
-		room.TrophyTileTemplate.gameObject.SetActive(true); // a prefab: its tiles are active from the start
-		TutorialTrophyRoom tutorial = room.TutorialTrophyRoom;
-		tutorial.CardsContinue.AddComponent<Button>();
-		tutorial.Fade.AddComponent<Button>();
-		FrameLoop.Run(30);
-		Assert.True(tutorial.gameObject.activeSelf);
-		Assert.True(overlay.BackgroundFade.gameObject.activeSelf);
-		Transform hand = overlay.TutorialHandHandler.handRoot.transform;
-		Vector3 handAtHint = hand.position;
-
-		fade.onClick.Invoke();
-		FrameLoop.Run(30);
-		Assert.True(tutorial.FirstTrophy.GetComponent<Canvas>().overrideSorting);
-		Assert.NotEqual(handAtHint, hand.position);
-
-		tutorial.ClaimReward.GetComponent<Button>().onClick.Invoke();
-		FrameLoop.Step();
-		Assert.Null(tutorial.FirstTrophy.GetComponent<Canvas>());
-		tutorial.CardsContinue.GetComponentInChildren<Button>().onClick.Invoke();
-		Assert.False(gameData.tutorialTrophyRoomCompleted);
-		tutorial.Fade.GetComponentInChildren<Button>().onClick.Invoke();
-		Assert.True(gameData.tutorialTrophyRoomCompleted);
-		FrameLoop.Run(70);
-		Assert.False(overlay.BackgroundFade.gameObject.activeSelf);
 	}
 
 	[Fact]

@@ -22,11 +22,6 @@ public class GooglePlayGamesButton : MonoBehaviour
         ButtonText.text = Localizer.text("LOGIN_TO_GOOGLE");
     }
 
-    void Start()
-    {
-        gameObject.SetActive(false);
-    }
-
     void Update()
     {
         if (shouldCancelFade)
