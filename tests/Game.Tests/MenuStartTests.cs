@@ -75,16 +75,15 @@ public class MenuStartTests
 		});
 	}
 
-	/// <summary>A new player who has played the first mission through its tutorial (and the menu tutorials before the one asked for), in the menu.</summary>
-	static MenuStateManager AfterTheFirstMission(int menuTutorialsDone = 0)
+	/// <summary>A new player who has played the first mission through its tutorial (and, if asked, the two upgrade tutorials and their missions), in the menu.</summary>
+	static MenuStateManager AfterTheFirstMission(bool upgradeTutorialsDone = false)
 	{
 		Scenes.Start();
 		PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && !TransitionManager.Instance.isTransitioning(), 900);
 		GameData profile = GameData.Instance;
 		profile.tutorialFirstGameplayCompleted = true;
-		profile.tutorialAbilityUpgradeCompleted = menuTutorialsDone > 0;
-		profile.tutorialGearUpgradeCompleted = menuTutorialsDone > 1;
-		Scenes.Type("unLvl " + (menuTutorialsDone + 1));
+		profile.tutorialAbilityUpgradeCompleted = profile.tutorialGearUpgradeCompleted = upgradeTutorialsDone;
+		Scenes.Type(upgradeTutorialsDone ? "unLvl 3" : "unLvl 1");
 		return InTheMenu();
 	}
 
@@ -119,7 +118,7 @@ public class MenuStartTests
 	}
 
 	[Fact]
-	public void TheAbilityUpgradeTutorialLeadsThroughAGrenadeUpgradeToTheSecondMissionAndIsNotShownAgain()
+	public void TheUpgradeTutorialsLeadThroughTheGrenadesAndThenTheMedkitsUpgradeToTheNextMissionsAndAreNotShownAgain()
 	{
 		PlayTests.Fresh(() =>
 		{
@@ -127,26 +126,15 @@ public class MenuStartTests
 			Assert.True(menu.TutorialAbilityUpgrade.gameObject.activeSelf);
 			Press("GearButton");
 			menu = UpgradeAndPlay("UPGRADE_HEALTH", "Planet 2");
-
 			Assert.True(GameData.Instance.tutorialAbilityUpgradeCompleted);
 			Assert.Equal(1, GameData.Instance.getSkillLevel("GRENADE"));
 			Assert.False(menu.TutorialAbilityUpgrade.gameObject.activeSelf);
-			Assert.True(menu.TutorialUpgradeGear.gameObject.activeSelf);
-		});
-	}
 
-	[Fact]
-	public void TheGearUpgradeTutorialLeadsThroughTheMedkitsUpgradeToTheThirdMissionAndIsNotShownAgain()
-	{
-		PlayTests.Fresh(() =>
-		{
-			MenuStateManager menu = AfterTheFirstMission(1);
 			Assert.True(menu.TutorialUpgradeGear.gameObject.activeSelf);
 			Press("GearButton");
 			Object.FindObjectOfType<EquipmentPanelHandler>().GetSkillButton(GameData.Instance.getSkills().HealthPack).GetComponent<Button>().OnPointerClick(null);
 			FrameLoop.Run(10);
 			menu = UpgradeAndPlay("UPGRADE_HEALTHPACK", "Planet 3");
-
 			Assert.True(GameData.Instance.tutorialGearUpgradeCompleted);
 			Assert.Equal(1, GameData.Instance.getSkillLevel("HEALTH_PACK"));
 			Assert.False(menu.TutorialUpgradeGear.gameObject.activeSelf);
@@ -159,7 +147,7 @@ public class MenuStartTests
 	{
 		PlayTests.Fresh(() =>
 		{
-			MenuStateManager menu = AfterTheFirstMission(2);
+			MenuStateManager menu = AfterTheFirstMission(true);
 			Assert.True(menu.TutorialDailyReward.gameObject.activeSelf);
 			Assert.Equal(Localizer.text("CLAIM_YOUR_REWARD"), Hint());
 			Press("ShopButton");
