@@ -1,0 +1,259 @@
+using System.Linq;
+using Game.Tests;
+using Play;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// The menu's screens from the start: the settings panel (sound, music, language, sign-in, support and terms), the menu tutorials, ads.
+public class MenuStartTests
+{
+	/// <summary>Taps the named button that the menu shows (under the named object, if one is given), as a finger does.</summary>
+	static void Press(string name, string under = null)
+	{
+		Resources.FindObjectsOfTypeAll<Button>().First(b => b.name == name && b.gameObject.activeInHierarchy && (under == null || b.transform.parent.name == under)).OnPointerClick(null);
+		FrameLoop.Run(10);
+	}
+
+	static T Find<T>(string name) where T : Component
+	{
+		return Resources.FindObjectsOfTypeAll<T>().First(c => c.name == name && c.gameObject.scene.IsValid());
+	}
+
+	/// <summary>The game started again on the saved profile, in the menu.</summary>
+	static MenuStateManager Started()
+	{
+		Scenes.Start();
+		PlayTests.Until(() => SceneManager.GetActiveScene().name == "MainMenu" && Object.FindObjectOfType<MenuStateManager>() != null, 900);
+		FrameLoop.Run(60);
+		return Object.FindObjectOfType<MenuStateManager>();
+	}
+
+	[Fact]
+	public void SoundAndMusicSwitchedOffAndBackAndTheSlidersMovedAreFoundOnTheNextStart()
+	{
+		string folder = PlayTests.Folder();
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Press("SettingsButton");
+			Press("SoundButton");
+			Press("MusicButton");
+			Assert.True(Find<Image>("SoundMuteImage").gameObject.activeSelf && Find<Image>("MusicMuteImage").gameObject.activeSelf);
+			Press("MusicButton");
+			Find<Slider>("MusicSlider").value = 0.25f;
+			Find<Slider>("SoundSlider").value = 0.5f;
+			AudioManager.Instance.AudioMixerRef.GetFloat("MsxVolume", out float music);
+			Assert.Equal(AudioManager.Instance.FloatToDb(0.25f, 30f), music);
+			FrameLoop.Step();
+		}, folder);
+		PlayTests.Fresh(() =>
+		{
+			Started();
+			Press("SettingsButton");
+			Assert.False(GameData.Instance.isSoundEnabled());
+			Assert.True(GameData.Instance.isMusicEnabled());
+			Assert.True(Find<Image>("SoundMuteImage").gameObject.activeSelf);
+			Assert.False(Find<Image>("MusicMuteImage").gameObject.activeSelf);
+			Assert.Equal(0.25f, Find<Slider>("MusicSlider").value);
+			Assert.Equal(0.5f, Find<Slider>("SoundSlider").value);
+		}, folder);
+	}
+
+	[Fact]
+	public void TheLanguageListShowsEachLanguageAndTheCurrentOneCannotBeChosen()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Press("SettingsButton");
+			Press("LanguageButton");
+			DelayedButton[] languages = Find<LanguageSelectPopupHandler>("LanguageSelectPopup").Content.GetComponentsInChildren<DelayedButton>();
+			Assert.Contains("FRANÇAIS", languages.Select(b => b.GetComponentInChildren<Text>().text));
+			Assert.False(languages.Single(b => b.GetComponentInChildren<Text>().text == "ENGLISH").interactable);
+		});
+	}
+
+	/// <summary>A new player who has played the first mission through its tutorial (and, if asked, the two upgrade tutorials and their missions), in the menu.</summary>
+	static MenuStateManager AfterTheFirstMission(bool upgradeTutorialsDone = false)
+	{
+		Scenes.Start();
+		PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && !TransitionManager.Instance.isTransitioning(), 900);
+		GameData profile = GameData.Instance;
+		profile.tutorialFirstGameplayCompleted = true;
+		profile.tutorialAbilityUpgradeCompleted = profile.tutorialGearUpgradeCompleted = upgradeTutorialsDone;
+		Scenes.Type(upgradeTutorialsDone ? "unLvl 3" : "unLvl 1");
+		return InTheMenu();
+	}
+
+	/// <summary>The hint that the tutorial writes, once written out.</summary>
+	static string Hint()
+	{
+		FrameLoop.Run(60);
+		return TutorialManager.Instance.TextHint.text;
+	}
+
+	static MenuStateManager InTheMenu()
+	{
+		PlayTests.Until(() => SceneManager.GetActiveScene().name == "MainMenu" && !TransitionManager.Instance.isTransitioning(), 900);
+		FrameLoop.Run(60);
+		return Object.FindObjectOfType<MenuStateManager>();
+	}
+
+	/// <summary>The steps that the upgrade tutorials share once the card is chosen: the upgrade (the hint asks for it), the popup closed, the
+	/// galaxy map, the planet's mission started from its details popup and won (the console's `unLvl 1`); back in the menu.</summary>
+	static MenuStateManager UpgradeAndPlay(string hint, string planet)
+	{
+		Press("GearUpgradeButton");
+		Assert.Equal(Localizer.text(hint), Hint());
+		Press("SkillUpgradeButton");
+		Press("SkillUpgradeCloseButton");
+		Press("PlayButton");
+		Press("PlanetSelectButton", planet);
+		Press("MissionPlayButton");
+		PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && !TransitionManager.Instance.isTransitioning(), 900);
+		Scenes.Type("unLvl 1");
+		return InTheMenu();
+	}
+
+	[Fact]
+	public void TheUpgradeTutorialsLeadThroughTheGrenadesAndThenTheMedkitsUpgradeToTheNextMissionsAndAreNotShownAgain()
+	{
+		PlayTests.Fresh(() =>
+		{
+			MenuStateManager menu = AfterTheFirstMission();
+			Assert.True(menu.TutorialAbilityUpgrade.gameObject.activeSelf);
+			Press("GearButton");
+			menu = UpgradeAndPlay("UPGRADE_HEALTH", "Planet 2");
+			Assert.True(GameData.Instance.tutorialAbilityUpgradeCompleted);
+			Assert.Equal(1, GameData.Instance.getSkillLevel("GRENADE"));
+			Assert.False(menu.TutorialAbilityUpgrade.gameObject.activeSelf);
+
+			Assert.True(menu.TutorialUpgradeGear.gameObject.activeSelf);
+			Press("GearButton");
+			Object.FindObjectOfType<EquipmentPanelHandler>().GetSkillButton(GameData.Instance.getSkills().HealthPack).GetComponent<Button>().OnPointerClick(null);
+			FrameLoop.Run(10);
+			menu = UpgradeAndPlay("UPGRADE_HEALTHPACK", "Planet 3");
+			Assert.True(GameData.Instance.tutorialGearUpgradeCompleted);
+			Assert.Equal(1, GameData.Instance.getSkillLevel("HEALTH_PACK"));
+			Assert.False(menu.TutorialUpgradeGear.gameObject.activeSelf);
+			Assert.True(menu.TutorialDailyReward.gameObject.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void TheDailyRewardTutorialLeadsThroughTheFreeChestToThePlayButtonAndIsNotShownAgain()
+	{
+		PlayTests.Fresh(() =>
+		{
+			MenuStateManager menu = AfterTheFirstMission(true);
+			Assert.True(menu.TutorialDailyReward.gameObject.activeSelf);
+			Assert.Equal(Localizer.text("CLAIM_YOUR_REWARD"), Hint());
+			Press("ShopButton");
+			Press("FreeChest0");
+			Press("TapToOpen");
+			FrameLoop.Run(300);
+			Press("ChestContinueButton");
+			Press("OkButton", "TutorialPopup");
+			Press("PlayButton");
+			Assert.True(GameData.Instance.isTutorialCompleted());
+			Assert.False(TutorialManager.Instance.BackgroundFade.gameObject.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void TheTrophyRoomTutorialLeadsThroughTheFirstClaimAndIsNotShownAgain()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Scenes.Type("resettroptut");
+			FrameLoop.Run(2);
+			TrophiesManager.SetTrophyProgressToCompleted(GameData.Instance.getTrophies().FinishTutorial); // as the daily reward tutorial ends
+			Press("TrophyRoomButton");
+			Assert.Equal(Localizer.text("TROPHY_TUTORIAL_1"), Hint());
+			Press("TutorialFade");
+			Assert.Equal(Localizer.text("TROPHY_TUTORIAL_2"), Hint());
+			Press("ClaimButton");
+			FrameLoop.Run(300);
+			Press("TrophyCardsCloseButton");
+			FrameLoop.Run(300);
+			Press("TrophyTutorialFade");
+			Assert.True(GameData.Instance.tutorialTrophyRoomCompleted);
+		});
+	}
+
+	[Fact]
+	public void ARewardedVideoIsRefusedWhileNoAdFillsAndRewardsOnceOneDoes()
+	{
+		PlayTests.Fresh(() =>
+		{
+			Press(PlayTests.Menu().ShopButton.name);
+			Press("FreeCoinsTile"); // today's free coins, claimed
+			int coins = GameData.Instance.getCoins();
+			FrameLoop.Run(60);
+			Press("FreeCoinsTile");
+			Assert.Equal(coins, GameData.Instance.getCoins());
+
+			GoogleMobileAds.Api.MobileAds.Fill = true;
+			PlayTests.Until(() => AdvertisementManager.Instance.HasRewardedVideo(), 900);
+			FrameLoop.Run(60);
+			Press("FreeCoinsTile");
+			PlayTests.Until(() => GameData.Instance.getCoins() > coins);
+			Assert.False(AdFadeManager.Instance.Fade.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void AnInterstitialIsShownInTheMenuAfterAMissionWhenOneFills()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GoogleMobileAds.Api.MobileAds.Fill = true;
+			PlayTests.Menu();
+			Press("PlanetSelectButton", "Planet 1");
+			Press("MissionPlayButton");
+			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && !TransitionManager.Instance.isTransitioning(), 900);
+			Assert.Equal(0, AdvertisementManager.NumberOfInterstitialsShownThisSession);
+			Scenes.Type("unLvl 1");
+			InTheMenu();
+			Assert.Equal(1, AdvertisementManager.NumberOfInterstitialsShownThisSession);
+		});
+	}
+
+	[Fact]
+	public void TheFacebookButtonEndsInThePoliteFailureAndThePlayerStaysSignedOut()
+	{
+		PlayTests.Fresh(() =>
+		{
+			MenuStateManager menu = PlayTests.Menu();
+			Press("SettingsButton");
+			Press("LoginToFacebookButton");
+			Assert.False(FBManager.IsLoggedIn);
+			Assert.Equal(Localizer.text("LOGIN_TO_FACEBOOK"), Find<Text>("LoginToFacebookButtonText").text);
+			Assert.Null(GameObject.Find("GooglePlayButton")); // the game hides its Google Play button when it starts
+		});
+	}
+
+	[Fact]
+	public void SupportAndTermsOpenTheirPagesAndOfflineTheTermsShowTheNoConnectionPopup()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Press("SettingsButton");
+			Press("SupportButton");
+			Assert.StartsWith("http://localhost:7000/support?appid=", Application.lastOpenedURL);
+			Press("TermsButton");
+			Assert.Equal("http://support.fennoren.com/policies", Application.lastOpenedURL);
+
+			Application.internetReachability = NetworkReachability.NotReachable;
+			FrameLoop.Run(360); // the connection is checked every five seconds
+			Press("TermsButton");
+			PopupHandler popup = Find<PopupHandler>("NoConnectionPopup");
+			Assert.True(popup.gameObject.activeSelf);
+			Assert.Equal(Localizer.text("SYS_NO_CONNECTION_TITLE").ToUpper(), popup.TitleText.text);
+		});
+	}
+}
