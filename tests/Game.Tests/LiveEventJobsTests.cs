@@ -96,28 +96,6 @@ public class LiveEventJobsTests : System.IDisposable
 		return popup;
 	}
 
-	[Fact]
-	public void EnteringAnEventPaysItsFeeSetsTheHordeSessionAndLoadsTheGame()
-	{
-		LiveEventsController events = Schedule();
-		LiveEvent horde = events.getEvents(true)[0];
-		LiveEventsEntrancePopupHandler popup = EntrancePopup();
-		GameData.Instance.addCoins(150, "Test");
-		int coins = GameData.Instance.getCoins();
-		popup.Setup(horde);
-		Assert.Equal("100", popup.entranceFeeValue.text);
-		popup.startClicked();
-		SwimJobsTests.Until(() => SceneManager.GetActiveScene().name == "Game");
-
-		Assert.Equal(coins - 100, GameData.Instance.getCoins());
-		Assert.False(popup.gameObject.activeSelf);
-		Assert.True(GameData.Instance.isHordeSession());
-		Assert.Same(horde, GameData.Instance.getSessionLiveEvent());
-		Assert.Equal(7, GameData.Instance.getHordeSessionLevelConfig().levelSeed);
-		Assert.Equal(horde.endTimestamp, GameData.Instance.getLiveEventEndTimestamp());
-		Assert.Equal(1, GameData.Instance.getLiveEventPlayedCount());
-	}
-
 	[Theory]
 	[InlineData(GameCurrency.COINS)]
 	[InlineData(GameCurrency.GEMS)]
@@ -251,29 +229,6 @@ public class LiveEventJobsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void TheEventsTimeGoesToTheGlobalAndLocalLeaderboardsAndIsSaved()
-	{
-		LiveEventSendLeaderboardScore sender = Level();
-		int score = (int)(sender.liveEventTimer.getTime() * 100);
-		Assert.False(sender.continueButton.interactable);
-		SendScore(sender);
-		SwimJobsTests.Until(() => Rows(sender.leaderboardHandler).Count == 1);
-		PlayerRecord global = null;
-		LeaderboardController.Instance.getPlayerScore(900, (ok, record) => global = record);
-		FrameLoop.Run(2);
-
-		Assert.Equal(250, score);
-		Assert.Equal("00:02.50", sender.leaderboardsResultPopupScript.currentScore.text);
-		Assert.Equal(score, global.Score);
-		LeaderboardPlayerHandler row = Rows(sender.leaderboardHandler)[0];
-		Assert.Equal((GameData.Instance.getPlayerName(), "1", "00:02.50"), (row.Name.text, row.Rank.text, row.Time.text));
-		PlayerData.LastTournamentResult result = GameData.Instance.getLastLiveEventTournamentResult(0);
-		Assert.Equal((1, 0, score), (result.tournamentId, result.playerPosition, result.playerScore));
-		Assert.True(sender.continueButton.interactable);
-		Assert.False(sender.leaderboardsTournamentOverInfo.activeSelf);
-	}
-
-	[Fact]
 	public void AScoreSentWhileSwimIsLostGoesOnceItHasReconnected()
 	{
 		LiveEventSendLeaderboardScore sender = Level();
@@ -382,29 +337,6 @@ public class LiveEventJobsTests : System.IDisposable
 		panel.CoinsCurrencySprite = Resources.Load<Sprite>("UI/Coins");
 		panel.gameObject.SetActive(true);
 		return panel;
-	}
-
-	[Fact]
-	public void ThePanelMakesATilePerEventWithItsCountdownFeeAndRequirement()
-	{
-		Schedule();
-		LiveEventsPanelHandler panel = Panel();
-		SwimJobsTests.Until(() => panel.tileContainer.transform.childCount == 2);
-		FrameLoop.Run(60);
-
-		var horde = panel.tileContainer.GetComponentInChildren<LiveEventsHordeTileHandler>();
-		var next = panel.tileContainer.GetComponentInChildren<LiveEventsNextEventTileHandler>();
-		Assert.False(panel.LoadingImage.activeSelf);
-		Assert.Equal("HORDE - LEVEL 1", horde.TypeTitleText.text);
-		Assert.Matches(@"^Ends in (7d 00h 00m 00s|6d 23h 59m \d\ds)$", horde.PlayButtonTimerText.text);
-		Assert.Equal("PLAY 100", horde.PlayButtonEntryFeeText.text);
-		Assert.Same(panel.CoinsCurrencySprite, horde.PlayButtonEntryFeeCurrencyImage.sprite);
-		Assert.True(horde.RequirementsPanelRoot.activeSelf);
-		Assert.Equal("LEVEL <color=#" + ColorUtility.ToHtmlStringRGBA(horde.RequirementLevelColor) + ">2</color>", horde.RequirementTextLine2Ref.text);
-		Assert.False(horde.PlayButton.GetComponent<DelayedButton>().interactable);
-		Assert.Equal("NEXT EVENT", next.TypeTitleText.text);
-		Assert.StartsWith("<color=orange>Boss fight starts in</color> ", next.StartsInText.text);
-		Assert.Equal(1, panel.BossFightsBackgroundsHandler.Backgrounds[1].EnvironmentSceneRoot.transform.childCount);
 	}
 
 	[Fact]

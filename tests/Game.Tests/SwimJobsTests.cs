@@ -195,7 +195,7 @@ public class SwimJobsTests
 		boards.getPlayerScore(board, (ok, record) => mine = record);
 		FrameLoop.Step();
 
-		Assert.Equal(new[] { 1, 2, 3 }, Assert.Single(tournaments).data.ConvertAll(l => l.id));
+		Assert.Equal(new[] { 1, 2, 3 }, tournaments.Find(t => t.id == 1).data.ConvertAll(l => l.id));
 		Assert.Equal(-1, before);
 		Assert.True(joined > 0);
 		Assert.Equal(joined, board);

@@ -18,6 +18,8 @@ public class LevelController : MonoBehaviour
     public GameObject healthElementPrefab;
     public GameObject durationElementPrefab;
     public Transform elementsParent;
+    public LiveEventTimer liveEventTimer;
+    public LiveEventSendLeaderboardScore liveEventResults;
 
     public bool gameRunning;
     public Action AIKillCallback;
@@ -62,6 +64,10 @@ public class LevelController : MonoBehaviour
         {
             player.GetComponent<PlayerController>().disablePlayer(false);
             endGame(2.0f);
+        }
+        if (gameRunning && GameData.Instance.isLiveEventSession())
+        {
+            liveEventTimer.updateTimer();
         }
     }
 
@@ -187,14 +193,40 @@ public class LevelController : MonoBehaviour
         bool success = _forcedResult ?? (MissionController.Instance.AreAllMandatoryObjectivesCompleted() && !player.GetComponent<HealthHandler>().isDead());
         _forcedResult = null;
 
-        if (success)
+        bool liveEvent = GameData.Instance.isLiveEventSession();
+        if (success && !liveEvent)
         {
             GameData.Instance.setLevelAsCompleted(GameData.Instance.getSessionLevel());
             GameData.Instance.levelCompleted();
         }
         player.GetComponent<PlayerController>().setShowingEndResults(true);
-        resultsScreen.showResults(success);
+        if (liveEvent)
+        {
+            endLiveEvent();
+        }
+        else
+        {
+            resultsScreen.showResults(success);
+        }
         _endGameRoutine = null;
+    }
+
+    // A live event's level ends on its leaderboard: the event's rewards won (one an objective completed) and its finish are kept,
+    // and its time goes to the event's leaderboards.
+    private void endLiveEvent()
+    {
+        LiveEvent liveEvent = GameData.Instance.getSessionLiveEvent();
+        int won = 0;
+        foreach (ObjectiveData objective in GameData.Instance.GetCurrentMission().ObjectivesData)
+        {
+            won += objective.Objective.IsObjectiveCompleted ? 1 : 0;
+        }
+        won = Mathf.Min(won, liveEvent.rewards.Count);
+        GameData.Instance.setLiveEventProgress(liveEvent.eventLevel, Mathf.Max(won, GameData.Instance.getLiveEventProgress(liveEvent.eventLevel)));
+        GameData.Instance.setLiveEventFinished(liveEvent.eventLevel);
+        GameData.Instance.savePlayerData();
+        liveEventResults.leaderboardsResultPopup.SetActive(true);
+        liveEventResults.sendScore();
     }
 
     // Sent once when the player leaves the level's results.

@@ -81,7 +81,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Blank parts, as missing art is blank: a child for each reference the component leaves empty, the engine's own part
-		/// (a Text, an Image, a GameObject; one named a button is a Button), or the game's panel or popup (with a CanvasGroup, inactive until shown).</summary>
+		/// (a Text, an Image, a GameObject; one named a button is a Button; none for a field hidden from the inspector), or the game's panel or popup (with a CanvasGroup, inactive until shown).</summary>
 		static void Fill(Component component, int depth)
 		{
 			GameObject go = component.gameObject;
@@ -89,7 +89,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					Type part = f.FieldType;
-					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.GetValue(component) != null || part.IsAbstract) continue;
+					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(HideInInspector)) || f.GetValue(component) != null || part.IsAbstract) continue;
 					bool engine = part.Assembly == typeof(Component).Assembly;
 					if (part != typeof(GameObject) && !typeof(Component).IsAssignableFrom(part) || !engine && depth >= Depth) continue;
 					var child = new GameObject(f.Name, typeof(RectTransform));

@@ -1,0 +1,157 @@
+using System.Linq;
+using Game.Tests;
+using Play;
+using Swim.Social;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The live events from the start, on the shipped data: the SWIM stand-in's horde (running) and boss fight (next), the horde's level
+// and its leaderboards, and the tournament's result.
+public class LiveEventStartTests
+{
+	/// <summary>Taps the named button that the screen shows (under the object, if one is given), as a finger does.</summary>
+	static void Press(string name, Component under = null)
+	{
+		Button[] buttons = under == null ? Resources.FindObjectsOfTypeAll<Button>() : under.GetComponentsInChildren<Button>();
+		buttons.First(b => b.name == name && b.gameObject.activeInHierarchy).OnPointerClick(null);
+		FrameLoop.Run(10);
+	}
+
+	/// <summary>The menu's live events panel, opened from the navigation bar, with its tiles.</summary>
+	static LiveEventsPanelHandler Panel(int tiles = 2)
+	{
+		Press("LiveEventsButton");
+		var panel = Object.FindObjectOfType<LiveEventsPanelHandler>();
+		PlayTests.Until(() => panel.tileContainer.transform.childCount == tiles);
+		FrameLoop.Run(30);
+		return panel;
+	}
+
+	static T Tile<T>(LiveEventsPanelHandler panel) where T : Component
+	{
+		return panel.tileContainer.GetComponentInChildren<T>();
+	}
+
+	/// <summary>The horde's play button, then the entrance popup's start.</summary>
+	static void EnterTheHorde(LiveEventsPanelHandler panel)
+	{
+		Press("PlayButton", Tile<LiveEventsHordeTileHandler>(panel));
+		Press("EntranceStartButton");
+	}
+
+	[Fact]
+	public void TheMenuShowsTheHordeWithItsFeeTimerAndRewardsAndTheNextEvent()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			LiveEventsPanelHandler panel = Panel();
+			var horde = Tile<LiveEventsHordeTileHandler>(panel);
+			var next = Tile<LiveEventsNextEventTileHandler>(panel);
+			Assert.Equal("HORDE - LEVEL 1", horde.TypeTitleText.text);
+			Assert.Equal("PLAY 10", horde.PlayButtonEntryFeeText.text);
+			Assert.Same(panel.GemsCurrencySprite, horde.PlayButtonEntryFeeCurrencyImage.sprite);
+			Assert.Matches(@"^Ends in (7d 00h 00m 00s|6d 23h 59m \d\ds)$", horde.PlayButtonTimerText.text);
+			Assert.Equal("NEXT EVENT", next.TypeTitleText.text);
+			Assert.StartsWith("<color=orange>Boss fight starts in</color> 6d 23h", next.StartsInText.text);
+
+			Press("InfoButton", horde);
+			var rewards = ((LiveEventsHordeInfoPanelHandler)panel.CurrentInfoPanel).RewardProgressBarHandler.rewardContainers;
+			Assert.Equal(new[] { "x100", "x5", "x1" }, rewards.Select(r => r.rewardAmount.text));
+			Assert.Equal(new[] { "+5 RANK POINTS", "+10 RANK POINTS", "+15 RANK POINTS" }, rewards.Select(r => r.RankPointsTextRef.text));
+		});
+	}
+
+	[Fact]
+	public void WithoutEnoughGemsTheHordeIsRefusedAndWithThemItsFeeIsTakenAndItsLevelPlayed()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			LiveEventsPanelHandler panel = Panel();
+			EnterTheHorde(panel);
+			FrameLoop.Run(60);
+			Assert.Equal(0, GameData.Instance.getGems());
+			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+			Assert.True(panel.EntranceFeePopup.gameObject.activeSelf);
+
+			Scenes.Type("addGems 25");
+			FrameLoop.Run(2);
+			Press("EntranceStartButton");
+			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+			Assert.Equal(15, GameData.Instance.getGems());
+			Assert.Same(GameData.Instance.hordeMission, GameData.Instance.GetCurrentMission());
+			Assert.True(GameData.Instance.isHordeSession());
+		});
+	}
+
+	[Fact]
+	public void AtTheHordesEndItsProgressIsKeptAndItsTimeReachesTheLeaderboardsWhosePopupShowsThePlayersPlaceAmongOthers()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Scenes.Type("addGems 10");
+			EnterTheHorde(Panel());
+			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+			SwimServer.SetScore(1, SwimServer.CreateAccount("Ace"), 90000);
+			SwimServer.SetScore(1, SwimServer.CreateAccount("Bolt"), 10);
+			Scenes.Type("god"); // the horde's enemies may not end it first: the player survives its first stage, then falls
+			Objective first = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+			PlayTests.Until(() => first.IsObjectiveCompleted, 12 * 60);
+			Scenes.Type("god");
+			FrameLoop.Run(2);
+			HealthHandler health = LevelController.Instance.player.GetComponent<HealthHandler>();
+			health.getHit(Vector3.zero, health.getMaxHealth() * 2, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+			LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
+			PlayTests.Until(() => results.continueButton.interactable, 900);
+			FrameLoop.Run(10);
+
+			var rows = results.leaderboardHandler.local.playersContainer.GetComponentsInChildren<LeaderboardPlayerHandler>();
+			Assert.True(results.leaderboardsResultPopup.activeSelf);
+			Assert.Equal(new[] { "1 Ace", "2 " + GameData.Instance.getPlayerName(), "3 Bolt" }, rows.Select(r => r.Rank.text + " " + r.Name.text));
+			Assert.Equal(results.leaderboardsResultPopupScript.currentScore.text, rows[1].Time.text);
+			PlayerRecord global = null;
+			LeaderboardController.Instance.getPlayerScore(900, (ok, record) => global = record);
+			FrameLoop.Run(2);
+			Assert.Equal((int)(results.liveEventTimer.getTime() * 100), global.Score);
+			Assert.Equal(1, GameData.Instance.getLiveEventProgress(0));
+			Assert.True(GameData.Instance.isLiveEventFinished(0));
+
+			results.continueButton.OnPointerClick(null);
+			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
+		});
+	}
+
+	[Fact]
+	public void TheTournamentsEndShowsTheResultTileWhoseClaimAddsTheRewardAndRankPointsOnce()
+	{
+		PlayTests.Fresh(() =>
+		{
+			Scenes.Type("skiptut");
+			Scenes.Start();
+			PlayTests.Until(() => SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn);
+			SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":605,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
+			PlayTests.Until(() => Deeplink.Instance != null);
+			FrameLoop.Run(60);
+			LiveEventsPanelHandler panel = Panel();
+			var result = Tile<TournamentResultTileHandler>(panel);
+			Assert.Equal(("2", "00:06.05", "+20", "+20"), (result.playerTournamentPositionText.text, result.playerBestTimeText.text, result.currencyRewardAmountText.text, result.rankPointsAmountText.text));
+			Assert.Equal("PROMOTED TO THE SILVER LEAGUE", result.leagueInfoText.text);
+
+			Button claim = result.claimButton.GetComponent<Button>();
+			claim.OnPointerClick(null);
+			claim.OnPointerClick(null);
+			FrameLoop.Run(60);
+			Assert.Equal((20, 20), (GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
+			Assert.Equal("20 / 50", panel.rankPointsHandler.rankPointsAmountText.text);
+			Press("PlayButton", panel.transform.root.Find("NavigationBar"));
+			Panel();
+			Assert.Null(Tile<TournamentResultTileHandler>(panel));
+			Assert.Equal((20, 20), (GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
+		});
+	}
+}
