@@ -56,7 +56,7 @@ public class LiveEventStartTests
 			Assert.Same(panel.GemsCurrencySprite, horde.PlayButtonEntryFeeCurrencyImage.sprite);
 			Assert.Matches(@"^Ends in (7d 00h 00m 00s|6d 23h 59m \d\ds)$", horde.PlayButtonTimerText.text);
 			Assert.Equal("NEXT EVENT", next.TypeTitleText.text);
-			Assert.StartsWith("<color=orange>Boss fight starts in</color> 6d 23h", next.StartsInText.text);
+			Assert.Matches(@"^<color=orange>Boss fight starts in</color> (7d 0h|6d 23h)$", next.StartsInText.text);
 
 			Press("InfoButton", horde);
 			var rewards = ((LiveEventsHordeInfoPanelHandler)panel.CurrentInfoPanel).RewardProgressBarHandler.rewardContainers;
