@@ -48,24 +48,66 @@ namespace Game.Tests
 			parent.Find(button).GetComponent<Button>().onClick.Invoke();
 		}
 
-		[Fact]
-		public void ANewPlayersFirstMissionLeadsThroughTheTutorialFromItsFirstSteps()
+		/// <summary>A finger on the lower left of the screen holds the joystick toward the current objective (the way its footsteps show) until it is done, then lifts.</summary>
+		static void Walk(System.Func<bool> done)
 		{
+			Transform player = LevelController.Instance.player.transform;
+			Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(300, 200), phase = TouchPhase.Began } };
+			for (int frame = 0; frame == 0 || frame < 1800 && !done(); frame++)
+			{
+				FrameLoop.Step();
+				GameObject objective = MissionController.Instance.getCurrentObjectiveGameObject();
+				Vector3 way = objective == null ? Vector3.zero : objective.transform.position - player.position;
+				way = way.magnitude < 1 ? Vector3.zero : Quaternion.Euler(0, 0, 45) * new Vector3(way.x, way.z, 0).normalized; // the stick turned as the camera looks
+				Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(300, 200) + 200 * (Vector2)way, phase = TouchPhase.Moved } };
+			}
+			Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(300, 200), phase = TouchPhase.Ended } };
+			FrameLoop.Step();
+			Input.touches = new Touch[0];
+			Assert.True(done());
+		}
+
+		[Fact]
+		public void ANewPlayerPlaysTheTutorialMissionToItsEndAndTheNextStartFindsItDone()
+		{
+			string folder = Folder();
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
+			{
+				Scenes.Start();
+				Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null, 900);
+				LevelController level = LevelController.Instance;
+				Text says = Object.FindObjectOfType<InGameTutorial>().talkingPortraits.BottomFadeText;
+				Assert.Same(GameData.Instance.getCampaign().GetFirstMission(), GameData.Instance.GetCurrentMission());
+				Assert.Equal("Move the stick to run", says.text);
+				Assert.All(level.skillSlots, slot => Assert.False(slot.gameObject.activeSelf));
+
+				Walk(() => Time.timeScale == 0); // an ambush on the way stops the game
+				Assert.Equal("Hold to shoot", says.text);
+				GameObject.Find("AttackButton").GetComponent<AttackButton>().OnPointerDown(null); // held from now on
+				Walk(() => Time.timeScale == 0); // beside the area to hold
+				Assert.Equal("Tap to deploy a turret", says.text);
+				level.skillSlots[1].GetComponent<Button>().onClick.Invoke();
+				Walk(() => Time.timeScale == 0); // the area held, an ambush on the way to the elite
+				Assert.Equal("Use a grenade", says.text);
+				level.skillSlots[0].GetComponent<Button>().onClick.Invoke();
+				Walk(() => GameData.Instance.tutorialFirstGameplayCompleted); // the elite killed, at the beacon until the rescue
+
+				Until(() => level.resultsScreen.successScreen.activeInHierarchy, 1200);
+				Assert.True(GameData.Instance.isLevelCompleted(0));
+				level.resultsScreen.SuccessScreenContinueButton.GetComponent<Button>().onClick.Invoke();
+				ChestOpeningPanelHandler chest = level.resultsScreen.chestOpeningPanel;
+				chest.TapToOpen.GetComponent<Button>().onClick.Invoke();
+				Until(() => chest.ContinueButton.activeInHierarchy);
+				chest.ContinueButton.GetComponent<Button>().onClick.Invoke();
+				Until(() => SceneManager.GetActiveScene().name == "MainMenu");
+			}, folder)));
 			Fresh(() =>
 			{
 				Scenes.Start();
-				Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
-				FrameLoop.Run(60);
-				LevelController level = LevelController.Instance;
-				InGameTutorial tutorial = Object.FindObjectOfType<InGameTutorial>();
-				Assert.Same(GameData.Instance.getCampaign().GetFirstMission(), GameData.Instance.GetCurrentMission());
-				Assert.Equal("Move the stick to run", tutorial.talkingPortraits.BottomFadeText.text);
-				Assert.All(level.skillSlots, slot => Assert.False(slot.gameObject.activeSelf));
-
-				level.player.transform.position += new Vector3(2, 0, 0);
-				FrameLoop.Run(60);
-				Assert.Equal("Follow the footsteps", level.player.GetComponent<IngameTextHandler>().targetText.text);
-			});
+				Map();
+				Assert.True(GameData.Instance.tutorialFirstGameplayCompleted);
+				Assert.True(GameData.Instance.isLevelCompleted(0));
+			}, folder);
 		}
 
 		[Fact]

@@ -78,15 +78,25 @@ namespace Game.Tests
 			return UnityEngine.Object.FindObjectOfType<MenuStateManager>();
 		}
 
-		[Fact]
-		public void SkiptutTypedIntoTheConsoleBringsANewPlayerToTheMenu()
+		/// <summary>The one exception that a run logs: GameData's signature check finds no Java VM, catches it and logs it, as on a device without one.</summary>
+		internal static readonly string[] SignatureCheck = { "Exception: UnityEngine.AndroidJavaException: No Java VM: cannot create com.unity3d.player.UnityPlayer" };
+
+		internal static string[] Exceptions(string log)
 		{
-			Fresh(() =>
+			return log.Split(Environment.NewLine).Where(line => line.StartsWith("Exception:")).ToArray();
+		}
+
+		[Fact]
+		public void ANewPlayersFirstStartLandsInTheFirstMissionAndOneWithSkiptutTypedInTheMenuLoggingNoOtherExceptionThanTheSignatureCheck()
+		{
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() => Assert.Equal("Game", Scenes.Run(600).scene))));
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
 			{
 				Menu();
+				FrameLoop.Run(600);
 				Assert.True(GameData.Instance.isTutorialCompleted());
 				Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-			});
+			})));
 		}
 
 		[Fact]

@@ -49,7 +49,7 @@ public class EliteEnemyHandler : MonoBehaviour
 		{
 			changeScale(1 / 1.5f);
 		}
-		GetComponentInChildren<Renderer>().material = _initialMaterial;
+		GetComponentInChildren<Renderer>(true).material = _initialMaterial;
 		Destroy(eliteEffect);
 		Destroy(_skullSprite);
 		Destroy(this);
