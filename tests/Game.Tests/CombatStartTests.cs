@@ -125,7 +125,7 @@ public class CombatStartTests
 	}
 
 	[Fact]
-	public void ABossComesShootsAndFreezesWithItsActionsAndDies()
+	public void ABossComesShootsAndFreezesWithItsActionsAndDiesDroppingItsCoins()
 	{
 		PlayTests.Fresh(() =>
 		{
@@ -141,6 +141,7 @@ public class CombatStartTests
 			PlayTests.Until(() => !boss.gameObject.activeSelf, 120);
 			Assert.True(boss.isDead());
 			Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_BOSS));
+			Assert.True(Object.FindObjectsOfType<CollectibleHandler>().Length >= 10); // its coins, as many as GameData's boss reward at the first level
 		});
 	}
 
