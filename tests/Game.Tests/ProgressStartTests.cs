@@ -65,7 +65,7 @@ public class ProgressStartTests
 	}
 
 	[Fact]
-	public void DailyTasksProgressFromCoinsCollectedAndGemsSpentAndTheirPointsFillTheChest()
+	public void DailyTasksProgressFromCoinsCollectedAndGemsSpentAndTheirPointsFillTheChestThatIsClaimed()
 	{
 		PlayTests.Fresh(() =>
 		{
@@ -89,7 +89,9 @@ public class ProgressStartTests
 			Assert.Equal(gems + 10, GameData.Instance.getGems());
 			DailyTaskChestTile chest = Object.FindObjectOfType<DailyTaskChestTile>();
 			Assert.Equal("4/4", chest.progressText.text);
-			Assert.True(chest.claimPanel.activeInHierarchy);
+			Press("DailyTaskChestClaimButton");
+			Assert.True(ShopManager.Instance.ChestOpeningPanel.gameObject.activeInHierarchy);
+			Assert.Equal("COMMON_CHEST", ShopManager.Instance.ChestOpeningPanel.ChestsConfigs.Single().ChestName);
 		});
 	}
 
