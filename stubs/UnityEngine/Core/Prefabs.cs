@@ -19,7 +19,7 @@ namespace UnityEngine
 		/// is true (for the object and those under it), the references that the asset leaves empty get blank parts.</summary>
 		internal static GameObject Build(string path, JObject json)
 		{
-			var parts = new List<KeyValuePair<Component, string>>();
+			var parts = new List<KeyValuePair<Component, JToken>>();
 			var named = new Dictionary<string, GameObject>();
 			var blank = new HashSet<GameObject>();
 			GameObject root = Tree(json, Path.GetFileName(path), null, false, parts, named, blank);
@@ -29,21 +29,24 @@ namespace UnityEngine
 				if (!named.TryGetValue(name, out GameObject go)) return null;
 				if (!typeof(Component).IsAssignableFrom(type)) return go;
 				Component c = go.GetComponent(type);
-				if (c == null && !type.IsAbstract) parts.Add(new KeyValuePair<Component, string>(c = Preset(go.AddComponent(type)), null));
+				if (c == null && !type.IsAbstract) parts.Add(new KeyValuePair<Component, JToken>(c = Preset(go.AddComponent(type)), null));
 				return c;
 			};
 			try
 			{
 				for (int i = 0; i < parts.Count; i++)
-					if (parts[i].Key is Transform t) { if (parts[i].Value != null && JObject.Parse(parts[i].Value)["m_LocalPosition"] is JToken at) t.localPosition = JsonUtility.FromJson<Vector3>(at.ToString()); }
-					else if (parts[i].Value != null) JsonUtility.FromJsonOverwrite(parts[i].Value, parts[i].Key);
+				{
+					if (parts[i].Value == null) continue;
+					if (!(parts[i].Key is Transform t)) JsonUtility.FromJsonOverwrite(parts[i].Value.ToString(), parts[i].Key);
+					else if (parts[i].Value["m_LocalPosition"] is JToken at) t.localPosition = JsonUtility.FromJson<Vector3>(at.ToString());
+				}
 			}
 			finally { JsonUtility.names = previous; }
 			foreach (var part in parts.ToArray()) if (blank.Contains(part.Key.gameObject)) Fill(part.Key, 0);
 			return root;
 		}
 
-		static GameObject Tree(JObject json, string name, Transform parent, bool blankParts, List<KeyValuePair<Component, string>> parts, Dictionary<string, GameObject> named, HashSet<GameObject> blank)
+		static GameObject Tree(JObject json, string name, Transform parent, bool blankParts, List<KeyValuePair<Component, JToken>> parts, Dictionary<string, GameObject> named, HashSet<GameObject> blank)
 		{
 			GameObject go = GameObject.Asset(json.Value<string>("m_Name") ?? name);
 			if (!named.ContainsKey(go.name)) named[go.name] = go;
@@ -55,7 +58,7 @@ namespace UnityEngine
 			foreach (JToken c in json["m_Components"] ?? new JArray())
 			{
 				Type type = Resources.ScriptType(c.Value<string>("m_Script"));
-				if (type != null) parts.Add(new KeyValuePair<Component, string>(Preset(type == typeof(Transform) ? go.transform : go.AddComponent(type)), c.ToString()));
+				if (type != null) parts.Add(new KeyValuePair<Component, JToken>(Preset(type == typeof(Transform) ? go.transform : go.AddComponent(type)), c));
 			}
 			foreach (JToken child in json["m_Children"] ?? new JArray())
 			{
@@ -97,8 +100,8 @@ namespace UnityEngine
 					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(HideInInspector)) || f.GetValue(component) != null || part.IsAbstract) continue;
 					bool engine = part.Assembly == typeof(Component).Assembly;
 					if (part != typeof(GameObject) && !typeof(Component).IsAssignableFrom(part) || !engine && depth >= Depth) continue;
-					var child = new GameObject(f.Name, typeof(RectTransform));
-					if (go.transform.root.gameObject.isAsset) { GameObject.all.Remove(child); child.isAsset = true; }
+					GameObject child = go.transform.root.gameObject.isAsset ? GameObject.Asset(f.Name) : new GameObject(f.Name);
+					child.AddComponent<RectTransform>();
 					child.transform.SetParent(go.transform, false);
 					if (!engine) { child.AddComponent<CanvasGroup>(); child.SetActive(false); }
 					if (part == typeof(GameObject) && f.Name.EndsWith("Button")) child.AddComponent<UI.Button>();

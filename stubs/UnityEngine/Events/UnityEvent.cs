@@ -52,9 +52,9 @@ namespace UnityEngine.Events
 				object given = p.argument ?? (p.objectArgument != null ? p.objectArgument : (object)p.stringArgument);
 				object[] a = given != null ? new[] { given } : args;
 				Object target = p.target;
-				if (target is GameObject go && Method(go, p.methodName, a) == null)
-					foreach (Component c in go.GetComponents<Component>()) if (Method(c, p.methodName, a) != null) { target = c; break; }
 				MethodInfo m = Method(target, p.methodName, a);
+				if (m == null && target is GameObject go)
+					foreach (Component c in go.GetComponents<Component>()) if ((m = Method(c, p.methodName, a)) != null) { target = c; break; }
 				if (m == null) continue;
 				ParameterInfo[] ps = m.GetParameters();
 				if (ps.Length == 1 && given is GameObject holder && !ps[0].ParameterType.IsInstanceOfType(holder)) a = new object[] { holder.GetComponent(ps[0].ParameterType) };

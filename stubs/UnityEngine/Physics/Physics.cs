@@ -49,14 +49,14 @@ namespace UnityEngine
 		internal static void Triggers()
 		{
 			Collider[] all = Colliders(~0).ToArray();
+			Rigidbody[] bodies = all.Select(c => c.GetComponentInParent<Rigidbody>()).ToArray();
 			var touching = new HashSet<(Collider, Collider)>();
-			foreach (Collider a in all)
+			for (int i = 0; i < all.Length; i++)
 			{
-				Rigidbody body = a.GetComponentInParent<Rigidbody>();
-				if (body == null) continue;
-				Bounds bounds = a.bounds;
-				foreach (Collider b in all)
-					if ((a.isTrigger || b.isTrigger) && b.GetComponentInParent<Rigidbody>() != body && !touching.Contains((b, a)) && b.bounds.Intersects(bounds)) touching.Add((a, b));
+				if (bodies[i] == null) continue;
+				Bounds bounds = all[i].bounds;
+				for (int j = 0; j < all.Length; j++)
+					if ((all[i].isTrigger || all[j].isTrigger) && bodies[j] != bodies[i] && !touching.Contains((all[j], all[i])) && all[j].bounds.Intersects(bounds)) touching.Add((all[i], all[j]));
 			}
 			foreach (var pair in touching)
 				Trigger(pair, triggering.Contains(pair) || triggering.Contains((pair.Item2, pair.Item1)) ? "OnTriggerStay" : "OnTriggerEnter");
