@@ -5,17 +5,11 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.PlayTests;
 
 // The menu's screens from the start: the settings panel (sound, music, language, sign-in, support and terms), the menu tutorials, ads.
 public class MenuStartTests
 {
-	/// <summary>Taps the named button that the menu shows (under the named object, if one is given), as a finger does.</summary>
-	static void Press(string name, string under = null)
-	{
-		Resources.FindObjectsOfTypeAll<Button>().First(b => b.name == name && b.gameObject.activeInHierarchy && (under == null || b.transform.parent.name == under)).OnPointerClick(null);
-		FrameLoop.Run(10);
-	}
-
 	static T Find<T>(string name) where T : Component
 	{
 		return Resources.FindObjectsOfTypeAll<T>().First(c => c.name == name && c.gameObject.scene.IsValid());

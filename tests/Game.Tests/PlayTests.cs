@@ -8,6 +8,7 @@ using Play;
 using Swim.Social;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -76,6 +77,13 @@ namespace Game.Tests
 			Until(() => SceneManager.GetActiveScene().name == "MainMenu" && Deeplink.Instance != null);
 			FrameLoop.Run(60);
 			return UnityEngine.Object.FindObjectOfType<MenuStateManager>();
+		}
+
+		/// <summary>Taps the named button that the menu shows (under the named object, if one is given), as a finger does: only an enabled, interactable button answers.</summary>
+		internal static void Press(string name, string under = null)
+		{
+			Resources.FindObjectsOfTypeAll<Button>().First(b => b.name == name && b.gameObject.activeInHierarchy && (under == null || b.transform.parent.name == under)).OnPointerClick(null);
+			FrameLoop.Run(10);
 		}
 
 		/// <summary>The one exception that a run logs: GameData's signature check finds no Java VM, catches it and logs it, as on a device without one.</summary>

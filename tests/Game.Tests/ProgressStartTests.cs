@@ -5,18 +5,12 @@ using Play;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.PlayTests;
 using Object = UnityEngine.Object;
 
 // The progression jobs from the start, on the shipped data: daily rewards and tasks, skills and gear, trophies.
 public class ProgressStartTests
 {
-	/// <summary>Taps the named button that the menu shows, as a finger does: only an enabled, interactable button answers.</summary>
-	static void Press(string name)
-	{
-		Resources.FindObjectsOfTypeAll<Button>().First(b => b.name == name && b.gameObject.activeInHierarchy).OnPointerClick(null);
-		FrameLoop.Run(10);
-	}
-
 	/// <summary>A console command, run at the next frame.</summary>
 	static void Type(string line)
 	{
