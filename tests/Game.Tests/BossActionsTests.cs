@@ -144,7 +144,6 @@ public class BossActionsTests : System.IDisposable
 		GameObject player = Level();
 		GameObject frog = BossJobsTests.Boss(player, 5, Once(Asset<FrogPoisonAttackAction>("DamagePerSecond", 20f)));
 		frog.transform.LookAt(2 * frog.transform.position - player.transform.position);
-		((GameObject)Resources.Load("Prefabs/Particles/AcidVenomParticles")).AddComponent<ParticleSystem>();
 		FrameLoop.Run(300);
 		Assert.True(Vector3.Angle(frog.transform.forward, player.transform.position - frog.transform.position) < 25);
 		Assert.InRange(player.GetComponent<HealthHandler>().getHealth(), 980, 998);
@@ -313,10 +312,8 @@ public class BossActionsTests : System.IDisposable
 	public void ABossRunsOffThroughAPortalAndIsGoneWhileThePlayerCannotDie()
 	{
 		GameObject player = Level();
-		Inspector.Set(Resources.Load<GameObject>("Prefabs/Particles/PortalPlanet").AddComponent<PortalScript>(), "spawnEffect", new GameObject("Spawn").AddComponent<ParticleSystem>(),
-			"portalEffect", new GameObject("Portal").AddComponent<ParticleSystem>(), "ExplosionParticles", new GameObject("Explosion").AddComponent<ParticleSystem>());
 		new GameObject("CameraMain").AddComponent<CameraMain>();
-		GameObject panel = Inspector.Add<IngameActionPanel>("IngameActionPanel", "attackButton", new GameObject("Attack")).gameObject;
+		GameObject panel = Object.FindObjectOfType<IngameActionPanel>().gameObject;
 		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<RunOffToPortalAction>()));
 		boss.AddComponent<Rigidbody>();
 		boss.AddComponent<ShakeCameraFX>().shakeOnDisable = true;
@@ -363,7 +360,6 @@ public class BossActionsTests : System.IDisposable
 	{
 		GameObject player = Level();
 		BulletPools();
-		Resources.Load<GameObject>("Prefabs/Weapons/LaserEffect").AddComponent<LaserHeatDamage>().DamagePerSecond = 30;
 		GameObject boss = BossJobsTests.Boss(player, 12, Once(Asset<LaserShotAction>()));
 		boss.transform.LookAt(player.transform);
 		new GameObject("LaserEnd_L").transform.SetParent(boss.transform, false);
@@ -375,7 +371,7 @@ public class BossActionsTests : System.IDisposable
 			FrameLoop.Step();
 			laser.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
 		}
-		Assert.Equal(940, player.GetComponent<HealthHandler>().getHealth(), 0);
+		Assert.Equal(960, player.GetComponent<HealthHandler>().getHealth(), 0);
 		player.transform.position = boss.transform.position + new Vector3(0, 0, 10);
 		FrameLoop.Run(60);
 		Assert.False(laser.gameObject.activeSelf);

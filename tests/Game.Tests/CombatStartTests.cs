@@ -201,7 +201,7 @@ public class CombatStartTests
 		PlayTests.Fresh(() =>
 		{
 			GameObject player = Mission();
-			Assert.Null(SpawnerUtils.SpawnEnemy(player.transform.position, EnemyIds.ENEMY_ICE_BOSS));
+			Assert.Null(SpawnerUtils.SpawnEnemy(player.transform.position, EnemyIds.ENEMY_NONE));
 			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 30));
 			FrameLoop.Step();
 			tank.getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, player);

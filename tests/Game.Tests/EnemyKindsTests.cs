@@ -301,7 +301,6 @@ public class EnemyKindsTests : System.IDisposable
 	public void AFrogLeapsOntoThePlayerAndItsStompHitsAndPushesIt()
 	{
 		GameObject player = EnemyJobsTests.Level();
-		((GameObject)Resources.Load("Prefabs/Weapons/FrogAreaAttackIndicator")).AddComponent<FrogAreaAttackIndicator>().TimerImage = new GameObject("Timer").AddComponent<UnityEngine.UI.Image>();
 		GameObject frog = BossJobsTests.Boss(player, 10, Once<FrogStompAction>("Damage", 50f, "JumpTime", 1f));
 		frog.transform.LookAt(player.transform);
 		Vector3 before = player.transform.position;

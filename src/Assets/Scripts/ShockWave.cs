@@ -39,6 +39,7 @@ public class ShockWave : MonoBehaviour
 		this.damage = damage;
 		BulletForce = bulletForce;
 		_damageType = type;
+		this.type = healthType;
 		transform.localScale = startScale;
 
 		var options = new Hashtable();

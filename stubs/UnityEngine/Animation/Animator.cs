@@ -1,5 +1,6 @@
 // Stand-in for Unity's Animator: keeps its parameters, layer weights and the state last played (no animation is evaluated). The events of the clip that a
-// trigger plays (its controller's data, which the prefab lists in m_TriggerEvents) are sent to the object's scripts at their times after the trigger.
+// trigger plays (its controller's data, which the prefab lists in m_TriggerEvents) are sent to the object's scripts at their times after the trigger; a bool that the
+// prefab lists in m_BoolStates plays its state while it is true, as the controller's transitions do.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -22,7 +23,14 @@ namespace UnityEngine
 		}
 
 		T Get<T>(int id) { return parameters.TryGetValue(id, out object v) && v is T t ? t : default(T); }
-		public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
+		public void SetBool(string name, bool value)
+		{
+			parameters[StringToHash(name)] = value;
+			foreach (BoolState b in m_BoolStates) if (b.parameter == name) state = value ? b.state : "";
+		}
+		[System.Serializable]
+		public class BoolState { public string parameter, state; }
+		[SerializeField] BoolState[] m_BoolStates = new BoolState[0];
 		public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
 		public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
 		// Damped: moves the value toward the target as Unity's damper does over deltaTime.
