@@ -66,6 +66,14 @@ public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TI
             if (obj != null && !obj.activeSelf)
             {
                 obj.SetActive(true);
+                HealthHandler health = obj.GetComponent<HealthHandler>();
+                if (health != null && health.isDead())
+                {
+                    foreach (IResetable resetable in obj.GetComponentsInChildren<IResetable>())
+                    {
+                        resetable.reset(); // a pooled enemy that died comes back as new
+                    }
+                }
                 return obj;
             }
         }

@@ -500,9 +500,10 @@ public class HealthHandler : MonoBehaviour, IResetable
 
     private void onDeath()
     {
-        for (int i = 0; _onDeathCallbacks != null && i < _onDeathCallbacks.Count; i++)
+        SimpleCallback[] callbacks = _onDeathCallbacks == null ? new SimpleCallback[0] : _onDeathCallbacks.ToArray(); // a callback may remove itself as it runs (CollectibleSource.spawnGems)
+        for (int i = 0; i < callbacks.Length; i++)
         {
-            _onDeathCallbacks[i]();        
+            callbacks[i]();        
         }
 
         _onDeathCallbacks = null;
