@@ -49,11 +49,11 @@ namespace Game.Tests
 		}
 
 		/// <summary>A finger on the lower left of the screen holds the joystick toward the current objective (the way its footsteps show) until it is done, then lifts.</summary>
-		static void Walk(System.Func<bool> done)
+		static void Walk(System.Func<bool> done, int frames = 1800)
 		{
 			Transform player = LevelController.Instance.player.transform;
 			Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(300, 200), phase = TouchPhase.Began } };
-			for (int frame = 0; frame == 0 || frame < 1800 && !done(); frame++)
+			for (int frame = 0; frame == 0 || frame < frames && !done(); frame++)
 			{
 				FrameLoop.Step();
 				GameObject objective = MissionController.Instance.getCurrentObjectiveGameObject();
@@ -90,10 +90,11 @@ namespace Game.Tests
 				Walk(() => Time.timeScale == 0); // the area held, an ambush on the way to the elite
 				Assert.Equal("Use a grenade", says.text);
 				level.skillSlots[0].GetComponent<Button>().onClick.Invoke();
-				Walk(() => GameData.Instance.tutorialFirstGameplayCompleted); // the elite killed, at the beacon until the rescue
+				Walk(() => GameData.Instance.tutorialFirstGameplayCompleted, 3600); // the elite in sight and killed, at the beacon until the rescue
 
 				Until(() => level.resultsScreen.successScreen.activeInHierarchy, 1200);
 				Assert.True(GameData.Instance.isLevelCompleted(0));
+				Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_ELITE)); // the elite's gems do not hide its kill
 				level.resultsScreen.SuccessScreenContinueButton.GetComponent<Button>().onClick.Invoke();
 				ChestOpeningPanelHandler chest = level.resultsScreen.chestOpeningPanel;
 				chest.TapToOpen.GetComponent<Button>().onClick.Invoke();
@@ -119,17 +120,23 @@ namespace Game.Tests
 				LevelController level = Play(MapAfterTheFirstMission(), 2);
 				Scenes.Type("god"); // the enemies of the level may not end it first
 				GameData profile = GameData.Instance;
-				int coins = profile.getCoins();
+				int coins = profile.getCoins(), kills = profile.getTotalKillCount(), deaths = 0;
+				SpawnerUtils.EnemySpawned += enemy => enemy.GetComponent<HealthHandler>().addOnDeathCallback(() => deaths++);
 				Objective[] objectives = profile.GetCurrentMission().ObjectivesData.Select(o => o.Objective).ToArray();
 				Objective defend = objectives[0], survive = objectives[1];
 				Assert.Equal(new[] { true, false, true }, objectives.Select(o => o.IsObjectiveActive));
 
+				GameObject.Find("AttackButton").GetComponent<AttackButton>().OnPointerDown(null);
 				level.player.transform.position = defend.transform.position;
 				Until(() => defend.IsObjectiveCompleted, 600);
 				Until(() => survive.IsObjectiveActive, 300);
 				Assert.False(survive.IsObjectiveCompleted);
 				Assert.Equal("Defend the area", GameObject.FindGameObjectWithTag("ObjectivePopup").GetComponent<ObjectivePopup>().objectiveName.text);
-				Until(() => survive.IsObjectiveCompleted, 900);
+				Until(() => survive.IsObjectiveCompleted, 2100);
+				Assert.True(objectives[2].IsObjectiveCompleted); // the waves of the player's spawner, ten of them killed
+				int waves = profile.getSessionKillCount();
+				Assert.Equal(waves, profile.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_INFANTRY) + profile.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_SCOUT)); // the mission's weights
+				Assert.Equal((waves, waves, 5 * waves), (deaths, profile.getTotalKillCount() - kills, profile.getSessionEnemyXp())); // each kill counted once
 				ResultsScreenHandler results = level.resultsScreen;
 				Until(() => results.victoryPanel.activeInHierarchy, 1200);
 				results.victoryPanel.GetComponent<Button>().onClick.Invoke();
@@ -151,6 +158,28 @@ namespace Game.Tests
 				Assert.True(GameData.Instance.isMissionStarObtained(1, 0));
 				Assert.True(GameData.Instance.getPlayerXp() > 0);
 			}, folder);
+		}
+
+		[Fact]
+		public void TheThirdPlanetsBossComesHurtsThePlayerAndDiesToItsGunDroppingItsCoins()
+		{
+			Fresh(() =>
+			{
+				Menu();
+				GalaxyMapPanel map = Map();
+				Scenes.Type("unLvl 2");
+				LevelController level = Play(Map(map), 3);
+				HealthHandler health = level.player.GetComponent<HealthHandler>();
+				BossEnemyHandler boss = Object.FindObjectOfType<BossEnemyHandler>(); // the mission's objective
+				GameObject.Find("AttackButton").GetComponent<AttackButton>().OnPointerDown(null);
+				Walk(() => Vector3.Distance(boss.transform.position, level.player.transform.position) < 10 && health.getHealth() < health.getMaxHealth());
+				Scenes.Type("god"); // to survive the fight
+				int coins = GameData.Instance.getSessionEnemyCoins();
+				Walk(() => !boss.gameObject.activeSelf, 4800);
+				Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_BOSS));
+				Until(() => GameData.Instance.getSessionEnemyCoins() >= coins + 10, 600); // its coins, as many as GameData's boss reward at this level, picked up
+				Until(() => level.resultsScreen.victoryPanel.activeInHierarchy, 1200);
+			});
 		}
 
 		[Fact]

@@ -8,13 +8,14 @@ using Xunit;
 public class CombatStartTests
 {
 	/// <summary>A new player past the tutorial, its item slots holding the items, starts the first mission from the menu (the console's
-	/// `loadscene Game`) and has landed.</summary>
+	/// `loadscene Game`) and has landed; the player's spawner sends no waves, so that the test's own enemies fight alone.</summary>
 	static GameObject Mission(EquipmentIds[] items = null)
 	{
 		PlayTests.Menu();
 		for (int slot = 0; items != null && slot < items.Length; slot++) GameData.Instance.setActiveSkill(slot, items[slot]);
 		Play.Scenes.Type("loadscene Game");
 		PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null);
+		LevelController.Instance.player.GetComponent<EnemySpawner>().SetSpawnerActive(false);
 		return LevelController.Instance.player;
 	}
 
@@ -164,24 +165,28 @@ public class CombatStartTests
 	}
 
 	[Fact]
-	public void AGhostAllyTypedInTheConsoleLandsBesideThePlayerAndShootsTheEnemy()
+	public void AGhostAllyTypedInTheConsoleLandsBesideThePlayerHeadsForTheAreaToHoldAndShootsTheEnemy()
 	{
-		PlayTests.Fresh(() =>
+		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
 		{
 			GameObject player = Mission();
-			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(8, 0, 0));
-			Play.Scenes.Type("addGhost");
+			Vector3 area = MissionController.Instance.getCurrentObjectiveGameObject().transform.position;
+			player.transform.position = area + new Vector3(14, 0, 0);
+			FrameLoop.Run(60); // the vignette is hidden at full health
+			Play.Scenes.Type("addGhost 1");
 			FrameLoop.Run(2);
 			GameObject ghost = GhostController.Instance.getSpawnedGhosts().Single();
 			Assert.True(Vector3.Distance(ghost.transform.position, player.transform.position) < 4.3f);
+			PlayTests.Until(() => Vector3.Distance(ghost.transform.position, area) < 9, 600);
+			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, ghost, new Vector3(8, 0, 0));
 			PlayTests.Until(() => tank.getHealth() < tank.getMaxHealth(), 120);
-		});
+		})));
 	}
 
 	// The rules that the jobs rest on.
 
 	[Fact]
-	public void AnInfantryChasesThePlayerInItsSightAndItsAttackClipHitsIt()
+	public void AnInfantryChasesThePlayerInItsSightItsAttackClipHitsItAndItDiesToTheGun()
 	{
 		PlayTests.Fresh(() =>
 		{
@@ -192,6 +197,8 @@ public class CombatStartTests
 			PlayTests.Until(() => attack.IsAttacking(), 60);
 			PlayTests.Until(() => health.getHealth() < health.getMaxHealth(), 30);
 			PlayTests.Until(() => !attack.IsAttacking(), 30);
+			Attack().OnPointerDown(null);
+			PlayTests.Until(() => infantry.isDead(), 120);
 		});
 	}
 

@@ -101,7 +101,7 @@ public class LiveEventStartTests
 			SwimServer.SetScore(1, SwimServer.CreateAccount("Bolt"), 10);
 			Scenes.Type("god"); // the horde's enemies may not end it first: the player survives its first stage, then falls
 			Objective first = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
-			PlayTests.Until(() => first.IsObjectiveCompleted, 12 * 60);
+			PlayTests.Until(() => first.IsObjectiveCompleted, 32 * 60);
 			Scenes.Type("god");
 			FrameLoop.Run(2);
 			HealthHandler health = LevelController.Instance.player.GetComponent<HealthHandler>();

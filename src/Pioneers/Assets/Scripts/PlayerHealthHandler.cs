@@ -149,7 +149,8 @@ public class PlayerHealthHandler : HealthHandler
 
         _materialBlock = null;
         _character = GetComponent<ThirdPersonCharacter>();
-        _gameHitCameraEffect = GameObject.Find("VignetteEffect").GetComponent<Image>();
+        GameObject vignette = GameObject.Find("VignetteEffect"); // hidden while the player's health is high: a ghost that comes then finds none, and shows no low health effect
+        _gameHitCameraEffect = vignette ? vignette.GetComponent<Image>() : null;
         _hitCameraEffectColor = new Color(1.0f, 0.0f, 0.0f, 0.0f);
 
         _passiveHealthRegenPercentage = 0.0f;
