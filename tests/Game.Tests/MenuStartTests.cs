@@ -250,4 +250,63 @@ public class MenuStartTests
 			Assert.Equal(Localizer.text("SYS_NO_CONNECTION_TITLE").ToUpper(), popup.TitleText.text);
 		});
 	}
+
+	[Fact]
+	public void TheTopBarShowsTheCoinsAndGemsFollowsEachChangeAndShakesAtTheFirstLack()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Text coins = Find<CurrencyDisplayHandler>("CoinsDisplay").CurrencyText, gems = Find<CurrencyDisplayHandler>("GemsDisplay").CurrencyText;
+			Assert.Equal((GameData.Instance.getCoins().ToString(), "0"), (coins.text, gems.text));
+			Scenes.Type("addCoins 500");
+			Scenes.Type("addGems 30");
+			FrameLoop.Run(200);
+			Assert.Equal((GameData.Instance.getCoins().ToString(), "30"), (coins.text, gems.text));
+			Press("ShopButton");
+			Press("CoinsForGemsTile");
+			Assert.Equal(Color.red, gems.color);
+			Assert.NotEqual(Vector3.one, gems.transform.parent.localScale);
+		});
+	}
+
+	[Fact]
+	public void TheNameButtonOpensThePopupThatRefusesTwoLettersAndSavesANameOfThreeToTwelveSentToSwim()
+	{
+		PlayTests.Fresh(() =>
+		{
+			MenuStateManager menu = PlayTests.Menu();
+			string name = GameData.Instance.getPlayerName();
+			Press("SettingsButton");
+			Press("ChangeNameButton");
+			InputField field = menu.PopupScreen.mainInputField;
+			Assert.True(menu.PopupScreen.IsOpened());
+			Assert.Equal(name, field.text);
+			field.text = "ab";
+			field.onEndEdit.Invoke(field.text);
+			Assert.Equal(name, field.text);
+			field.text = "Pioneer Jo the Great";
+			field.onEndEdit.Invoke(field.text);
+			Press("OkButton", "PopupScreen");
+			Assert.False(menu.PopupScreen.IsOpened());
+			Assert.Equal("Pioneer Jo t", GameData.Instance.getPlayerName());
+			PlayTests.Until(() => Swim.Social.SocialSDK.Instance.UserName == "Pioneer Jo t");
+		});
+	}
+
+	[Fact]
+	public void WithCardsEnoughForAnUpgradeTheSkillsAndGearBadgesShowTheirCount()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			SkillsNotificationHandler skills = Find<SkillsNotificationHandler>("SkillsButton"), gear = Find<SkillsNotificationHandler>("GearButton");
+			Assert.False(gear.NotificationObject.activeSelf);
+			Scenes.Type("tokens 1"); // a card of each skill that the player has: the gear's grenade, turret and medkit, no locked passive skill
+			FrameLoop.Run(2);
+			Assert.True(gear.NotificationObject.activeSelf);
+			Assert.Equal("3", gear.SkillsCountText.text);
+			Assert.False(skills.NotificationObject.activeSelf);
+		});
+	}
 }
