@@ -295,6 +295,39 @@ public class MenuStartTests
 	}
 
 	[Fact]
+	public void AnApprovedFacebookLoginUploadsTheProfileThatTheSameAccountsLoginOnANewProfileDownloads()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Scenes.Type("addCoins 777");
+			Press("SettingsButton");
+			Facebook.Unity.FB.ApproveNextLogin("1001");
+			Press("LoginToFacebookButton");
+			PlayTests.Until(() => FBManager.IsLoggedIn && Find<Text>("LoginToFacebookButtonText").text == Localizer.text("LOGOUT_FROM_FACEBOOK"));
+			FrameLoop.Run(60);
+			int coins = GameData.Instance.getCoins();
+			Press("LoginToFacebookButton");
+			Assert.False(FBManager.IsLoggedIn);
+
+			Scenes.Type("resetProfile");
+			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && !TransitionManager.Instance.isTransitioning(), 900);
+			Scenes.Type("skiptut");
+			MenuStateManager menu = InTheMenu();
+			Assert.NotEqual(coins, GameData.Instance.getCoins());
+			Press("SettingsButton");
+			Facebook.Unity.FB.ApproveNextLogin("1001");
+			Press("LoginToFacebookButton");
+			PlayTests.Until(() => menu.PopupScreen.IsOpened());
+			Assert.Equal(Localizer.text("FACEBOOK_CONTINUE_PROGRESS"), menu.PopupScreen.PopupText.text);
+			Press("OkButton", "PopupScreen");
+			PlayTests.Until(() => GameData.Instance.getCoins() == coins, 900);
+			InTheMenu();
+			Assert.Equal("1001", GameData.Instance.GetPlayerFaceBookID());
+		});
+	}
+
+	[Fact]
 	public void WithCardsEnoughForAnUpgradeTheSkillsAndGearBadgesShowTheirCount()
 	{
 		PlayTests.Fresh(() =>

@@ -1,4 +1,5 @@
-// Stand-in for the Facebook SDK (Facebook.Unity): it initialises, nobody is logged in, and login and graph calls fail.
+// Stand-in for the Facebook SDK (Facebook.Unity): it initialises; nobody is logged in unless the host approves the next login, and
+// login and graph calls fail while nobody is.
 using System;
 using System.Collections.Generic;
 
@@ -31,13 +32,27 @@ namespace Facebook.Unity
 	{
 		class Failed : ILoginResult, IGraphResult, IAccessTokenRefreshResult
 		{
-			public string Error { get { return "Not logged in to Facebook"; } }
+			public virtual string Error { get { return "Not logged in to Facebook"; } }
 			public bool Cancelled { get { return false; } }
 			public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
 		}
 
+		// The logged-in user's answer: the graph's "/me" gives the user's id.
+		class Succeeded : Failed
+		{
+			public Succeeded() { ResultDictionary["id"] = user; }
+			public override string Error { get { return null; } }
+		}
+
+		static string approved, user;
+
 		public static bool IsInitialized { get; private set; }
-		public static bool IsLoggedIn { get { return false; } }
+		public static bool IsLoggedIn { get { return user != null; } }
+
+		// A test's or a run's own call: the next login succeeds as that Facebook user. Without it every login fails.
+		public static void ApproveNextLogin(string userId) { approved = userId; }
+
+		static Failed Answer() { return user == null ? new Failed() : new Succeeded(); }
 
 		public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity, string authResponse)
 		{
@@ -46,13 +61,19 @@ namespace Facebook.Unity
 		}
 
 		public static void ActivateApp() { }
-		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) { callback?.Invoke(new Failed()); }
-		public static void LogOut() { }
-		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback) { callback?.Invoke(new Failed()); }
+		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+		{
+			user = approved;
+			approved = null;
+			callback?.Invoke(Answer());
+		}
+
+		public static void LogOut() { user = null; }
+		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback) { callback?.Invoke(Answer()); }
 
 		public static class Mobile
 		{
-			public static void RefreshCurrentAccessToken(FacebookDelegate<IAccessTokenRefreshResult> callback) { callback?.Invoke(new Failed()); }
+			public static void RefreshCurrentAccessToken(FacebookDelegate<IAccessTokenRefreshResult> callback) { callback?.Invoke(Answer()); }
 		}
 	}
 }

@@ -637,6 +637,7 @@ public class MenuStateManager : MonoBehaviour
         logoutSemaphore = true;
         SWIMManager.Instance.LoginService.LoginErrorOccured = LoginErrorOccured;
         SWIMManager.Instance.LoginService.ConflictOccured = ConflictOccured;
+        SWIMManager.Instance.LoginService.LoginSuccessfull = UploadToRemoteProfileAction;
         SWIMManager.Instance.LoginService.LoginWithFacebook(LoginType.Initial, GameData.Instance.GetPlayerFaceBookID());
     }
 

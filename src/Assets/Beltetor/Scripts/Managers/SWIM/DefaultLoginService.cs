@@ -33,7 +33,7 @@ namespace Swim.Social
             loginPending = true;
             pendingLoginType = loginType;
             pendingFacebookId = facebookId;
-            accountIdBeforeLogin = SDKInstance.AccountID;
+            accountIdBeforeLogin = GameData.Instance.GetLastValidSWIMAccountID();
             SDKInstance.CheckOut();
             SDKInstance.CheckInWithNetwork((byte)ENetworkType.Facebook, facebookId, GameData.Instance.getPlayerName());
         }
@@ -74,9 +74,9 @@ namespace Swim.Social
             }
             loginPending = false;
 
-            // the Facebook login belongs to another account than the one the player plays with: back to the player's
-            // own account until the player chooses to continue with the other one
-            if (pendingLoginType == LoginType.Initial && accountIdBeforeLogin > 0 && SDKInstance.AccountID != accountIdBeforeLogin)
+            // the Facebook login belongs to another account than the one the player's profile plays with (a new profile
+            // has none yet): back to the player's own account until the player chooses to continue with the other one
+            if (pendingLoginType == LoginType.Initial && SDKInstance.AccountID != accountIdBeforeLogin)
             {
                 SDKInstance.CheckOut();
                 SDKInstance.CheckIn(GameData.Instance.getPlayerName());
