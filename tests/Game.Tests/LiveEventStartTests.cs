@@ -42,6 +42,25 @@ public class LiveEventStartTests
 		Press("EntranceStartButton");
 	}
 
+	/// <summary>The horde's level, entered from the menu with the gems for its fee.</summary>
+	static void PlayTheHorde()
+	{
+		PlayTests.Menu();
+		Scenes.Type("addGems 10");
+		EnterTheHorde(Panel());
+		PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+	}
+
+	/// <summary>The player falls: the level ends with its live event results.</summary>
+	static LiveEventSendLeaderboardScore Fall()
+	{
+		HealthHandler health = LevelController.Instance.player.GetComponent<HealthHandler>();
+		health.getHit(Vector3.zero, health.getMaxHealth() * 2, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+		LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
+		PlayTests.Until(() => results.continueButton.interactable, 900);
+		return results;
+	}
+
 	[Fact]
 	public void TheMenuShowsTheHordeWithItsFeeTimerAndRewardsAndTheNextEvent()
 	{
@@ -93,10 +112,7 @@ public class LiveEventStartTests
 	{
 		PlayTests.Fresh(() =>
 		{
-			PlayTests.Menu();
-			Scenes.Type("addGems 10");
-			EnterTheHorde(Panel());
-			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+			PlayTheHorde();
 			SwimServer.SetScore(1, SwimServer.CreateAccount("Ace"), 90000);
 			SwimServer.SetScore(1, SwimServer.CreateAccount("Bolt"), 10);
 			Scenes.Type("god"); // the horde's enemies may not end it first: the player survives its first stage, then falls
@@ -104,10 +120,7 @@ public class LiveEventStartTests
 			PlayTests.Until(() => first.IsObjectiveCompleted, 12 * 60);
 			Scenes.Type("god");
 			FrameLoop.Run(2);
-			HealthHandler health = LevelController.Instance.player.GetComponent<HealthHandler>();
-			health.getHit(Vector3.zero, health.getMaxHealth() * 2, DamageType.TYPE_DEFAULT, null, true, "Grenade");
-			LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
-			PlayTests.Until(() => results.continueButton.interactable, 900);
+			LiveEventSendLeaderboardScore results = Fall();
 			FrameLoop.Run(10);
 
 			var rows = results.leaderboardHandler.local.playersContainer.GetComponentsInChildren<LeaderboardPlayerHandler>();
@@ -152,6 +165,24 @@ public class LiveEventStartTests
 			Panel();
 			Assert.Null(Tile<TournamentResultTileHandler>(panel));
 			Assert.Equal((20, 20), (GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
+		});
+	}
+
+	[Fact]
+	public void TheHordesLeaderboardsPopupSwitchesBetweenTheLeagueAndTheGlobalBoardByItsHeaders()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTheHorde();
+			LeaderboardHandler boards = Fall().leaderboardHandler;
+			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && !boards.LocalHeader.inActiveEffect.activeSelf);
+
+			Press("GlobalHeader", boards);
+			Assert.True(!boards.local.gameObject.activeSelf && boards.Global.activeSelf && boards.LocalHeader.inActiveEffect.activeSelf);
+			Assert.Equal(boards.active, boards.GlobalHeader.background.color);
+
+			Press("LocalHeader", boards);
+			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && boards.GlobalHeader.inActiveEffect.activeSelf);
 		});
 	}
 }
