@@ -233,5 +233,22 @@ namespace Game.Tests
 					GameData.Instance.GetCurrentMission().ObjectivesData.Select(o => o.Objective.LocalizedObjectiveName));
 			});
 		}
+
+		[Fact]
+		public void TheBackKeyPausesAndResumesTheMission()
+		{
+			Fresh(() =>
+			{
+				LevelController level = Play(MapAfterTheFirstMission(), 2);
+				Input.PressKey(KeyCode.Escape);
+				FrameLoop.Run(2);
+				Assert.Equal(0f, Time.timeScale);
+				Assert.True(level.pauseScreen.isPaused() && level.pauseScreen.gameObject.activeSelf);
+				Input.PressKey(KeyCode.Escape);
+				FrameLoop.Run(30);
+				Assert.Equal(1f, Time.timeScale);
+				Assert.False(level.pauseScreen.gameObject.activeSelf);
+			});
+		}
 	}
 }

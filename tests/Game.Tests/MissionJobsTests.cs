@@ -210,7 +210,6 @@ public class MissionJobsTests : System.IDisposable
 		LevelController level = Level(new[] { Objective<KillXEnemies>(false, "enemiesToKill", 10) });
 		level.pauseScreen.controller = level;
 		level.pauseScreen.objectsToHide = new System.Collections.Generic.List<GameObject>();
-		Scenes.Add<BackButtonHandler>();
 		FrameLoop.Step();
 		bool closed = false;
 		if (popupOpen)
