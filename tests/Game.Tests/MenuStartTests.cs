@@ -250,4 +250,96 @@ public class MenuStartTests
 			Assert.Equal(Localizer.text("SYS_NO_CONNECTION_TITLE").ToUpper(), popup.TitleText.text);
 		});
 	}
+
+	[Fact]
+	public void TheTopBarShowsTheCoinsAndGemsFollowsEachChangeAndShakesAtTheFirstLack()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Text coins = Find<CurrencyDisplayHandler>("CoinsDisplay").CurrencyText, gems = Find<CurrencyDisplayHandler>("GemsDisplay").CurrencyText;
+			Assert.Equal((GameData.Instance.getCoins().ToString(), "0"), (coins.text, gems.text));
+			Scenes.Type("addCoins 500");
+			Scenes.Type("addGems 30");
+			FrameLoop.Run(200);
+			Assert.Equal((GameData.Instance.getCoins().ToString(), "30"), (coins.text, gems.text));
+			Press("ShopButton");
+			Press("CoinsForGemsTile");
+			Assert.Equal(Color.red, gems.color);
+			Assert.NotEqual(Vector3.one, gems.transform.parent.localScale);
+		});
+	}
+
+	[Fact]
+	public void TheNameButtonOpensThePopupThatRefusesTwoLettersAndSavesANameOfThreeToTwelveSentToSwim()
+	{
+		PlayTests.Fresh(() =>
+		{
+			MenuStateManager menu = PlayTests.Menu();
+			string name = GameData.Instance.getPlayerName();
+			Press("SettingsButton");
+			Press("ChangeNameButton");
+			InputField field = menu.PopupScreen.mainInputField;
+			Assert.True(menu.PopupScreen.IsOpened());
+			Assert.Equal(name, field.text);
+			field.text = "ab";
+			field.onEndEdit.Invoke(field.text);
+			Assert.Equal(name, field.text);
+			field.text = "Pioneer Jo the Great";
+			field.onEndEdit.Invoke(field.text);
+			Press("OkButton", "PopupScreen");
+			Assert.False(menu.PopupScreen.IsOpened());
+			Assert.Equal("Pioneer Jo t", GameData.Instance.getPlayerName());
+			PlayTests.Until(() => Swim.Social.SocialSDK.Instance.UserName == "Pioneer Jo t");
+		});
+	}
+
+	[Fact]
+	public void AnApprovedFacebookLoginUploadsTheProfileThatTheSameAccountsLoginOnANewProfileDownloads()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Scenes.Type("addCoins 777");
+			Press("SettingsButton");
+			Facebook.Unity.FB.ApproveNextLogin("1001");
+			Press("LoginToFacebookButton");
+			PlayTests.Until(() => FBManager.IsLoggedIn && Find<Text>("LoginToFacebookButtonText").text == Localizer.text("LOGOUT_FROM_FACEBOOK"));
+			FrameLoop.Run(60);
+			int coins = GameData.Instance.getCoins();
+			Press("LoginToFacebookButton");
+			Assert.False(FBManager.IsLoggedIn);
+
+			Scenes.Type("resetProfile");
+			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && !TransitionManager.Instance.isTransitioning(), 900);
+			Scenes.Type("skiptut");
+			MenuStateManager menu = InTheMenu();
+			Assert.NotEqual(coins, GameData.Instance.getCoins());
+			Press("SettingsButton");
+			Facebook.Unity.FB.ApproveNextLogin("1001");
+			Press("LoginToFacebookButton");
+			PlayTests.Until(() => menu.PopupScreen.IsOpened());
+			Assert.Equal(Localizer.text("FACEBOOK_CONTINUE_PROGRESS"), menu.PopupScreen.PopupText.text);
+			Press("OkButton", "PopupScreen");
+			PlayTests.Until(() => GameData.Instance.getCoins() == coins, 900);
+			InTheMenu();
+			Assert.Equal("1001", GameData.Instance.GetPlayerFaceBookID());
+		});
+	}
+
+	[Fact]
+	public void WithCardsEnoughForAnUpgradeTheSkillsAndGearBadgesShowTheirCount()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			SkillsNotificationHandler skills = Find<SkillsNotificationHandler>("SkillsButton"), gear = Find<SkillsNotificationHandler>("GearButton");
+			Assert.False(gear.NotificationObject.activeSelf);
+			Scenes.Type("tokens 1"); // a card of each skill that the player has: the gear's grenade, turret and medkit, no locked passive skill
+			FrameLoop.Run(2);
+			Assert.True(gear.NotificationObject.activeSelf);
+			Assert.Equal("3", gear.SkillsCountText.text);
+			Assert.False(skills.NotificationObject.activeSelf);
+		});
+	}
 }
