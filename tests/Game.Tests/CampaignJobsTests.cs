@@ -12,7 +12,7 @@ namespace Game.Tests
 	public class CampaignJobsTests
 	{
 		/// <summary>The galaxy map of the menu that has started (again, once it is another than the previous).</summary>
-		static GalaxyMapPanel Map(GalaxyMapPanel previous = null)
+		internal static GalaxyMapPanel Map(GalaxyMapPanel previous = null)
 		{
 			Until(() => Object.FindObjectOfType<GalaxyMapPanel>() != null && Object.FindObjectOfType<GalaxyMapPanel>() != previous, 900);
 			FrameLoop.Run(30);
@@ -34,7 +34,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The planet's mission started from its details popup's play button.</summary>
-		static LevelController Play(GalaxyMapPanel map, int planet)
+		internal static LevelController Play(GalaxyMapPanel map, int planet)
 		{
 			Planet(map, planet).PlanetSelectButton.onClick.Invoke();
 			Press(map.PlanetDetailsPopup.transform, "MissionPlayButton");
@@ -48,8 +48,9 @@ namespace Game.Tests
 			parent.Find(button).GetComponent<Button>().onClick.Invoke();
 		}
 
-		/// <summary>A finger on the lower left of the screen holds the joystick toward the current objective (the way its footsteps show) until it is done, then lifts.</summary>
-		static void Walk(System.Func<bool> done, int frames = 1800)
+		/// <summary>A finger on the lower left of the screen holds the joystick toward the current objective (the way its footsteps show), or
+		/// toward where `to` says each frame (nowhere when null), until it is done, then lifts.</summary>
+		internal static void Walk(System.Func<bool> done, int frames = 1800, System.Func<Vector3?> to = null)
 		{
 			Transform player = LevelController.Instance.player.transform;
 			Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(300, 200), phase = TouchPhase.Began } };
@@ -57,7 +58,8 @@ namespace Game.Tests
 			{
 				FrameLoop.Step();
 				GameObject objective = MissionController.Instance.getCurrentObjectiveGameObject();
-				Vector3 way = objective == null ? Vector3.zero : objective.transform.position - player.position;
+				Vector3? target = to != null ? to() : objective == null ? (Vector3?)null : objective.transform.position;
+				Vector3 way = target == null ? Vector3.zero : target.Value - player.position;
 				way = way.magnitude < 1 ? Vector3.zero : Quaternion.Euler(0, 0, 45) * new Vector3(way.x, way.z, 0).normalized; // the stick turned as the camera looks
 				Input.touches = new[] { new Touch { fingerId = 1, position = new Vector2(300, 200) + 200 * (Vector2)way, phase = TouchPhase.Moved } };
 			}

@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.Linq;
+using Play;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.CampaignJobsTests;
+using static Game.Tests.PlayTests;
+
+namespace Game.Tests
+{
+	/// <summary>Every enemy kind and boss of the game from the start: the campaign's third chapter played from the galaxy map.</summary>
+	public class EnemyStartTests
+	{
+		/// <summary>A player who has won the campaign up to the last planet of its third chapter (the console's `unLvl 13`), on the galaxy map.</summary>
+		static GalaxyMapPanel ThirdChapter()
+		{
+			Menu();
+			GalaxyMapPanel map = Map();
+			Scenes.Type("unLvl 13");
+			return Map(map);
+		}
+
+		static EnemyIds Kind(GameObject enemy)
+		{
+			return ListConfig<EnemySpecs, EnemyIds>.instance.specs.First(s => enemy.name == System.IO.Path.GetFileName(s.resourcePath) + "(Clone)").id;
+		}
+
+		[Fact]
+		public void EachEnemyKindOfTheThirdChaptersMissionsComesForThePlayerAndDiesToItsGunWithItsKillCounted()
+		{
+			Fresh(() =>
+			{
+				GalaxyMapPanel map = ThirdChapter();
+				foreach (int planet in new[] { 1, 3, 5 }) // the ice and base enemies, the desert ones and the goblin, the lava ones and the zombies
+				{
+					GameObject player = CampaignJobsTests.Play(map, planet).player;
+					Scenes.Type("god 1");
+					Scenes.Type("dmg 500");
+					EnemyIds[] kinds = GameData.Instance.GetCurrentMission().EasyModeWeights.Select(w => w.EnemyId).ToArray();
+					var came = new HashSet<EnemyIds>();
+					var shot = new HashSet<EnemyIds>();
+					var spawns = new Dictionary<GameObject, Vector3>();
+					SpawnerUtils.EnemySpawned += enemy =>
+					{
+						spawns[enemy] = enemy.transform.position;
+						HealthHandler health = enemy.GetComponent<HealthHandler>();
+						health.addOnDeathCallback(() => { if (health.isLastDamageFromPlayer) shot.Add(Kind(enemy)); });
+					};
+					AttackButton attack = GameObject.Find("AttackButton").GetComponent<AttackButton>();
+					Walk(() => kinds.All(kind => shot.Contains(kind) && (came.Contains(kind) || kind == EnemyIds.ENEMY_BASE_INFANTRY)), 3600, () =>
+					{
+						foreach (GameObject enemy in spawns.Keys.Where(e => e.activeSelf))
+						{
+							AttackHandler gun = enemy.GetComponent<AttackHandler>();
+							AIAttackHandler claws = enemy.GetComponent<AIAttackHandler>();
+							if (Vector3.Distance(enemy.transform.position, spawns[enemy]) > 1 || gun && gun.getTarget() == player && gun.isFiring() || claws && claws.IsAttacking()) came.Add(Kind(enemy));
+						}
+						// the nearest enemy of a kind still to be shot: the gun waits until it has come (a scientist never does), the player going into its sight
+						GameObject next = spawns.Keys.Where(e => e.activeSelf && !shot.Contains(Kind(e))).OrderBy(e => Vector3.Distance(e.transform.position, player.transform.position)).FirstOrDefault();
+						bool fire = next == null || came.Contains(Kind(next)) || Kind(next) == EnemyIds.ENEMY_BASE_INFANTRY;
+						if (fire) attack.OnPointerDown(null);
+						else attack.OnPointerUp(null);
+						return next == null ? (Vector3?)null : next.transform.position + (fire ? Vector3.zero : next.transform.forward);
+					});
+					foreach (EnemyIds kind in kinds) Assert.Equal(kind != EnemyIds.ENEMY_GOBLIN, GameData.Instance.getEnemyKillCount(kind) > 0); // GameData.recordKill leaves the goblin out
+					Scenes.Type("unLvl 1"); // back to the menu
+					map = Map(map);
+				}
+			});
+		}
+
+		[Fact]
+		public void EachBossOfTheThirdChapterIsReachedUsesEachOfItsActionsAndDies()
+		{
+			Fresh(() =>
+			{
+				GalaxyMapPanel map = ThirdChapter();
+				foreach (var (planet, boss) in new[] { (2, EnemyIds.ENEMY_ICE_BOSS), (4, EnemyIds.ENEMY_DESERT_BOSS), (6, EnemyIds.ENEMY_ULTRA_BOSS) })
+				{
+					LevelController level = CampaignJobsTests.Play(map, planet);
+					Scenes.Type("god 1");
+					Scenes.Type("dmg 100");
+					BossBehaviour fight = Object.FindObjectOfType<BossBehaviour>(); // the mission's objective
+					List<BossActionContainer> actions = fight.BossFightConfig.ActionContainers;
+					var used = new HashSet<BossActionContainer>();
+					foreach (BossActionContainer action in actions) action.BossAction.ActionEnded += () => used.Add(action);
+					HealthHandler health = fight.GetComponent<HealthHandler>();
+					AttackButton attack = GameObject.Find("AttackButton").GetComponent<AttackButton>();
+					Walk(() => !fight.gameObject.activeSelf, 6000, () =>
+					{
+						// the gun fires while the boss has more health left than it has actions still to show, so that it shows them all before it dies
+						if (used.Count == actions.Count || health.getHealth() > Mathf.Max(0.1f, 1 - (float)used.Count / actions.Count) * health.getMaxHealth()) attack.OnPointerDown(null);
+						else attack.OnPointerUp(null);
+						return Vector3.Distance(fight.transform.position, level.player.transform.position) > 8 ? fight.transform.position : (Vector3?)null;
+					});
+					Assert.Equal(actions.Count, used.Count);
+					Assert.Equal(1, GameData.Instance.getEnemyKillCount(boss));
+					Until(() => level.resultsScreen.victoryPanel.activeInHierarchy, 1200);
+					Scenes.Type("unLvl 1"); // back to the menu
+					map = Map(map);
+				}
+			});
+		}
+	}
+}
