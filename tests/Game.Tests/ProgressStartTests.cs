@@ -173,4 +173,83 @@ public class ProgressStartTests
 			Assert.Contains(trophy.Id, GameData.Instance.GetTrophiesNotificationsQueue());
 		});
 	}
+
+	/// <summary>The reward panel shown: its chest tapped open, then continued once its reward shows.</summary>
+	static void OpenTheReward()
+	{
+		PlayTests.Until(() => GameObject.Find("RewardTapToOpenButton") != null, 300);
+		Press("RewardTapToOpenButton");
+		PlayTests.Until(() => GameObject.Find("RewardContinueButton") != null, 400);
+		Press("RewardContinueButton");
+	}
+
+	[Fact]
+	public void LevelsWonShowTheLevelUpPanelInTheMenuWhoseChestsGiveTheLevelsCoinsAndThenTheSkillUnlockedAtTheNext()
+	{
+		PlayTests.Fresh(() =>
+		{
+			Scenes.Type("skiptut");
+			Scenes.Start();
+			FrameLoop.Step();
+			Scenes.Type("addXp " + GameData.Instance.GetExperienceToLevel(5, false, 1)); // levels 4 and 5 rewarded (the first three are not)
+			PlayTests.Until(() => Object.FindObjectOfType<MenuStateManager>() != null, 900);
+			OpenTheReward();
+			Assert.Equal(100, GameData.Instance.getCoins());
+			OpenTheReward();
+			Assert.False(GameData.Instance.getSkills().Shotgun.IsLocked());
+			Assert.Equal(100, GameData.Instance.getCoins());
+			Assert.Equal(5, GameData.Instance.getPlayerLevelRewardGiven());
+			Assert.False(Object.FindObjectOfType<MenuStateManager>().LevelUpPopup.gameObject.activeInHierarchy);
+		});
+	}
+
+	/// <summary>The console's `addXp` that brings the player one point short of the level.</summary>
+	static void ShortOf(int level)
+	{
+		Type("addXp " + (GameData.Instance.GetExperienceToLevel(level, false, 1) - 1));
+	}
+
+	[Fact]
+	public void ASkillUpgradeThatLevelsUpShowsTheLevelUpPanelWhoseChestGivesTheLevelsCoins()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			ShortOf(4);
+			Type("tokens 1");
+			Type("addCoins 100");
+			Press("GearButton");
+			Press("GearUpgradeButton");
+			Press("SkillUpgradeButton");
+			Assert.Equal(4, GameData.Instance.getPlayerLevel());
+			OpenTheReward();
+			Assert.Equal(100, GameData.Instance.getCoins());
+		});
+	}
+
+	[Fact]
+	public void AMissionWonThatLevelsUpShowsTheLevelUpPanelAfterItsResults()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Type("unLvl 1");
+			PlayTests.Until(() => Object.FindObjectOfType<MenuStateManager>() != null && !TransitionManager.Instance.isTransitioning(), 900);
+			FrameLoop.Run(60);
+			ShortOf(4);
+			Press("PlanetSelectButton", "Planet 2");
+			Press("MissionPlayButton");
+			PlayTests.Until(() => LevelController.Instance != null && !TransitionManager.Instance.isTransitioning(), 900);
+			Type("god"); // the level's enemies may not end it first
+			Objective defend = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
+			LevelController.Instance.player.transform.position = defend.transform.position;
+			ResultsScreenHandler results = LevelController.Instance.resultsScreen;
+			PlayTests.Until(() => results.victoryPanel.activeInHierarchy, 2400);
+			results.victoryPanel.GetComponent<Button>().onClick.Invoke();
+			PlayTests.Until(() => GameObject.Find("RewardTapToOpenButton") != null, 600);
+			int coins = GameData.Instance.getCoins();
+			OpenTheReward();
+			Assert.Equal((4, coins + 100), (GameData.Instance.getPlayerLevelRewardGiven(), GameData.Instance.getCoins()));
+		});
+	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy Animation: holds its clips; a clip plays for its length at its speed (nothing is sampled).
+// Stand-in for Unity's legacy Animation: holds its clips (its default clip as an asset sets it); a clip plays for its length at its speed (nothing is sampled).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -8,7 +8,7 @@ namespace UnityEngine
 	{
 		List<AnimationState> states = new List<AnimationState>();
 		AnimationState playing;
-		public AnimationClip clip { get; set; }
+		public AnimationClip clip;
 
 		public void AddClip(AnimationClip clip, string newName) { states.Add(new AnimationState { clip = clip, name = newName }); }
 		public AnimationClip GetClip(string name) { return this[name]?.clip; }

@@ -20,13 +20,13 @@ namespace UnityEngine
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			string key = path + "|" + systemTypeInstance.FullName, prefabKey = path + "|" + typeof(GameObject).FullName;
+			string key = path + "|" + systemTypeInstance.FullName, assetKey = path + "|";
 			if (loaded.TryGetValue(key, out Object cached) && cached != null) return cached;
-			// A prefab is one asset whether asked for as an Object or as a GameObject.
-			if (systemTypeInstance == typeof(Object) && loaded.TryGetValue(prefabKey, out cached) && cached != null) return cached;
+			// A prefab or a data asset is one asset whatever type it is asked for as (a GameObject or an Object, its class or an Object).
+			if (loaded.TryGetValue(assetKey, out cached) && cached != null && systemTypeInstance.IsInstanceOfType(cached)) return cached;
 			Object asset = Read(path, systemTypeInstance);
 			if (asset != null) { asset.name = Path.GetFileName(path); loaded[key] = asset; }
-			if (asset is GameObject) loaded[prefabKey] = asset;
+			if (asset is GameObject || asset is ScriptableObject) loaded[assetKey] = asset;
 			return asset;
 		}
 
