@@ -178,6 +178,33 @@ public class CombatStartTests
 		});
 	}
 
+	[Fact]
+	public void EachWeaponSetInTheConsoleIsThePlayersGunInTheNextMissionAndItsShotsHitTheEnemy()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			foreach (var (weapon, pellets) in new[] { (WeaponIds.SHOTGUN, 5), (WeaponIds.HAND_CANNON, 1), (WeaponIds.FLAMETHROWER, 1), (WeaponIds.MACHINE_GUN, 1) })
+			{
+				Play.Scenes.Type("setWeapon " + (int)weapon);
+				PlayTests.Press("PlanetSelectButton", "Planet 1");
+				PlayTests.Press("MissionPlayButton");
+				PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null, 900);
+				GameObject player = LevelController.Instance.player;
+				HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 4));
+				string bullet = GameData.Instance.getActiveWeapon().resourcePath.Split('/').Last() + "(Clone)";
+				Attack().OnPointerDown(null);
+				PlayTests.Until(() => Object.FindObjectsOfType<BulletHandler>().Count(b => b.name == bullet) >= pellets, 30); // the shotgun's five pellets at once
+				PlayTests.Until(() => tank.getHealth() < tank.getMaxHealth(), 60);
+				Attack().OnPointerUp(null);
+				Assert.Equal(weapon, player.GetComponent<PlayerShootingHandler>().getSpecs().id);
+				Play.Scenes.Type("loadscene MainMenu");
+				PlayTests.Until(() => Deeplink.Instance != null, 900);
+				FrameLoop.Run(60);
+			}
+		});
+	}
+
 	// The rules that the jobs rest on.
 
 	[Fact]

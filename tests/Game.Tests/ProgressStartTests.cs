@@ -252,4 +252,31 @@ public class ProgressStartTests
 			Assert.Equal((4, coins + 100), (GameData.Instance.getPlayerLevelRewardGiven(), GameData.Instance.getCoins()));
 		});
 	}
+
+	[Fact]
+	public void TheTrophyRoomOpenedWithTrophiesCompletedOffersTheWeaponsThatABuyUnlocksAndItsTierButtonsScrollToTheirTiers()
+	{
+		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Type("tropall 1000");
+			Press("TrophyRoomButton");
+			ShopOfferPopupHandler offer = Object.FindObjectOfType<ShopOfferPopupHandler>();
+			Assert.Equal("WEAPONS OFFER", offer.Shop3DOfferUIHandler.HeaderText.text);
+			FrameLoop.Run(60); // its model shown
+			UnityEngine.Purchasing.UnityPurchasing.ApproveNextPurchase();
+			Press("ShopOfferBuyButton");
+			FrameLoop.Run(120);
+			Assert.False(GameData.Instance.getSkills().HandCannon.IsLocked() || GameData.Instance.getSkills().MachineGun.IsLocked());
+
+			ScrollRect scroll = GameObject.Find("TrophyScroll").GetComponent<ScrollRect>();
+			Assert.Equal(0, scroll.horizontalNormalizedPosition); // at the first trophy to claim
+			Press("GoldTierButton");
+			FrameLoop.Run(60);
+			Assert.Equal(0.8f, scroll.horizontalNormalizedPosition, 3); // the gold tier's first tile (10th of 13, three a column) in view
+			Press("PlayButton");
+			Press("TrophyRoomButton");
+			Assert.True(GameObject.Find("TrophyRoomPanel").activeSelf);
+		})));
+	}
 }

@@ -14,7 +14,7 @@ namespace UnityEngine
 		const int Depth = 2;
 
 		/// <summary>An asset's object: "m_Name", "m_IsActive", "m_TagString", "m_Layer", "m_Components" (each its class in "m_Script" with its values
-		/// over the class's preset; a Transform its "m_LocalPosition") and "m_Children" (objects, or the Resources path of a .json whose object, or array of objects, is placed there). A reference names
+		/// over the class's preset; a Transform its "m_LocalPosition", a RectTransform its "m_SizeDelta") and "m_Children" (objects, or the Resources path of a .json whose object, or array of objects, is placed there). A reference names
 		/// an object of the asset (its component of the field's type, added if it has none), else it is a Resources path. Where "m_BlankParts"
 		/// is true (for the object and those under it), the references that the asset leaves empty get blank parts.</summary>
 		internal static GameObject Build(string path, JObject json)
@@ -38,7 +38,11 @@ namespace UnityEngine
 				{
 					if (parts[i].Value == null) continue;
 					if (!(parts[i].Key is Transform t)) JsonUtility.FromJsonOverwrite(parts[i].Value.ToString(), parts[i].Key);
-					else if (parts[i].Value["m_LocalPosition"] is JToken at) t.localPosition = JsonUtility.FromJson<Vector3>(at.ToString());
+					else
+					{
+						if (parts[i].Value["m_LocalPosition"] is JToken at) t.localPosition = JsonUtility.FromJson<Vector3>(at.ToString());
+						if (t is RectTransform r && parts[i].Value["m_SizeDelta"] is JToken size) r.sizeDelta = JsonUtility.FromJson<Vector2>(size.ToString());
+					}
 				}
 			}
 			finally { JsonUtility.names = previous; }
