@@ -279,4 +279,25 @@ public class ProgressStartTests
 			Assert.True(GameObject.Find("TrophyRoomPanel").activeSelf);
 		})));
 	}
+
+	[Fact]
+	public void TheFifthBronzeTrophyClaimedShowsTheCollectionRewardWhoseChestGivesItsSkill()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Type("tropall 1000");
+			Press("TrophyRoomButton");
+			FrameLoop.Run(60);
+			Press("ShopOfferCloseButton"); // the weapons offer that three trophies completed bring
+			PioneerTrophies trophies = GameData.Instance.getTrophies();
+			foreach (TrophyTileHandler tile in Object.FindObjectsOfType<TrophyTileHandler>().Where(t => t.Trophy.Tier == trophies.BronzeTier))
+				tile.ClaimParent.GetComponentInChildren<Button>(true).OnPointerClick(null);
+			Assert.Equal(5, GameData.Instance.FinishedTrophiesAmount[trophies.BronzeTier]);
+			Assert.True(GameData.Instance.getSkills().PassiveHealthRegeneration.IsLocked());
+			OpenTheReward();
+			Assert.False(GameData.Instance.getSkills().PassiveHealthRegeneration.IsLocked());
+			Assert.True(GameObject.Find("TrophyCardsPanel").activeSelf); // then the trophy's cards
+		});
+	}
 }
