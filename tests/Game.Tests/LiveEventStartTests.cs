@@ -154,4 +154,37 @@ public class LiveEventStartTests
 			Assert.Equal((20, 20), (GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
 		});
 	}
+
+	/// <summary>The reward panel shown: its chest tapped open, then continued once its reward shows.</summary>
+	static void OpenTheReward()
+	{
+		PlayTests.Until(() => GameObject.Find("RewardTapToOpenButton") != null, 300);
+		Press("RewardTapToOpenButton");
+		PlayTests.Until(() => GameObject.Find("RewardContinueButton") != null, 400);
+		Press("RewardContinueButton");
+	}
+
+	[Fact]
+	public void RankPointsOfAClaimedResultRankThePlayerUpWithTheRanksRewardAndTheConsolesRankupGivesTheNext()
+	{
+		PlayTests.Fresh(() =>
+		{
+			Scenes.Type("skiptut");
+			Scenes.Type("addRp 30");
+			Scenes.Start();
+			PlayTests.Until(() => SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn);
+			SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":605,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
+			PlayTests.Until(() => Deeplink.Instance != null);
+			FrameLoop.Run(60);
+			Press("ClaimButton", Tile<TournamentResultTileHandler>(Panel()));
+			OpenTheReward(); // the rank icon's animation ends in the rank up panel
+			Assert.Equal((1, 200), (GameData.Instance.getPlayerRankLevel(), GameData.Instance.getCoins()));
+
+			int gems = GameData.Instance.getGems();
+			Scenes.Type("rankup 2");
+			OpenTheReward();
+			Assert.Equal((2, gems + 20), (GameData.Instance.getPlayerRankLevel(), GameData.Instance.getGems()));
+			Assert.Equal(2, GameData.Instance.getPlayerRankRewardGiven());
+		});
+	}
 }
