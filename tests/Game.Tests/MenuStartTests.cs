@@ -250,4 +250,39 @@ public class MenuStartTests
 			Assert.Equal(Localizer.text("SYS_NO_CONNECTION_TITLE").ToUpper(), popup.TitleText.text);
 		});
 	}
+
+	[Fact]
+	public void TheRateUsPopupShowsAfterTheThirdMissionAndNotAgainOnceAnswered()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Scenes.Type("unLvl 3"); // the three missions won
+			FrameLoop.Run(2);
+			InTheMenu();
+			Assert.Equal(2, GameData.Instance.getHighestCompletedLevel());
+			Press("RateUsButton");
+			Assert.Equal(GameData.GetStoreGameURL(), Application.lastOpenedURL);
+			Assert.Null(GameObject.Find("RateUsPopup"));
+			Scenes.Type("loadscene MainMenu");
+			FrameLoop.Run(2);
+			InTheMenu();
+			Assert.Null(GameObject.Find("RateUsPopup"));
+		});
+	}
+
+	[Fact]
+	public void TheConsolesGalaxyResetShowsItsPopupWhoseClaimGivesItsGems()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Scenes.Type("galreset");
+			FrameLoop.Run(2);
+			Assert.Equal("CLAIM 100", Find<Text>("GalaxyResetClaimText").text);
+			Press("GalaxyResetClaimButton");
+			Assert.Equal(100, GameData.Instance.getGems());
+			Assert.Null(GameObject.Find("GalaxyResetPopup(Clone)"));
+		});
+	}
 }
