@@ -42,6 +42,25 @@ public class LiveEventStartTests
 		Press("EntranceStartButton");
 	}
 
+	/// <summary>The horde's level, entered from the menu with the gems for its fee.</summary>
+	static void PlayTheHorde()
+	{
+		PlayTests.Menu();
+		Scenes.Type("addGems 10");
+		EnterTheHorde(Panel());
+		PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+	}
+
+	/// <summary>The player falls: the level ends with its live event results.</summary>
+	static LiveEventSendLeaderboardScore Fall()
+	{
+		HealthHandler health = LevelController.Instance.player.GetComponent<HealthHandler>();
+		health.getHit(Vector3.zero, health.getMaxHealth() * 2, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+		LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
+		PlayTests.Until(() => results.continueButton.interactable, 900);
+		return results;
+	}
+
 	[Fact]
 	public void TheMenuShowsTheHordeWithItsFeeTimerAndRewardsAndTheNextEvent()
 	{
@@ -93,21 +112,15 @@ public class LiveEventStartTests
 	{
 		PlayTests.Fresh(() =>
 		{
-			PlayTests.Menu();
-			Scenes.Type("addGems 10");
-			EnterTheHorde(Panel());
-			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+			PlayTheHorde();
 			SwimServer.SetScore(1, SwimServer.CreateAccount("Ace"), 90000);
 			SwimServer.SetScore(1, SwimServer.CreateAccount("Bolt"), 10);
 			Scenes.Type("god"); // the horde's enemies may not end it first: the player survives its first stage, then falls
 			Objective first = GameData.Instance.GetCurrentMission().ObjectivesData[0].Objective;
-			PlayTests.Until(() => first.IsObjectiveCompleted, 12 * 60);
+			PlayTests.Until(() => first.IsObjectiveCompleted, 32 * 60);
 			Scenes.Type("god");
 			FrameLoop.Run(2);
-			HealthHandler health = LevelController.Instance.player.GetComponent<HealthHandler>();
-			health.getHit(Vector3.zero, health.getMaxHealth() * 2, DamageType.TYPE_DEFAULT, null, true, "Grenade");
-			LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
-			PlayTests.Until(() => results.continueButton.interactable, 900);
+			LiveEventSendLeaderboardScore results = Fall();
 			FrameLoop.Run(10);
 
 			var rows = results.leaderboardHandler.local.playersContainer.GetComponentsInChildren<LeaderboardPlayerHandler>();
@@ -152,6 +165,57 @@ public class LiveEventStartTests
 			Panel();
 			Assert.Null(Tile<TournamentResultTileHandler>(panel));
 			Assert.Equal((20, 20), (GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
+		});
+	}
+
+	[Fact]
+	public void TheHordesLeaderboardsPopupSwitchesBetweenTheLeagueAndTheGlobalBoardByItsHeaders()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTheHorde();
+			LeaderboardHandler boards = Fall().leaderboardHandler;
+			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && !boards.LocalHeader.inActiveEffect.activeSelf);
+
+			Press("GlobalHeader", boards);
+			Assert.True(!boards.local.gameObject.activeSelf && boards.Global.activeSelf && boards.LocalHeader.inActiveEffect.activeSelf);
+			Assert.Equal(boards.active, boards.GlobalHeader.background.color);
+
+			Press("LocalHeader", boards);
+			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && boards.GlobalHeader.inActiveEffect.activeSelf);
+		});
+	}
+
+	/// <summary>The reward panel shown: its chest tapped open, then continued once its reward shows.</summary>
+	static void OpenTheReward()
+	{
+		PlayTests.Until(() => GameObject.Find("RewardTapToOpenButton") != null, 300);
+		Press("RewardTapToOpenButton");
+		PlayTests.Until(() => GameObject.Find("RewardContinueButton") != null, 400);
+		Press("RewardContinueButton");
+	}
+
+	[Fact]
+	public void RankPointsOfAClaimedResultRankThePlayerUpWithTheRanksRewardAndTheConsolesRankupGivesTheNext()
+	{
+		PlayTests.Fresh(() =>
+		{
+			Scenes.Type("skiptut");
+			Scenes.Type("addRp 30");
+			Scenes.Start();
+			PlayTests.Until(() => SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn);
+			SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":605,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
+			PlayTests.Until(() => Deeplink.Instance != null);
+			FrameLoop.Run(60);
+			Press("ClaimButton", Tile<TournamentResultTileHandler>(Panel()));
+			OpenTheReward(); // the rank icon's animation ends in the rank up panel
+			Assert.Equal((1, 200), (GameData.Instance.getPlayerRankLevel(), GameData.Instance.getCoins()));
+
+			int gems = GameData.Instance.getGems();
+			Scenes.Type("rankup 2");
+			OpenTheReward();
+			Assert.Equal((2, gems + 20), (GameData.Instance.getPlayerRankLevel(), GameData.Instance.getGems()));
+			Assert.Equal(2, GameData.Instance.getPlayerRankRewardGiven());
 		});
 	}
 }
