@@ -12,7 +12,7 @@ namespace Game.Tests
 	public class CampaignJobsTests
 	{
 		/// <summary>The galaxy map of the menu that has started (again, once it is another than the previous).</summary>
-		static GalaxyMapPanel Map(GalaxyMapPanel previous = null)
+		internal static GalaxyMapPanel Map(GalaxyMapPanel previous = null)
 		{
 			Until(() => Object.FindObjectOfType<GalaxyMapPanel>() != null && Object.FindObjectOfType<GalaxyMapPanel>() != previous, 900);
 			FrameLoop.Run(30);
@@ -34,7 +34,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The planet's mission started from its details popup's play button.</summary>
-		static LevelController Play(GalaxyMapPanel map, int planet)
+		internal static LevelController Play(GalaxyMapPanel map, int planet)
 		{
 			Planet(map, planet).PlanetSelectButton.onClick.Invoke();
 			Press(map.PlanetDetailsPopup.transform, "MissionPlayButton");
@@ -67,6 +67,44 @@ namespace Game.Tests
 			Assert.True(done());
 		}
 
+		/// <summary>Plays the level as a player does until its victory: the stick toward the current objective's arrow, and from its point (or without one) toward the objective
+		/// itself (its part under way, for one of several parts), and while an enemy is in reach another finger holds the attack button.</summary>
+		static void Fight(LevelController level)
+		{
+			Transform player = level.player.transform;
+			AttackHandler gun = level.player.GetComponent<AttackHandler>();
+			AttackButton attack = GameObject.Find("AttackButton").GetComponent<AttackButton>();
+			for (int frame = 0; frame < 9000 && !level.resultsScreen.victoryPanel.activeInHierarchy; frame++)
+			{
+				GameObject current = MissionController.Instance.getCurrentObjectiveGameObject();
+				Objective objective = current == null ? null : current.GetComponent<Objective>();
+				Objective part = objective == null ? null : objective.GetObjectiveGameObjects().Select(o => o.GetComponent<Objective>()).FirstOrDefault(o => o.IsObjectiveActive && !o.IsObjectiveCompleted) ?? objective;
+				Vector3 way = objective == null ? Vector3.zero : objective.GetIndicatorDestinationPosition() - player.position;
+				if (objective != null && (!objective.ShouldShowIndicator || way.magnitude < 3)) way = part.transform.position - player.position;
+				bool enemy = gun.getClosestTarget() != null;
+				if (enemy != attack.isPressed()) { if (enemy) attack.OnPointerDown(null); else attack.OnPointerUp(null); }
+				Vector2 stick = way.magnitude < 1 ? Vector2.zero : (Vector2)(Quaternion.Euler(0, 0, 45) * new Vector3(way.x, way.z, 0).normalized);
+				Input.touches = new[] { frame == 0 ? new Touch { fingerId = 1, position = new Vector2(300, 200), phase = TouchPhase.Began } : new Touch { fingerId = 1, position = new Vector2(300, 200) + 200 * stick, phase = TouchPhase.Moved } };
+				FrameLoop.Step();
+			}
+			attack.OnPointerUp(null);
+			Input.touches = new Touch[0];
+			Assert.True(level.resultsScreen.victoryPanel.activeInHierarchy, MissionController.Instance.getCurrentObjectiveName());
+		}
+
+		/// <summary>From the won level's results through the chest that they open, back to the menu's galaxy map.</summary>
+		static GalaxyMapPanel ResultsToTheMap(LevelController level)
+		{
+			Until(() => level.resultsScreen.successScreen.activeInHierarchy, 1200);
+			level.resultsScreen.SuccessScreenContinueButton.GetComponent<Button>().onClick.Invoke();
+			ChestOpeningPanelHandler chest = level.resultsScreen.chestOpeningPanel;
+			chest.TapToOpen.GetComponent<Button>().onClick.Invoke();
+			Until(() => chest.ContinueButton.activeInHierarchy);
+			chest.ContinueButton.GetComponent<Button>().onClick.Invoke();
+			Until(() => SceneManager.GetActiveScene().name == "MainMenu");
+			return Map();
+		}
+
 		[Fact]
 		public void ANewPlayerPlaysTheTutorialMissionToItsEndAndTheNextStartFindsItDone()
 		{
@@ -92,15 +130,9 @@ namespace Game.Tests
 				level.skillSlots[0].GetComponent<Button>().onClick.Invoke();
 				Walk(() => GameData.Instance.tutorialFirstGameplayCompleted, 3600); // the elite in sight and killed, at the beacon until the rescue
 
-				Until(() => level.resultsScreen.successScreen.activeInHierarchy, 1200);
+				ResultsToTheMap(level);
 				Assert.True(GameData.Instance.isLevelCompleted(0));
 				Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_ELITE)); // the elite's gems do not hide its kill
-				level.resultsScreen.SuccessScreenContinueButton.GetComponent<Button>().onClick.Invoke();
-				ChestOpeningPanelHandler chest = level.resultsScreen.chestOpeningPanel;
-				chest.TapToOpen.GetComponent<Button>().onClick.Invoke();
-				Until(() => chest.ContinueButton.activeInHierarchy);
-				chest.ContinueButton.GetComponent<Button>().onClick.Invoke();
-				Until(() => SceneManager.GetActiveScene().name == "MainMenu");
 			}, folder)));
 			Fresh(() =>
 			{
@@ -277,6 +309,43 @@ namespace Game.Tests
 				FrameLoop.Run(30);
 				Assert.Equal(1f, Time.timeScale);
 				Assert.False(level.pauseScreen.gameObject.activeSelf);
+			});
+		}
+
+		[Fact]
+		public void TheSecondChaptersMissionsArePlayedToTheirEndsOneAfterAnotherFromItsPlanets()
+		{
+			Fresh(() =>
+			{
+				Menu();
+				GalaxyMapPanel map = Map();
+				int first = GameData.Instance.getCampaign().GetChapterFirstPlanetNumber(2);
+				Scenes.Type("unLvl " + (first - 1)); // the first chapter won
+				map = Map(map);
+				Assert.Equal("CHAPTER 2", map.ChapterHeaderText.text);
+				Assert.Equal("SpritesGrayedOut", Planet(map, 2).HexBase.material.name);
+				string[][] kinds = {
+					new[] { "ToiToi", "CaptureAreaPackStuff" },
+					new[] { "EscapingFoodTruck", "DestroySwarm" },
+					new[] { "KillXEnemiesInGivenTime", "UninterruptedKills", "MultipleObjective", "PickupMedsFromEnemies" },
+					new[] { "GatherHorde", "CaptureArea", "Escort", "MultipleAreaObjective" } };
+				for (int planet = 1; planet <= kinds.Length; planet++)
+				{
+					Assert.Equal("SpritesDefault", Planet(map, planet).HexBase.material.name);
+					LevelController level = Play(map, planet);
+					Scenes.Type("god 1"); // the waves of the mission's enemies may not end it first
+					Objective[] objectives = GameData.Instance.GetCurrentMission().ObjectivesData.SelectMany(o => o.Objective.GetObjectiveGameObjects()).Select(o => o.GetComponent<Objective>()).ToArray();
+					Assert.Equal(kinds[planet - 1], objectives.Select(o => o.GetType().Name));
+					Transform hatch = planet == 1 ? objectives[1].transform.Find("Hatch") : null;
+					int xp = GameData.Instance.getPlayerXp();
+
+					Fight(level);
+					Assert.All(objectives, o => Assert.True(o.IsObjectiveCompleted, o.GetType().Name));
+					if (hatch != null) Assert.NotEqual(Quaternion.identity, hatch.localRotation); // the HatchCloser closed it
+					map = ResultsToTheMap(level);
+					Assert.True(GameData.Instance.isLevelCompleted(first + planet - 2));
+					Assert.True(GameData.Instance.getPlayerXp() > xp);
+				}
 			});
 		}
 	}

@@ -113,20 +113,34 @@ public class ProgressStartTests
 	}
 
 	[Fact]
-	public void ABoughtGearCardIsEquippedIntoTheChosenSlot()
+	public void BoughtGearCardsAreEquippedIntoTheChosenSlotsAndTheOrbitalStrikeFiredFromItsSlotHurtsTheEnemies()
 	{
 		PlayTests.Fresh(() =>
 		{
 			PlayTests.Menu();
-			Type("addCoins 300");
+			Type("addCoins 800");
 			Press("GearButton");
 			Press("MINEFIELD");
 			Press("GearUnlockButton");
 			Press("GearEquipButton");
 			Press("EquipSlot2");
+			Press("ORBITAL_STRIKE");
+			Press("GearUnlockButton");
+			Press("GearEquipButton");
+			Press("EquipSlot0");
 
-			Assert.Equal(new[] { EquipmentIds.GRENADE, EquipmentIds.TURRET, EquipmentIds.MINEFIELD }, GameData.Instance.getActiveSkills());
+			Assert.Equal(new[] { EquipmentIds.ORBITAL_STRIKE, EquipmentIds.TURRET, EquipmentIds.MINEFIELD }, GameData.Instance.getActiveSkills());
 			Assert.Equal(0, GameData.Instance.getCoins());
+
+			Scenes.Type("unLvl 1");
+			LevelController level = CampaignJobsTests.Play(CampaignJobsTests.Map(), 2);
+			Type("god 1");
+			Func<HealthHandler[]> enemies = () => Object.FindObjectsOfType<HealthHandler>().Where(h => h.type == HealthType.TYPE_HOSTILE).ToArray();
+			PlayTests.Until(() => enemies().Length > 0, 1200); // the mission's first wave
+			HealthHandler[] near = enemies();
+			level.skillSlots[0].GetComponent<Button>().onClick.Invoke();
+			PlayTests.Until(() => near.Any(h => h.getTotalDamageFromGear() > 0), 900); // the gun held back, only the strike hurts
+			Assert.True(level.skillSlots[0].isInCooldown());
 		});
 	}
 
