@@ -186,15 +186,6 @@ public class LiveEventStartTests
 		});
 	}
 
-	/// <summary>The reward panel shown: its chest tapped open, then continued once its reward shows.</summary>
-	static void OpenTheReward()
-	{
-		PlayTests.Until(() => GameObject.Find("RewardTapToOpenButton") != null, 300);
-		Press("RewardTapToOpenButton");
-		PlayTests.Until(() => GameObject.Find("RewardContinueButton") != null, 400);
-		Press("RewardContinueButton");
-	}
-
 	[Fact]
 	public void RankPointsOfAClaimedResultRankThePlayerUpWithTheRanksRewardAndTheConsolesRankupGivesTheNext()
 	{
@@ -208,12 +199,12 @@ public class LiveEventStartTests
 			PlayTests.Until(() => Deeplink.Instance != null);
 			FrameLoop.Run(60);
 			Press("ClaimButton", Tile<TournamentResultTileHandler>(Panel()));
-			OpenTheReward(); // the rank icon's animation ends in the rank up panel
+			PlayTests.OpenTheReward(); // the rank icon's animation ends in the rank up panel
 			Assert.Equal((1, 200), (GameData.Instance.getPlayerRankLevel(), GameData.Instance.getCoins()));
 
 			int gems = GameData.Instance.getGems();
 			Scenes.Type("rankup 2");
-			OpenTheReward();
+			PlayTests.OpenTheReward();
 			Assert.Equal((2, gems + 20), (GameData.Instance.getPlayerRankLevel(), GameData.Instance.getGems()));
 			Assert.Equal(2, GameData.Instance.getPlayerRankRewardGiven());
 		});

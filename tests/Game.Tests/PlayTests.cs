@@ -86,6 +86,15 @@ namespace Game.Tests
 			FrameLoop.Run(10);
 		}
 
+		/// <summary>The reward panel shown: its chest tapped open, then continued once its reward shows.</summary>
+		internal static void OpenTheReward()
+		{
+			Until(() => GameObject.Find("RewardTapToOpenButton") != null, 300);
+			Press("RewardTapToOpenButton");
+			Until(() => GameObject.Find("RewardContinueButton") != null, 400);
+			Press("RewardContinueButton");
+		}
+
 		/// <summary>The one exception that a run logs: GameData's signature check finds no Java VM, catches it and logs it, as on a device without one.</summary>
 		internal static readonly string[] SignatureCheck = { "Exception: UnityEngine.AndroidJavaException: No Java VM: cannot create com.unity3d.player.UnityPlayer" };
 

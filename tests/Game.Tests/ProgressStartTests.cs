@@ -174,15 +174,6 @@ public class ProgressStartTests
 		});
 	}
 
-	/// <summary>The reward panel shown: its chest tapped open, then continued once its reward shows.</summary>
-	static void OpenTheReward()
-	{
-		PlayTests.Until(() => GameObject.Find("RewardTapToOpenButton") != null, 300);
-		Press("RewardTapToOpenButton");
-		PlayTests.Until(() => GameObject.Find("RewardContinueButton") != null, 400);
-		Press("RewardContinueButton");
-	}
-
 	[Fact]
 	public void LevelsWonShowTheLevelUpPanelInTheMenuWhoseChestsGiveTheLevelsCoinsAndThenTheSkillUnlockedAtTheNext()
 	{
@@ -193,9 +184,9 @@ public class ProgressStartTests
 			FrameLoop.Step();
 			Scenes.Type("addXp " + GameData.Instance.GetExperienceToLevel(5, false, 1)); // levels 4 and 5 rewarded (the first three are not)
 			PlayTests.Until(() => Object.FindObjectOfType<MenuStateManager>() != null, 900);
-			OpenTheReward();
+			PlayTests.OpenTheReward();
 			Assert.Equal(100, GameData.Instance.getCoins());
-			OpenTheReward();
+			PlayTests.OpenTheReward();
 			Assert.False(GameData.Instance.getSkills().Shotgun.IsLocked());
 			Assert.Equal(100, GameData.Instance.getCoins());
 			Assert.Equal(5, GameData.Instance.getPlayerLevelRewardGiven());
@@ -222,7 +213,7 @@ public class ProgressStartTests
 			Press("GearUpgradeButton");
 			Press("SkillUpgradeButton");
 			Assert.Equal(4, GameData.Instance.getPlayerLevel());
-			OpenTheReward();
+			PlayTests.OpenTheReward();
 			Assert.Equal(100, GameData.Instance.getCoins());
 		});
 	}
@@ -248,7 +239,7 @@ public class ProgressStartTests
 			results.victoryPanel.GetComponent<Button>().onClick.Invoke();
 			PlayTests.Until(() => GameObject.Find("RewardTapToOpenButton") != null, 600);
 			int coins = GameData.Instance.getCoins();
-			OpenTheReward();
+			PlayTests.OpenTheReward();
 			Assert.Equal((4, coins + 100), (GameData.Instance.getPlayerLevelRewardGiven(), GameData.Instance.getCoins()));
 		});
 	}
@@ -295,7 +286,7 @@ public class ProgressStartTests
 				tile.ClaimParent.GetComponentInChildren<Button>(true).OnPointerClick(null);
 			Assert.Equal(5, GameData.Instance.FinishedTrophiesAmount[trophies.BronzeTier]);
 			Assert.True(GameData.Instance.getSkills().PassiveHealthRegeneration.IsLocked());
-			OpenTheReward();
+			PlayTests.OpenTheReward();
 			Assert.False(GameData.Instance.getSkills().PassiveHealthRegeneration.IsLocked());
 			Assert.True(GameObject.Find("TrophyCardsPanel").activeSelf); // then the trophy's cards
 		});
