@@ -139,17 +139,23 @@ public class LiveEventStartTests
 		});
 	}
 
+	/// <summary>The game started, and once checked in to SWIM, the horde's tournament ended (SWIM's message) with the player second; in the menu.</summary>
+	static void StartAfterTheHordesEnd()
+	{
+		Scenes.Start();
+		PlayTests.Until(() => SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn);
+		SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":605,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
+		PlayTests.Until(() => Deeplink.Instance != null);
+		FrameLoop.Run(60);
+	}
+
 	[Fact]
 	public void TheTournamentsEndShowsTheResultTileWhoseClaimAddsTheRewardAndRankPointsOnce()
 	{
 		PlayTests.Fresh(() =>
 		{
 			Scenes.Type("skiptut");
-			Scenes.Start();
-			PlayTests.Until(() => SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn);
-			SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":605,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
-			PlayTests.Until(() => Deeplink.Instance != null);
-			FrameLoop.Run(60);
+			StartAfterTheHordesEnd();
 			LiveEventsPanelHandler panel = Panel();
 			var result = Tile<TournamentResultTileHandler>(panel);
 			Assert.Equal(("2", "00:06.05", "+20", "+20"), (result.playerTournamentPositionText.text, result.playerBestTimeText.text, result.currencyRewardAmountText.text, result.rankPointsAmountText.text));
@@ -193,11 +199,7 @@ public class LiveEventStartTests
 		{
 			Scenes.Type("skiptut");
 			Scenes.Type("addRp 30");
-			Scenes.Start();
-			PlayTests.Until(() => SocialSDK.Instance != null && SocialSDK.Instance.IsCheckedIn);
-			SwimServer.SendMessage(SocialSDK.Instance.AccountID, "control:tournament-end", "{\"tid\":1,\"n\":\"Horde\",\"lid\":1,\"sv\":605,\"bp\":1,\"tcfg\":{\"eventLevel\":1,\"eventType\":\"HORDE\"}}");
-			PlayTests.Until(() => Deeplink.Instance != null);
-			FrameLoop.Run(60);
+			StartAfterTheHordesEnd();
 			Press("ClaimButton", Tile<TournamentResultTileHandler>(Panel()));
 			PlayTests.OpenTheReward(); // the rank icon's animation ends in the rank up panel
 			Assert.Equal((1, 200), (GameData.Instance.getPlayerRankLevel(), GameData.Instance.getCoins()));
