@@ -131,6 +131,7 @@ namespace Game.Tests
 				Assert.Equal("Use a grenade", says.text);
 				level.skillSlots[0].GetComponent<Button>().onClick.Invoke();
 				Walk(() => GameData.Instance.tutorialFirstGameplayCompleted, 3600); // the elite in sight and killed, at the beacon until the rescue
+				Until(() => Object.FindObjectOfType<CaptureAreaEvacuate>().GetComponent<AudioSource>().isPlaying, 300); // the helicopter heard
 
 				ResultsToTheMap(level);
 				Assert.True(GameData.Instance.isLevelCompleted(0));
@@ -149,7 +150,7 @@ namespace Game.Tests
 		public void AMissionsObjectivesCompleteInTheirOrderAndItsResultsShowTheStarsAndRewardsSavedToTheProfile()
 		{
 			string folder = Folder();
-			Fresh(() =>
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
 			{
 				LevelController level = Play(MapAfterTheFirstMission(), 2);
 				Scenes.Type("god"); // the enemies of the level may not end it first
@@ -183,7 +184,7 @@ namespace Game.Tests
 				Assert.Equal("+" + won, results.totalCoins.text);
 				Assert.Equal(coins + won, profile.getCoins());
 				Assert.Equal("+" + results.xpLevelProgressHandler.GetTotalXp(), results.xpLevelProgressHandler.XpTextToUpdate.text);
-			}, folder);
+			}, folder)));
 			Fresh(() =>
 			{
 				Scenes.Start();
@@ -317,7 +318,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheSecondChaptersMissionsArePlayedToTheirEndsOneAfterAnotherFromItsPlanets()
 		{
-			Fresh(() =>
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
 			{
 				Menu();
 				GalaxyMapPanel map = Map();
@@ -344,11 +345,12 @@ namespace Game.Tests
 					Fight(level);
 					Assert.All(objectives, o => Assert.True(o.IsObjectiveCompleted, o.GetType().Name));
 					if (hatch != null) Assert.NotEqual(Quaternion.identity, hatch.localRotation); // the HatchCloser closed it
+					if (planet == 4) Assert.True(objectives[2].GetComponent<AudioSource>().isPlaying); // the helicopter that takes the survivor
 					map = ResultsToTheMap(level);
 					Assert.True(GameData.Instance.isLevelCompleted(first + planet - 2));
 					Assert.True(GameData.Instance.getPlayerXp() > xp);
 				}
-			});
+			})));
 		}
 	}
 }

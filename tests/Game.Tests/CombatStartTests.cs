@@ -8,10 +8,12 @@ using Xunit;
 public class CombatStartTests
 {
 	/// <summary>A new player past the tutorial, its item slots holding the items, starts the first mission from the menu (the console's
-	/// `loadscene Game`) and has landed; the player's spawner sends no waves, so that the test's own enemies fight alone.</summary>
-	static GameObject Mission(EquipmentIds[] items = null)
+	/// `loadscene Game`) and has landed; the player's spawner sends no waves, so that the test's own enemies fight alone. A player still in
+	/// the menu's tutorials has the level's tutorial running beside the mission.</summary>
+	static GameObject Mission(EquipmentIds[] items = null, bool tutorials = true)
 	{
 		PlayTests.Menu();
+		GameData.Instance.tutorialSecondGameplayCompleted = tutorials;
 		for (int slot = 0; items != null && slot < items.Length; slot++) GameData.Instance.setActiveSkill(slot, items[slot]);
 		Play.Scenes.Type("loadscene Game");
 		PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null);
@@ -80,6 +82,21 @@ public class CombatStartTests
 			PlayTests.Until(() => Object.FindObjectsOfType<CollectibleHandler>().Length == 0, 180);
 			Assert.True(GameData.Instance.getSessionEnemyCoins() > coins);
 		});
+	}
+
+	[Fact]
+	public void TheGunHeldUntilItOverheatsWhileTheLevelsTutorialRunsLeavesThePlayersTextEmptyWithNoException()
+	{
+		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission(tutorials: false);
+			Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 8));
+			Attack().OnPointerDown(null);
+			PlayTests.Until(() => player.GetComponent<OverheatHandler>().IsOverheat, 900);
+			Attack().OnPointerUp(null);
+			FrameLoop.Run(240); // the overheat's text shown and gone; the tutorial, with nothing of its own to say, empties it (as Unity's Text takes a null)
+			Assert.Equal("", player.GetComponent<IngameTextHandler>().targetText.text);
+		})));
 	}
 
 	[Fact]
@@ -165,7 +182,7 @@ public class CombatStartTests
 	}
 
 	[Fact]
-	public void AGhostAllyTypedInTheConsoleLandsBesideThePlayerHeadsForTheAreaToHoldAndShootsTheEnemy()
+	public void AGhostAllyTypedInTheConsoleLandsBesideThePlayerHeadsForTheAreaToHoldShootsTheEnemyAndDies()
 	{
 		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
 		{
@@ -180,6 +197,12 @@ public class CombatStartTests
 			PlayTests.Until(() => Vector3.Distance(ghost.transform.position, area) < 9, 600);
 			HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, ghost, new Vector3(8, 0, 0));
 			PlayTests.Until(() => tank.getHealth() < tank.getMaxHealth(), 120);
+			OverheatHandler gun = ghost.GetComponent<OverheatHandler>();
+			PlayTests.Until(() => gun.WeaponTemperature == 0, 600); // its gun cools between bursts, as the player's does
+			HealthHandler health = ghost.GetComponent<HealthHandler>();
+			health.getHit(Vector3.zero, health.getMaxHealth(), DamageType.TYPE_DEFAULT, tank.gameObject);
+			FrameLoop.Run(60); // dead, its health bar hidden
+			Assert.False(ghost.transform.Find("HealthBar").gameObject.activeSelf);
 		})));
 	}
 

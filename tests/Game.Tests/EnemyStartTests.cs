@@ -86,14 +86,18 @@ namespace Game.Tests
 					foreach (BossActionContainer action in actions) action.BossAction.ActionEnded += () => used.Add(action);
 					HealthHandler health = fight.GetComponent<HealthHandler>();
 					AttackButton attack = GameObject.Find("AttackButton").GetComponent<AttackButton>();
+					bool mortar = false, explosion = false;
 					Walk(() => !fight.gameObject.activeSelf, 6000, () =>
 					{
+						mortar |= Object.FindObjectOfType<MortarShot>() != null;
+						explosion |= Object.FindObjectsOfType<ScaleableEffect>().Any(e => e.name == "ScaleableExplosion(Clone)" && e.transform.localScale.x > 1);
 						// the gun fires while the boss has more health left than it has actions still to show, so that it shows them all before it dies
 						if (used.Count == actions.Count || health.getHealth() > Mathf.Max(0.1f, 1 - (float)used.Count / actions.Count) * health.getMaxHealth()) attack.OnPointerDown(null);
 						else attack.OnPointerUp(null);
 						return Vector3.Distance(fight.transform.position, level.player.transform.position) > 8 ? fight.transform.position : (Vector3?)null;
 					});
 					Assert.Equal(actions.Count, used.Count);
+					Assert.Equal(boss == EnemyIds.ENEMY_DESERT_BOSS, mortar && explosion); // the desert boss's mortar shots and their indicators' explosions
 					Assert.Equal(1, GameData.Instance.getEnemyKillCount(boss));
 					Until(() => level.resultsScreen.victoryPanel.activeInHierarchy, 1200);
 					Scenes.Type("unLvl 1"); // back to the menu

@@ -273,12 +273,24 @@ public class ProgressStartTests
 			Press("ShopOfferBuyButton");
 			FrameLoop.Run(120);
 			Assert.False(GameData.Instance.getSkills().HandCannon.IsLocked() || GameData.Instance.getSkills().MachineGun.IsLocked());
+			ShopOffer weapons = ShopOffersManager.Instance.ShopOffersList[17]; // its own store product, by which a restored purchase finds it again
+			ShopManager.Instance.GeneratePotencialPurchaseOffer(weapons.TransactionIdSuffix, "com.fennoren.modernpioneer." + weapons.TransactionIdSuffix);
+			Assert.Equal(weapons.ShopItems, ShopManager.Instance.GetPotencialPurchaseOffer().Offer.ShopItems);
 
 			ScrollRect scroll = GameObject.Find("TrophyScroll").GetComponent<ScrollRect>();
 			Assert.Equal(0, scroll.horizontalNormalizedPosition); // at the first trophy to claim
 			Press("GoldTierButton");
 			FrameLoop.Run(60);
 			Assert.Equal(0.8f, scroll.horizontalNormalizedPosition, 3); // the gold tier's first tile (10th of 13, three a column) in view
+			PioneerTrophies trophies = GameData.Instance.getTrophies();
+			TrophyTileHandler[] gold = Resources.FindObjectsOfTypeAll<TrophyTileHandler>().Where(t => t.Trophy != null && t.Trophy.Tier == trophies.GoldTier).ToArray();
+			Assert.All(gold, t => Assert.True(t.gameObject.activeSelf));
+			gold[0].ClaimParent.GetComponentInChildren<Button>().OnPointerClick(null);
+			Assert.Equal(1, GameData.Instance.FinishedTrophiesAmount[trophies.GoldTier]);
+			scroll.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(800, 0) }); // a drag back to the start
+			FrameLoop.Run(2);
+			Assert.Equal(0, scroll.horizontalNormalizedPosition);
+			Assert.False(gold[3].gameObject.activeSelf);
 			Press("PlayButton");
 			Press("TrophyRoomButton");
 			Assert.True(GameObject.Find("TrophyRoomPanel").activeSelf);

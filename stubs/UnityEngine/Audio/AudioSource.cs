@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio: AudioSource keeps its clip and settings and plays for the clip's length (no sound); mixers keep their parameters.
+// Stand-in for Unity's audio: AudioSource keeps its clip and settings (the clip and loop of its asset: m_audioClip, m_Loop) and plays for the clip's length (no sound); mixers keep their parameters.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,9 +8,11 @@ namespace UnityEngine
 	{
 		float started, oneShotEnd;
 		bool playing;
-		public AudioClip clip { get; set; }
+		[SerializeField] AudioClip m_audioClip;
+		[SerializeField] bool m_Loop;
+		public AudioClip clip { get { return m_audioClip; } set { m_audioClip = value; } }
 		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-		public bool loop { get; set; }
+		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
 		public bool mute { get; set; }
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;

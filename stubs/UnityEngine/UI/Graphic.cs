@@ -18,10 +18,12 @@ namespace UnityEngine.UI
 
 	public class Text : MaskableGraphic
 	{
-		public virtual string text { get; set; } = "";
+		string content = "";
+		// Unity's Text turns a null into an empty text.
+		public virtual string text { get { return content; } set { content = value ?? ""; } }
 		public int fontSize { get; set; } = 14;
 		// No text layout here: about half the font size a character.
-		public virtual float preferredWidth { get { return (text ?? "").Length * fontSize * 0.5f; } }
+		public virtual float preferredWidth { get { return text.Length * fontSize * 0.5f; } }
 	}
 
 	public class Image : MaskableGraphic
