@@ -377,4 +377,53 @@ public class MenuStartTests
 			Assert.Null(GameObject.Find("GalaxyResetPopup(Clone)"));
 		});
 	}
+
+	/// <summary>The back key pressed, and the frames that it takes.</summary>
+	static void Back()
+	{
+		Input.PressKey(KeyCode.Escape);
+		FrameLoop.Run(10);
+	}
+
+	[Fact]
+	public void TheLiveEventsRankOpensTheRankLadderWithEachRanksRewardThatItsCloseButtonAndTheBackKeyClose()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Press("LiveEventsButton");
+			Press("RankPoints");
+			GameObject ladder = GameObject.Find("RankPopup");
+			Assert.Equal(GameData.Instance.GetAllRanks().Length, ladder.GetComponentsInChildren<RankFlagHandler>().Length);
+			Text reward = Find<RankRewardHandler>("RankReward").nextRankReward;
+			Assert.Equal("COINS: 200", reward.text); // the next rank's
+			Press("RankFlagButton", "RANK_4");
+			Assert.Equal(Localizer.text(ChestsConfig.Instance.GetChest("RARE_CHEST").ChestName), reward.text);
+			Assert.Equal("FURTHER RANK", Find<RankFlagPreviewHandler>("RankPreview").rankStatus.text);
+			Press("RankCloseButton");
+			Assert.False(ladder.activeSelf);
+			Press("RankPoints");
+			Back();
+			Assert.False(ladder.activeSelf);
+		});
+	}
+
+	[Fact]
+	public void TheTrophyRoomsInfoListsTheTiersUnlocksAndCardsAndClosesWithItsButtonAndTheBackKey()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Press("TrophyRoomButton");
+			Press("TrophyInfoButton");
+			GameObject info = GameObject.Find("TrophyInfoPopup");
+			Assert.Equal(new[] { "x5", "x10", "x20" }, new[] { "Bronze", "Silver", "Gold" }.Select(t => Find<Text>(t + "CardsMultiplier").text));
+			Assert.Equal(4, Find<RectTransform>("TrophyInfoUnlocks").childCount);
+			Press("TrophyInfoCloseButton");
+			Assert.False(info.activeSelf);
+			Press("TrophyInfoButton");
+			Back();
+			Assert.False(info.activeSelf);
+		});
+	}
 }

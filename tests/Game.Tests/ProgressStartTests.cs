@@ -305,4 +305,20 @@ public class ProgressStartTests
 			Assert.True(GameObject.Find("TrophyCardsPanel").activeSelf); // then the trophy's cards
 		});
 	}
+
+	[Fact]
+	public void ATrophyCompletedInTheMenuShowsItsNotificationUntilItSlidesAway()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			TrophyNotificationsManager notice = Object.FindObjectOfType<TrophyNotificationsManager>();
+			Type("addCoins 500");
+			Trophy coins = GameData.Instance.getTrophies().TrophiesDictionary["COLLECT_COINS"];
+			Assert.Equal(string.Format(Localizer.text(coins.DescriptionId), 500), notice.TrophyDescriptionText.text);
+			Assert.Equal("Trophy earned", notice.HeaderText.text);
+			PlayTests.Until(() => !notice.TileBackground.gameObject.activeSelf, 600);
+			Assert.Empty(GameData.Instance.GetTrophiesNotificationsQueue());
+		});
+	}
 }
