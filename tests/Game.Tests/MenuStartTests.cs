@@ -426,4 +426,29 @@ public class MenuStartTests
 			Assert.False(info.activeSelf);
 		});
 	}
+
+	[Fact]
+	public void TheShopsBadgeCountsTheReadyFreeChestsAndGoesOnceTheyAreOpened()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			ShopNotificationHandler badge = Find<ShopNotificationHandler>("ShopButton");
+			Assert.Equal("5", badge.NotificationsAmountText.text); // the special offer, free coins and gems, two chests
+			Press("ShopButton");
+			Press("FreeCoinsTile");
+			Press("FreeGemsTile");
+			FrameLoop.Run(240); // the special offer seen for three seconds
+			Assert.Equal("2", badge.NotificationsAmountText.text);
+			Assert.True(badge.NotificationObject.activeSelf && Find<FreeChestNotificationHandler>("FreeChest0").NotificationImage.activeSelf);
+			foreach (string chest in new[] { "FreeChest0", "FreeChest1", "FreeChest0" }) // the first new chest comes at once, the next in 5 and 15 minutes
+			{
+				Press(chest);
+				Press("TapToOpen");
+				FrameLoop.Run(300);
+				Press("ChestContinueButton");
+			}
+			Assert.False(badge.NotificationObject.activeSelf);
+		});
+	}
 }
