@@ -321,4 +321,23 @@ public class ProgressStartTests
 			Assert.Empty(GameData.Instance.GetTrophiesNotificationsQueue());
 		});
 	}
+
+	[Fact]
+	public void ARankUpBringsItsAchievementOfferWhoseTileTheShopShowsWithItsTimeLeft()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Type("addRp 50"); // the second rank
+			Type("loadscene MainMenu");
+			PlayTests.Until(() => Object.FindObjectOfType<MenuStateManager>() != null && !TransitionManager.Instance.isTransitioning(), 900);
+			FrameLoop.Run(60);
+			Press("ShopButton");
+			ShopAchievementOfferTileHandler tile = Object.FindObjectOfType<ShopAchievementOfferTileHandler>();
+			Assert.Equal("AchievementOfferEventRank2", GameData.Instance.CurrentlyDisplayedAchievementOffer);
+			Assert.Equal("ShopContent", tile.transform.parent.name);
+			Assert.Equal("SPECIAL OFFER", tile.HeaderText.text);
+			Assert.Matches("^Ends in (24:00|23:59):", tile.TimeLeftText.text); // a day
+		});
+	}
 }

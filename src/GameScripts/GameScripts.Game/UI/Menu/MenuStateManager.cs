@@ -124,7 +124,7 @@ public class MenuStateManager : MonoBehaviour
             updateAchievementOfferTimeout();
             
             ShopOffer offer = getShopOfferToDisplay();
-            ShopOffer achievementOffer = null;
+            ShopOffer achievementOffer = getAchievementOfferToDisplay();
 
             if (offer != null)
             {
