@@ -317,4 +317,39 @@ public class ProgressStartTests
 			Assert.True(GameObject.Find("TrophyCardsPanel").activeSelf); // then the trophy's cards
 		});
 	}
+
+	[Fact]
+	public void ATrophyCompletedInTheMenuShowsItsNotificationUntilItSlidesAway()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			TrophyNotificationsManager notice = Object.FindObjectOfType<TrophyNotificationsManager>();
+			Type("addCoins 500");
+			Trophy coins = GameData.Instance.getTrophies().TrophiesDictionary["COLLECT_COINS"];
+			Assert.Equal(string.Format(Localizer.text(coins.DescriptionId), 500), notice.TrophyDescriptionText.text);
+			Assert.Equal("Trophy earned", notice.HeaderText.text);
+			PlayTests.Until(() => !notice.TileBackground.gameObject.activeSelf, 600);
+			Assert.Empty(GameData.Instance.GetTrophiesNotificationsQueue());
+		});
+	}
+
+	[Fact]
+	public void ARankUpBringsItsAchievementOfferWhoseTileTheShopShowsWithItsTimeLeft()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Type("addRp 50"); // the second rank
+			Type("loadscene MainMenu");
+			PlayTests.Until(() => Object.FindObjectOfType<MenuStateManager>() != null && !TransitionManager.Instance.isTransitioning(), 900);
+			FrameLoop.Run(60);
+			Press("ShopButton");
+			ShopAchievementOfferTileHandler tile = Object.FindObjectOfType<ShopAchievementOfferTileHandler>();
+			Assert.Equal("AchievementOfferEventRank2", GameData.Instance.CurrentlyDisplayedAchievementOffer);
+			Assert.Equal("ShopContent", tile.transform.parent.name);
+			Assert.Equal("SPECIAL OFFER", tile.HeaderText.text);
+			Assert.Matches("^Ends in (24:00|23:59):", tile.TimeLeftText.text); // a day
+		});
+	}
 }
