@@ -196,17 +196,34 @@ public class CombatStartTests
 				PlayTests.Press("MissionPlayButton");
 				PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null, 900);
 				GameObject player = LevelController.Instance.player;
-				HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 4));
+				HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 4)), behind = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 6.5f));
 				string bullet = GameData.Instance.getActiveWeapon().resourcePath.Split('/').Last() + "(Clone)";
 				Attack().OnPointerDown(null);
 				PlayTests.Until(() => Object.FindObjectsOfType<BulletHandler>().Count(b => b.name == bullet) >= pellets, 30); // the shotgun's five pellets at once
-				PlayTests.Until(() => tank.getHealth() < tank.getMaxHealth(), 60);
+				PlayTests.Until(() => tank.getHealth() < tank.getMaxHealth(), 60); // the hand cannon's shot strikes at once (InstantHitHandler)
+				// the pellets and the machine gun's bullets share their hit with the tank behind (DamegeShotgun, DamageSplit); the flames stagger (TargetStatusEffect)
+				if (weapon == WeaponIds.SHOTGUN || weapon == WeaponIds.MACHINE_GUN) PlayTests.Until(() => behind.getHealth() < behind.getMaxHealth(), 60);
+				Assert.Equal(weapon == WeaponIds.FLAMETHROWER, tank.GetComponent<StatusEffectHandler>().isEffectActive(StatusEffectIds.STATUS_STAGGERED));
 				Attack().OnPointerUp(null);
 				Assert.Equal(weapon, player.GetComponent<PlayerShootingHandler>().getSpecs().id);
 				Play.Scenes.Type("loadscene MainMenu");
 				PlayTests.Until(() => Deeplink.Instance != null, 900);
 				FrameLoop.Run(60);
 			}
+		});
+	}
+
+	[Fact]
+	public void TheMinefieldsMinesLandArmAndTheOneThatAnEnemyComesNearBlowsUp()
+	{
+		PlayTests.Fresh(() =>
+		{
+			GameObject player = Mission(new[] { EquipmentIds.MINEFIELD });
+			Use(0);
+			PlayTests.Until(() => Object.FindObjectsOfType<ProximityExploder>().Length == 3, 60);
+			HealthHandler infantry = Spawn(EnemyIds.ENEMY_JUNGLE_INFANTRY, player, new Vector3(0, 0, -10));
+			PlayTests.Until(() => infantry.isDead(), 300);
+			Assert.Equal(2, Object.FindObjectsOfType<ProximityExploder>().Length); // the others still wait for an enemy or their time
 		});
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's LayerMask: Unity's built-in layers and, from 8 on, the layers the scripts name (their numbers are not in the scripts).
+// Stand-in for Unity's LayerMask: Unity's built-in layers and, from 8 on, the layers the scripts name (TerrainPlane is 8, the floor that ProximityExploder's numbers name).
 using System;
 
 namespace UnityEngine
@@ -8,7 +8,7 @@ namespace UnityEngine
 	{
 		[SerializeField] int m_Mask;
 		public static readonly string[] layerNames = new string[32];
-		static LayerMask() { new[] { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Player", "Enemy", "TerrainPlane", "ColliderPlayerOnly",
+		static LayerMask() { new[] { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "TerrainPlane", "Enemy", "Player", "ColliderPlayerOnly",
 				"ColliderTerrainOnly", "InvisibleCollider", "RobotFriend" }.CopyTo(layerNames, 0); }
 		public int value { get { return m_Mask; } set { m_Mask = value; } }
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
