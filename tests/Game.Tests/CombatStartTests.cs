@@ -77,6 +77,7 @@ public class CombatStartTests
 			Assert.Equal(kills + 1, GameData.Instance.getSessionKillCount());
 			Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_TANK));
 			Assert.NotEmpty(Object.FindObjectsOfType<CollectibleHandler>());
+			Assert.DoesNotContain(Object.FindObjectsOfType<CollectibleHandler>(), coin => coin.DestroyInstedOfDisabling); // from the level's pools (CollectibleSourcesPoolHandler)
 			PlayTests.Until(() => Object.FindObjectsOfType<CollectibleHandler>().Length == 0, 180);
 			Assert.True(GameData.Instance.getSessionEnemyCoins() > coins);
 		});
@@ -90,10 +91,14 @@ public class CombatStartTests
 			GameObject player = Mission();
 			HealthHandler scout = Spawn(EnemyIds.ENEMY_JUNGLE_SCOUT, player, new Vector3(0, 0, -12)); // facing the player
 			HealthHandler health = player.GetComponent<HealthHandler>();
+			AudioSource[] music = LevelController.Instance.GetComponents<AudioSource>(); // LevelMusic's tracks of the planet (LevelConfig)
+			Assert.Equal(new[] { "MUSIC_JUNGLE_CALM", "MUSIC_JUNGLE_COMBAT" }, music.Select(m => m.clip.name));
+			Assert.True(music.All(m => m.isPlaying) && music[0].volume == 1 && music[1].volume == 0);
 			Assert.Equal(HealthType.TYPE_NEUTRAL, scout.type);
 			PlayTests.Until(() => scout.type == HealthType.TYPE_HOSTILE, 120);
 			PlayTests.Until(() => Vector3.Distance(scout.transform.position, player.transform.position) < 8, 180);
 			PlayTests.Until(() => health.getHealth() < health.getMaxHealth(), 180);
+			Assert.True(music[1].volume > 0); // in combat
 		});
 	}
 
@@ -112,10 +117,17 @@ public class CombatStartTests
 			Use(0);
 			Assert.Equal(1, GameData.Instance.getItemUsed(0));
 
-			Use(1);
-			PlayTests.Until(() => Object.FindObjectOfType<TurretAI>() != null, 10);
-			Assert.True(Vector3.Distance(Object.FindObjectOfType<TurretAI>().transform.position, player.transform.position) < 2);
+			Use(1); // the turret drops from orbit where its beacon shows, its time left on its bar
+			Vector3 spot = Object.FindObjectOfType<ItemBeacon>().transform.position;
+			Assert.True(Vector3.Distance(spot, player.transform.position) < 2);
+			PlayTests.Until(() => Object.FindObjectOfType<TurretAI>() != null, 90);
+			Transform turret = Object.FindObjectOfType<TurretAI>().transform;
+			Assert.True(turret.position.y > 10 && Object.FindObjectOfType<ItemBeacon>() == null);
+			PlayTests.Until(() => turret.position == spot, 60);
 			PlayTests.Until(() => tank.isDead(), 240);
+			Image time = Object.FindObjectOfType<HealthBarElement>().timerFill;
+			Assert.True(time.gameObject.activeInHierarchy);
+			PlayTests.Until(() => time.fillAmount < 0.9f, 120);
 
 			float hurt = health.getHealth();
 			Use(2);
@@ -140,7 +152,7 @@ public class CombatStartTests
 
 			Attack().OnPointerDown(null);
 			PlayTests.Until(() => !boss.gameObject.activeSelf, 120);
-			Assert.True(boss.isDead());
+			Assert.True(boss.isDead() && boss.GetComponent<Animator>().GetBool("Death")); // BossFightDeathAnimationHandler's trigger
 			Assert.Equal(1, GameData.Instance.getEnemyKillCount(EnemyIds.ENEMY_JUNGLE_BOSS));
 			Assert.True(Object.FindObjectsOfType<CollectibleHandler>().Length >= 10); // its coins, as many as GameData's boss reward at the first level
 		});
