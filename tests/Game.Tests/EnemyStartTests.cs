@@ -70,6 +70,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheZombiesOfTheUltraBossWanderUntilTheySeeThePlayerAndTheAnarchistsThatComeRunBackCallingOut()
+		{
+			Fresh(() =>
+			{
+				Transform player = CampaignJobsTests.Play(ThirdChapter(), 6).player.transform;
+				Scenes.Type("god 1");
+				ChaseAIAction housewife = Object.FindObjectsOfType<ChaseAIAction>().First(z => z.name.StartsWith("ZombieHousewife")); // of the boss's pack, far away
+				Vector3 from = housewife.transform.position;
+				Until(() => Vector3.Distance(housewife.transform.position, from) > 2 && housewife.GetTarget() == null, 600);
+				ChaseAIAction anarchist = null; // of the mission's waves, that chase the player standing still
+				Until(() => (anarchist = Object.FindObjectsOfType<ChaseAIAction>().FirstOrDefault(z => z.name.StartsWith("ZombieAnarchist") && Vector3.Distance(z.transform.position, player.position) < 4)) != null, 900);
+				Until(() => Vector3.Distance(anarchist.transform.position, player.position) > 8, 300);
+				Assert.Contains(Object.FindObjectsOfType<ZombieAudioHandler>(), zombie => zombie.IdleAudioSource.lastOneShot != null);
+			});
+		}
+
+		[Fact]
 		public void EachBossOfTheThirdChapterIsReachedUsesEachOfItsActionsAndDies()
 		{
 			Fresh(() =>
