@@ -18,10 +18,20 @@ public class ProgressStartTests
 		FrameLoop.Run(2);
 	}
 
-	[Fact]
-	public void TodaysLoginRewardIsClaimedOnceAndTomorrowsWhenTheDayTurns()
+	/// <summary>The reward panel that a daily skill, gear or weapon card shows, continued: the card's skill is unlocked.</summary>
+	static void ContinueTheCard(Skill skill)
 	{
-		PlayTests.Fresh(() =>
+		Assert.Equal(skill.GetName(), Object.FindObjectOfType<RewardPanelHandler>().RewardHeaderText.text);
+		Press("RewardContinueButton");
+		Assert.False(GameObject.Find("RewardPanel"));
+		Assert.False(skill.IsLocked());
+		Assert.Equal(1, GameData.Instance.getTokenCount(skill.Id));
+	}
+
+	[Fact]
+	public void TodaysLoginRewardIsClaimedOnceAndTomorrowsWhenTheDayTurnsWithTheCardsCrystalsAndGearOfTheNextDays()
+	{
+		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
 		{
 			PlayTests.Menu();
 			int coins = GameData.Instance.getCoins(), gems = GameData.Instance.getGems();
@@ -36,13 +46,31 @@ public class ProgressStartTests
 			Press("DailyCollectButton");
 			Assert.Equal(gems + 5, GameData.Instance.getGems());
 			Assert.Equal(1, GameData.Instance.GetLastDailyReward());
-		});
+
+			Type("changediftime 172800");
+			Press("LoginDay2");
+			int cards = GameData.Instance.getSkills().SkillsDictionary.Keys.Sum(GameData.Instance.getTokenCount);
+			Press("DailyCollectButton"); // five cards, shown by the chest opening panel
+			ChestOpeningPanelHandler chest = ShopManager.Instance.ChestOpeningPanel;
+			PlayTests.Until(() => chest.ContinueButton.activeInHierarchy);
+			Press("ChestContinueButton");
+			Assert.Equal(cards + 5, GameData.Instance.getSkills().SkillsDictionary.Keys.Sum(GameData.Instance.getTokenCount));
+			Type("changediftime 259200");
+			Press("LoginDay3");
+			Press("DailyCollectButton");
+			Assert.Equal(10, GameData.Instance.getCrystals());
+			Type("changediftime 345600");
+			Press("LoginDay4");
+			Press("DailyCollectButton");
+			ContinueTheCard(GameData.Instance.getSkills().Minefield);
+			Assert.Equal(4, GameData.Instance.GetLastDailyReward());
+		})));
 	}
 
 	[Fact]
-	public void TheSpringCalendarsDayIsClaimedOnItsDay()
+	public void TheSpringCalendarsDaysAreClaimedOnTheirDaysTheSkillAndWeaponCardsThroughTheRewardPanel()
 	{
-		PlayTests.Fresh(() =>
+		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
 		{
 			PlayTests.Menu();
 			DateTime now = DateTime.UtcNow;
@@ -55,7 +83,14 @@ public class ProgressStartTests
 
 			Assert.Equal(gems + 5, GameData.Instance.getGems());
 			Assert.True(GameData.Instance.IsCalendarCollected("1"));
-		});
+			foreach (var (day, skill) in new[] { (2, GameData.Instance.getSkills().PassiveHealthRegeneration), (3, GameData.Instance.getSkills().HandCannon) })
+			{
+				Type("changediftime " + (long)(new DateTime(now.Year, 4, 1 + day, 12, 0, 0, DateTimeKind.Utc) - now).TotalSeconds);
+				Press("CalendarDay" + day);
+				Press("CalendarCollectButton");
+				ContinueTheCard(skill);
+			}
+		})));
 	}
 
 	[Fact]
