@@ -24,6 +24,21 @@ namespace Game.Tests
 			return map.ChaptersScrollView.ChapterContainerCenter.GetComponentInChildren<ChapterMapUIHandler>().GetPlanetHandler(number);
 		}
 
+		/// <summary>The planet's details popup opened shows its mission's star conditions.</summary>
+		internal static void Details(GalaxyMapPanel map, int planet, string[] stars)
+		{
+			Planet(map, planet).PlanetSelectButton.onClick.Invoke();
+			Assert.Equal(stars, map.PlanetDetailsPopup.MissionStars.Select(s => s.StarConditionText.text));
+		}
+
+		/// <summary>The won level's results show its star conditions, each one won.</summary>
+		internal static void StarsWon(LevelController level, string[] stars)
+		{
+			Until(() => level.resultsScreen.successScreen.activeInHierarchy, 1200);
+			FrameLoop.Run(120); // the stars won show one by one
+			Assert.Equal(stars, level.resultsScreen.starContainers.Select(s => s.starIconSuccess.gameObject.activeSelf ? s.description.text : "not won"));
+		}
+
 		/// <summary>A player past the tutorial who won the first mission (the console's `unLvl 1`), on the galaxy map.</summary>
 		static GalaxyMapPanel MapAfterTheFirstMission()
 		{
@@ -70,11 +85,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>Plays the level as a player does until its victory: the stick toward the current objective's arrow, and from its point (or without one) toward the objective
-		/// itself (its part under way, for one of several parts), and while an enemy is in reach another finger holds the attack button.</summary>
+		/// itself (its part under way, for one of several parts), and while an enemy is in reach another finger holds the attack button, lifted before the gun overheats and while a horde is lured onto its bomb.</summary>
 		static void Fight(LevelController level)
 		{
 			Transform player = level.player.transform;
 			AttackHandler gun = level.player.GetComponent<AttackHandler>();
+			OverheatHandler heat = level.player.GetComponent<OverheatHandler>();
 			AttackButton attack = GameObject.Find("AttackButton").GetComponent<AttackButton>();
 			for (int frame = 0; frame < 9000 && !level.resultsScreen.victoryPanel.activeInHierarchy; frame++)
 			{
@@ -83,7 +99,7 @@ namespace Game.Tests
 				Objective part = objective == null ? null : objective.GetObjectiveGameObjects().Select(o => o.GetComponent<Objective>()).FirstOrDefault(o => o.IsObjectiveActive && !o.IsObjectiveCompleted) ?? objective;
 				Vector3 way = objective == null ? Vector3.zero : objective.GetIndicatorDestinationPosition() - player.position;
 				if (objective != null && (!objective.ShouldShowIndicator || way.magnitude < 3)) way = part.transform.position - player.position;
-				bool enemy = gun.getClosestTarget() != null;
+				bool enemy = gun.getClosestTarget() != null && heat.WeaponTemperature < 0.8f * heat.OverheatWeaponTemperature && !(objective is GatherHorde);
 				if (enemy != attack.isPressed()) { if (enemy) attack.OnPointerDown(null); else attack.OnPointerUp(null); }
 				Vector2 stick = way.magnitude < 1 ? Vector2.zero : (Vector2)(Quaternion.Euler(0, 0, 45) * new Vector3(way.x, way.z, 0).normalized);
 				Input.touches = new[] { frame == 0 ? new Touch { fingerId = 1, position = new Vector2(300, 200), phase = TouchPhase.Began } : new Touch { fingerId = 1, position = new Vector2(300, 200) + 200 * stick, phase = TouchPhase.Moved } };
@@ -99,12 +115,17 @@ namespace Game.Tests
 		{
 			Until(() => level.resultsScreen.successScreen.activeInHierarchy, 1200);
 			level.resultsScreen.SuccessScreenContinueButton.GetComponent<Button>().onClick.Invoke();
-			ChestOpeningPanelHandler chest = level.resultsScreen.chestOpeningPanel;
+			Open(level.resultsScreen.chestOpeningPanel);
+			Until(() => SceneManager.GetActiveScene().name == "MainMenu");
+			return Map();
+		}
+
+		/// <summary>The chest shown tapped open, then continued once its cards show.</summary>
+		static void Open(ChestOpeningPanelHandler chest)
+		{
 			chest.TapToOpen.GetComponent<Button>().onClick.Invoke();
 			Until(() => chest.ContinueButton.activeInHierarchy);
 			chest.ContinueButton.GetComponent<Button>().onClick.Invoke();
-			Until(() => SceneManager.GetActiveScene().name == "MainMenu");
-			return Map();
 		}
 
 		[Fact]
@@ -326,6 +347,12 @@ namespace Game.Tests
 				map = Map(map);
 				Assert.Equal("CHAPTER 2", map.ChapterHeaderText.text);
 				Assert.Equal("SpritesGrayedOut", Planet(map, 2).HexBase.material.name);
+				GameData.Instance.AddBoughtSkillId("ASSAULT_RIFLE"); // as the first mission's start gives it (skiptut does not)
+				string[][] stars = {
+					new[] { "Finish the mission within 05:00", "Finish the mission with TURRET level 1", "Don't get hit" },
+					new[] { "Finish the mission within 05:00", "Keep at least 50% health", "Defeat 10 enemies" },
+					new[] { "Finish the mission within 05:00", "Keep at least 50% health", "Don't let your gun overheat" },
+					new[] { "Finish the mission with ASSAULT RIFLE level 1", "Defeat 3 enemies with ASSAULT RIFLE level 1", "Don't get hit" } };
 				string[][] kinds = {
 					new[] { "ToiToi", "CaptureAreaPackStuff" },
 					new[] { "EscapingFoodTruck", "DestroySwarm" },
@@ -334,6 +361,7 @@ namespace Game.Tests
 				for (int planet = 1; planet <= kinds.Length; planet++)
 				{
 					Assert.Equal("SpritesDefault", Planet(map, planet).HexBase.material.name);
+					Details(map, planet, stars[planet - 1]);
 					LevelController level = Play(map, planet);
 					Scenes.Type("god 1"); // the waves of the mission's enemies may not end it first
 					Objective[] objectives = GameData.Instance.GetCurrentMission().ObjectivesData.SelectMany(o => o.Objective.GetObjectiveGameObjects()).Select(o => o.GetComponent<Objective>()).ToArray();
@@ -344,7 +372,20 @@ namespace Game.Tests
 					Fight(level);
 					Assert.All(objectives, o => Assert.True(o.IsObjectiveCompleted, o.GetType().Name));
 					if (hatch != null) Assert.NotEqual(Quaternion.identity, hatch.localRotation); // the HatchCloser closed it
+					StarsWon(level, stars[planet - 1]);
 					map = ResultsToTheMap(level);
+					ChapterChestRewardUIHandler chest = map.GetComponentInChildren<ChapterChestRewardUIHandler>();
+					Until(() => GameData.Instance.LastMissionStarsObtained == 0); // the stars won fly to the map's chest
+					if (planet == 2) // six stars fill the first chest, which is opened
+					{
+						Assert.True(chest.ClaimNotification.activeSelf);
+						int coins = GameData.Instance.getCoins();
+						Press(chest.transform, "ChapterChestButton");
+						Assert.Equal("STAR_CHEST", chest.ChestOpeningPanelHandler.ChestsConfigs.Single().ChestName);
+						Open(chest.ChestOpeningPanelHandler);
+						Assert.Equal(coins + 200, GameData.Instance.getCoins());
+					}
+					Assert.Equal(3 * planet + (planet < 2 ? "/6" : "/15"), chest.StarsAmountText.text);
 					Assert.True(GameData.Instance.isLevelCompleted(first + planet - 2));
 					Assert.True(GameData.Instance.getPlayerXp() > xp);
 				}

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Play;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.CampaignJobsTests;
 using static Game.Tests.PlayTests;
@@ -70,13 +71,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void EachBossOfTheThirdChapterIsReachedUsesEachOfItsActionsAndDies()
+		public void EachBossOfTheThirdChapterIsReachedUsesEachOfItsActionsAndDiesAndItsMissionsStarsAreWon()
 		{
-			Fresh(() =>
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
 			{
 				GalaxyMapPanel map = ThirdChapter();
+				string[][] stars = {
+					new[] { "Finish the mission within 05:00", "Keep at least 50% health", "Defeat the boss within 240 seconds" },
+					new[] { "Finish the mission within 05:00", "Deal 5% of the boss's health with gear", "Don't get hit" },
+					new[] { "Finish the mission within 05:00", "Defeat the boss with at least 50% health left", "Don't get hit" } };
 				foreach (var (planet, boss) in new[] { (2, EnemyIds.ENEMY_ICE_BOSS), (4, EnemyIds.ENEMY_DESERT_BOSS), (6, EnemyIds.ENEMY_ULTRA_BOSS) })
 				{
+					Details(map, planet, stars[planet / 2 - 1]);
 					LevelController level = CampaignJobsTests.Play(map, planet);
 					Scenes.Type("god 1");
 					Scenes.Type("dmg 100");
@@ -85,21 +91,26 @@ namespace Game.Tests
 					var used = new HashSet<BossActionContainer>();
 					foreach (BossActionContainer action in actions) action.BossAction.ActionEnded += () => used.Add(action);
 					HealthHandler health = fight.GetComponent<HealthHandler>();
+					StarConditionScript gear = GameData.Instance.GetCurrentMission().StarsConditionsList[1].StarConditionScript;
 					AttackButton attack = GameObject.Find("AttackButton").GetComponent<AttackButton>();
 					Walk(() => !fight.gameObject.activeSelf, 6000, () =>
 					{
 						// the gun fires while the boss has more health left than it has actions still to show, so that it shows them all before it dies
-						if (used.Count == actions.Count || health.getHealth() > Mathf.Max(0.1f, 1 - (float)used.Count / actions.Count) * health.getMaxHealth()) attack.OnPointerDown(null);
+						// at the desert boss grenades first, the gun held, until they have dealt the share of its health that its mission's star asks (its progress bar full)
+						bool grenades = boss == EnemyIds.ENEMY_DESERT_BOSS && gear.getProgress() < 1;
+						if (!grenades && (used.Count == actions.Count || health.getHealth() > Mathf.Max(0.1f, 1 - (float)used.Count / actions.Count) * health.getMaxHealth())) attack.OnPointerDown(null);
 						else attack.OnPointerUp(null);
-						return Vector3.Distance(fight.transform.position, level.player.transform.position) > 8 ? fight.transform.position : (Vector3?)null;
+						bool near = Vector3.Distance(fight.transform.position, level.player.transform.position) <= 8;
+						if (near && grenades) level.skillSlots[0].GetComponent<Button>().onClick.Invoke();
+						return near ? (Vector3?)null : fight.transform.position;
 					});
 					Assert.Equal(actions.Count, used.Count);
 					Assert.Equal(1, GameData.Instance.getEnemyKillCount(boss));
-					Until(() => level.resultsScreen.victoryPanel.activeInHierarchy, 1200);
+					StarsWon(level, stars[planet / 2 - 1]);
 					Scenes.Type("unLvl 1"); // back to the menu
 					map = Map(map);
 				}
-			});
+			})));
 		}
 	}
 }

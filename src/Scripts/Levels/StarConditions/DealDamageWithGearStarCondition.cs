@@ -34,7 +34,7 @@ public class DealDamageWithGearStarCondition : StarConditionScript
     {
 	    if (_bossHealthHandler == null)
 	    {
-		    GameObject boss = FindObjectOfType<BossEnemyHandler>().gameObject;
+		    GameObject boss = FindObjectOfType<BossEnemyHandler>()?.gameObject;
 		    if (boss)
 		    {
 			    _bossHealthHandler = boss.GetComponent<HealthHandler>();

@@ -47,7 +47,7 @@ public class DefeatBossUnderGivenTime : StarConditionScript
     {
 	    if (_boss == null)
 	    {
-		    _boss = FindObjectOfType<BossEnemyHandler>().gameObject;
+		    _boss = FindObjectOfType<BossEnemyHandler>()?.gameObject;
 		    if (_boss)
 		    {
 			    _boss.GetComponent<HealthHandler>().addOnDeathCallback(bossDefeated);

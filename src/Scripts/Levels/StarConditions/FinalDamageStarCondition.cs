@@ -124,7 +124,7 @@ public class FinalDamageStarCondition : StarConditionScript
 	    
 	    if (_bossHealthHandler == null)
 	    {
-		    GameObject boss = FindObjectOfType<BossEnemyHandler>().gameObject;
+		    GameObject boss = FindObjectOfType<BossEnemyHandler>()?.gameObject;
 		    if (boss)
 		    {
 			    _bossHealthHandler = boss.GetComponent<HealthHandler>();
