@@ -148,12 +148,12 @@ public class ProgressStartTests
 	}
 
 	[Fact]
-	public void BoughtGearCardsAreEquippedIntoTheChosenSlotsAndTheOrbitalStrikeFiredFromItsSlotHurtsTheEnemies()
+	public void BoughtGearCardsAreEquippedIntoTheChosenSlotsNotUpgradedWithoutTheirCardAndTheOrbitalStrikeFiredFromItsSlotHurtsTheEnemies()
 	{
 		PlayTests.Fresh(() =>
 		{
 			PlayTests.Menu();
-			Type("addCoins 800");
+			Type("addCoins 900");
 			Press("GearButton");
 			Press("MINEFIELD");
 			Press("GearUnlockButton");
@@ -163,9 +163,12 @@ public class ProgressStartTests
 			Press("GearUnlockButton");
 			Press("GearEquipButton");
 			Press("EquipSlot0");
+			Press("GearUpgradeButton");
+			Press("SkillUpgradeButton"); // without its card, with the coins
+			Press("SkillUpgradeCloseButton");
 
 			Assert.Equal(new[] { EquipmentIds.ORBITAL_STRIKE, EquipmentIds.TURRET, EquipmentIds.MINEFIELD }, GameData.Instance.getActiveSkills());
-			Assert.Equal(0, GameData.Instance.getCoins());
+			Assert.Equal((0, 100), (GameData.Instance.getSkillLevel("ORBITAL_STRIKE"), GameData.Instance.getCoins()));
 
 			Scenes.Type("unLvl 1");
 			LevelController level = CampaignJobsTests.Play(CampaignJobsTests.Map(), 2);
