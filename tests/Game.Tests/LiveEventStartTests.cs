@@ -81,6 +81,11 @@ public class LiveEventStartTests
 			var rewards = ((LiveEventsHordeInfoPanelHandler)panel.CurrentInfoPanel).RewardProgressBarHandler.rewardContainers;
 			Assert.Equal(new[] { "x100", "x5", "x1" }, rewards.Select(r => r.rewardAmount.text));
 			Assert.Equal(new[] { "+5 RANK POINTS", "+10 RANK POINTS", "+15 RANK POINTS" }, rewards.Select(r => r.RankPointsTextRef.text));
+			var button = GameObject.Find("LiveEventsButton").GetComponent<LiveEventsTimerHandler>();
+			Assert.False(button.TimerRoot.activeSelf); // not beside the panel that shows the time
+			Press("PlayButton", panel.transform.root.Find("NavigationBar"));
+			PlayTests.Until(() => button.TimerText.text != "");
+			Assert.Matches(@"^(7d 0h 0m|6d 23h 59m)$", button.TimerText.text); // the horde's time left, on the navigation bar
 		});
 	}
 
@@ -136,6 +141,14 @@ public class LiveEventStartTests
 
 			results.continueButton.OnPointerClick(null);
 			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
+			Scenes.Type("addGems 10"); // the horde again, with the league's best beside its level
+			EnterTheHorde(Panel());
+			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+			var board = Object.FindObjectOfType<LiveEventTopPlayers>();
+			PlayTests.Until(() => board.GetComponentsInChildren<LiveEventTopPlayerObject>().Length == 3);
+			string[] top = board.GetComponentsInChildren<LiveEventTopPlayerObject>().Select(p => p.Name.text + " " + p.Points.text).ToArray();
+			Assert.Equal(("Ace 15:00.00", "Bolt 00:00.10"), (top[0], top[2]));
+			Assert.StartsWith(new string(GameData.Instance.getPlayerName().Take(8).ToArray()) + " 00:", top[1]); // the player's first time
 		});
 	}
 
@@ -156,6 +169,8 @@ public class LiveEventStartTests
 		{
 			Scenes.Type("skiptut");
 			StartAfterTheHordesEnd();
+			GameObject badge = GameObject.Find("LiveEventsButton").GetComponent<LiveEventsTimerHandler>().NotificationRoot;
+			Assert.True(badge.activeSelf); // the result to claim, on the navigation bar
 			LiveEventsPanelHandler panel = Panel();
 			var result = Tile<TournamentResultTileHandler>(panel);
 			Assert.Equal(("2", "00:06.05", "+20", "+20"), (result.playerTournamentPositionText.text, result.playerBestTimeText.text, result.currencyRewardAmountText.text, result.rankPointsAmountText.text));
@@ -168,6 +183,7 @@ public class LiveEventStartTests
 			Assert.Equal((20, 20), (GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
 			Assert.Equal("20 / 50", panel.rankPointsHandler.rankPointsAmountText.text);
 			Press("PlayButton", panel.transform.root.Find("NavigationBar"));
+			Assert.False(badge.activeSelf);
 			Panel();
 			Assert.Null(Tile<TournamentResultTileHandler>(panel));
 			Assert.Equal((20, 20), (GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));

@@ -428,6 +428,17 @@ public class MenuStartTests
 	}
 
 	[Fact]
+	public void OnThisUnknownGraphicsDeviceTheMenuSetsTheLowQualityAtHalfResolution()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			Assert.Equal(QualityManager.LOW_QUALITY, QualityManager.GetSelectedQuality());
+			Assert.Equal((960, 540, 25), (Screen.width, Screen.height, Application.targetFrameRate));
+		});
+	}
+
+	[Fact]
 	public void TheShopsBadgeCountsTheReadyFreeChestsAndGoesOnceTheyAreOpened()
 	{
 		PlayTests.Fresh(() =>

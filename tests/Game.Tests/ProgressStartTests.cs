@@ -35,10 +35,17 @@ public class ProgressStartTests
 		{
 			PlayTests.Menu();
 			int coins = GameData.Instance.getCoins(), gems = GameData.Instance.getGems();
+			DailyLoginNotifications badge = GameObject.Find("DailyButton").GetComponent<DailyLoginNotifications>();
+			Assert.Equal("1", badge.notificationCount.text); // today's reward, on the top bar's daily button
 			Press("DailyButton");
 			Press("DailyCollectButton");
 			Press("DailyCollectButton");
 			Assert.Equal(coins + 100, GameData.Instance.getCoins());
+			Assert.Equal("1", badge.notificationCount.text); // the coins task, which those 100 coins completed
+			Press("DailyTasksTabButton");
+			Press("DailyTaskClaim_0");
+			Assert.False(badge.notificationHint[0].activeSelf);
+			Press("DailyRewardsTabButton");
 
 			Type("changediftime 86400");
 			Press("LoginDay1");
@@ -77,9 +84,12 @@ public class ProgressStartTests
 			Type("changediftime " + (long)(new DateTime(now.Year, 4, 2, 12, 0, 0, DateTimeKind.Utc) - now).TotalSeconds);
 			int gems = GameData.Instance.getGems();
 			Press("DailyButton");
+			DailyLoginNotifications badge = GameObject.Find("DailyCalendarTabButton").GetComponent<DailyLoginNotifications>();
+			Assert.Equal("1", badge.notificationCount.text); // the calendar's day, on its tab
 			Press("DailyCalendarTabButton");
 			Press("CalendarCollectButton");
 			Press("CalendarCollectButton");
+			Assert.False(badge.notificationHint[0].activeSelf);
 
 			Assert.Equal(gems + 5, GameData.Instance.getGems());
 			Assert.True(GameData.Instance.IsCalendarCollected("1"));
@@ -364,6 +374,7 @@ public class ProgressStartTests
 			Trophy coins = GameData.Instance.getTrophies().TrophiesDictionary["COLLECT_COINS"];
 			Assert.Equal(string.Format(Localizer.text(coins.DescriptionId), 500), notice.TrophyDescriptionText.text);
 			Assert.Equal("Trophy earned", notice.HeaderText.text);
+			PlayTests.Until(() => notice.HeaderText.text == "Task completed", 600); // then the daily coins task, drawn for the daily button's badge
 			PlayTests.Until(() => !notice.TileBackground.gameObject.activeSelf, 600);
 			Assert.Empty(GameData.Instance.GetTrophiesNotificationsQueue());
 		});
