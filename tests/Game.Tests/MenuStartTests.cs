@@ -385,6 +385,16 @@ public class MenuStartTests
 		FrameLoop.Run(10);
 	}
 
+	/// <summary>The popup shown closes with its close button, and once opened again, with the back key.</summary>
+	static void ClosesWithItsButtonAndTheBackKey(GameObject popup, string close, string open)
+	{
+		Press(close);
+		Assert.False(popup.activeSelf);
+		Press(open);
+		Back();
+		Assert.False(popup.activeSelf);
+	}
+
 	[Fact]
 	public void TheLiveEventsRankOpensTheRankLadderWithEachRanksRewardThatItsCloseButtonAndTheBackKeyClose()
 	{
@@ -400,11 +410,7 @@ public class MenuStartTests
 			Press("RankFlagButton", "RANK_4");
 			Assert.Equal(Localizer.text(ChestsConfig.Instance.GetChest("RARE_CHEST").ChestName), reward.text);
 			Assert.Equal("FURTHER RANK", Find<RankFlagPreviewHandler>("RankPreview").rankStatus.text);
-			Press("RankCloseButton");
-			Assert.False(ladder.activeSelf);
-			Press("RankPoints");
-			Back();
-			Assert.False(ladder.activeSelf);
+			ClosesWithItsButtonAndTheBackKey(ladder, "RankCloseButton", "RankPoints");
 		});
 	}
 
@@ -419,11 +425,7 @@ public class MenuStartTests
 			GameObject info = GameObject.Find("TrophyInfoPopup");
 			Assert.Equal(new[] { "x5", "x10", "x20" }, new[] { "Bronze", "Silver", "Gold" }.Select(t => Find<Text>(t + "CardsMultiplier").text));
 			Assert.Equal(4, Find<RectTransform>("TrophyInfoUnlocks").childCount);
-			Press("TrophyInfoCloseButton");
-			Assert.False(info.activeSelf);
-			Press("TrophyInfoButton");
-			Back();
-			Assert.False(info.activeSelf);
+			ClosesWithItsButtonAndTheBackKey(info, "TrophyInfoCloseButton", "TrophyInfoButton");
 		});
 	}
 
