@@ -86,6 +86,7 @@ public class ProgressStartTests
 			Press("DailyButton");
 			DailyLoginNotifications badge = GameObject.Find("DailyCalendarTabButton").GetComponent<DailyLoginNotifications>();
 			Assert.Equal("1", badge.notificationCount.text); // the calendar's day, on its tab
+			Assert.Equal("SPRING", GameObject.Find("CalendarTabName").GetComponent<Text>().text); // the calendar's name on its tab
 			Press("DailyCalendarTabButton");
 			Press("CalendarCollectButton");
 			Press("CalendarCollectButton");
