@@ -36,7 +36,7 @@ namespace Game.Tests
 		{
 			Until(() => level.resultsScreen.successScreen.activeInHierarchy, 1200);
 			FrameLoop.Run(120); // the stars won show one by one
-			Assert.Equal(stars, level.resultsScreen.starContainers.Select(s => s.starIconSuccess.gameObject.activeSelf ? s.description.text : "not won"));
+			Assert.Equal(stars, level.resultsScreen.starContainers.Select(s => s.starIconSuccess.gameObject.activeInHierarchy ? s.description.text : "not won"));
 		}
 
 		/// <summary>A player past the tutorial who won the first mission (the console's `unLvl 1`), on the galaxy map.</summary>
@@ -200,7 +200,7 @@ namespace Game.Tests
 
 				Assert.True(results.successScreen.activeSelf);
 				Assert.Equal(new[] { "Finish the mission within 05:00", "Keep at least 50% health", "Don't get hit" }, results.starContainers.Select(s => s.description.text));
-				Assert.True(results.starContainers[0].starIconSuccess.gameObject.activeSelf);
+				Assert.True(results.starContainers[0].starIconSuccess.gameObject.activeInHierarchy);
 				int won = profile.getSessionMandatoryObjectivesCoins() + profile.getSessionOptionalObjectivesCoins() + profile.getSessionEnemyCoins();
 				Assert.Equal("+" + won, results.totalCoins.text);
 				Assert.Equal(coins + won, profile.getCoins());

@@ -402,6 +402,7 @@ public class MenuStartTests
 		{
 			PlayTests.Menu();
 			Press("LiveEventsButton");
+			Assert.Equal("RECRUIT", Find<RankPointsHandler>("RankPoints").currentRankTitle.text);
 			Press("RankPoints");
 			GameObject ladder = GameObject.Find("RankPopup");
 			Assert.Equal(GameData.Instance.GetAllRanks().Length, ladder.GetComponentsInChildren<RankFlagHandler>().Length);
@@ -409,7 +410,7 @@ public class MenuStartTests
 			Assert.Equal("COINS: 200", reward.text); // the next rank's
 			Press("RankFlagButton", "RANK_4");
 			Assert.Equal(Localizer.text(ChestsConfig.Instance.GetChest("RARE_CHEST").ChestName), reward.text);
-			Assert.Equal("FURTHER RANK", Find<RankFlagPreviewHandler>("RankPreview").rankStatus.text);
+			Assert.Equal(("FURTHER RANK", "SERGEANT"), (Find<RankFlagPreviewHandler>("RankPreview").rankStatus.text, Find<RankFlagPreviewHandler>("RankPreview").currentRankTitle.text));
 			ClosesWithItsButtonAndTheBackKey(ladder, "RankCloseButton", "RankPoints");
 		});
 	}

@@ -107,6 +107,7 @@ public class ProgressStartTests
 	[Fact]
 	public void DailyTasksProgressFromCoinsCollectedAndGemsSpentAndTheirPointsFillTheChestThatIsClaimed()
 	{
+		string folder = PlayTests.Folder();
 		PlayTests.Fresh(() =>
 		{
 			PlayTests.Menu();
@@ -132,7 +133,14 @@ public class ProgressStartTests
 			Press("DailyTaskChestClaimButton");
 			Assert.True(ShopManager.Instance.ChestOpeningPanel.gameObject.activeInHierarchy);
 			Assert.Equal("COMMON_CHEST", ShopManager.Instance.ChestOpeningPanel.ChestsConfigs.Single().ChestName);
-		});
+			Assert.Equal(0, GameData.Instance.FinishedTrophiesAmount[GameData.Instance.getTrophies().BronzeTier]); // the daily tasks are no trophies to collect
+		}, folder);
+		PlayTests.Fresh(() => // the bronze count found again on the next start
+		{
+			Scenes.Start();
+			PlayTests.Until(() => Object.FindObjectOfType<MenuStateManager>() != null, 900);
+			Assert.Equal(0, GameData.Instance.FinishedTrophiesAmount[GameData.Instance.getTrophies().BronzeTier]);
+		}, folder);
 	}
 
 	[Fact]

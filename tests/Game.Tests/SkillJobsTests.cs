@@ -332,7 +332,7 @@ public class SkillJobsTests : System.IDisposable
 		FrameLoop.Run(200);
 		Assert.Equal(2, gameData.getPlayerRankLevel());
 		Assert.Equal("10 / 2500", hud.rankPointsAmountText.text);
-		Assert.EndsWith("RANK_2", hud.currentRankTitle.text);
+		Assert.Equal("PRIVATE", hud.currentRankTitle.text);
 		Assert.True(hud.RankUpPopup.activeSelf);
 
 		var panel = Scenes.Add<RankPanelHandler>();

@@ -356,7 +356,7 @@ public class GameData : MonoBehaviour
             }
 
             var trophy = (Trophy)trophies[savedIDs[i]];
-            if (trophy.IsFinished())
+            if (trophy.IsFinished() && !trophy.isDailyTask)
             {
                 FinishedTrophiesAmount[trophy.Tier]++;
             }

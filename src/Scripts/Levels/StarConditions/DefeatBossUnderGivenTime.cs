@@ -47,7 +47,8 @@ public class DefeatBossUnderGivenTime : StarConditionScript
     {
 	    if (_boss == null)
 	    {
-		    _boss = FindObjectOfType<BossEnemyHandler>()?.gameObject;
+		    BossEnemyHandler bossEnemyHandler = FindObjectOfType<BossEnemyHandler>();
+		    _boss = bossEnemyHandler ? bossEnemyHandler.gameObject : null;
 		    if (_boss)
 		    {
 			    _boss.GetComponent<HealthHandler>().addOnDeathCallback(bossDefeated);

@@ -124,7 +124,8 @@ public class FinalDamageStarCondition : StarConditionScript
 	    
 	    if (_bossHealthHandler == null)
 	    {
-		    GameObject boss = FindObjectOfType<BossEnemyHandler>()?.gameObject;
+		    BossEnemyHandler bossEnemyHandler = FindObjectOfType<BossEnemyHandler>();
+		    GameObject boss = bossEnemyHandler ? bossEnemyHandler.gameObject : null;
 		    if (boss)
 		    {
 			    _bossHealthHandler = boss.GetComponent<HealthHandler>();
