@@ -270,9 +270,13 @@ namespace Game.Tests
 		[Fact]
 		public void ThePauseButtonStopsTheLevelResumeRunsItAgainAndExitLeavesForTheMenu()
 		{
-			Fresh(() =>
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
 			{
-				LevelController level = Play(MapAfterTheFirstMission(), 2);
+				GalaxyMapPanel map = MapAfterTheFirstMission();
+				Scenes.Type("setWeapon " + (int)WeaponIds.MACHINE_GUN);
+				LevelController level = Play(map, 2);
+				GameObject.Find("AttackButton").GetComponent<AttackButton>().OnPointerDown(null); // its bullets in flight as the level goes
+				ListConfig<PoolSpecs, PoolIds>.getFromPool(PoolIds.POOLED_COLLECTIBLE_COIN_SMALL).transform.position = level.player.transform.position + new Vector3(40, 0, 0); // a coin on the ground
 				Button pause = GameObject.Find("PauseButton").GetComponent<Button>();
 				pause.onClick.Invoke();
 				FrameLoop.Run(2);
@@ -289,7 +293,8 @@ namespace Game.Tests
 				Map();
 				Assert.Equal(1f, Time.timeScale);
 				Assert.Equal(LevelEndState.STATE_CANCELLED, GameData.Instance.getReturningFromLevelState());
-			});
+				FrameLoop.Run(120); // nothing of the level runs in the menu
+			})));
 		}
 
 		[Fact]

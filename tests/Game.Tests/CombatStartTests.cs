@@ -231,7 +231,8 @@ public class CombatStartTests
 				PlayTests.Press("MissionPlayButton");
 				PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null, 900);
 				GameObject player = LevelController.Instance.player;
-				HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 4)), behind = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(0, 0, 6.5f));
+				// beside the player, which turns to its target: the shotgun's and machine gun's spread is aimed along its forward
+				HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, player.transform.right * 4), behind = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, player.transform.right * 6.5f);
 				string bullet = GameData.Instance.getActiveWeapon().resourcePath.Split('/').Last() + "(Clone)";
 				Attack().OnPointerDown(null);
 				PlayTests.Until(() => Object.FindObjectsOfType<BulletHandler>().Count(b => b.name == bullet) >= pellets, 30); // the shotgun's five pellets at once
@@ -254,11 +255,19 @@ public class CombatStartTests
 		PlayTests.Fresh(() =>
 		{
 			GameObject player = Mission(new[] { EquipmentIds.MINEFIELD });
-			Use(0);
-			PlayTests.Until(() => Object.FindObjectsOfType<ProximityExploder>().Length == 3, 60);
-			HealthHandler infantry = Spawn(EnemyIds.ENEMY_JUNGLE_INFANTRY, player, new Vector3(0, 0, -10));
-			PlayTests.Until(() => infantry.isDead(), 300);
-			Assert.Equal(2, Object.FindObjectsOfType<ProximityExploder>().Length); // the others still wait for an enemy or their time
+			Play.Scenes.Type("god"); // the player beside its mines lives through them
+			for (int use = 0; use < 2; use++) // the second use's mines, back from the pool, as the first's
+			{
+				Use(0);
+				PlayTests.Until(() => Object.FindObjectsOfType<ProximityExploder>().Length == 3, 60);
+				HealthHandler infantry = Spawn(EnemyIds.ENEMY_JUNGLE_INFANTRY, player, new Vector3(0.5f, 0, -1)); // beside a mine
+				FrameLoop.Run(30);
+				Assert.Equal(3, Object.FindObjectsOfType<ProximityExploder>().Length); // not armed before it has landed
+				PlayTests.Until(() => infantry.isDead(), 300);
+				Assert.Equal(2, Object.FindObjectsOfType<ProximityExploder>().Length); // the others still wait for an enemy or their time
+				PlayTests.Until(() => Object.FindObjectsOfType<ProximityExploder>().Length == 0, 300);
+				FrameLoop.Run(900); // the cooldown
+			}
 		});
 	}
 

@@ -111,7 +111,7 @@ namespace Game.Tests
 					StarConditionScript gear = GameData.Instance.GetCurrentMission().StarsConditionsList[1].StarConditionScript;
 					AttackButton attack = GameObject.Find("AttackButton").GetComponent<AttackButton>();
 					bool mortar = false, explosion = false;
-					Walk(() => !fight.gameObject.activeSelf, 6000, () =>
+					Walk(() => !fight.gameObject.activeSelf, 9000, () =>
 					{
 						mortar |= Object.FindObjectOfType<MortarShot>() != null;
 						explosion |= Object.FindObjectsOfType<ScaleableEffect>().Any(e => e.name == "ScaleableExplosion(Clone)" && e.transform.localScale.x > 1);

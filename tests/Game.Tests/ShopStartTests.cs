@@ -233,4 +233,41 @@ public class ShopStartTests
 			Assert.Matches("^" + string.Format(Localizer.text("ENDS_IN"), "(24:00:00|23:59:5.)") + "$", offer.TimeLeftText.text);
 		});
 	}
+
+	/// <summary>Whether the tile (a free chest: its place in its tile) stands in the shop's view, as it is scrolled.</summary>
+	static bool InView(string tile)
+	{
+		Transform t = GameObject.Find(tile).transform, content = GameObject.Find("ShopContent").transform;
+		float x = content.localPosition.x + t.localPosition.x + (t.parent == content ? 0 : t.parent.localPosition.x);
+		return x >= 0 && x <= GameObject.Find("ShopScrollView").GetComponent<RectTransform>().rect.width;
+	}
+
+	[Fact]
+	public void TheShopsCountersAndADragBringEachTileIntoViewAndTheDragStopsAtTheEnds()
+	{
+		Fresh(() =>
+		{
+			Shop();
+			NotificationCounter counter = GameObject.Find("ShopScrollView").GetComponent<NotificationCounter>();
+			Assert.Equal(6300, GameObject.Find("ShopContent").GetComponent<RectTransform>().sizeDelta.x); // the achievement offer's tile hidden, its room taken
+			Assert.True(InView("SpecialOfferTile") && InView("CustomOfferTile") && InView("SmallHCTile") && !InView("FreeCoinsTile"));
+			Assert.Equal("4", counter.RightCounterText.text); // the free coins and gems, two free chests
+			Press("RightNotificationCounter");
+			FrameLoop.Run(60);
+			Assert.True(InView("FreeCoinsTile") && InView("FreeGemsTile"));
+
+			ScrollRect scroll = GameObject.Find("ShopScrollView").GetComponent<ScrollRect>();
+			scroll.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(-10000, 0) });
+			Assert.Equal(1, scroll.horizontalNormalizedPosition); // at the end, not past it
+			Assert.True(InView("OfferwallTile") && InView("SpecialChestTile") && InView("FreeChest0") && InView("FreeChest1"));
+			FrameLoop.Run(30);
+			Assert.Equal("2", counter.LeftCounterText.text); // the free coins and gems, now on the left
+			Press("LeftNotificationCounter");
+			FrameLoop.Run(60);
+			Assert.True(InView("FreeGemsTile"));
+			scroll.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(10000, 0) });
+			Assert.Equal(0, scroll.horizontalNormalizedPosition);
+			Assert.True(InView("SpecialOfferTile"));
+		});
+	}
 }

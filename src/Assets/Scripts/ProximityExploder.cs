@@ -19,6 +19,11 @@ public class ProximityExploder : SelfExploder {
 		}
 	}
 
+	public override void reset() {
+		base.reset();
+		onGround = false;
+	}
+
 	protected override void Update() {
 		// if you are close to target and active, blow up!
 		GameObject target = null;

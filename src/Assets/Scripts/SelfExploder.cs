@@ -205,7 +205,7 @@ public class SelfExploder : BulletHitReaction, IResetable {
 		}
 	}
 
-	public void reset() {
+	public virtual void reset() {
 		_hasExploded = false;
 		_lifeStart = Time.time;
 		_lineRadius = 0;

@@ -38,7 +38,7 @@ namespace UnityEngine.AI
 		public bool isStopped { get; set; }
 		public Vector3 velocity { get; set; }
 		Vector3 target;
-		public Vector3 destination { get { return target; } set { SetDestination(value); } }
+		public Vector3 destination { get { return hasDestination ? target : transform.position; } set { SetDestination(value); } } // with no path, where it stands, as Unity's
 
 		public bool SetDestination(Vector3 target) { this.target = target; hasDestination = true; return true; }
 		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) { return NavMesh.CalculatePath(transform.position, targetPosition, NavMesh.AllAreas, path); }

@@ -36,8 +36,10 @@ namespace UnityEngine.UI
 		public virtual void OnDrag(PointerEventData eventData)
 		{
 			if (content == null) return;
-			content.anchoredPosition += eventData.delta;
-			Vector2 room = Room, at = content.anchoredPosition;
+			Vector2 room = Room, at = content.anchoredPosition + eventData.delta;
+			// kept within the ends where the content reaches beyond the view, as Unity's comes back to them
+			at = new Vector2(room.x > 0 ? Mathf.Clamp(at.x, -room.x, 0) : at.x, room.y > 0 ? Mathf.Clamp(at.y, 0, room.y) : at.y);
+			content.anchoredPosition = at;
 			Scroll(new Vector2(room.x > 0 ? -at.x / room.x : position.x, room.y > 0 ? 1f - at.y / room.y : position.y));
 		}
 		public virtual void OnEndDrag(PointerEventData eventData) { }

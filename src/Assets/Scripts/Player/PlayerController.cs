@@ -96,4 +96,19 @@ public class PlayerController : MonoBehaviour
             attackHandler.setClosestTarget();
         }
     }
+
+    // The player turns to the target it fires at, whichever way it walks: the shotgun's and machine gun's spread is aimed along its forward.
+    void LateUpdate()
+    {
+        AttackHandler attackHandler = GetComponent<AttackHandler>();
+        if (attackHandler && attackHandler.isFiring() && attackHandler.getTarget() != null)
+        {
+            Vector3 toTarget = attackHandler.getTarget().transform.position - transform.position;
+            toTarget.y = 0f;
+            if (toTarget != Vector3.zero)
+            {
+                transform.forward = toTarget;
+            }
+        }
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TId> where TId : struct, Enum
 {
@@ -8,10 +9,29 @@ public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TI
 
     public TSpecs[] specs;
     public Dictionary<TId, GameObject[]> pool = new Dictionary<TId, GameObject[]>();
+    private HashSet<GameObject> handedOut = new HashSet<GameObject>();
 
     protected virtual void Awake()
     {
         instance = this;
+        SceneManager.sceneUnloaded -= levelUnloaded;
+        SceneManager.sceneUnloaded += levelUnloaded;
+    }
+
+    // As the level's scene goes, what the pools handed out in it (coins on the ground, enemies, bullets) goes back to them: none of it runs without its level.
+    private static void levelUnloaded(Scene scene)
+    {
+        if (scene.name != "Game" || instance == null)
+        {
+            return;
+        }
+        foreach (GameObject obj in instance.handedOut)
+        {
+            if (obj != null)
+            {
+                obj.SetActive(false);
+            }
+        }
     }
 
     protected void createPools(Transform parent)
@@ -67,11 +87,11 @@ public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TI
             {
                 obj.SetActive(true);
                 HealthHandler health = obj.GetComponent<HealthHandler>();
-                if (health != null && health.isDead())
+                if (!instance.handedOut.Add(obj) && (health == null || health.isDead()))
                 {
                     foreach (IResetable resetable in obj.GetComponentsInChildren<IResetable>())
                     {
-                        resetable.reset(); // a pooled enemy that died comes back as new
+                        resetable.reset(); // a pooled object used before (a mine that exploded, an enemy that died) comes back as new
                     }
                 }
                 return obj;
@@ -79,6 +99,7 @@ public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TI
         }
         GameObject created = instance.createInstance(getSpecs(id), instance.transform);
         instance.pool[id] = append(objects, created);
+        instance.handedOut.Add(created);
         created.SetActive(true);
         return created;
     }
