@@ -308,6 +308,11 @@ namespace Game.Tests
 				Planet(map, 2).PlanetSelectButton.onClick.Invoke();
 				Assert.Equal("Your current mission is on planet 1", map.NextPlanetToPlayHint.HintText.text);
 				Assert.False(map.PlanetDetailsPopup.gameObject.activeSelf);
+				CanvasGroup hint = map.NextPlanetToPlayHint.GetComponent<CanvasGroup>();
+				FrameLoop.Run(135); // shown for two seconds, then it fades
+				Assert.True(hint.gameObject.activeInHierarchy && hint.alpha > 0 && hint.alpha < 1);
+				FrameLoop.Run(60);
+				Assert.False(hint.gameObject.activeSelf);
 
 				Scenes.Type("unLvl 1");
 				map = Map(map);

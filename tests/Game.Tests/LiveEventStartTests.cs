@@ -81,6 +81,7 @@ public class LiveEventStartTests
 			var rewards = ((LiveEventsHordeInfoPanelHandler)panel.CurrentInfoPanel).RewardProgressBarHandler.rewardContainers;
 			Assert.Equal(new[] { "x100", "x5", "x1" }, rewards.Select(r => r.rewardAmount.text));
 			Assert.Equal(new[] { "+5 RANK POINTS", "+10 RANK POINTS", "+15 RANK POINTS" }, rewards.Select(r => r.RankPointsTextRef.text));
+			Assert.Equal(new[] { "COMMON 80%", "RARE 20%" }, panel.CurrentInfoPanel.TokensContainer.GetComponentsInChildren<LiveEventTokenHandler>().Select(t => t.RarityText.text + " " + t.AmountText.text)); // its chest's cards
 			var button = GameObject.Find("LiveEventsButton").GetComponent<LiveEventsTimerHandler>();
 			Assert.False(button.TimerRoot.activeSelf); // not beside the panel that shows the time
 			Press("PlayButton", panel.transform.root.Find("NavigationBar"));

@@ -175,6 +175,11 @@ public class ProgressStartTests
 			Type("addCoins 900");
 			Press("GearButton");
 			Press("MINEFIELD");
+			SkillsDescriptionHandler description = GameObject.Find("GearDescription").GetComponent<SkillsDescriptionHandler>();
+			CurrencyDisplay price = GameObject.Find("GearUnlockCost").GetComponent<CurrencyDisplay>(); // in the locked card's panel
+			Assert.Equal(("MINEFIELD", "Lays mines that blow up under the enemies"), (description.HeaderText.text, description.DescriptionText.text));
+			Assert.Equal("Rarity: <color=#3380FFFF>RARE</color>", description.StatsText.text);
+			Assert.Equal(("300", "Coins"), (price.AmountText.text, price.Icon.sprite.name));
 			Press("GearUnlockButton");
 			Press("GearEquipButton");
 			Press("EquipSlot2");
@@ -183,6 +188,7 @@ public class ProgressStartTests
 			Press("GearEquipButton");
 			Press("EquipSlot0");
 			Press("GearUpgradeButton");
+			Assert.Equal("EPIC", Object.FindObjectOfType<SkillUpgradePopup>().CardHolder.GetComponentInChildren<SkillCardHandler>().RarityText.text);
 			Press("SkillUpgradeButton"); // without its card, with the coins
 			Press("SkillUpgradeCloseButton");
 
@@ -321,6 +327,10 @@ public class ProgressStartTests
 		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
 		{
 			PlayTests.Menu();
+			Type("addCoins 2000");
+			Press("SkillsButton");
+			Press("PASSIVE_MELEE_DAMAGE_RETURN");
+			Press("SkillsUnlockButton"); // a galactic skill, whose cards a trophy gives
 			Type("tropall 1000");
 			Press("TrophyRoomButton");
 			ShopOfferPopupHandler offer = Object.FindObjectOfType<ShopOfferPopupHandler>();
@@ -360,6 +370,10 @@ public class ProgressStartTests
 		PlayTests.Fresh(() =>
 		{
 			PlayTests.Menu();
+			Type("addCoins 2000");
+			Press("SkillsButton");
+			Press("PASSIVE_MELEE_DAMAGE_RETURN");
+			Press("SkillsUnlockButton"); // a galactic skill, whose cards a trophy gives
 			Type("tropall 1000");
 			Press("TrophyRoomButton");
 			FrameLoop.Run(60);
@@ -372,6 +386,7 @@ public class ProgressStartTests
 			PlayTests.OpenTheReward();
 			Assert.False(GameData.Instance.getSkills().PassiveHealthRegeneration.IsLocked());
 			Assert.True(GameObject.Find("TrophyCardsPanel").activeSelf); // then the trophy's cards
+			Assert.True(GameData.Instance.getTokenCount("PASSIVE_MELEE_DAMAGE_RETURN") > 0);
 		});
 	}
 

@@ -191,6 +191,40 @@ public class ShopStartTests
 	}
 
 	[Fact]
+	public void OnceSkillsOfEveryRarityAreUnlockedChestsDealCardsOfEachAndTheShopsCardsCostWhatTheirRarityAsks()
+	{
+		Fresh(() =>
+		{
+			MenuStateManager menu = Menu();
+			Scenes.Type("addCoins 2800");
+			Scenes.Type("addGems 1200");
+			FrameLoop.Run(3);
+			foreach (var (panel, skill) in new[] { ("Gear", "MINEFIELD"), ("Gear", "ORBITAL_STRIKE"), ("Skills", "PASSIVE_MELEE_DAMAGE_RETURN") }) // rare, epic, galactic
+			{
+				Game.Tests.PlayTests.Press(panel + "Button");
+				Game.Tests.PlayTests.Press(skill);
+				Game.Tests.PlayTests.Press(panel + "UnlockButton");
+			}
+			Game.Tests.PlayTests.Press("ShopButton");
+			Press("RerollButton"); // the cards dealt anew among the unlocked skills
+			FrameLoop.Run(10);
+			ShopCardsTileHandler tile = GameObject.Find("CardsTile").GetComponent<ShopCardsTileHandler>();
+			var costs = new System.Collections.Generic.Dictionary<RarityIds, int> { { RarityIds.COMMON, tile.CommonCardCost }, { RarityIds.RARE, tile.RareCardCost }, { RarityIds.EPIC, tile.EpicCardCost }, { RarityIds.GALACTIC, tile.GalacticCardCost } };
+			Assert.All(tile.ShopCardHandlers.Where(card => card.gameObject.activeSelf), card => Assert.Equal(costs[card.GetComponentInChildren<SkillCardHandler>().Skill.UpgradePrices], int.Parse(card.PriceText.text)));
+
+			var dealt = new System.Collections.Generic.HashSet<RarityIds>();
+			for (int chest = 0; chest < 20 && dealt.Count < 4; chest++) // the rare chest's frequencies: common 1, rare 1, epic 0.5, galactic 0.25
+			{
+				Press("SpecialChestTile");
+				Press("ChestBuyButton");
+				dealt.UnionWith(OpenChest(menu).CardsGrid.GetComponentsInChildren<SkillCardHandler>().Select(card => card.Skill.UpgradePrices));
+				Press("ChestContinueButton");
+			}
+			Assert.Equal(4, dealt.Count);
+		});
+	}
+
+	[Fact]
 	public void FreeChestsOpenWhenReadyAndOneNotYetReadyRefuses()
 	{
 		Fresh(() =>

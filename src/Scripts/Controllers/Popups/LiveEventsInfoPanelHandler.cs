@@ -58,6 +58,15 @@ public class LiveEventsInfoPanelHandler : MonoBehaviour // This one is the info 
     protected virtual void SetUpInfo()
     {
         PanelTitleText.text = string.Format(Localizer.text("LIVE_EVENTS_INFO_TITLE"), string.Empty);
+
+        if (RewardChest == null)
+            return;
+        float sum = RewardChest.CommonTokenFrequency + RewardChest.RareTokenFrequency + RewardChest.EpicTokenFrequency + RewardChest.GalacticTokenFrequency;
+        int percentageSet = 0;
+        CreateToken(RarityIds.COMMON, RewardChest.CommonTokenFrequency, sum, ref percentageSet);
+        CreateToken(RarityIds.RARE, RewardChest.RareTokenFrequency, sum, ref percentageSet);
+        CreateToken(RarityIds.EPIC, RewardChest.EpicTokenFrequency, sum, ref percentageSet);
+        CreateToken(RarityIds.GALACTIC, RewardChest.GalacticTokenFrequency, sum, ref percentageSet);
     }
 
     private void OnEnable()
