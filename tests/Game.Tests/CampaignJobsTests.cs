@@ -85,7 +85,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Plays the level as a player does until its victory: the stick toward the current objective's arrow, and from its point (or without one) toward the objective
-		/// itself (its part under way, for one of several parts), and while an enemy is in reach another finger holds the attack button, lifted before the gun overheats and while a horde is lured onto its bomb.</summary>
+		/// itself (its part under way, for one of several parts), and while an enemy is in reach another finger holds the attack button, lifted before the gun overheats and while a horde is lured onto its bomb; with nothing in sight where it stands, it steps aside now and then.</summary>
 		static void Fight(LevelController level)
 		{
 			Transform player = level.player.transform;
@@ -102,6 +102,7 @@ namespace Game.Tests
 				bool enemy = gun.getClosestTarget() != null && heat.WeaponTemperature < 0.8f * heat.OverheatWeaponTemperature && !(objective is GatherHorde);
 				if (enemy != attack.isPressed()) { if (enemy) attack.OnPointerDown(null); else attack.OnPointerUp(null); }
 				Vector2 stick = way.magnitude < 1 ? Vector2.zero : (Vector2)(Quaternion.Euler(0, 0, 45) * new Vector3(way.x, way.z, 0).normalized);
+				if (stick == Vector2.zero && !enemy && !(objective is GatherHorde) && frame % 120 < 20) stick = Vector2.right; // with nothing in sight, a step aside: an enemy pressed against the player is out of its gun's sight
 				Input.touches = new[] { frame == 0 ? new Touch { fingerId = 1, position = new Vector2(300, 200), phase = TouchPhase.Began } : new Touch { fingerId = 1, position = new Vector2(300, 200) + 200 * stick, phase = TouchPhase.Moved } };
 				FrameLoop.Step();
 			}
@@ -201,6 +202,8 @@ namespace Game.Tests
 				Assert.True(results.successScreen.activeSelf);
 				Assert.Equal(new[] { "Finish the mission within 05:00", "Keep at least 50% health", "Don't get hit" }, results.starContainers.Select(s => s.description.text));
 				Assert.True(results.starContainers[0].starIconSuccess.gameObject.activeInHierarchy);
+				Assert.All(results.starContainers, s => Assert.True(s.description.color.a > 0 && s.flagImage.color.a > 0)); // painted in visible colours
+				Assert.Equal(results.starContainers.Select(s => s.starIconSuccess.gameObject.activeInHierarchy), results.starContainers.Select(s => s.flagImage.color == results.starContainers[0].flagImage.color)); // a won flag unlike a failed one
 				int won = profile.getSessionMandatoryObjectivesCoins() + profile.getSessionOptionalObjectivesCoins() + profile.getSessionEnemyCoins();
 				Assert.Equal("+" + won, results.totalCoins.text);
 				Assert.Equal(coins + won, profile.getCoins());
@@ -265,6 +268,34 @@ namespace Game.Tests
 				Assert.True(level.gameRunning);
 				Assert.Equal(gems + 10 - failure.ReviveForHCAmount, GameData.Instance.getGems());
 			});
+		}
+
+		/// <summary>The player falls beside the living boss of the level: its failure screen shows.</summary>
+		static FailureScreenHandler FallBesideTheBoss(LevelController level)
+		{
+			Until(() => Object.FindObjectOfType<BossEnemyHandler>() != null, 600);
+			HealthHandler health = level.player.GetComponent<HealthHandler>();
+			health.getHit(Vector3.zero, health.getMaxHealth() * 2, DamageType.TYPE_DEFAULT, null, true, "Grenade");
+			FailureScreenHandler failure = level.resultsScreen.failureScreen;
+			Until(() => failure.gameObject.activeSelf, 300);
+			return failure;
+		}
+
+		[Fact]
+		public void ALostBossMissionIsRetriedThenLeftFromItsFailureScreenWithNoException()
+		{
+			Assert.Equal(SignatureCheck, Exceptions(Fresh(() =>
+			{
+				Menu();
+				GalaxyMapPanel map = Map();
+				Scenes.Type("unLvl 13");
+				LevelController level = Play(Map(map), 2); // the ice boss's planet
+				Press(FallBesideTheBoss(level).transform, "RestartButton"); // the boss, put away as its level goes, shakes no camera that is gone
+				Until(() => LevelController.Instance != null && LevelController.Instance != level, 900);
+				Press(FallBesideTheBoss(LevelController.Instance).transform, "FailureContinueButton");
+				Map();
+				FrameLoop.Run(120);
+			})));
 		}
 
 		[Fact]

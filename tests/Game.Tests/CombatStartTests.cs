@@ -145,12 +145,19 @@ public class CombatStartTests
 			Image time = Object.FindObjectOfType<HealthBarElement>().timerFill;
 			Assert.True(time.gameObject.activeInHierarchy);
 			PlayTests.Until(() => time.fillAmount < 0.9f, 120);
+			TurretShootingHandler gun = turret.GetComponent<TurretShootingHandler>(); // a target that left its range gives way to one in it
+			HealthHandler away = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, turret.gameObject, new Vector3(0, 0, 10));
+			PlayTests.Until(() => gun.getTarget() == away.gameObject, 60);
+			away.transform.position += new Vector3(0, 0, 30);
+			HealthHandler near = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, turret.gameObject, new Vector3(2.5f, 0, 0));
+			PlayTests.Until(() => near.isDead(), 120); // six shots of its rifle, one each 0.2 s
 
 			float hurt = health.getHealth();
 			Use(2);
 			PlayTests.Until(() => health.getHealth() > hurt, 60);
 			Assert.Equal(new[] { 1, 1, 1 }, new[] { 0, 1, 2 }.Select(GameData.Instance.getItemUsed));
 			Assert.True(LevelController.Instance.skillSlots.All(slot => slot.isInCooldown()));
+			PlayTests.Until(() => !turret.gameObject.activeSelf, 600); // its time over, it goes (PlayerSpawned's animated deactivation)
 		});
 	}
 
@@ -242,6 +249,33 @@ public class CombatStartTests
 				Assert.Equal(weapon == WeaponIds.FLAMETHROWER, tank.GetComponent<StatusEffectHandler>().isEffectActive(StatusEffectIds.STATUS_STAGGERED));
 				Attack().OnPointerUp(null);
 				Assert.Equal(weapon, player.GetComponent<PlayerShootingHandler>().getSpecs().id);
+				Play.Scenes.Type("loadscene MainMenu");
+				PlayTests.Until(() => Deeplink.Instance != null, 900);
+				FrameLoop.Run(60);
+			}
+		});
+	}
+
+	[Fact]
+	public void WalkingAwayFromAnEnemyWhileFiringThePlayerTurnsBackToItAndEachWeaponsShotsHitIt()
+	{
+		PlayTests.Fresh(() =>
+		{
+			PlayTests.Menu();
+			foreach (WeaponIds weapon in new[] { WeaponIds.SHOTGUN, WeaponIds.HAND_CANNON, WeaponIds.MACHINE_GUN })
+			{
+				Play.Scenes.Type("setWeapon " + (int)weapon);
+				PlayTests.Press("PlanetSelectButton", "Planet 1");
+				PlayTests.Press("MissionPlayButton");
+				PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null, 900);
+				GameObject player = LevelController.Instance.player;
+				player.GetComponent<EnemySpawner>().SetSpawnerActive(false);
+				HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(-3, 0, 3)); // behind the walk to the screen's right
+				Attack().OnPointerDown(null);
+				Drag(90); // the character turns to its walk a little each frame (ThirdPersonCharacter's turn speeds), the player back to its target
+				Attack().OnPointerUp(null);
+				Assert.True(Vector3.Distance(tank.transform.position, player.transform.position) > 5); // walked away
+				Assert.True(tank.getHealth() < tank.getMaxHealth(), weapon + " missed");
 				Play.Scenes.Type("loadscene MainMenu");
 				PlayTests.Until(() => Deeplink.Instance != null, 900);
 				FrameLoop.Run(60);

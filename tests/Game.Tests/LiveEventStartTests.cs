@@ -153,6 +153,38 @@ public class LiveEventStartTests
 		});
 	}
 
+	[Fact]
+	public void TheRunningBossFightIsPlayedFromItsTileForItsFeeToTheBossesDeathAndItsTimeReachesItsLeaderboard()
+	{
+		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
+		{
+			SwimServer.AddTournament(2, "BossFight", SwimServer.Now - 600, SwimServer.Now + 604800, 1, 2, 3); // the server's week: the boss fight runs, the horde comes next
+			SwimServer.AddTournament(1, "Horde", SwimServer.Now + 604800, SwimServer.Now + 1209600, 1, 2, 3);
+			PlayTests.Menu();
+			Scenes.Type("addCoins 150");
+			Press("PlayButton", Tile<LiveEventsBossFightTileHandler>(Panel()));
+			Press("EntranceStartButton");
+			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+			Assert.Equal((50, "BossFightMission"), (GameData.Instance.getCoins(), GameData.Instance.GetCurrentMission().name));
+			PlayTests.Until(() => Object.FindObjectOfType<BossEnemyHandler>() != null, 600);
+			HealthHandler boss = Object.FindObjectOfType<BossEnemyHandler>().GetComponent<HealthHandler>();
+			Assert.False(boss.GetComponentInChildren<ParticleSystem>().emission.enabled); // its aura, quiet in a live event's fight
+			Scenes.Type("god");
+			Scenes.Type("dmg 3000");
+			FrameLoop.Run(2);
+			GameObject.Find("AttackButton").GetComponent<AttackButton>().OnPointerDown(null);
+			PlayTests.Until(() => boss.isDead(), 60 * 60); // it comes to the player, who shoots it down
+			LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
+			PlayTests.Until(() => results.continueButton.interactable, 900);
+			PlayerRecord global = null;
+			LeaderboardController.Instance.getPlayerScore(901, (ok, record) => global = record);
+			FrameLoop.Run(2);
+			Assert.Equal((int)(results.liveEventTimer.getTime() * 100), global.Score);
+			Assert.Equal(results.leaderboardsResultPopupScript.currentScore.text, results.leaderboardHandler.local.playersContainer.GetComponentInChildren<LeaderboardPlayerHandler>().Time.text);
+			Assert.Equal((1, true), (GameData.Instance.getLiveEventProgress(0), GameData.Instance.isLiveEventFinished(0)));
+		})));
+	}
+
 	/// <summary>The game started, and once checked in to SWIM, the horde's tournament ended (SWIM's message) with the player second; in the menu.</summary>
 	static void StartAfterTheHordesEnd()
 	{

@@ -181,6 +181,8 @@ public class ProgressStartTests
 			Assert.Equal("Rarity: <color=#3380FFFF>RARE</color>", description.StatsText.text);
 			Assert.Equal(("300", "Coins"), (price.AmountText.text, price.Icon.sprite.name));
 			Press("GearUnlockButton");
+			Assert.Null(GameObject.Find("GearUnlockButton")); // gone with the locked card's panel: no second tap, no second charge
+			Assert.Equal(600, GameData.Instance.getCoins());
 			Press("GearEquipButton");
 			Press("EquipSlot2");
 			Press("ORBITAL_STRIKE");
@@ -374,6 +376,8 @@ public class ProgressStartTests
 			Press("SkillsButton");
 			Press("PASSIVE_MELEE_DAMAGE_RETURN");
 			Press("SkillsUnlockButton"); // a galactic skill, whose cards a trophy gives
+			Press("PASSIVE_HEALTH_REGENERATION");
+			Assert.True(GameObject.Find("SkillsLockedInfo") != null && GameObject.Find("SkillsUnlockCost") == null); // trophies unlock it: no price (on the unlock button, hidden)
 			Type("tropall 1000");
 			Press("TrophyRoomButton");
 			FrameLoop.Run(60);
@@ -421,7 +425,7 @@ public class ProgressStartTests
 			ShopAchievementOfferTileHandler tile = Object.FindObjectOfType<ShopAchievementOfferTileHandler>();
 			Assert.Equal("AchievementOfferEventRank2", GameData.Instance.CurrentlyDisplayedAchievementOffer);
 			Assert.Equal("ShopContent", tile.transform.parent.name);
-			Assert.Equal("SPECIAL OFFER", tile.HeaderText.text);
+			Assert.Equal(new[] { "SPECIAL OFFER" }, tile.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => t.Contains("OFFER"))); // one header, its name
 			Assert.Matches("^Ends in (24:00|23:59):", tile.TimeLeftText.text); // a day
 		});
 	}

@@ -95,6 +95,7 @@ public class ShopStartTests
 			Press("CoinsForGemsTile");
 			Assert.True(menu.NotEnoughCurrencyPopUp.gameObject.activeSelf);
 			Assert.Equal(string.Format(Localizer.text("NO_GEMS_POP_UP"), 50), menu.NotEnoughCurrencyPopUp.moneyLack.text);
+			Assert.Equal("Gems", menu.NotEnoughCurrencyPopUp.currencyImg.sprite.name);
 			Assert.Equal(50, GameData.Instance.getGems());
 			Assert.Equal(5000, GameData.Instance.getCoins());
 		});
@@ -111,11 +112,14 @@ public class ShopStartTests
 			FrameLoop.Run(3);
 			ShopCardHandler card = GameObject.Find("Card0").GetComponent<ShopCardHandler>();
 			Skill skill = card.GetComponentInChildren<SkillCardHandler>().Skill;
-			int price = int.Parse(card.PriceText.text), tokens = GameData.Instance.getTokenCount(skill.Id);
+			int full = int.Parse(card.PriceText.text);
+			GameData.Instance.addTokens(skill.Id, skill.GetAmountOfMissingTokens() - 1); // one card short of its max: the card offers one, for its share of the price
+			int price = int.Parse(card.PriceText.text);
+			Assert.True(price < full);
 
 			Press("BuyCard0");
 			Assert.Equal(1000 - price, GameData.Instance.getCoins());
-			Assert.True(GameData.Instance.getTokenCount(skill.Id) > tokens);
+			Assert.True(skill.AreAllTokensFound());
 
 			GameData.Instance.ShopTokenTimestamp -= 600;
 			FrameLoop.Step();

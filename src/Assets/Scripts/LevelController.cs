@@ -23,6 +23,7 @@ public class LevelController : MonoBehaviour
 
     public bool gameRunning;
     public Action AIKillCallback;
+    public static event Action LevelGoing; // the level's scene goes: raised while its objects still stand
 
     private Coroutine _endGameRoutine;
     private bool? _forcedResult;
@@ -75,6 +76,10 @@ public class LevelController : MonoBehaviour
     {
         if (_instance == this)
         {
+            if (LevelGoing != null)
+            {
+                LevelGoing();
+            }
             _instance = null;
         }
     }

@@ -94,9 +94,10 @@ public class ShopCardHandler : MonoBehaviour
 
     public void BuyCardClicked()
     {
-        if (GameData.Instance.getCoins() >= cardsCost)
+        int cost = (int)Mathf.Ceil((float)cardsCost / shopAmount * amountOfTokens); // the price that Refresh shows
+        if (GameData.Instance.getCoins() >= cost)
         {
-            GameData.Instance.spendCoins(cardsCost);
+            GameData.Instance.spendCoins(cost);
             GameData.Instance.AddBoughtCardsCount(amountOfTokens);
             GameData.Instance.addTokens(skill.Id, amountOfTokens);
             TrophiesManager.AddListTrophyProgress(
@@ -106,7 +107,7 @@ public class ShopCardHandler : MonoBehaviour
                 false
             );
             GameData.Instance.SendSkillStatusEvent();
-            SWRVE.SendPurchase("Shop_Card_" + GetRarityString(skill.UpgradePrices), "SC", cardsCost, 1);
+            SWRVE.SendPurchase("Shop_Card_" + GetRarityString(skill.UpgradePrices), "SC", cost, 1);
 
             iTween.Stop(cardHandler.gameObject);
             cardHandler.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f); 
@@ -123,7 +124,7 @@ public class ShopCardHandler : MonoBehaviour
         }
         else
         {
-            GameData.Instance.notEnoughCoinsForPurchase(cardsCost - GameData.Instance.getCoins());
+            GameData.Instance.notEnoughCoinsForPurchase(cost - GameData.Instance.getCoins());
         }    
     }
 

@@ -75,9 +75,10 @@ namespace Swim.Social
                         t.GetProperty("leagues").EnumerateArray().Select(l => l.GetInt32()).ToArray());
         }
 
-        // Each league of a tournament gets its own leaderboard.
+        // Each league of a tournament gets its own leaderboard; a tournament posted again under its id takes the place of the one before.
         public static void AddTournament(int id, string name, long startTime, long endTime, params int[] leagueIds)
         {
+            tournaments.RemoveAll(t => t.Id == id);
             uint lastBoard = boards.Keys.Concat(tournaments.SelectMany(t => t.Boards)).DefaultIfEmpty(0u).Max();
             tournaments.Add(new Tournament
             {

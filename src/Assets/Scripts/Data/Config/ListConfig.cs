@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TId> where TId : struct, Enum
 {
@@ -14,14 +13,14 @@ public class ListConfig<TSpecs, TId> : MonoBehaviour where TSpecs : IListItem<TI
     protected virtual void Awake()
     {
         instance = this;
-        SceneManager.sceneUnloaded -= levelUnloaded;
-        SceneManager.sceneUnloaded += levelUnloaded;
+        LevelController.LevelGoing -= levelGoing;
+        LevelController.LevelGoing += levelGoing;
     }
 
-    // As the level's scene goes, what the pools handed out in it (coins on the ground, enemies, bullets) goes back to them: none of it runs without its level.
-    private static void levelUnloaded(Scene scene)
+    // As the level goes, and while it still stands, what the pools handed out in it (coins on the ground, enemies, bullets) goes back to them: none of it runs without its level.
+    private static void levelGoing()
     {
-        if (scene.name != "Game" || instance == null)
+        if (instance == null)
         {
             return;
         }
