@@ -42,6 +42,24 @@ public class CombatStartTests
 
 	static AttackButton Attack() { return GameObject.Find("AttackButton").GetComponent<AttackButton>(); }
 
+	/// <summary>The first planet's mission started from the galaxy map with the weapon that the console's `setWeapon` set; the player once landed.</summary>
+	static GameObject MissionWith(WeaponIds weapon)
+	{
+		Play.Scenes.Type("setWeapon " + (int)weapon);
+		PlayTests.Press("PlanetSelectButton", "Planet 1");
+		PlayTests.Press("MissionPlayButton");
+		PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null, 900);
+		return LevelController.Instance.player;
+	}
+
+	/// <summary>Back to the menu (the console's `loadscene MainMenu`), once it has started.</summary>
+	static void BackToTheMenu()
+	{
+		Play.Scenes.Type("loadscene MainMenu");
+		PlayTests.Until(() => Deeplink.Instance != null, 900);
+		FrameLoop.Run(60);
+	}
+
 	static void Use(int slot) { LevelController.Instance.skillSlots[slot].GetComponent<Button>().onClick.Invoke(); }
 
 	[Fact]
@@ -233,11 +251,7 @@ public class CombatStartTests
 			PlayTests.Menu();
 			foreach (var (weapon, pellets) in new[] { (WeaponIds.SHOTGUN, 5), (WeaponIds.HAND_CANNON, 1), (WeaponIds.FLAMETHROWER, 1), (WeaponIds.MACHINE_GUN, 1) })
 			{
-				Play.Scenes.Type("setWeapon " + (int)weapon);
-				PlayTests.Press("PlanetSelectButton", "Planet 1");
-				PlayTests.Press("MissionPlayButton");
-				PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null, 900);
-				GameObject player = LevelController.Instance.player;
+				GameObject player = MissionWith(weapon);
 				// beside the player, which turns to its target: the shotgun's and machine gun's spread is aimed along its forward
 				HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, player.transform.right * 4), behind = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, player.transform.right * 6.5f);
 				string bullet = GameData.Instance.getActiveWeapon().resourcePath.Split('/').Last() + "(Clone)";
@@ -249,9 +263,7 @@ public class CombatStartTests
 				Assert.Equal(weapon == WeaponIds.FLAMETHROWER, tank.GetComponent<StatusEffectHandler>().isEffectActive(StatusEffectIds.STATUS_STAGGERED));
 				Attack().OnPointerUp(null);
 				Assert.Equal(weapon, player.GetComponent<PlayerShootingHandler>().getSpecs().id);
-				Play.Scenes.Type("loadscene MainMenu");
-				PlayTests.Until(() => Deeplink.Instance != null, 900);
-				FrameLoop.Run(60);
+				BackToTheMenu();
 			}
 		});
 	}
@@ -264,11 +276,7 @@ public class CombatStartTests
 			PlayTests.Menu();
 			foreach (WeaponIds weapon in new[] { WeaponIds.SHOTGUN, WeaponIds.HAND_CANNON, WeaponIds.MACHINE_GUN })
 			{
-				Play.Scenes.Type("setWeapon " + (int)weapon);
-				PlayTests.Press("PlanetSelectButton", "Planet 1");
-				PlayTests.Press("MissionPlayButton");
-				PlayTests.Until(() => LevelController.Instance != null && LevelController.Instance.player.GetComponent<ParachuteLandingAnimationHandler>() == null, 900);
-				GameObject player = LevelController.Instance.player;
+				GameObject player = MissionWith(weapon);
 				player.GetComponent<EnemySpawner>().SetSpawnerActive(false);
 				HealthHandler tank = Spawn(EnemyIds.ENEMY_JUNGLE_TANK, player, new Vector3(-3, 0, 3)); // behind the walk to the screen's right
 				Attack().OnPointerDown(null);
@@ -276,9 +284,7 @@ public class CombatStartTests
 				Attack().OnPointerUp(null);
 				Assert.True(Vector3.Distance(tank.transform.position, player.transform.position) > 5); // walked away
 				Assert.True(tank.getHealth() < tank.getMaxHealth(), weapon + " missed");
-				Play.Scenes.Type("loadscene MainMenu");
-				PlayTests.Until(() => Deeplink.Instance != null, 900);
-				FrameLoop.Run(60);
+				BackToTheMenu();
 			}
 		});
 	}

@@ -94,7 +94,7 @@ public class ShopCardHandler : MonoBehaviour
 
     public void BuyCardClicked()
     {
-        int cost = (int)Mathf.Ceil((float)cardsCost / shopAmount * amountOfTokens); // the price that Refresh shows
+        int cost = GetPrice();
         if (GameData.Instance.getCoins() >= cost)
         {
             GameData.Instance.spendCoins(cost);
@@ -151,10 +151,16 @@ public class ShopCardHandler : MonoBehaviour
             int aggregatedAmountOfTokens = skill.GetAggregatedAmountOfTokens();
             amountOfTokens = Mathf.Min(shopAmount, amountOfTokensNeededToMax - aggregatedAmountOfTokens);
             cardHandler.SetMultipleAmount(amountOfTokens);
-            PriceText.text = Mathf.Ceil((float)cardsCost / shopAmount * amountOfTokens).ToString();
+            PriceText.text = GetPrice().ToString();
             cardHandler.Refresh();
             BuyCardButton.SetActive(!skill.AreAllTokensFound());
         }
+    }
+
+    // The price of the cards offered: the card's share of the shop's price for its amount
+    private int GetPrice()
+    {
+        return (int)Mathf.Ceil((float)cardsCost / shopAmount * amountOfTokens);
     }
 
     public bool IsSlotLocked()
