@@ -114,7 +114,7 @@ public class LiveEventStartTests
 	}
 
 	[Fact]
-	public void AtTheHordesEndItsProgressIsKeptAndItsTimeReachesTheLeaderboardsWhosePopupShowsThePlayersPlaceAmongOthers()
+	public void AtTheHordesEndItsRewardsReachedArePaidOnceAndItsTimeReachesTheLeaderboardsWhosePopupShowsThePlayersPlaceAmongOthers()
 	{
 		PlayTests.Fresh(() =>
 		{
@@ -139,6 +139,7 @@ public class LiveEventStartTests
 			Assert.Equal((int)(results.liveEventTimer.getTime() * 100), global.Score);
 			Assert.Equal(1, GameData.Instance.getLiveEventProgress(0));
 			Assert.True(GameData.Instance.isLiveEventFinished(0));
+			Assert.Equal((100, 0, 5), (GameData.Instance.getCoins(), GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints())); // its first stage's reward
 
 			results.continueButton.OnPointerClick(null);
 			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
@@ -150,38 +151,95 @@ public class LiveEventStartTests
 			string[] top = board.GetComponentsInChildren<LiveEventTopPlayerObject>().Select(p => p.Name.text + " " + p.Points.text).ToArray();
 			Assert.Equal(("Ace 15:00.00", "Bolt 00:00.10"), (top[0], top[2]));
 			Assert.StartsWith(new string(GameData.Instance.getPlayerName().Take(8).ToArray()) + " 00:", top[1]); // the player's first time
+
+			Scenes.Type("god 1"); // the three stages: the first's reward is not paid again
+			results = LevelController.Instance.liveEventResults;
+			PlayTests.Until(() => results.continueButton.interactable, 100 * 60);
+			Assert.Equal((3, 100, 5, 30), (GameData.Instance.getLiveEventProgress(0), GameData.Instance.getCoins(), GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
+			results.continueButton.OnPointerClick(null);
+			ChestOpeningPanelHandler chest = LevelController.Instance.resultsScreen.chestOpeningPanel;
+			PlayTests.Until(() => chest.gameObject.activeSelf);
+			Assert.Equal("COMMON_CHEST", chest.ChestsConfigs[0].ChestName);
 		});
 	}
 
+	/// <summary>The boss fight entered from its tile for its fee: the player, beyond harm with a strong gun, waits the seconds given and then
+	/// fires at what comes until the fight is won; or, with no seconds given, falls at once.</summary>
+	static LiveEventSendLeaderboardScore FightTheBoss(int wait = -1)
+	{
+		Scenes.Type("addCoins 100");
+		Press("PlayButton", Tile<LiveEventsBossFightTileHandler>(Panel()));
+		Press("EntranceStartButton");
+		PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
+		if (wait < 0) return Fall();
+		Scenes.Type("god 1");
+		Scenes.Type("dmg 3000");
+		FrameLoop.Run(wait * 60 + 2);
+		GameObject.Find("AttackButton").GetComponent<AttackButton>().OnPointerDown(null);
+		LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
+		PlayTests.Until(() => results.continueButton.interactable, 240 * 60);
+		return results;
+	}
+
+	/// <summary>The league's rows of the results' leaderboard once the player's row has moved to its place: each rank, name and time.</summary>
+	static string[] Rows(LiveEventSendLeaderboardScore results)
+	{
+		FrameLoop.Run(600);
+		return results.leaderboardHandler.local.playersContainer.GetComponentsInChildren<LeaderboardPlayerHandler>().Select(r => r.Rank.text + " " + r.Name.text + " " + r.Time.text).OrderBy(r => r).ToArray();
+	}
+
 	[Fact]
-	public void TheRunningBossFightIsPlayedFromItsTileForItsFeeToTheBossesDeathAndItsTimeReachesItsLeaderboard()
+	public void TheRunningBossFightPaysEachOfItsRewardsOnceAndItsFasterWinRanksFirstAndIsPaidAtTheTournamentsEnd()
 	{
 		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
 		{
 			SwimServer.AddTournament(2, "BossFight", SwimServer.Now - 600, SwimServer.Now + 604800, 1, 2, 3); // the server's week: the boss fight runs, the horde comes next
 			SwimServer.AddTournament(1, "Horde", SwimServer.Now + 604800, SwimServer.Now + 1209600, 1, 2, 3);
+			SwimServer.SetScore(4, SwimServer.CreateAccount("Ace"), 7000); // the boss fight's first league: 01:10.00 and 10:00.00
+			SwimServer.SetScore(4, SwimServer.CreateAccount("Bolt"), 60000);
 			PlayTests.Menu();
-			Scenes.Type("addCoins 150");
-			Press("PlayButton", Tile<LiveEventsBossFightTileHandler>(Panel()));
-			Press("EntranceStartButton");
-			PlayTests.Until(() => SceneManager.GetActiveScene().name == "Game" && LevelController.Instance != null, 900);
-			Assert.Equal((50, "BossFightMission"), (GameData.Instance.getCoins(), GameData.Instance.GetCurrentMission().name));
-			PlayTests.Until(() => Object.FindObjectOfType<BossEnemyHandler>() != null, 600);
-			HealthHandler boss = Object.FindObjectOfType<BossEnemyHandler>().GetComponent<HealthHandler>();
-			Assert.False(boss.GetComponentInChildren<ParticleSystem>().emission.enabled); // its aura, quiet in a live event's fight
-			Scenes.Type("god");
-			Scenes.Type("dmg 3000");
-			FrameLoop.Run(2);
-			GameObject.Find("AttackButton").GetComponent<AttackButton>().OnPointerDown(null);
-			PlayTests.Until(() => boss.isDead(), 60 * 60); // it comes to the player, who shoots it down
-			LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
-			PlayTests.Until(() => results.continueButton.interactable, 900);
+			string me = GameData.Instance.getPlayerName();
+			LiveEventSendLeaderboardScore results = FightTheBoss(20); // the guards twice, then the boss
+			Assert.Equal((3, "BossFightMission"), (GameData.Instance.getLiveEventProgress(0), GameData.Instance.GetCurrentMission().name));
+			Assert.Equal((200, 10, 45), (GameData.Instance.getCoins(), GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
+			string slow = results.leaderboardsResultPopupScript.currentScore.text;
+			Assert.Equal(new[] { "1 Ace 01:10.00", "2 " + me + " " + slow, "3 Bolt 10:00.00" }, Rows(results));
+			results.continueButton.OnPointerClick(null);
+			ChestOpeningPanelHandler chest = LevelController.Instance.resultsScreen.chestOpeningPanel;
+			PlayTests.Until(() => chest.gameObject.activeSelf);
+			Assert.Equal("RARE_CHEST", chest.ChestsConfigs[0].ChestName);
+			chest.TapToOpen.GetComponent<Button>().onClick.Invoke();
+			PlayTests.Until(() => chest.ContinueButton.activeInHierarchy);
+			chest.ContinueButton.GetComponent<Button>().onClick.Invoke();
+			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
+			Assert.Equal(500, GameData.Instance.getCoins()); // the chest's coins
+
+			results = FightTheBoss(0);
 			PlayerRecord global = null;
 			LeaderboardController.Instance.getPlayerScore(901, (ok, record) => global = record);
 			FrameLoop.Run(2);
 			Assert.Equal((int)(results.liveEventTimer.getTime() * 100), global.Score);
-			Assert.Equal(results.leaderboardsResultPopupScript.currentScore.text, results.leaderboardHandler.local.playersContainer.GetComponentInChildren<LeaderboardPlayerHandler>().Time.text);
-			Assert.Equal((1, true), (GameData.Instance.getLiveEventProgress(0), GameData.Instance.isLiveEventFinished(0)));
+			string fast = results.leaderboardsResultPopupScript.currentScore.text;
+			Assert.True(string.CompareOrdinal(fast, slow) < 0);
+			Assert.Equal(new[] { "1 " + me + " " + fast, "2 Ace 01:10.00", "3 Bolt 10:00.00" }, Rows(results));
+			Assert.Equal((500, 10, 45), (GameData.Instance.getCoins(), GameData.Instance.getGems(), GameData.Instance.getPlayerRankPoints()));
+			results.continueButton.OnPointerClick(null);
+			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
+
+			results = FightTheBoss(); // lost at once: the boss alive, its short time is no kill's
+			Assert.Equal(new[] { "1 " + me + " " + fast, "2 Ace 01:10.00", "3 Bolt 10:00.00" }, Rows(results));
+			results.continueButton.OnPointerClick(null);
+			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
+
+			SwimServer.EndTournament(2);
+			FrameLoop.Pause(true); // the player comes back to the game, which reads SWIM's messages
+			FrameLoop.Pause(false);
+			PlayTests.Until(() => GameData.Instance.GetTournamentEndMessages().Count == 1);
+			Press("PlayButton", Object.FindObjectOfType<LiveEventsPanelHandler>().transform.root.Find("NavigationBar"));
+			var result = Tile<TournamentResultTileHandler>(Panel());
+			Assert.Equal(("1", fast), (result.playerTournamentPositionText.text, result.playerBestTimeText.text));
+			Press("ClaimButton", result);
+			Assert.Equal((800, 1, 25), (GameData.Instance.getCoins(), GameData.Instance.getPlayerRankLevel(), GameData.Instance.getPlayerRankPoints())); // the first place's 300 coins and 30 points: a rank up
 		})));
 	}
 
@@ -224,7 +282,7 @@ public class LiveEventStartTests
 	}
 
 	[Fact]
-	public void TheHordesLeaderboardsPopupSwitchesBetweenTheLeagueAndTheGlobalBoardByItsHeaders()
+	public void TheHordesLeaderboardsInItsPopupAndItsTileSwitchBetweenTheLeagueAndTheGlobalBoardByTheirHeaders()
 	{
 		PlayTests.Fresh(() =>
 		{
@@ -238,6 +296,14 @@ public class LiveEventStartTests
 
 			Press("LocalHeader", boards);
 			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && boards.GlobalHeader.inActiveEffect.activeSelf);
+
+			Press("LiveEventContinueButton"); // the horde's tile in the menu shows its boards: the local tab, after the global one, lists the league's rows alone
+			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
+			LeaderboardHandler tileBoards = Tile<LiveEventsHordeTileHandler>(Panel()).GetComponentInChildren<LeaderboardHandler>();
+			Press("GlobalHeader", tileBoards);
+			PlayTests.Until(() => tileBoards.GlobalPlayerPanel.GetComponentsInChildren<LeaderboardPlayerHandler>().Length == 1);
+			Press("LocalHeader", tileBoards);
+			Assert.Equal(new[] { GameData.Instance.getPlayerName() }, tileBoards.GetComponentsInChildren<LeaderboardPlayerHandler>().Select(r => r.Name.text));
 		});
 	}
 

@@ -120,6 +120,7 @@ public class ShopStartTests
 			Press("BuyCard0");
 			Assert.Equal(1000 - price, GameData.Instance.getCoins());
 			Assert.True(skill.AreAllTokensFound());
+			Assert.False(card.BuyCardButton.activeSelf || card.PriceText.gameObject.activeInHierarchy); // a full card shows neither button nor price
 
 			GameData.Instance.ShopTokenTimestamp -= 600;
 			FrameLoop.Step();

@@ -28,6 +28,7 @@ public class LevelController : MonoBehaviour
     private Coroutine _endGameRoutine;
     private bool? _forcedResult;
     private bool _endGameEventsSent;
+    private readonly List<TokenCurrencyChest> _liveEventChests = new List<TokenCurrencyChest>();
 
     public static LevelController Instance
     {
@@ -207,7 +208,7 @@ public class LevelController : MonoBehaviour
         player.GetComponent<PlayerController>().setShowingEndResults(true);
         if (liveEvent)
         {
-            endLiveEvent();
+            endLiveEvent(success);
         }
         else
         {
@@ -216,9 +217,10 @@ public class LevelController : MonoBehaviour
         _endGameRoutine = null;
     }
 
-    // A live event's level ends on its leaderboard: the event's rewards won (one an objective completed) and its finish are kept,
-    // and its time goes to the event's leaderboards.
-    private void endLiveEvent()
+    // A live event's level ends on its leaderboard: the event's rewards won (one an objective completed) are paid once each, as the
+    // progress first reaches them, and its progress and finish are kept; its time goes to the event's leaderboards, but for a boss
+    // fight lost (the boss alive), whose time is not a kill's.
+    private void endLiveEvent(bool success)
     {
         LiveEvent liveEvent = GameData.Instance.getSessionLiveEvent();
         int won = 0;
@@ -227,11 +229,49 @@ public class LevelController : MonoBehaviour
             won += objective.Objective.IsObjectiveCompleted ? 1 : 0;
         }
         won = Mathf.Min(won, liveEvent.rewards.Count);
-        GameData.Instance.setLiveEventProgress(liveEvent.eventLevel, Mathf.Max(won, GameData.Instance.getLiveEventProgress(liveEvent.eventLevel)));
+        int paid = GameData.Instance.getLiveEventProgress(liveEvent.eventLevel);
+        for (int i = paid; i < won; i++)
+        {
+            payLiveEventReward(liveEvent, i);
+        }
+        GameData.Instance.setLiveEventProgress(liveEvent.eventLevel, Mathf.Max(won, paid));
         GameData.Instance.setLiveEventFinished(liveEvent.eventLevel);
         GameData.Instance.savePlayerData();
         liveEventResults.leaderboardsResultPopup.SetActive(true);
-        liveEventResults.sendScore();
+        liveEventResults.sendScore(success || liveEvent.eventType != "BOSSFIGHT");
+    }
+
+    private void payLiveEventReward(LiveEvent liveEvent, int index)
+    {
+        LiveEventReward reward = liveEvent.rewards[index];
+        switch (reward.rewardType)
+        {
+            case RewardType.REWARD_COINS:
+                GameData.Instance.addCoins(reward.amount, "LiveEvent");
+                break;
+            case RewardType.REWARD_GEMS:
+                GameData.Instance.addGems(reward.amount, "LiveEvent");
+                break;
+            case RewardType.REWARD_CHEST:
+                _liveEventChests.Add(ChestsConfig.Instance.GetChest(reward.chestName));
+                break;
+        }
+        GameData.Instance.addPlayerRankPoints(liveEvent.rankPointsRewards[index]);
+    }
+
+    // The live event's leaderboards continue to the menu; a chest won opens first, as the results screen opens one.
+    public void continueLiveEvent()
+    {
+        if (_liveEventChests.Count == 0)
+        {
+            resultsScreen.failureScreen.continuePressed();
+            return;
+        }
+        endGameEvents();
+        liveEventResults.leaderboardsResultPopup.SetActive(false);
+        resultsScreen.chestOpeningPanel.ChestsConfigs = new List<TokenCurrencyChest>(_liveEventChests);
+        _liveEventChests.Clear();
+        resultsScreen.chestOpeningPanel.gameObject.SetActive(true);
     }
 
     // Sent once when the player leaves the level's results.

@@ -23,10 +23,12 @@ namespace Swim.Social
         private class Tournament
         {
             public int Id;
-            public string Name;
+            public string Name, Config;
             public long Start, End;
             public int[] Leagues;
             public uint[] Boards;
+            public uint GlobalBoard;
+            public bool LowerIsBetter;
             public readonly Dictionary<int, uint> Members = new Dictionary<int, uint>();
         }
 
@@ -56,7 +58,8 @@ namespace Swim.Social
 
         public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
-        // Forgets everything and loads the tournaments of the settings file (times in seconds from now).
+        // Forgets everything and loads the tournaments of the settings file (times in seconds from now; a tournament's global board,
+        // its order, where the lower score is the better, and the custom config that its end message carries).
         public static void Reset()
         {
             accounts.Clear();
@@ -70,21 +73,44 @@ namespace Swim.Social
             if (!File.Exists(SettingsPath)) return;
             using (var settings = JsonDocument.Parse(File.ReadAllText(SettingsPath)))
                 foreach (var t in settings.RootElement.GetProperty("tournaments").EnumerateArray())
+                {
                     AddTournament(t.GetProperty("id").GetInt32(), t.GetProperty("name").GetString(),
                         Now + t.GetProperty("startsIn").GetInt64(), Now + t.GetProperty("endsIn").GetInt64(),
                         t.GetProperty("leagues").EnumerateArray().Select(l => l.GetInt32()).ToArray());
+                    var added = tournaments.Last();
+                    added.GlobalBoard = t.GetProperty("globalBoard").GetUInt32();
+                    added.LowerIsBetter = t.GetProperty("lowerIsBetter").GetBoolean();
+                    added.Config = t.GetProperty("config").GetRawText();
+                }
         }
 
-        // Each league of a tournament gets its own leaderboard; a tournament posted again under its id takes the place of the one before.
+        // Each league of a tournament gets its own leaderboard; a tournament posted again under its id takes the place of the one before,
+        // with its global board, order and config.
         public static void AddTournament(int id, string name, long startTime, long endTime, params int[] leagueIds)
         {
-            tournaments.RemoveAll(t => t.Id == id);
+            var before = tournaments.FirstOrDefault(t => t.Id == id) ?? new Tournament();
+            tournaments.Remove(before);
             uint lastBoard = boards.Keys.Concat(tournaments.SelectMany(t => t.Boards)).DefaultIfEmpty(0u).Max();
             tournaments.Add(new Tournament
             {
                 Id = id, Name = name, Start = startTime, End = endTime, Leagues = leagueIds,
-                Boards = leagueIds.Select((l, i) => lastBoard + 1 + (uint)i).ToArray()
+                Boards = leagueIds.Select((l, i) => lastBoard + 1 + (uint)i).ToArray(),
+                GlobalBoard = before.GlobalBoard, LowerIsBetter = before.LowerIsBetter, Config = before.Config
             });
+        }
+
+        // The tournament ends now: each member gets SWIM's control:tournament-end message with its league, best score and position (from 0).
+        public static void EndTournament(int id)
+        {
+            var tournament = tournaments.First(t => t.Id == id);
+            tournament.End = Now;
+            foreach (var member in tournament.Members)
+            {
+                var player = Ranking(member.Value).FirstOrDefault(p => p.AccountId == member.Key);
+                if (player != null)
+                    SendMessage(member.Key, "control:tournament-end", string.Format("{{\"tid\":{0},\"n\":\"{1}\",\"lid\":{2},\"sv\":{3},\"bp\":{4},\"tcfg\":{5}}}",
+                        id, tournament.Name, tournament.Leagues[Array.IndexOf(tournament.Boards, member.Value)], player.ScoreValue, player.Position, tournament.Config ?? "{}"));
+            }
         }
 
         public static int CreateAccount(string name)
@@ -106,16 +132,21 @@ namespace Swim.Social
             (durable ? account.Inbox : account.Live).Add(new SCMessage { Title = title, Body = body, IsDurable = durable });
         }
 
-        // Keeps the player's best score on the board.
+        // Keeps the player's best score on the board: the higher, or the lower where its tournament says so.
         public static void SetScore(uint boardKey, int accountId, uint score)
         {
             List<Score> board;
             if (!boards.TryGetValue(boardKey, out board)) boards[boardKey] = board = new List<Score>();
             var entry = board.FirstOrDefault(s => s.AccountId == accountId);
             if (entry == null) board.Add(entry = new Score { AccountId = accountId });
-            else if (entry.Value >= score) return;
+            else if (LowerIsBetter(boardKey) ? entry.Value <= score : entry.Value >= score) return;
             entry.Value = score;
             entry.Order = ++scoreOrder;
+        }
+
+        private static bool LowerIsBetter(uint boardKey)
+        {
+            return tournaments.Any(t => t.LowerIsBetter && (t.GlobalBoard == boardKey || t.Boards.Contains(boardKey)));
         }
 
         internal static Account Find(int accountId) { return accounts.FirstOrDefault(a => a.Id == accountId); }
@@ -177,7 +208,7 @@ namespace Swim.Social
         {
             List<Score> board;
             if (!boards.TryGetValue(boardKey, out board)) return new List<SCBoardPlayer>();
-            return board.OrderByDescending(s => s.Value).ThenBy(s => s.Order)
+            return (LowerIsBetter(boardKey) ? board.OrderBy(s => s.Value) : board.OrderByDescending(s => s.Value)).ThenBy(s => s.Order)
                 .Select((s, i) => new SCBoardPlayer { AccountId = (uint)s.AccountId, Position = (uint)i, ScoreValue = s.Value }).ToList();
         }
 

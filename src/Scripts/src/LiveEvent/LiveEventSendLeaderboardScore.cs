@@ -22,6 +22,7 @@ public class LiveEventSendLeaderboardScore : MonoBehaviour
 
     private LiveEvent _liveEvent;
     private bool _sendScoreCompleted;
+    private bool _sendTime;
 
     private int _localLeaderboardId;
 
@@ -163,7 +164,7 @@ public class LiveEventSendLeaderboardScore : MonoBehaviour
         }
 
         _initialPlayerLeaderboardPosition = playerRecord != null ? playerRecord.Position : -1;
-        StartCoroutine(sendGlobalLeaderboardScore());
+        StartCoroutine(_sendTime ? sendGlobalLeaderboardScore() : getPlayerCurrentLeaderboardPosition());
     }
 
     private IEnumerator getPlayerLeaderboardPosition(float delay = 0.0f)
@@ -211,8 +212,9 @@ public class LiveEventSendLeaderboardScore : MonoBehaviour
         LeaderboardController.Instance.GetLeaderboardId(_liveEvent.tournamentId, getPlayerLeaderboardIdCompleted);
     }
 
-    public void sendScore()
+    public void sendScore(bool sendTime = true)
     {
+        _sendTime = sendTime;
         _liveEvent = GameData.Instance.getSessionLiveEvent();
         leaderboardHandler.gameObject.SetActive(true);
         leaderboardHandler.local.SetTournament(
