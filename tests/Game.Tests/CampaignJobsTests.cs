@@ -122,7 +122,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The chest shown tapped open, then continued once its cards show.</summary>
-		static void Open(ChestOpeningPanelHandler chest)
+		internal static void Open(ChestOpeningPanelHandler chest)
 		{
 			chest.TapToOpen.GetComponent<Button>().onClick.Invoke();
 			Until(() => chest.ContinueButton.activeInHierarchy);

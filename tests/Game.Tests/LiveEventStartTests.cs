@@ -176,6 +176,8 @@ public class LiveEventStartTests
 		Scenes.Type("dmg 3000");
 		FrameLoop.Run(wait * 60 + 2);
 		GameObject.Find("AttackButton").GetComponent<AttackButton>().OnPointerDown(null);
+		PlayTests.Until(() => Object.FindObjectOfType<BossEnemyHandler>() != null, 240 * 60);
+		Assert.False(Object.FindObjectOfType<BossEnemyHandler>().GetComponentInChildren<ParticleSystem>().emission.enabled); // its aura, quiet in a live event's fight
 		LiveEventSendLeaderboardScore results = LevelController.Instance.liveEventResults;
 		PlayTests.Until(() => results.continueButton.interactable, 240 * 60);
 		return results;
@@ -208,9 +210,7 @@ public class LiveEventStartTests
 			ChestOpeningPanelHandler chest = LevelController.Instance.resultsScreen.chestOpeningPanel;
 			PlayTests.Until(() => chest.gameObject.activeSelf);
 			Assert.Equal("RARE_CHEST", chest.ChestsConfigs[0].ChestName);
-			chest.TapToOpen.GetComponent<Button>().onClick.Invoke();
-			PlayTests.Until(() => chest.ContinueButton.activeInHierarchy);
-			chest.ContinueButton.GetComponent<Button>().onClick.Invoke();
+			CampaignJobsTests.Open(chest);
 			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
 			Assert.Equal(500, GameData.Instance.getCoins()); // the chest's coins
 
