@@ -195,10 +195,11 @@ public class LiveEventStartTests
 	{
 		Assert.Equal(PlayTests.SignatureCheck, PlayTests.Exceptions(PlayTests.Fresh(() =>
 		{
+			SwimServer.SetScore(900, SwimServer.CreateAccount("Cole"), 9000); // the horde's global board holds a score
 			SwimServer.AddTournament(2, "BossFight", SwimServer.Now - 600, SwimServer.Now + 604800, 1, 2, 3); // the server's week: the boss fight runs, the horde comes next
 			SwimServer.AddTournament(1, "Horde", SwimServer.Now + 604800, SwimServer.Now + 1209600, 1, 2, 3);
-			SwimServer.SetScore(4, SwimServer.CreateAccount("Ace"), 7000); // the boss fight's first league: 01:10.00 and 10:00.00
-			SwimServer.SetScore(4, SwimServer.CreateAccount("Bolt"), 60000);
+			SwimServer.SetScore(902, SwimServer.CreateAccount("Ace"), 7000); // the boss fight's first league, after the global boards 900 and 901: 01:10.00 and 10:00.00
+			SwimServer.SetScore(902, SwimServer.CreateAccount("Bolt"), 60000);
 			PlayTests.Menu();
 			string me = GameData.Instance.getPlayerName();
 			LiveEventSendLeaderboardScore results = FightTheBoss(20); // the guards twice, then the boss
@@ -282,28 +283,27 @@ public class LiveEventStartTests
 	}
 
 	[Fact]
-	public void TheHordesLeaderboardsInItsPopupAndItsTileSwitchBetweenTheLeagueAndTheGlobalBoardByTheirHeaders()
+	public void TheHordesResultsPopupShowsItsLeagueAloneAndItsTileSwitchesBetweenTheLeagueAndTheGlobalBoardByTheirHeaders()
 	{
 		PlayTests.Fresh(() =>
 		{
 			PlayTheHorde();
-			LeaderboardHandler boards = Fall().leaderboardHandler;
-			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && !boards.LocalHeader.inActiveEffect.activeSelf);
-
-			Press("GlobalHeader", boards);
-			Assert.True(!boards.local.gameObject.activeSelf && boards.Global.activeSelf && boards.LocalHeader.inActiveEffect.activeSelf);
-			Assert.Equal(boards.active, boards.GlobalHeader.background.color);
-
-			Press("LocalHeader", boards);
-			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && boards.GlobalHeader.inActiveEffect.activeSelf);
+			LiveEventSendLeaderboardScore results = Fall();
+			FrameLoop.Run(10);
+			Assert.Empty(results.leaderboardsResultPopup.GetComponentsInChildren<LeaderboardHeaderHandler>(true)); // no tabs: the league's rows, once
+			Assert.Equal(new[] { GameData.Instance.getPlayerName() }, results.leaderboardHandler.GetComponentsInChildren<LeaderboardPlayerHandler>(true).Select(r => r.Name.text));
 
 			Press("LiveEventContinueButton"); // the horde's tile in the menu shows its boards: the local tab, after the global one, lists the league's rows alone
 			PlayTests.Until(() => Object.FindObjectOfType<LiveEventsPanelHandler>() != null, 900);
-			LeaderboardHandler tileBoards = Tile<LiveEventsHordeTileHandler>(Panel()).GetComponentInChildren<LeaderboardHandler>();
-			Press("GlobalHeader", tileBoards);
-			PlayTests.Until(() => tileBoards.GlobalPlayerPanel.GetComponentsInChildren<LeaderboardPlayerHandler>().Length == 1);
-			Press("LocalHeader", tileBoards);
-			Assert.Equal(new[] { GameData.Instance.getPlayerName() }, tileBoards.GetComponentsInChildren<LeaderboardPlayerHandler>().Select(r => r.Name.text));
+			LeaderboardHandler boards = Tile<LiveEventsHordeTileHandler>(Panel()).GetComponentInChildren<LeaderboardHandler>();
+			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && !boards.LocalHeader.inActiveEffect.activeSelf);
+			Press("GlobalHeader", boards);
+			Assert.True(!boards.local.gameObject.activeSelf && boards.Global.activeSelf && boards.LocalHeader.inActiveEffect.activeSelf);
+			Assert.Equal(boards.active, boards.GlobalHeader.background.color);
+			PlayTests.Until(() => boards.GlobalPlayerPanel.GetComponentsInChildren<LeaderboardPlayerHandler>().Length == 1);
+			Press("LocalHeader", boards);
+			Assert.True(boards.local.gameObject.activeSelf && !boards.Global.activeSelf && boards.GlobalHeader.inActiveEffect.activeSelf);
+			Assert.Equal(new[] { GameData.Instance.getPlayerName() }, boards.GetComponentsInChildren<LeaderboardPlayerHandler>().Select(r => r.Name.text));
 		});
 	}
 

@@ -72,25 +72,30 @@ namespace Swim.Social
             MaintenanceEndTime = 0;
             if (!File.Exists(SettingsPath)) return;
             using (var settings = JsonDocument.Parse(File.ReadAllText(SettingsPath)))
-                foreach (var t in settings.RootElement.GetProperty("tournaments").EnumerateArray())
-                {
+            {
+                var listed = settings.RootElement.GetProperty("tournaments").EnumerateArray().ToList();
+                foreach (var t in listed)
                     AddTournament(t.GetProperty("id").GetInt32(), t.GetProperty("name").GetString(),
                         Now + t.GetProperty("startsIn").GetInt64(), Now + t.GetProperty("endsIn").GetInt64(),
                         t.GetProperty("leagues").EnumerateArray().Select(l => l.GetInt32()).ToArray());
-                    var added = tournaments.Last();
+                // The global boards once every league has its board, numbered from 1.
+                foreach (var t in listed)
+                {
+                    var added = tournaments.First(a => a.Id == t.GetProperty("id").GetInt32());
                     added.GlobalBoard = t.GetProperty("globalBoard").GetUInt32();
                     added.LowerIsBetter = t.GetProperty("lowerIsBetter").GetBoolean();
                     added.Config = t.GetProperty("config").GetRawText();
                 }
+            }
         }
 
-        // Each league of a tournament gets its own leaderboard; a tournament posted again under its id takes the place of the one before,
-        // with its global board, order and config.
+        // Each league of a tournament gets its own leaderboard, numbered after every board in use (the global boards too); a tournament
+        // posted again under its id takes the place of the one before, with its global board, order and config.
         public static void AddTournament(int id, string name, long startTime, long endTime, params int[] leagueIds)
         {
             var before = tournaments.FirstOrDefault(t => t.Id == id) ?? new Tournament();
             tournaments.Remove(before);
-            uint lastBoard = boards.Keys.Concat(tournaments.SelectMany(t => t.Boards)).DefaultIfEmpty(0u).Max();
+            uint lastBoard = boards.Keys.Concat(tournaments.SelectMany(t => t.Boards.Append(t.GlobalBoard))).Append(before.GlobalBoard).Max();
             tournaments.Add(new Tournament
             {
                 Id = id, Name = name, Start = startTime, End = endTime, Leagues = leagueIds,
