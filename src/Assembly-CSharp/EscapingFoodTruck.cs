@@ -26,7 +26,7 @@ public class EscapingFoodTruck : AreaObjective
             Random.InitState((int)Time.time + Time.renderedFrameCount);
         };
 
-        terrainMask = 1 << LayerMask.NameToLayer("Default") | LayerMask.NameToLayer("TerrainPlane");
+        terrainMask = 1 << LayerMask.NameToLayer("Default") | 1 << LayerMask.NameToLayer("TerrainPlane");
 
         collectCount = 0;
         spawnIndex = 0;
