@@ -72,6 +72,8 @@ public class KillEliteEnemy : Objective
             {
                 for(int j = 0; j < killEliteEnemySpecificData.packEnemies[i].Count; j++)
                 {
+                    if(availableSpawns.Count == 0)
+                        break;
                     int spawnIndex = Random.Range(0, availableSpawns.Count);
                     GameObject enemyGameObject = SpawnerUtils.SpawnEnemy(availableSpawns[spawnIndex], killEliteEnemySpecificData.packEnemies[i].EnemyId);
                     if(enemyGameObject != null)
