@@ -228,6 +228,7 @@ public class AchievementRewardPanel : MonoBehaviour
 	public void Hide()
 	{
         ShowTrophyReward(trophy);
+        trophy = null;
         rewardDescriptionHeader.gameObject.SetActive(false);
         rewardPanel.Hide (this.gameObject);
 	}
