@@ -78,7 +78,7 @@ public class RenderedToTextureObjectHandler : MonoBehaviour
         }
         try 
         {
-            if (currentlyRenderedObjectPath != objectPath) yield break;
+            if (currentlyRenderedObjectPath != objectPath) { loadAssetCoroutine = null; yield break; }
             renderedObject = Instantiate(AsyncLoadedObj.asset as GameObject, RenderedObjectPosition, Quaternion.identity, RenderedObjectsParent.transform);
         }
         catch (Exception) 
@@ -88,7 +88,7 @@ public class RenderedToTextureObjectHandler : MonoBehaviour
 
         if (renderedObject == null)
         {
-            if (currentlyRenderedObjectPath != objectPath) yield break;
+            if (currentlyRenderedObjectPath != objectPath) { loadAssetCoroutine = null; yield break; }
             renderedObject = Instantiate(Resources.Load<GameObject>(renderedObjectsPath + objectPath), RenderedObjectPosition, Quaternion.identity, RenderedObjectsParent.transform);
         }
 
