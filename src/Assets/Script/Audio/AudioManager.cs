@@ -209,7 +209,10 @@ public class AudioManager : MonoBehaviour
 
         if (IsLoop)
         {
-            sound.loop = false;
+            foreach (AudioSource source in specs.sources)
+            {
+                source.loop = false;
+            }
         }
         
         stopSound(sound, specs);
