@@ -61,7 +61,7 @@ public class LevelMusic : MonoBehaviour
             }
         }
 
-		if (_calmAudio && _calmAudio.volume < 1)
+		if (_calmAudio && !IsBossLevel && _calmAudio.volume < 1)
 		    _calmAudio.volume += Time.deltaTime * 2f;
 	}
 
