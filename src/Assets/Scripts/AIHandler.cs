@@ -164,7 +164,7 @@ public class AIHandler : MonoBehaviour, IResetable {
 
     if (!_spawnPlayed) {
       if ((spawn != null && _animation != null) || (isAnimationControllerActive && spawnAnimatorTriggerName.Length > 0)) {
-        if (_animation != null) {
+        if (_animation != null && spawn != null) {
           AnimationClip anim = _animation.GetClip(spawn.name);
           if (anim != null) {
             _animation.Play(spawn.name);
