@@ -25,8 +25,10 @@ public class CustomReward
 
         int nameIndex = 0;
         amount = 1;
-        if (parts.Length > 1 && int.TryParse(parts[0], out amount))
+        int parsedAmount;
+        if (parts.Length > 1 && int.TryParse(parts[0], out parsedAmount))
         {
+            amount = parsedAmount;
             nameIndex = 1;
         }
         rewardName = string.Join(" ", parts, nameIndex, parts.Length - nameIndex);
