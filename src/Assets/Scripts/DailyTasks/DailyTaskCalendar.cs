@@ -188,7 +188,7 @@ public class DailyTaskCalendar
                 return null;
             }
 
-            outTask = GetTaskDict()[possibleTasks[UnityEngine.Random.Range(0, possibleTasks.Count - 1)]];
+            outTask = GetTaskDict()[possibleTasks[UnityEngine.Random.Range(0, possibleTasks.Count)]];
         }
         if (outTask == null)
         {
