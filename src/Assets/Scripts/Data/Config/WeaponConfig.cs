@@ -65,6 +65,9 @@ public class WeaponSpecs : IListItem<WeaponIds>
         newSpecs.damage = damage;
         newSpecs.firerate = firerate;
         newSpecs.range = range;
+        newSpecs.radius = radius;
+        newSpecs.damageMultiplier = damageMultiplier;
+        newSpecs.FatalExplosionForce = FatalExplosionForce;
         newSpecs.projectileSpeed = projectileSpeed;
         newSpecs.reloadTime = reloadTime;
         newSpecs.clipSize = clipSize;
