@@ -154,7 +154,7 @@ public abstract class AttackHandler : MonoBehaviour, IResetable {
 		if (preventAttacks == false && _isFiring == false) {
 			if ((isInAttackRange() && allowAttack) || _forceFire) {
 				_currentAttackAngle = 0.0f;
-				if (rotatedTransform) {
+				if (rotatedTransform && _attackTarget) {
 					Vector2 attackVector = new Vector2(_attackTarget.transform.position.x - rotatedTransform.position.x, _attackTarget.transform.position.z - rotatedTransform.position.z);
 					_currentAttackAngle = Vector2.Angle(attackVector, new Vector2(rotatedTransform.forward.x, rotatedTransform.forward.z));
 				}
