@@ -4346,7 +4346,7 @@ public class GameData : MonoBehaviour
             }
 
             var p = _playerData.calendarTasksPlayerData.Find(x => x.id.Equals(taskID));
-            if (!calendar.CanDrawTask(_playerData.calendarTasksPlayerData.IndexOf(p)))
+            if (calendar != null && !calendar.CanDrawTask(_playerData.calendarTasksPlayerData.IndexOf(p)))
             {
                 return true;
             }
