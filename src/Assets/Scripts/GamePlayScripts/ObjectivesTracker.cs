@@ -87,6 +87,16 @@ public class ObjectivesTracker : MonoBehaviour {
 					_mandatoryObjectives.Add (_currentMisison.ObjectivesData [i]);
 					newObjectiveDisplay.transform.SetSiblingIndex (mandatoryCounter);
 					mandatoryCounter++;
+				} else {
+					GameObject newObjectiveDisplay = Instantiate(TemplateDisplay, transform);
+					ObjectiveDisplay objectiveDisplay = newObjectiveDisplay.GetComponent<ObjectiveDisplay> ();
+
+					_objectivesDisplays.Add(objectiveDisplay);
+					objectiveDisplay.SetObjective (_currentMisison.ObjectivesData [i]);
+					_optionalObjectives.Add (_currentMisison.ObjectivesData [i]);
+					if (OptionalObjectivesHeader != null) {
+						newObjectiveDisplay.transform.SetSiblingIndex (OptionalObjectivesHeader.transform.GetSiblingIndex () + _optionalObjectives.Count);
+					}
 				}
 			}
 		}
