@@ -242,7 +242,7 @@ public abstract class Objective : MonoBehaviour
 		#region constraints check
 
 		//if objective is not active or already failed
-		if (!isObjectiveActive || isObjectiveFailed || playerHealthHandler.isDead())//player is dead(or not loaded)
+		if (!isObjectiveActive || isObjectiveFailed || (playerHealthHandler != null && playerHealthHandler.isDead()))//player is dead
 			return;
 
 		//if we somehow lost reference to player
