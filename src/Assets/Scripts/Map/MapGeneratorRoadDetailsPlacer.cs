@@ -242,7 +242,8 @@ public partial class MapGeneratorRoadDetailsPlacer
                     {
                         currentPoint -= orthogonalDirectionToTrafficFlow;
                         hasTwoRoads = true;
-                        dividerPositions.RemoveAt(dividerPositions.Count - 1);
+                        if (dividerPositions.Count > 0)
+                            dividerPositions.RemoveAt(dividerPositions.Count - 1);
                         allowsTreePlanting = false;
                         shouldPlantTrees = false;
                     }
@@ -250,7 +251,8 @@ public partial class MapGeneratorRoadDetailsPlacer
                     {
                         currentPoint += orthogonalDirectionToTrafficFlow;
                         hasTwoRoads = true;
-                        dividerPositions.RemoveAt(dividerPositions.Count - 1);
+                        if (dividerPositions.Count > 0)
+                            dividerPositions.RemoveAt(dividerPositions.Count - 1);
                         allowsTreePlanting = false;
                         shouldPlantTrees = false;
                     }
