@@ -33,6 +33,7 @@ public class GooglePlayGamesButton : MonoBehaviour
         {
             if (Time.time - timeStampLogIn > TimeToLogIn)
             {
+                shouldCancelFade = false;
                 EmergencyLogInBreak();
             }
 
