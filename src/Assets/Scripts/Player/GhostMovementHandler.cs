@@ -541,7 +541,7 @@ public class GhostMovementHandler : TapToMove
 
         _attackHandler.setTarget(best);
 
-        if(!_attackHandler.isInAttackRange())
+        if(_attackHandler.isInAttackRange())
         {
             setTarget(best);
             setAttackAction();
