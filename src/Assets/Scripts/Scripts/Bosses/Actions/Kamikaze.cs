@@ -33,6 +33,7 @@ public class KamikazeAction : BossAction
     float distance = DistanceToTarget(parent, target);
     if (distance <= MinTargetDistance)
     {
+      callActionEnded();
       return;
     }
     targetChaseHandler = parent.GetComponent<TargetChaseHandler>();
