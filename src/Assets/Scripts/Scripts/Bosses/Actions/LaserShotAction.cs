@@ -51,7 +51,6 @@ public class LaserShotAction : BossAction
       float angle = getParentTargetAngle(parent, target);
       if (Mathf.Abs(angle) > 45f)
       {
-        callActionEnded();
         break;
       }
       spawnBullet();
