@@ -16,6 +16,7 @@ public class EliteEnemyHandler : MonoBehaviour
 	protected virtual void OnEnable()
 	{
 		changeScale(1.5f);
+		_aiHandler = GetComponent<AIHandler>();
 		LevelInfo.Instance.register(gameObject);
 		_healthHandler = GetComponent<HealthHandler>();
 		float healthMultiplierDifficulty = GameData.Instance.getEliteHealthDifficultyMultiplier();
