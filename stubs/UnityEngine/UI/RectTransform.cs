@@ -37,5 +37,12 @@ namespace UnityEngine
 			localPoint = new Vector2(p.x, p.y);
 			return true;
 		}
+
+		// With no camera (a screen-space overlay canvas) the world point is the screen point.
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+		{
+			if (cam == null) return worldPoint;
+			return cam.WorldToScreenPoint(worldPoint);
+		}
 	}
 }

@@ -21,8 +21,8 @@ public static class UIExtensions
         Vector3 rectMin = new Vector3(elementWorldCorners.Min(o => o.x), elementWorldCorners.Min(o => o.y));
         Vector3 rectMax = new Vector3(elementWorldCorners.Max(o => o.x), elementWorldCorners.Max(o => o.y));
 
-        rectMin = uiCamera.WorldToScreenPoint(rectMin);
-        rectMax = uiCamera.WorldToScreenPoint(rectMax);
+        rectMin = RectTransformUtility.WorldToScreenPoint(uiCamera, rectMin);
+        rectMax = RectTransformUtility.WorldToScreenPoint(uiCamera, rectMax);
 
 
         Vector3 wSPC = worldspaceCamera.WorldToScreenPoint(worldPoint);       
