@@ -26,6 +26,7 @@ public class VignetteCameraEffect : MonoBehaviour  {
     {
         if (intensity == 0 || material == null)
         {
+            Graphics.Blit (source, destination);
             return;
         }
         
