@@ -462,6 +462,10 @@ public class MapGenerator : MonoBehaviour
         {
             int[,] roadDistanceMap = calculateRoadDistanceMap();
             highestNumber = calculatePointsFarthestFromRoads(roadDistanceMap, farthestCellsFromRoads, bannedRoadStartPoints);
+            if (farthestCellsFromRoads.Count == 0)
+            {
+                break;
+            }
             
             Vector2Int chosenRoadStart = farthestCellsFromRoads[Random.Range(0, farthestCellsFromRoads.Count)];
             List<Vector2Int> options = new List<Vector2Int>() { Vector2Int.down, Vector2Int.left, Vector2Int.up, Vector2Int.right };
