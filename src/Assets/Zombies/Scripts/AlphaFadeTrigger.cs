@@ -81,7 +81,7 @@ public class AlphaFadeTrigger : MonoBehaviour
                     if (materials[j].name.StartsWith("Color"))
                     {
                         Vector2 originalOffset = materials[j].GetTextureOffset("_MainTex");
-                        materials[j] = colorizableMatAlpha;
+                        materials[j] = new Material(colorizableMatAlpha);
                         materials[j].SetTextureOffset("_MainTex", originalOffset);
                     }
                     else
