@@ -172,6 +172,7 @@ public class DailyTaskTile : MonoBehaviour
         if (this.trophy == null || this.dailyTask.rewardType == null)
         {
             gameObject.SetActive(false);
+            return;
         }
 
         for (int i = 0; i < this.shinyImages.Length; i++)
