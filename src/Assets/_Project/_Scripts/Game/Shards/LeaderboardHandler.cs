@@ -167,6 +167,12 @@ public class LeaderboardHandler : MonoBehaviour {
 			return a.localPosition.CompareTo(b.localPosition);
 		});
 
+		foreach (Transform child in GlobalPlayerPanel.transform) {
+			if (GlobalPlayingPlayer == null || child != GlobalPlayingPlayer.transform) {
+				Destroy(child.gameObject);
+			}
+		}
+
 		int count = _globalScores.Count > 50 ? 50 : _globalScores.Count;
 		for (int i = 0; i < count; i++) {	
 			CreatePlayer(_globalScores[i], GlobalPlayerPanel.transform);
