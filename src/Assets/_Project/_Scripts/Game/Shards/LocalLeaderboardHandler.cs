@@ -52,6 +52,7 @@ public class LocalLeaderboardHandler : MonoBehaviour, ISnapParent {
 
 		// group players by reward
 		List<int> playersInGroups = new List<int>();
+		List<TournamentReward> groupAwards = new List<TournamentReward>();
 		List<TournamentReward> awards = LeaderboardController.Instance.getTournamentRewards (this._leagueIndex, this._eventLevel);
 		awards.Sort(delegate(TournamentReward a, TournamentReward b) {
 			int startValueA = a.lastPosition;
@@ -71,10 +72,11 @@ public class LocalLeaderboardHandler : MonoBehaviour, ISnapParent {
 
 			if (playersInNextGroup > 0) {
 				playersInGroups.Add(playersInNextGroup);
+				groupAwards.Add(awards[i]);
 			}
 		}
 
-		float totalSize = this.positionElementsAndCalculateTotalSize(awards, playersInGroups);
+		float totalSize = this.positionElementsAndCalculateTotalSize(groupAwards, playersInGroups);
 		float paddingRight = 150.0f;
 		this.contentPanel.sizeDelta = new Vector2(this.contentPanel.sizeDelta.x, totalSize);
 		this.playersContainer.sizeDelta = new Vector2(this.contentPanel.rect.width - paddingRight, this.playersContainer.sizeDelta.y);
