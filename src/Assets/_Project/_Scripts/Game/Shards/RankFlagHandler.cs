@@ -47,12 +47,14 @@ public class RankFlagHandler : MonoBehaviour {
 		// Current rank
 		if (this.rankLevel == playerRankLevel) {
 			this.currentRankFlagBg.SetActive(true);
+			this.flag.material = null;
 			this.flag.color = Color.white;
 		} else if (this.rankLevel > playerRankLevel) { //Rank not unlocked
 			this.currentRankFlagBg.SetActive(false);
 			this.flag.material = this.deactivated;
 		} else { //Rank unlocked
 			this.currentRankFlagBg.SetActive(false);
+			this.flag.material = null;
 			this.flag.color = Color.white;
 		}
 	}
