@@ -18,7 +18,7 @@ public class ScrollToObjectHandler : MonoBehaviour {
 
     public void ScrollHorizontally(RectTransform rectTransform) {
         var value = GetHorizontalNormalizedPosition(rectTransform);
-        if (contentWidth < scrollWidth) return;
+        if (contentWidth <= 0) return;
         iTween.Stop(gameObject);
         iTween.ValueTo(gameObject, iTween.Hash("from", scrollRect.horizontalNormalizedPosition, "to", value,
             "time", time,
