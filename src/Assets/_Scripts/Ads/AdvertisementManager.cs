@@ -1075,7 +1075,7 @@ public class AdvertisementManager : MonoBehaviour
 
     private void OnApplicationFocus(bool focus)
     {
-        if (rewardVideoResultToPass == true && focus)
+        if (isPlayingRewardedVideo && focus)
         {
             StartCoroutine(CheckAdSendCallback(1));
         }
@@ -1083,10 +1083,11 @@ public class AdvertisementManager : MonoBehaviour
 
     private IEnumerator CheckAdSendCallback(float delay)
     {
-        yield return new WaitForSeconds(delay);
-        if (rewardVideoResultToPass == null && isPlayingRewardedVideo)
+        yield return new WaitForSecondsRealtime(delay);
+        if (isPlayingRewardedVideo && !adWasClosed)
         {
-            rewardVideoResultToPass = false;
+            rewardVideoResultToPass = rewardVideoResultToPass == null ? false : rewardVideoResultToPass;
+            resumeActionQueued = true;
             adWasClosed = true;
         }
     }
