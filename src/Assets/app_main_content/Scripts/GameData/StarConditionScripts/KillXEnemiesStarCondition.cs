@@ -13,13 +13,17 @@ public class KillXEnemiesStarCondition : StarConditionScript
 		base.init(starIcon, progressFill, description);
 		enemiesKilled = 0;
         
-		SpawnerUtils.EnemySpawned += delegate(GameObject enemy) {
-			HealthHandler healthHandler = enemy.GetComponent<HealthHandler>();
-			if(healthHandler)
-			{
-				healthHandler.addOnDeathCallback(delegate() { enemiesKilled++; });
-			}
-		};
+		SpawnerUtils.EnemySpawned -= onEnemySpawned;
+		SpawnerUtils.EnemySpawned += onEnemySpawned;
+	}
+    //--------------------------------------------------------------------------------------------------------------
+	private void onEnemySpawned(GameObject enemy)
+	{
+		HealthHandler healthHandler = enemy.GetComponent<HealthHandler>();
+		if(healthHandler)
+		{
+			healthHandler.addOnDeathCallback(delegate() { enemiesKilled++; });
+		}
 	}
     //--------------------------------------------------------------------------------------------------------------
     //--------------------------------------------------------------------------------------------------------------
