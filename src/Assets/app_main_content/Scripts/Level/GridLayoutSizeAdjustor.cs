@@ -47,7 +47,7 @@ public class GridLayoutSizeAdjustor : MonoBehaviour
 			cellWidth = cachedCellSize.x;
 
 		if (adjustableY)
-			cellHeight = (height - cachedPadding.top - cachedPadding.bottom) / rows - columns * (cachedSpacing.y - 1);
+			cellHeight = (height - cachedPadding.top - cachedPadding.bottom) / rows - rows * (cachedSpacing.y - 1);
 		else
 			cellHeight = cachedCellSize.y;
 
