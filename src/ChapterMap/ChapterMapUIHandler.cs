@@ -83,9 +83,9 @@ public class ChapterMapUIHandler : MonoBehaviour
 		var permutation = randomPermutation(chapterNumber, missionsCount);
 		var initialSprites = galaxyCampaign.CityMiniatures;
 		Sprite[] randomizedSprites = new Sprite[missionsCount];
-		for (int i = 0; i < initialSprites.Count; i++)
+		for (int i = 0; i < missionsCount && initialSprites.Count > 0; i++)
 		{
-			randomizedSprites[permutation[i]] = initialSprites[i];
+			randomizedSprites[permutation[i]] = initialSprites[i % initialSprites.Count];
 		}
 
 		return randomizedSprites;
