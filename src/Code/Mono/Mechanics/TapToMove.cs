@@ -354,7 +354,7 @@ public class TapToMove : MovementHandler
     {
         _shouldLookAtTarget = false;
         if (GameData.Instance.getControlsType() != ControlsType.CONTROLS_TAP && _attackHandler.isTargetingAllowed() &&
-            _attackHandler.getTarget() == null && !_attackHandler.isFiring())
+            _attackHandler.getTarget() != null && !_attackHandler.isFiring())
         {
             GameObject target = _attackHandler.getTarget();
             if (target)
