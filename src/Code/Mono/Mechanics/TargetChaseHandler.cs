@@ -135,7 +135,7 @@ public class TargetChaseHandler : MovementHandler
                         setTarget(_attackHandler.getTarget());
                     }
                 }
-                else if (getTargetDistance() > 20)
+                else if (!hasTarget() || getTargetDistance() > 20)
                 {
                     if (_defendObject)
                     {
@@ -258,6 +258,7 @@ public class TargetChaseHandler : MovementHandler
         {
             this._targetMovementHandler = target.GetComponent<MovementHandler>();
             this._targetCollider = target.GetComponent<Collider>();
+            movementVector = null;
         }
 
         if (_movementTarget == null)
@@ -335,7 +336,7 @@ public class TargetChaseHandler : MovementHandler
             timeToTarget = Mathf.Min(timeToTarget, maxTimeCompensation);
 
             Vector3 movementCompensation = _targetMovementHandler.speed * _targetMovementHandler.getDirectionVector() *
-                                           Time.deltaTime;
+                                           timeToTarget;
             if (Mathf.Sign(transform.forward.x) != Mathf.Sign(movementCompensation.x))
             {
                 movementCompensation.x = 0;
