@@ -341,17 +341,17 @@ public class ZombieAudioHandler : MonoBehaviour, IResetable
 
     void RandomizeNextIdleSound()
     {
+        if (nextIdleSoundPlayTime == 0)
+        {
+            nextIdleSoundPlayTime = 0.1f;
+        }
+        else
+        {
+            nextIdleSoundPlayTime = Time.time + UnityEngine.Random.Range(MinNextIdleSoundTimeGap, MaxNextIdleSoundTimeGap);
+        }
+
         if (IdleAudioClips.Length > 1)
         {
-            if (nextIdleSoundPlayTime == 0)
-            {
-                nextIdleSoundPlayTime = 0.1f;
-            }
-            else
-            {
-                nextIdleSoundPlayTime = Time.time + UnityEngine.Random.Range(MinNextIdleSoundTimeGap, MaxNextIdleSoundTimeGap);
-            }
-
             do
             {
                 idleSoundIndexToPlay = UnityEngine.Random.Range(0, IdleAudioClips.Length);
@@ -386,7 +386,7 @@ public class ZombieAudioHandler : MonoBehaviour, IResetable
 
     public void PlayAttackSound()
     {
-        if (Time.time > LastTimeAttackAudioHasBeenPlayed + MinimumAttackSoundGap)
+        if (attackStateReady && Time.time > LastTimeAttackAudioHasBeenPlayed + MinimumAttackSoundGap)
         {
             RandomizeNextAttackSound();
             AttackAudioSource.pitch = Random.Range(MinAttackPitchRange, MaxAttackPitchRange);
