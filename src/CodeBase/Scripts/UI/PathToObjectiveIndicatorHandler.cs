@@ -98,7 +98,7 @@ public class PathToObjectiveIndicatorHandler : MonoBehaviour
 
             if (currentObjectives != null)
             {
-                for (int i = 0; i < currentObjectives.Count; ++i)
+                for (int i = 0; i < Mathf.Min(currentObjectives.Count, poolContainersCount); ++i)
                 {
                     if (currentObjectives[i].Objective.ShouldShowIndicator)
                     {
@@ -121,7 +121,7 @@ public class PathToObjectiveIndicatorHandler : MonoBehaviour
     private void objectivesStatusChanged()
     {
         currentObjectives = getCurrentActiveObjectives();
-        for (int i = 0; i < currentObjectives.Count; ++i)
+        for (int i = 0; i < Mathf.Min(currentObjectives.Count, poolContainersCount); ++i)
         {
             for (int y = 0; y < maxParticlesCount; ++y)
             {
