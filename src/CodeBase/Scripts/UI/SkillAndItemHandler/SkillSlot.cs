@@ -304,6 +304,7 @@ public class SkillSlot : MonoBehaviour
 
                 if (placementPosition == null)
                 {
+                    isAnyItemActive = false;
                     return;
                 }
 
