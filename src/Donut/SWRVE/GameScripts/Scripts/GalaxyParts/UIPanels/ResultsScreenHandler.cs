@@ -117,7 +117,7 @@ public class ResultsScreenHandler : MonoBehaviour
 	{
 		_wasCoinsMultipliedCount++;
 
-		GameData.Instance.addCoins(_totalDisplayedCoins * (multiplication - 1), "GameplayAds");
+		GameData.Instance.addCoins(_totalDisplayedCoins * (multiplication - _wasCoinsMultipliedCount), "GameplayAds");
 		GameData.Instance.savePlayerData();
 
 		var tweens = GetComponents<iTween>();
