@@ -139,7 +139,7 @@ public class TutorialDailyReward : MonoBehaviour
 						StartCoroutine(delayedTutorialStep(step6_popupPersonalDataProtection, 0.05f));
 					},
 					() =>{
-							StartCoroutine(delayedTutorialStep(step6_popupPersonalDataProtection, 0.05f));
+							StartCoroutine(delayedTutorialStep(step7_popupDailyRewardsPushes, 0.05f));
 					},
 					null);
 			} );
