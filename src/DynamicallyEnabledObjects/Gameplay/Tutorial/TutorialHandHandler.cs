@@ -23,6 +23,7 @@ public class TutorialHandHandler : MonoBehaviour
     public void setUIPosition(GameObject uiItem, bool hideHand)
     {
         handModel.SetActive(true);
+        _worldPosition = null;
 
         if (hideHand)
         {
@@ -38,6 +39,7 @@ public class TutorialHandHandler : MonoBehaviour
 
 	public void TweenUIPosition( GameObject uiTargetItem, Vector2 relativeOffset )
 	{
+		_worldPosition = null;
 		iTween.MoveTo( handRoot, iTween.Hash(
 				"position", getTargetPosition( uiTargetItem, relativeOffset ) + handOffset,
 				"easeType", iTween.EaseType.easeOutSine, "time", 0.3f ) );
