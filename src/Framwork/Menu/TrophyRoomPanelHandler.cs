@@ -57,6 +57,7 @@ public class TrophyRoomPanelHandler : MonoBehaviour
             if (newTile.Trophy.Legacy && GameData.Instance.GetTrophyProgress(newTile.Trophy) < newTile.Trophy.TargetValueProgress)
             {
                 lockedTrophiesCount++;
+                newTile.gameObject.SetActive(false);
                 continue;
             }
             
