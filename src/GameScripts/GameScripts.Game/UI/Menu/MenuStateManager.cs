@@ -124,7 +124,7 @@ public class MenuStateManager : MonoBehaviour
             updateAchievementOfferTimeout();
             
             ShopOffer offer = getShopOfferToDisplay();
-            ShopOffer achievementOffer = getAchievementOfferToDisplay();
+            ShopOffer achievementOffer = offer == null ? getAchievementOfferToDisplay() : null;
 
             if (offer != null)
             {
@@ -592,7 +592,7 @@ public class MenuStateManager : MonoBehaviour
                 checkinFromAnotherDeviceHandlingOn = true;
             }
 
-            if (SWIMManager.Instance.ConnectionService.SwimPlayerIsBanned && !swimPlayerBanCheckHandled)
+            if (SWIMManager.Instance.ConnectionService.SwimPlayerIsBanned && !swimPlayerBanCheckHandled && !PopupScreen.gameObject.activeInHierarchy)
             {
                 SwimPlayerBanCheckPopup();
                 swimPlayerBanCheckHandled = true;
