@@ -146,6 +146,7 @@ public class BossBehaviour : MonoBehaviour
             }
             bossInfoBuilder.AppendLine();
         }
+        Debug.Log(bossInfoBuilder.ToString());
     }
 
     private void stopCurrentAction()
