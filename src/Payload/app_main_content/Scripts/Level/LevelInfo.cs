@@ -178,7 +178,7 @@ public class LevelInfo : MonoBehaviour
 		{
 			Collider collider = _objs[index].obj.GetComponent<Collider>();
 			ObjectInfo objInfo = _objs[index];
-			objInfo.colliderRadius = collider.bounds.extents.x;
+			objInfo.colliderRadius = collider ? collider.bounds.extents.x : 0;
 			_objs[index] = objInfo;
 		}
 	}
