@@ -77,7 +77,7 @@ public static class TrophiesManager
 
         if (!trophy.isDailyTask)
             GameData.Instance.FinishedTrophiesAmount[trophy.Tier] += 1;
-        SendEventClaimedReward(trophy.Id, trophy.Tier.NameId);
+        SendEventClaimedReward(trophy.Id, trophy.Tier != null ? trophy.Tier.NameId : string.Empty);
         TrophyClaimed?.Invoke(trophy);        
     }
 
