@@ -250,6 +250,14 @@ public class OverheatHandler : MonoBehaviour
     {
         this.weaponTemperature = 0.0f;
         this.isOverheat = false;
+
+        // Hide indicator
+        if (this.OverheatIndicator)
+        {
+            this.OverheatIndicator.gameObject.SetActive(false);
+        }
+
+        this._isOverheatEffectSpawned = false;
         this.WeaponReady();
     }
 
