@@ -246,7 +246,7 @@ public class PlayerHealthHandler : HealthHandler
 
                 this.deathBloodEffect.transform.position = bodyPosition.transform.position;
 
-                if (!this._setBloodOnce)
+                if (!this._setBloodOnce && this._showBloodPuddleCoroutine == null)
                 {
                     this._showBloodPuddleCoroutine = StartCoroutine(this.ShowBloodPuddle());
                 }
@@ -258,7 +258,11 @@ public class PlayerHealthHandler : HealthHandler
         {
             this._healthPercentage = _health / maxHealth;
 
-            if (this._hitCameraEffectColor.a == 0.0f)
+            if (this._gameHitCameraEffect == null)
+            {
+                // No overlay to drive
+            }
+            else if (this._hitCameraEffectColor.a == 0.0f)
             {
                 this._gameHitCameraEffect.gameObject.SetActive(false);
             }
@@ -281,7 +285,10 @@ public class PlayerHealthHandler : HealthHandler
                 this._hitCameraEffectColor.a = 0;
             }
 
-            this._gameHitCameraEffect.color = this._hitCameraEffectColor;
+            if (this._gameHitCameraEffect != null)
+            {
+                this._gameHitCameraEffect.color = this._hitCameraEffectColor;
+            }
 
             // Play sound
             if (!_soundPlayed && this._healthPercentage < 0.2f)
