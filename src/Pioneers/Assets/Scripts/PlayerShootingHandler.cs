@@ -173,7 +173,10 @@ public class PlayerShootingHandler : ShootingHandler
                 {
                     this.longSoundIsPlaying = false;
 
-                    this.LoopedWeaponLoopAudioSource.Stop();
+                    if (this.LoopedWeaponLoopAudioSource != null)
+                    {
+                        this.LoopedWeaponLoopAudioSource.Stop();
+                    }
 
                     PlayAudioClip(this.LoopedWeaponStartEndAudioSource, SoundIds.SOUND_PLAYER_FLAMETHROWER_END, UnityEngine.Random.Range(1.0f, 1.0f), -1);
                 }
@@ -452,7 +455,10 @@ public class PlayerShootingHandler : ShootingHandler
                 // Stop and reset long sound status
                 this.longSoundIsPlaying = false;
 
-                LoopedWeaponLoopAudioSource.Stop();
+                if (LoopedWeaponLoopAudioSource != null)
+                {
+                    LoopedWeaponLoopAudioSource.Stop();
+                }
             }
 
             // Wait 250 ms
@@ -460,7 +466,14 @@ public class PlayerShootingHandler : ShootingHandler
             {
                 this.soundPlayTimeStamp = Time.time;
 
-                PlayAudioClip(SingleShotAudioSourceToUse, this.attackSound, -1, -1, false);
+                if (SingleShotAudioSourceToUse != null)
+                {
+                    PlayAudioClip(SingleShotAudioSourceToUse, this.attackSound, -1, -1, false);
+                }
+                else
+                {
+                    AudioManager.Instance.playSound(this.attackSound);
+                }
             }
         }
     }
