@@ -263,6 +263,7 @@ public class PushNotificationsManager : MonoBehaviour
                 AndroidNotifications.RemoveAt(a);
             }
         }
+        SaveAndroidNotificationsToPrefs();
         CancelAndroidNotifications();
         ScheduleAndroidNotifications();
     }
@@ -329,5 +330,7 @@ public class PushNotificationsManager : MonoBehaviour
     public void CancelAllNotifications()
     {
         AndroidNotifications = new List<AndroidPushNotification>();
+        SaveAndroidNotificationsToPrefs();
+        CancelAndroidNotifications();
     }
 }
