@@ -93,6 +93,10 @@ public static class QualityManager
                 {
                     maliVersionNumber += deviceGraphicsName[i];
                 }
+                else if (maliVersionNumber.Length > 0)
+                {
+                    break;
+                }
                 else if (deviceGraphicsName[i] == 'g')
                 {
                     isMaliG = true;
