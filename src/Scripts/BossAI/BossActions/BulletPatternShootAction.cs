@@ -106,9 +106,10 @@ public class BulletPatternShootAction : BossAction {
 				parent.GetComponent<HealthHandler>().addOnDeathCallback(destroyBulletsStickedToParent);
 			}
 			else if (BulletsSpeed > 0) {
-				MovementHandler handler = target.GetComponent<MovementHandler>();
-				Vector3 predictedPosition = ShootInterception.FirstOrderIntercept(parent.transform.position, Vector3.zero, BulletsSpeed, target.transform.position, handler.speed * handler.getDirectionVector());
-				Vector3 actualTargetPosition = target.transform.position;
+				GameObject aimTarget = target != null ? target : LevelController.Instance.player;
+				MovementHandler handler = aimTarget.GetComponent<MovementHandler>();
+				Vector3 predictedPosition = ShootInterception.FirstOrderIntercept(parent.transform.position, Vector3.zero, BulletsSpeed, aimTarget.transform.position, handler.speed * handler.getDirectionVector());
+				Vector3 actualTargetPosition = aimTarget.transform.position;
 				Vector3 newTargetPosition = Vector3.Lerp(predictedPosition, actualTargetPosition, Random.Range(0f, 1f));
 
 				LinearMovementHandler linear = bulletsParent.AddComponent<LinearMovementHandler>();
