@@ -102,8 +102,9 @@ public class ConeBreathAction : BossAction
     }
 
     IEnumerator DestroyFlameParticlesAfterDelay(float delay) {
+        GameObject particlesToDestroy = flameParticles;
         yield return new WaitForSeconds(delay);
-        MonoBehaviour.Destroy(flameParticles);
+        MonoBehaviour.Destroy(particlesToDestroy);
     }
 
     public override void AnimationEvent(string param) {
