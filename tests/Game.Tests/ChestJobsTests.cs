@@ -124,6 +124,17 @@ public class ChestJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void QueuedChestsPayEachItsOwnCoinsOnContinue()
+	{
+		GameData gameData = StartGame(false, Card("A", 9));
+		int coins = gameData.getCoins();
+		ChestOpeningPanelHandler panel = Open(Chest(1, 3, 50, 0));
+		panel.ChestsConfigs.Add(Chest(1, 3, 0, 0)); // a bundle's second chest, opened next
+		panel.OnContinueClicked();
+		Assert.Equal(coins + 50, gameData.getCoins());
+	}
+
+	[Fact]
 	public void AnotherChestOpensAfterARewardedAdOnly()
 	{
 		foreach (bool adsFill in new[] { true, false })

@@ -267,6 +267,8 @@ public class ChestOpeningPanelHandler : MonoBehaviour {
         if(amountOfRefundedCoins > 0) {
             GameData.Instance.addCoins(Mathf.CeilToInt(amountOfRefundedCoins), "ChestRefund", true);
         }
+        amountOfRefundedGems = 0;
+        amountOfRefundedCoins = 0;
 
         var auxDict = new Dictionary<string, string>();
         auxDict.Add("where", "anotherChest");
@@ -617,8 +619,8 @@ public class ChestOpeningPanelHandler : MonoBehaviour {
 
     public void OnContinueClicked() {
         GameData.Instance.setAndroidBackButtonAction(null);
-        ClosePanel();
         OnContinue();
+        ClosePanel();
     }
 
     private void DestroyUnusedCardEffects() {
