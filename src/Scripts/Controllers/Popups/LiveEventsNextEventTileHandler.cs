@@ -47,7 +47,7 @@ public class LiveEventsNextEventTileHandler : LiveEventsTileHandler {
     for (int i = 0; i < events.Count; i++) {
       if (events[i].startTimestamp > currentTimestamp) {
         liveEventToSet = events[i];
-        if (!LiveEventsController.Instance.isWeaponRequirementsMet(liveEventToSet)) {
+        if (LiveEventsController.Instance.isWeaponRequirementsMet(liveEventToSet)) {
           break;
         }
       }
