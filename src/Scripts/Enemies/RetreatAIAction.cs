@@ -84,6 +84,7 @@ public class RetreatAIAction : AIAction
         if (_retreatDestination == null)
         {
             Vector3? newDestination = FindRetreatDestination(_retreatDirection);
+            _lastRetreatTime = Time.time;
             if (newDestination != null)
             {
                 UnityEngine.AI.NavMeshPath path = new UnityEngine.AI.NavMeshPath();
@@ -91,7 +92,6 @@ public class RetreatAIAction : AIAction
                 if (path.status == UnityEngine.AI.NavMeshPathStatus.PathComplete)
                 {
                     _retreatDestination = newDestination;
-                    _lastRetreatTime = Time.time;
                 }
             }
         }
