@@ -43,7 +43,8 @@ public class AvoidOverheatStarCondition : StarConditionScript
 	    {
 		    if (_boss == null)
 		    {
-			    _boss = FindObjectOfType<BossEnemyHandler>().gameObject;
+			    BossEnemyHandler bossEnemyHandler = FindObjectOfType<BossEnemyHandler>();
+			    _boss = bossEnemyHandler ? bossEnemyHandler.gameObject : null;
 			    if (_boss)
 			    {
 				    _boss.GetComponent<HealthHandler>().addOnDeathCallback(bossDefeated);
