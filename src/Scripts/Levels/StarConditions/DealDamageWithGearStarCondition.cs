@@ -75,6 +75,6 @@ public class DealDamageWithGearStarCondition : StarConditionScript
     public override void setStarConditionValue(string newValue)
     {
 	    minimumGearDamage = 0.0f;
-	    float.TryParse(newValue, out minimumGearDamage);
+	    float.TryParse(newValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minimumGearDamage);
     }
 }
