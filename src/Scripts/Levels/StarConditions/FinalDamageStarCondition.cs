@@ -144,6 +144,6 @@ public class FinalDamageStarCondition : StarConditionScript
     public override void setStarConditionValue(string newValue)
     {
 	    value = 0.0f;
-	    float.TryParse(newValue, out value);
+	    float.TryParse(newValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
     }
 }
