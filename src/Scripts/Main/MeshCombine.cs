@@ -30,11 +30,19 @@ public class MeshCombine : MonoBehaviour {
                 continue;
             }
 
-            CombineInstance ci = new CombineInstance();
-            ci.mesh = filter.sharedMesh;
-            ci.transform = myTransform * filter.transform.localToWorldMatrix;
+            Material[] materials = filter.GetComponent<Renderer>().sharedMaterials;
+            for (int i = 0; i < filter.sharedMesh.subMeshCount && i < materials.Length; i++) {
+                if (materials[i] == null) {
+                    continue;
+                }
 
-            combines[filter.GetComponent<Renderer>().sharedMaterial].Add(ci);
+                CombineInstance ci = new CombineInstance();
+                ci.mesh = filter.sharedMesh;
+                ci.subMeshIndex = i;
+                ci.transform = myTransform * filter.transform.localToWorldMatrix;
+
+                combines[materials[i]].Add(ci);
+            }
 
             filter.GetComponent<Renderer>().enabled = false;
         }

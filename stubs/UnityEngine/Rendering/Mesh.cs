@@ -1,4 +1,4 @@
-// Stand-in for Unity's meshes: vertex and triangle arrays, combined by concatenation; Matrix4x4 with the real formulas.
+// Stand-in for Unity's meshes: vertex and triangle arrays, one submesh, combined by concatenation; Matrix4x4 with the real formulas.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,6 +7,7 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public int[] triangles { get; set; } = new int[0];
+		public int subMeshCount { get { return 1; } }
 		public Bounds bounds { get; set; }
 		public Mesh() { name = ""; }
 		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
@@ -30,6 +31,7 @@ namespace UnityEngine
 	public struct CombineInstance
 	{
 		public Mesh mesh { get; set; }
+		public int subMeshIndex { get; set; }
 		public Matrix4x4 transform { get; set; }
 	}
 
