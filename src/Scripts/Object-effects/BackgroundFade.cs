@@ -20,6 +20,7 @@ public class BackgroundFade: MonoBehaviour
         while (currentColor.a > invisibleColor.a)
         {
             currentColor.a -= 0.1f;
+            currentMeshRenderer.material.SetColor("_TintColor", currentColor);
             yield return WFSR;
         }
     }
