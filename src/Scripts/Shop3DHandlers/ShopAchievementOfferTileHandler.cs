@@ -46,6 +46,7 @@ public class ShopAchievementOfferTileHandler : MonoBehaviour
 			isHidden = false;
 		}
 
+		gameObject.SetActive(true);
 		UpdateDisplayedOffer(offerName);
 		StartCoroutine(updateOfferCost());
 	}
