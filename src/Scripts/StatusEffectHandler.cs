@@ -103,10 +103,13 @@ public class StatusEffectHandler : MonoBehaviour, IResetable
 			case StatusEffectIds.STATUS_STAGGERED:
 			case StatusEffectIds.STATUS_FROZEN:
 				// Scale movement speed instead of stopping with freeze, since boss enemies depend on movement
-				if (effect.id == StatusEffectIds.STATUS_FROZEN && GetComponent<BossEnemyHandler>() && effect.slowdownFactor == 0)
+				if (effect.id == StatusEffectIds.STATUS_FROZEN && GetComponent<BossEnemyHandler>())
 				{
-					effect.slowdownFactor = 2f;
-					applySlowdownEffect(effect.slowdownFactor);
+					if (effect.slowdownFactor == 0)
+					{
+						effect.slowdownFactor = 2f;
+						applySlowdownEffect(effect.slowdownFactor);
+					}
 				}
 				else
 				{
