@@ -76,9 +76,25 @@ public class MeshTools : MonoBehaviour {
         for (int i = 0; i < newSize; i++)
             vertices[i] = newVertices[i];
 
+        // Carry UVs, colors and tangents over to the welded vertices
+        Vector2[] oldUVs = mesh.uv;
+        Color[] oldColors = mesh.colors;
+        Vector4[] oldTangents = mesh.tangents;
+        Vector2[] uvs = new Vector2[oldUVs.Length > 0 ? newSize : 0];
+        Color[] colors = new Color[oldColors.Length > 0 ? newSize : 0];
+        Vector4[] tangents = new Vector4[oldTangents.Length > 0 ? newSize : 0];
+        for (int i = 0; i < oldVertices.Length; i++) {
+            if (uvs.Length > 0) uvs[old2new[i]] = oldUVs[i];
+            if (colors.Length > 0) colors[old2new[i]] = oldColors[i];
+            if (tangents.Length > 0) tangents[old2new[i]] = oldTangents[i];
+        }
+
         // Assign new vertices & triangles
         mesh.Clear();
         mesh.vertices = vertices;
+        mesh.uv = uvs;
+        mesh.colors = colors;
+        mesh.tangents = tangents;
         mesh.triangles = newTris;
         mesh.RecalculateNormals();
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's meshes: vertex and triangle arrays, one submesh, combined by concatenation; Matrix4x4 with the real formulas.
+// Stand-in for Unity's meshes: vertex, triangle, uv, colour and tangent arrays, one submesh, combined by concatenation; Matrix4x4 with the real formulas.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,10 +7,13 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public int[] triangles { get; set; } = new int[0];
+		public Vector2[] uv { get; set; } = new Vector2[0];
+		public Color[] colors { get; set; } = new Color[0];
+		public Vector4[] tangents { get; set; } = new Vector4[0];
 		public int subMeshCount { get { return 1; } }
 		public Bounds bounds { get; set; }
 		public Mesh() { name = ""; }
-		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
+		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; tangents = new Vector4[0]; }
 		public void RecalculateNormals() { }
 		public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true); }
 		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
