@@ -145,8 +145,8 @@ public class HordeEnemySpawner : MonoBehaviour
                         distanceInc = colliderRadius;
                     }
 
-                    angleInc = Mathf.Acos(1 - (colliderRadius + colliderRadius) * (colliderRadius + colliderRadius) /
-                                              (2 * distance * distance)) * Mathf.Rad2Deg;
+                    angleInc = Mathf.Acos(Mathf.Clamp(1 - (colliderRadius + colliderRadius) * (colliderRadius + colliderRadius) /
+                                              (2 * distance * distance), -1f, 1f)) * Mathf.Rad2Deg;
 
                     if (float.IsNaN(angleInc))
                     {
