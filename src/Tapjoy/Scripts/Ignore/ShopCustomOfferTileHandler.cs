@@ -157,6 +157,11 @@ public class ShopCustomOfferTileHandler : MonoBehaviour
 
         if (!has3DOffer)
         {
+            if (LoadingIndicator != null)
+            {
+                LoadingIndicator.SetActive(false);
+            }
+
             CardsOfferUIObject.SetActive(showCardsOffer);
             ItemsOfferUIObject.SetActive(!showCardsOffer);
             
