@@ -225,7 +225,7 @@ public class MissionsGenerator : ScriptableObject
 
     StarCondition GenerateStarCondition(int inPlace, bool bIsBoss = false)
     {        
-        if (GeneratedConditions.Length > inPlace && GeneratedConditions[inPlace].conditions.Count > 0)
+        if (GeneratedConditions.Length > inPlace && GeneratedConditions[inPlace] != null && GeneratedConditions[inPlace].conditions.Count > 0)
         {
             int conditionId = UnityEngine.Random.Range(0, GeneratedConditions[inPlace].conditions.Count);
             GeneratedStarConditions generatedStarCondition = GeneratedConditions[inPlace].conditions[conditionId];
