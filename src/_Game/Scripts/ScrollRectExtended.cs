@@ -66,15 +66,17 @@ public class ScrollRectExtended : ScrollRect
 		{
 			base.OnEndDrag(eventData);
 		}
-		else if (PreventHorizontalScrolling && HorizontalScrollingSrollRectReference != null)
+		else if (DragHorizontal && HorizontalScrollingSrollRectReference != null)
 		{
 			HorizontalScrollingSrollRectReference.OnEndDrag(eventData);
 		}
-		else if (PreventVerticalScrolling && VerticalScrollingSrollRectReference != null)
+		else if (DragVertical && VerticalScrollingSrollRectReference != null)
 		{
 			VerticalScrollingSrollRectReference.OnEndDrag(eventData);
 		}
 		DragDetected = false;
+		DragHorizontal = false;
+		DragVertical = false;
 	}
 
 	public override void OnDrag(PointerEventData eventData)
@@ -85,11 +87,11 @@ public class ScrollRectExtended : ScrollRect
 			return;
 		}
 
-		if (PreventHorizontalScrolling && HorizontalScrollingSrollRectReference != null)
+		if (DragHorizontal && HorizontalScrollingSrollRectReference != null)
 		{
 			HorizontalScrollingSrollRectReference.OnDrag(eventData);
 		}
-		else if (PreventVerticalScrolling && VerticalScrollingSrollRectReference != null)
+		else if (DragVertical && VerticalScrollingSrollRectReference != null)
 		{
 			VerticalScrollingSrollRectReference.OnDrag(eventData);
 		}
