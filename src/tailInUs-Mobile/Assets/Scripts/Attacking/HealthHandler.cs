@@ -571,8 +571,8 @@ public class HealthHandler : MonoBehaviour, IResetable
     private void LateUpdate()
     {
         _hitRotation = Mathf.Lerp(_hitRotation, 0, Time.unscaledDeltaTime*5);
-        if (hitAnimationBone && _effectHandler.isEffectActive(StatusEffectIds.STATUS_STUNNED) == false && _effectHandler.isEffectActive(StatusEffectIds.STATUS_STAGGERED) == false
-            && _effectHandler.isEffectActive(StatusEffectIds.STATUS_FROZEN) == false)
+        if (hitAnimationBone && (!_effectHandler || (_effectHandler.isEffectActive(StatusEffectIds.STATUS_STUNNED) == false && _effectHandler.isEffectActive(StatusEffectIds.STATUS_STAGGERED) == false
+            && _effectHandler.isEffectActive(StatusEffectIds.STATUS_FROZEN) == false)))
         {
             hitAnimationBone.Rotate(hitRotationAxis.x * _hitRotation, hitRotationAxis.y * _hitRotation, hitRotationAxis.z * _hitRotation);
         }
