@@ -109,7 +109,7 @@ public class LifeMaintainStarCondition : StarConditionScript
     public override void setStarConditionValue(string newValue)
 	{
 		minimumLifeLevel = 0.0f;
-		float.TryParse(newValue, out minimumLifeLevel);
+		float.TryParse(newValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minimumLifeLevel);
 	}
     //--------------------------------------------------------------------------------------------------------------
 }
