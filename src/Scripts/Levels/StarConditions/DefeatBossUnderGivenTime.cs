@@ -70,7 +70,7 @@ public class DefeatBossUnderGivenTime : StarConditionScript
     public override void setStarConditionValue(string newValue)
     {
 	    timeLimit = 0.0f;
-	    float.TryParse(newValue, out timeLimit);
+	    float.TryParse(newValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out timeLimit);
     }
 
     public override bool hasTimer()
