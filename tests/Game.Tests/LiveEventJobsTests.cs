@@ -71,6 +71,21 @@ public class LiveEventJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnEventsMultiplierReadsTheSameWhereTheDeviceWritesADecimalComma()
+	{
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			Assert.Equal(1.5f, Schedule().getEvents(true)[0].difficultyDamageMultiplier);
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
 	public void AnEndedEventClearsTheHordeProgressAndWaitsForItsResults()
 	{
 		long ended = Utils.getSystemTimestamp() - 60;

@@ -195,7 +195,7 @@ public class LiveEventsController : MonoBehaviour {
           if (arrayIndex >= min) {
             if (arrayIndex <= max || (i == s.Length - 1 && capArrayIndexToArraySize)) {
               float ret = 1;
-              float.TryParse(kv[1].Trim(), out ret);
+              float.TryParse(kv[1].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ret);
 
               return ret;
             }
