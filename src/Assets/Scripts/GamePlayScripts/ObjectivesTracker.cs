@@ -77,22 +77,16 @@ public class ObjectivesTracker : MonoBehaviour {
 		if(!isBossLevel)
 		{
 			for (int i = 0; i < _currentMisison.ObjectivesData.Count; i++) {
-				if (!_currentMisison.ObjectivesData [i].ObjectiveDataAsset.IsOptional) {			
-					
-                    GameObject newObjectiveDisplay = Instantiate(TemplateDisplay, transform);
-					ObjectiveDisplay objectiveDisplay = newObjectiveDisplay.GetComponent<ObjectiveDisplay> ();
+				GameObject newObjectiveDisplay = Instantiate(TemplateDisplay, transform);
+				ObjectiveDisplay objectiveDisplay = newObjectiveDisplay.GetComponent<ObjectiveDisplay> ();
 
-					_objectivesDisplays.Add(objectiveDisplay);
-					objectiveDisplay.SetObjective (_currentMisison.ObjectivesData [i]);				
+				_objectivesDisplays.Add(objectiveDisplay);
+				objectiveDisplay.SetObjective (_currentMisison.ObjectivesData [i]);				
+				if (!_currentMisison.ObjectivesData [i].ObjectiveDataAsset.IsOptional) {			
 					_mandatoryObjectives.Add (_currentMisison.ObjectivesData [i]);
 					newObjectiveDisplay.transform.SetSiblingIndex (mandatoryCounter);
 					mandatoryCounter++;
 				} else {
-					GameObject newObjectiveDisplay = Instantiate(TemplateDisplay, transform);
-					ObjectiveDisplay objectiveDisplay = newObjectiveDisplay.GetComponent<ObjectiveDisplay> ();
-
-					_objectivesDisplays.Add(objectiveDisplay);
-					objectiveDisplay.SetObjective (_currentMisison.ObjectivesData [i]);
 					_optionalObjectives.Add (_currentMisison.ObjectivesData [i]);
 					if (OptionalObjectivesHeader != null) {
 						newObjectiveDisplay.transform.SetSiblingIndex (OptionalObjectivesHeader.transform.GetSiblingIndex () + _optionalObjectives.Count);
