@@ -32,7 +32,7 @@ public class StatusEffect
 
 	public void start(float duration, float dps)
 	{
-		if (dps > _dps)
+		if (dps > _dps || !isActive())
 		{
 			_dps = dps;
 		}
@@ -45,7 +45,6 @@ public class StatusEffect
 
 	public void end()
 	{
-		slowdownFactor = 0;
 		_timestamp = 0;
 		_dps = -1;
 	}

@@ -142,6 +142,9 @@ public class CombatJobsTests : System.IDisposable
 		FrameLoop.Run(35);
 		Assert.True(attack.enabled && movement.enabled);
 		Assert.Equal(90f, health.getHealth(), 0);
+		enemy.GetComponent<StatusEffectHandler>().applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f); // a freeze that does no harm after one that did
+		FrameLoop.Run(65);
+		Assert.Equal(90f, health.getHealth(), 0);
 
 		health.setGodMode(true);
 		health.getHit(Vector3.zero, 50f, DamageType.TYPE_DEFAULT, level.player);
@@ -449,6 +452,10 @@ public class CombatJobsTests : System.IDisposable
 		Assert.True(movement.enabled);
 		Assert.Equal(2f, movement.speed);
 		FrameLoop.Run(35);
+		Assert.Equal(4f, movement.speed);
+		boss.GetComponent<StatusEffectHandler>().applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f);
+		FrameLoop.Step();
+		boss.GetComponent<StatusEffectHandler>().reset(); // as its pool resets it
 		Assert.Equal(4f, movement.speed);
 	}
 
