@@ -229,6 +229,7 @@ public class BossActionsTests : System.IDisposable
 	[Theory]
 	[InlineData("Mobs", 3, 10)]
 	[InlineData("Kamikaze", 4, 8)]
+	[InlineData("KamikazeInASequence", 4, 8)]
 	[InlineData("RoyalGuards", 2, 8)]
 	public void ABossSummonsItsMobsOntoTheGroundAroundIt(string summon, int count, float distance)
 	{
@@ -238,8 +239,9 @@ public class BossActionsTests : System.IDisposable
 		var wave = new Wave { EnemyTypes = new[] { default(EnemyType) }, MobsToSpawn = 3, SpawnDistanceFromPlayer = 10 };
 		var guardAction = Once(Asset<ScaleSizeAction>("Scale", 3f));
 		BossAction action = summon == "Mobs" ? Asset<SpawnMobsAction>("Waves", new[] { wave })
-			: summon == "Kamikaze" ? Asset<SpawnKamikazeAction>("TeleportEffect", new GameObject("Teleport"), "EnemyPrefab", Guard(), "GuardAction", guardAction, "NumberOfKamikazesInWave", 2, "NumberOfWaves", 2, "randomDelayInSpawn", 0f)
+			: summon.StartsWith("Kamikaze") ? Asset<SpawnKamikazeAction>("TeleportEffect", new GameObject("Teleport"), "EnemyPrefab", Guard(), "GuardAction", guardAction, "NumberOfKamikazesInWave", 2, "NumberOfWaves", 2, "randomDelayInSpawn", 0f)
 			: (BossAction)Asset<SpawnRoyalGuardsAction>("TeleportEffect", new GameObject("Teleport"), "EnemyPrefab", Guard(), "GuardAction", guardAction);
+		if (summon == "KamikazeInASequence") action = Asset<SequentialAction>("BossActionsSequence", new List<BossAction> { action });
 		GameObject boss = BossJobsTests.Boss(player, 12, Once(action));
 		FrameLoop.Run(120);
 		Vector3 around = summon == "Mobs" ? player.transform.position : boss.transform.position;

@@ -16,12 +16,12 @@ public class SequentialAction : BossAction
 
     }
 
-    public override void Initialize()
+    public override void Initialize(GameObject self)
     {
         for (int i = 0; i < BossActionsSequence.Count; i++)
         {
             BossActionsSequence[i] = GameObject.Instantiate(BossActionsSequence[i]);
-            BossActionsSequence[i].Initialize();
+            BossActionsSequence[i].Initialize(self);
         }
     }
 
