@@ -127,6 +127,7 @@ public class MapJobsTests : System.IDisposable
 		Assert.Equal(new[] { (1, 0), (1, 2), (3, 0), (3, 1), (3, 2) }, placed);
 		Assert.Equal(new Vector3(15f, 0f, 5f), tiles[3, 1].transform.position);
 		Assert.Equal(180f, Quaternion.Angle(tiles[1, 0].transform.rotation, tiles[3, 0].transform.rotation), 3);
+		Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, tiles[1, 0].transform.rotation), 3); // the road on the pattern's own side: not turned
 	}
 
 	[Fact]

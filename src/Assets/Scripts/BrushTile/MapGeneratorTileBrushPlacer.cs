@@ -37,7 +37,6 @@ public class MapGeneratorTileBrushPlacer
         var startPattern = brushPrefabsPattern.Pattern.TileRulesGrid;
         for (int i = 0; i <= 3; i++)
         {
-            startPattern = rotatePattern(startPattern);
             patternsList.Add(new MapGeneratorRuleRotation()
             {
                 Rotation = i * 90,
@@ -45,6 +44,7 @@ public class MapGeneratorTileBrushPlacer
                 Prefabs = brushPrefabsPattern.PrefabsContainer,
                 RandomRotation = brushPrefabsPattern.AllowAnyRotation
             });
+            startPattern = rotatePattern(startPattern);
         }
     }
     private TileRule[,] rotatePattern(TileRule[,] pattern)
