@@ -168,7 +168,8 @@ public class BulletKindsTests : System.IDisposable
 		Inspector.Add<PoolManager>("Pools", "specs", new[] { new PoolSpecs { id = PoolIds.POOLED_SCALEABLE_EXPLOSION, initialPoolSize = 1, resourcePath = "BulletKindsBlast" } });
 		HealthHandler[] enemies = Enemies(p + Vector3.right * 2, p + Vector3.right * 6);
 		SelfExploder grenade = Exploder<SelfExploder>(p + Vector3.right, 1);
-		Inspector.Set(grenade, "explodeEffect", PoolIds.POOLED_SCALEABLE_EXPLOSION, "scaleExplodeEffect", true, "effect", StatusEffectIds.STATUS_STUNNED, "effectDuration", 2f);
+		Inspector.Set(grenade, "explodeEffect", PoolIds.POOLED_SCALEABLE_EXPLOSION, "scaleExplodeEffect", true, "effect", StatusEffectIds.STATUS_STUNNED, "effectDuration", 2f,
+			"effectDurationSkill", ItemsJobsTests.Card((GameData.Instance.getSkills().DurationIncreaseUpgrade, 3f)));
 		FrameLoop.Run(50);
 		Assert.True(grenade.gameObject.activeSelf);
 		Assert.Equal(100f, enemies[0].getHealth());
@@ -181,6 +182,8 @@ public class BulletKindsTests : System.IDisposable
 		GameObject blast = ListConfig<PoolSpecs, PoolIds>.instance.pool[PoolIds.POOLED_SCALEABLE_EXPLOSION][0];
 		Assert.True(blast.activeSelf);
 		Assert.Equal(Vector3.one * 6, blast.transform.localScale);
+		FrameLoop.Run(150);
+		Assert.True(enemies[0].GetComponent<StatusEffectHandler>().isEffectActive(StatusEffectIds.STATUS_STUNNED)); // the card's 3 s, not the base 2 s
 	}
 
 	[Fact]

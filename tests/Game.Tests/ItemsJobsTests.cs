@@ -11,7 +11,7 @@ public class ItemsJobsTests : System.IDisposable
 	public void Dispose() { new MissionJobsTests().Dispose(); }
 
 	/// <summary>An item's upgrade card: the value of the upgrade at every level, known to the profile.</summary>
-	static Skill Card(params (SkillUpgradeType type, float value)[] upgrades)
+	internal static Skill Card(params (SkillUpgradeType type, float value)[] upgrades)
 	{
 		Skill card = ScriptableObject.CreateInstance<Skill>();
 		card.Id = "ITEMS_TEST_" + upgrades[0].type.name;

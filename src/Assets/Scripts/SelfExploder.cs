@@ -157,7 +157,10 @@ public class SelfExploder : BulletHitReaction, IResetable {
 		if (!_initDone) {
 			init();
 		}
-		return _baseEffectDuration;
+		return effectDurationSkill ?
+			GameData.Instance.getSkillValue(effectDurationSkill.Id, 0,
+				GameData.Instance.getSkills().DurationIncreaseUpgrade) :
+			_baseEffectDuration;
 	}
 	
 	protected virtual void Update() {
