@@ -149,6 +149,7 @@ public class ShopCardsTileHandler : MonoBehaviour
 
         GameData.Instance.ShopAvailableTokens = new List<string>();
 
+        UnityEngine.Random.InitState((int)GameData.Instance.ShopTokenTimestamp);
         for (int i = 0; i < ShopCardHandlers.Length; i++)
         {
             rerollShopCardHandler(ShopCardHandlers[i]);
@@ -251,8 +252,6 @@ public class ShopCardsTileHandler : MonoBehaviour
 
         Skill selectHandlerSkill(ShopCardHandler shopCardHandler)
         {
-            UnityEngine.Random.InitState((int)GameData.Instance.ShopTokenTimestamp);
-
             List<Skill> availableSkillsInRarity = selectSkillsRarity(shopCardHandler);
             if (availableSkillsInRarity.Count > 0)
             {
