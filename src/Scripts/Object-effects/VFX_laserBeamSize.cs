@@ -74,7 +74,7 @@ public class VFX_laserBeamSize : MonoBehaviour
         {
             AudioManager.Instance.playSound(SoundIds.SOUND_ORBITAL_STRIKE_EXPLOSION);
             soundTimeStamp = Time.time;
-            _coroutineStarted = false;
         }
+        _coroutineStarted = false;
     }
 }
