@@ -237,14 +237,14 @@ public class ShopOffersManager : MonoBehaviour
         List<string> possibleOffersGroups = getPossibleOfferGroupsIds(averagePurchaseCostCents);
         List<ShopOffer> possibleSpecialOffers = new List<ShopOffer>();
 
-        if (possibleSpecialOffers.Count == 0)
-        {
-            return null;
-        }
         for (int i = 0; i < possibleOffersGroups.Count; i++)
         {
             ShopSpecialOfferGroup groupToAdd = allGroups.First(x => x.TransactionIdSuffix == possibleOffersGroups[i]);
             possibleSpecialOffers.AddRange(groupToAdd.AvailableSpecialOffers);
+        }
+        if (possibleSpecialOffers.Count == 0)
+        {
+            return null;
         }
 
         ShopOffer randomOffer;
